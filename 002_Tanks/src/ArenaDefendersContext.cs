@@ -1,0 +1,34 @@
+using UnityEngine;
+
+public class ArenaDefendersContext : SelectionContext {
+    public ArenaDefendersContext() {
+        canUseMercenaries = false;
+        isBattle = false;
+        powerUpsAvailable = false;
+        minTanksAllowed = 4;
+    }
+
+    public override bool IsTankAvailable(Tanks.HangarUnit tank) {
+        return true;
+    }
+
+    public override bool CanStartFight(int[] selectedTankIds) {
+        // check tiers
+        int minTier = 10;
+        int maxTier = 0;
+        foreach (var t in selectedTankIds) {
+            var hu = Query.instance.GetHangarUnitByID(t);
+            if (hu != null) {
+                int tier = hu.unit.tier;
+                minTier = minTier <= tier ? minTier : tier;
+                maxTier = maxTier >= tier ? maxTier : tier;
+            }
+            if (maxTier - minTier > 1) {
+                FastPopup.Show(string.Format(Localization.Get("MAX_TIER_DIFF"), 1), string.Empty);
+                return false;
+            }
+        }
+
+        return base.CanStartFight(selectedTankIds) ? true : false;
+    }
+}

@@ -1,0 +1,7 @@
+using System;
+
+[Serializable]
+public class ArrowPointer2 : ArrowPointer
+{
+	public string id;
+}

@@ -1,0 +1,13 @@
+using Tanks;
+using UnityEngine;
+
+
+
+public class ArtilleryPowerUpPresentation : DefaultPowerUpPresentation
+{
+    public override string GetDescription(PowerUp powerUp)
+    {
+        var desc = Localization.Get("item.descr." + powerUp.type);
+        return string.Format(desc, powerUp.bombNum, (powerUp.bombIdShell.mindamage + powerUp.bombIdShell.maxdamage)/2f);
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace Assets.Scripts.MapTriggers
+{
+    public abstract class NetworkSpawnTrigger : Trigger
+    {
+    }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+namespace Assets.Scripts.MapTriggers {
+	public abstract class Trigger : MonoBehaviour {
+	}
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+using BehaviorDesigner.Runtime;
+
+public class BlockerNextButton : MonoBehaviour {
+
+  public void OnClick() {
+    BehaviorTree activeTutorialTree = TutorialService.Instance.CurrentTutorialTree;
+    activeTutorialTree.GetVariable("IsClicked").SetValue(true);
+  }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class BonusRegion : MonoBehaviour
+{
+    public string ally = "A_1";
+}

@@ -1,0 +1,51 @@
+using UnityEngine;
+
+public class ClanMailMenu : UIMenu
+{
+	public UIInput					labelText;
+	
+	private System.Action			onSend;
+	
+	
+	public static void Show(Clan clan, System.Action onSend = null)
+	{
+		GameObject		go = Create<UIRoot, ClanMailMenu>("GUI/popups/clan/ClanMailMenu");
+		ClanMailMenu	menu = go.GetComponent<ClanMailMenu>();
+		
+		menu.onSend = onSend;
+		menu.Init(menu.SetData);
+	}
+	
+	
+	private void SetData()
+	{
+	}
+	
+	public void OnBtnClickClose()
+	{
+		Debug.Log("OnBtnClickClose!");
+		
+		Close();
+	}
+
+	public void OnBtnClickSend()
+	{
+		Debug.Log("OnBtnClickSend!");
+
+		ActionScreen.Show(Localization.Get("WAIT"));
+		ClanService.Instance.SendBroadcastMail(labelText.label.text,
+											   onRequestComplete: (RequestResult result) => {
+												   ActionScreen.Hide();
+		                                           
+		                                           FastPopup.Show(Localization.Get("clanProfileMenu.mailSent"), string.Empty);
+		                                           
+		                                           ProcessAction(this.onSend);
+												   Close();
+											   },
+											   onRequestError: (RequestResult error) => {
+												   ActionScreen.Hide();
+		                                           
+		                                           DialogScreen.ShowInfo(Localization.Get(error.ErrorKey));
+											   });
+	}
+}

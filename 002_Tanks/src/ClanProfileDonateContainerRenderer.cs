@@ -1,0 +1,99 @@
+using UnityEngine;
+
+public class ClanProfileDonateContainerRenderer : MonoBehaviour
+{
+	public GameObject investPackPrefab;
+
+	public UIGrid packsGrid;
+
+	public UIWidget inactiveButton;
+
+	public UIButton activeButton;
+
+	public UILabel inactiveButtonLabel;
+
+	private System.Action onDonate;
+
+	private Clan clan;
+
+	private int selectedPackIndex = -1;
+
+	public void SetData(Clan clan, System.Action onDonate)
+	{
+		this.clan = clan;
+		this.onDonate = onDonate;
+		UIUtility.ClearUIGridOrTable(packsGrid.transform);
+		int[] clanDonateGoldPacks = Query.instance.ClanDonateGoldPacks;
+		double[] clanDonateGoldPacksMult = Query.instance.ClanDonateGoldPacksMult;
+		if (clanDonateGoldPacks == null)
+		{
+			return;
+		}
+		for (int i = 0; i < clanDonateGoldPacks.Length; i++)
+		{
+			int packValueIndex = i;
+			int num = clanDonateGoldPacks[i];
+			double num2 = clanDonateGoldPacksMult[i];
+			GameObject gameObject = NGUITools.AddChild(packsGrid.gameObject, investPackPrefab);
+			gameObject.GetComponent<ClanProfileClanDonateRenderer>().SetData(i, num, num2, delegate
+			{
+				GameObject gameObject2;
+				if (selectedPackIndex != -1)
+				{
+					gameObject2 = packsGrid.transform.GetChild(selectedPackIndex).gameObject;
+					gameObject2.GetComponent<ClanProfileClanDonateRenderer>().SetSelected(false);
+				}
+				selectedPackIndex = packValueIndex;
+				gameObject2 = packsGrid.transform.GetChild(selectedPackIndex).gameObject;
+				gameObject2.GetComponent<ClanProfileClanDonateRenderer>().SetSelected(true);
+				CheckButton();
+			});
+		}
+		packsGrid.Reposition();
+		UpdateData();
+	}
+
+	public void UpdateData()
+	{
+		CheckButton();
+	}
+
+	private void CheckButton()
+	{
+		bool flag = ClanService.Instance.IsMaxLevel(clan.level);
+		inactiveButtonLabel.text = Localization.Get((!flag) ? "clanProfileMenu.btnDonate" : "clanProfileMenu.maxLevel");
+		inactiveButton.gameObject.SetActive(flag || selectedPackIndex == -1);
+		activeButton.gameObject.SetActive(!flag && selectedPackIndex != -1);
+	}
+
+	public void OnBtnClickDonate()
+	{
+		Debug.Log("OnBtnClickDonate!");
+		ActionScreen.Show(Localization.Get("WAIT"));
+		ClanService.Instance.AddClanTreasury(selectedPackIndex, null, delegate(RequestResult result)
+		{
+			ActionScreen.Hide();
+			FastPopup.Show(Localization.Get("clanProfileMenu.donationMade"));
+			UpdateData();
+			onDonate();
+		}, delegate(RequestResult error)
+		{
+			OnRequestError(error, null);
+		}, delegate(string failMessage)
+		{
+			OnRequestFail(failMessage, null);
+		});
+	}
+
+	private static void OnRequestError(RequestResult requestResult, UILoadingBlock uiLoadingBlock)
+	{
+		ActionScreen.Hide();
+		DialogScreen.ShowInfo(Localization.Get(requestResult.ErrorKey));
+	}
+
+	private static void OnRequestFail(string failMessage, UILoadingBlock uiLoadingBlock)
+	{
+		ActionScreen.Hide();
+		DialogScreen.ShowInfo(Localization.Get(failMessage));
+	}
+}

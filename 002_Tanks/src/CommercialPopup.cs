@@ -1,0 +1,60 @@
+using System;
+using Tanks;
+using UnityEngine;
+
+public class CommercialPopup : UIMenu
+{
+	private const int adsPerDay = 3;
+
+	public UIWidget rewardContainer;
+
+	public UILabel countLabel;
+
+	public GameObject rewardPrefab;
+
+	private ItemRenderer rewardRenderer;
+
+	private void Awake()
+	{
+		GameObject gameObject = NGUITools.AddChild(rewardContainer.gameObject, rewardPrefab);
+		rewardRenderer = gameObject.GetComponent<ItemRenderer>();
+		rewardRenderer.SetSelectable(selectable: false);
+		rewardRenderer.transform.localScale = new Vector3(2f, 2f, 2f);
+		rewardContainer.gameObject.BringForwardInParent(rewardRenderer.gameObject);
+	}
+
+	public static CommercialPopup Show()
+	{
+		GameObject gameObject = UIMenu.Create<UIRoot, CommercialPopup>("GUI/popups/commercial/CommercialPopup", Vector4.zero);
+		CommercialPopup component = gameObject.GetComponent<CommercialPopup>();
+		component.Init(component.SetData);
+		return component;
+	}
+
+	public void SetData()
+	{
+		rewardRenderer.SetData(BonusType.Gold, 0, (int)Settings.Get<JSONObject>(Def.GoldPerAd).n);
+		countLabel.text = string.Format(Localization.Get("commercialPopup.attempts"), 3 - EventService.Instance.GetBonusAdsAttempt(Cell.BonusType.FreeGold), 3);
+	}
+
+	public void OnButtonClick()
+	{
+		if (EventService.Instance.GetBonusAdsAttempt(Cell.BonusType.FreeGold) >= 3)
+		{
+			DialogScreen.ShowInfo(Localization.Get("ERRFREEGOLDAMOUNT"));
+		}
+		else
+		{
+			ActionScreen.Show(Localization.Get("WAIT"));
+			AdManager.Instance.ShowAd(AdManager.AdRewardType.goldbonus, new Action(delegate
+			{
+				ActionScreen.Hide();
+				ShopPurchaseComplete.ShowResource(BonusType.Gold, (int)Settings.Get<JSONObject>(Def.GoldPerAd).n);
+				SetData();
+			}), new Action(delegate
+			{
+				ActionScreen.Hide();
+			}));
+		}
+	}
+}

@@ -1,0 +1,17 @@
+using System;
+using BehaviorDesigner.Runtime.Tasks;
+using BehaviorDesigner.Runtime;
+using UnityEngine;
+
+public class EnableMap : Action {
+	
+	// Use this for initialization
+	public override void OnStart () {
+		GameControl.gameControl.drawPathOn = true;
+		UnityEngine.Object.FindObjectOfType<TouchScript.Gestures.TapGesture>().enabled = true;
+	}
+	
+	public override TaskStatus OnUpdate(){
+		return TaskStatus.Success;	
+	}
+}

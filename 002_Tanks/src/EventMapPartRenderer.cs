@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class EventMapPartRenderer : MonoBehaviour
+{
+
+	public void SetData()
+	{
+
+	}
+}

@@ -1,0 +1,62 @@
+using System;
+using UnityEngine;
+
+public class FilterButtonsGroup : MonoBehaviour
+{
+	private bool alreadyInUse;
+
+	public FilterButton selectionActiveOnStart;
+
+	private FilterButton last;
+
+	public Action<string> onClickCallback;
+
+	public void Awake()
+	{
+		if (!alreadyInUse)
+		{
+			FilterButton[] componentsInChildren = GetComponentsInChildren<FilterButton>(true);
+			foreach (FilterButton filterButton in componentsInChildren)
+			{
+				filterButton.Select(false);
+			}
+			if ((bool)selectionActiveOnStart)
+			{
+				SetSelected(selectionActiveOnStart);
+			}
+		}
+	}
+
+	public void SetSelected(FilterButton button)
+	{
+		alreadyInUse = true;
+		if (last != null)
+		{
+			last.Select(false);
+		}
+		last = button;
+		last.Select(true);
+		if (onClickCallback != null)
+		{
+			onClickCallback(button.id);
+		}
+	}
+
+	public void SetSelected(int index)
+	{
+		SetSelected(GetComponentsInChildren<FilterButton>(true)[index]);
+	}
+
+	public void SetSelected(string id)
+	{
+		FilterButton[] componentsInChildren = GetComponentsInChildren<FilterButton>(true);
+		foreach (FilterButton filterButton in componentsInChildren)
+		{
+			if (filterButton.id.Equals(id))
+			{
+				SetSelected(filterButton);
+				break;
+			}
+		}
+	}
+}

@@ -1,0 +1,19 @@
+using System;
+using BehaviorDesigner.Runtime.Tasks;
+using BehaviorDesigner.Runtime;
+using UnityEngine;
+using TouchScript;
+using TouchScript.Tags;
+using TouchScript.Layers;
+
+public class HideHand : Action {
+	
+	// Use this for initialization
+	public override void OnStart () {
+		TutorElements.instance.HideHand();	
+	}
+	
+	public override TaskStatus OnUpdate(){
+		return TaskStatus.Success;	
+	}
+}

@@ -1,0 +1,70 @@
+using System;
+using System.Linq;
+using UnityEngine;
+
+public class NotificationSettingsPopup : UIMenu
+{
+	public GameObject notificationPrefab;
+
+	public UIGrid grid;
+
+	private int[] settingsData;
+
+	public static NotificationSettingsPopup Show()
+	{
+		GameObject gameObject = UIMenu.Create<UIRoot, NotificationSettingsPopup>("GUI/popups/Settings/NotificationSettingsPopup", new Vector4?(Vector4.zero), true);
+		NotificationSettingsPopup component = gameObject.GetComponent<NotificationSettingsPopup>();
+		component.Init(new System.Action(component.SetData));
+		return component;
+	}
+
+	private void SetData()
+	{
+		settingsData = new int[Tanks.Heap.pushSettings.Length];
+		Array.Copy(Tanks.Heap.pushSettings, settingsData, Tanks.Heap.pushSettings.Length);
+		for (int i = 0; i < Tanks.Heap.pushSettings.Length; i++)
+		{
+			int i2 = i;
+			int num = Tanks.Heap.pushSettings[i];
+			string currentText = Localization.Get(string.Format("notificationSettingsPopup.notification_{0}", i));
+			bool isActive = num > 0;
+			GameObject gameObject = NGUITools.AddChild(this.grid.gameObject, this.notificationPrefab);
+			NGUIToolsExt.BringForwardInParent(this.grid.gameObject, gameObject);
+			NotificationSettingsRenderer renderer;
+			renderer = gameObject.GetComponent<NotificationSettingsRenderer>();
+			renderer.SetData(currentText, isActive, delegate
+			{
+				OnSelect(renderer, i2);
+			});
+		}
+		this.grid.Reposition();
+	}
+
+	public void OnBtnClickClose()
+	{
+		Debug.Log("OnBtnClickClose!");
+		if (settingsData.SequenceEqual(Tanks.Heap.pushSettings))
+		{
+			Close();
+			return;
+		}
+		ActionScreen.Show(Localization.Get("WAIT"));
+		UserService.Instance.SaveSettings(Tanks.Heap.pushSettings, delegate(RequestResult result)
+		{
+			ActionScreen.Hide();
+			Close();
+		}, delegate(RequestResult errorResult)
+		{
+			ActionScreen.Hide();
+			DialogScreen.ShowInfo(Localization.Get(errorResult.ErrorKey));
+			Close();
+		});
+	}
+
+	private void OnSelect(NotificationSettingsRenderer renderer, int index)
+	{
+		Debug.Log("Notification selected:" + index);
+		Tanks.Heap.pushSettings[index] = ((Tanks.Heap.pushSettings[index] == 1) ? 0 : 1);
+		renderer.UpdateData(Tanks.Heap.pushSettings[index] == 1);
+	}
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class OfferItem : MonoBehaviour
+{
+    public virtual void Refresh()
+    {
+        
+    }
+}

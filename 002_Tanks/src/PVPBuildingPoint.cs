@@ -1,0 +1,6 @@
+using Tanks;
+using UnityEngine;
+
+public class PVPBuildingPoint : MonoBehaviour
+{   
+}

@@ -1,0 +1,8 @@
+/*
+ * An empty MonoBehaviour component with no fields or behaviour of its own.
+ */
+using UnityEngine;
+
+public class PostConstruction : MonoBehaviour
+{
+}

@@ -1,0 +1,70 @@
+using System;
+using JSONClass;
+using Tanks;
+using UnityEngine;
+
+public class RenameCrewPopup : UIMenu
+{
+	public UIInput inputName;
+
+	public UILabel labelHint;
+
+	public UILabel labelButtonPrice;
+
+	public UIButton buttonForGold;
+
+	public UIButton buttonForFree;
+
+	private Action<string> onYes;
+
+	private string currentCrewName;
+
+	private int renamePrice;
+
+	private UserCrew selectedCrew;
+
+	public static void Show(UserCrew selectedCrew, Action<string> onYes = null)
+	{
+		GameObject gameObject = Create<UIRoot, RenameCrewPopup>("GUI/popups/academy/RenameCrewPopup", Vector4.zero, true);
+		RenameCrewPopup instance = gameObject.GetComponent<RenameCrewPopup>();
+		instance.currentCrewName = selectedCrew.GetName();
+		instance.selectedCrew = selectedCrew;
+		instance.renamePrice = (int)Settings.Get<JSONObject>(Def.TankRenameCost).n;
+		instance.onYes = onYes;
+		instance.inputName.value = instance.currentCrewName;
+		instance.Init(delegate
+		{
+			instance.UpdateButtonStateChangeName();
+			instance.UpdateLabelStateChangeName();
+		});
+	}
+
+	public void OnBtnClickRename()
+	{
+		if (onYes != null)
+		{
+			onYes(inputName.value);
+			Close();
+		}
+	}
+
+	private void UpdateButtonStateChangeName()
+	{
+		bool flag = !selectedCrew.IsRenamed();
+		buttonForFree.gameObject.SetActive(flag);
+		buttonForGold.gameObject.SetActive(!flag);
+		labelButtonPrice.text = renamePrice.ToString();
+	}
+
+	private void UpdateLabelStateChangeName()
+	{
+		labelHint.text = string.Format(Localization.Get("nameChange.labelPriceInfo"), renamePrice);
+	}
+
+	public void OnChangeInputName()
+	{
+		bool flag = !currentCrewName.Equals(inputName.value) && !string.IsNullOrEmpty(inputName.value);
+		buttonForFree.isEnabled = flag;
+		buttonForGold.isEnabled = flag;
+	}
+}

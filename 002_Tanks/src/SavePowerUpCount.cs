@@ -1,0 +1,44 @@
+using UnityEngine;
+using BehaviorDesigner.Runtime.Tasks;
+using BehaviorDesigner.Runtime;
+
+[TaskCategory("Tutorial")]
+public class SavePowerUpCount : Action
+{
+	public string tutorialElementId;
+	public string saveAs;
+
+	public override TaskStatus OnUpdate()
+	{
+		if(string.IsNullOrEmpty(saveAs)) {
+			return TaskStatus.FAILURE;
+		}
+
+		if(tutorialElementId == null) {
+			return TaskStatus.FAILURE;
+		}
+
+		var go = TutorialUtils.getTutorialElementById(tutorialElementId);
+		
+		if(go == null) {
+			return TaskStatus.FAILURE;
+		}
+
+		var powerUpRenderer = go.GetComponent<RTMPowerUpRenderer>();
+		if(powerUpRenderer == null) {
+			powerUpRenderer = go.GetComponentInChildren<RTMPowerUpRenderer>();
+		}
+		if(powerUpRenderer == null) {
+			return TaskStatus.FAILURE;
+		}
+		var currentPowerUp = powerUpRenderer.GetCurrentPowerUp();
+		if(currentPowerUp == null) {
+			return TaskStatus.FAILURE;
+		}
+
+		SharedInt value = new SharedInt();
+		value.Value = currentPowerUp.amount;
+		Owner.SetVariable(saveAs, value);
+		return TaskStatus.SUCCESS;
+	}
+}

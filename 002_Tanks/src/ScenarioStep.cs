@@ -1,0 +1,32 @@
+using UnityEngine;
+using BehaviorDesigner.Runtime;
+using BehaviorDesigner.Runtime.Tasks;
+using Assets.Scripts.MapTriggers;
+
+[TaskCategory("Scenario")]
+public class ScenarioStep : Action
+{
+	public string elementId;
+	public TriggerClass.EventCondition Event;
+
+	public override TaskStatus OnUpdate()
+	{
+		if(string.IsNullOrEmpty(elementId)) {
+			return TaskStatus.FAILURE;
+		}
+
+		var go = ScenarioUtils.GetElementById(elementId);
+		
+		if(go == null) {
+			return TaskStatus.RUNNING;
+		}
+
+		var tObj = go.GetComponent<TriggerObject>();
+		if(tObj == null) {
+			Debug.LogError("Not found TriggerObject script on gameObject");
+			return TaskStatus.FAILURE;
+		}
+		tObj.Execute(Event);
+		return TaskStatus.SUCCESS;
+	}
+}

@@ -1,0 +1,47 @@
+using UnityEngine;
+
+public class TransformEffect : MonoBehaviour
+{
+	public bool rotate = true;
+
+	public bool scale;
+
+	public float scaleFrom;
+
+	public float scaleTo;
+
+	private bool forward;
+
+	private void Start()
+	{
+	}
+
+	private void Update()
+	{
+		if (scale)
+		{
+			float num = base.transform.localScale.x;
+			if (!forward)
+			{
+				num = Mathf.Lerp(num, scaleTo, Time.fixedDeltaTime);
+				if (num >= scaleTo - 0.5f)
+				{
+					forward = !forward;
+				}
+			}
+			else
+			{
+				num = Mathf.Lerp(num, scaleFrom, Time.fixedDeltaTime);
+				if (num <= scaleFrom + 0.5f)
+				{
+					forward = !forward;
+				}
+			}
+			base.transform.localScale = new Vector3(num, 1f, num);
+		}
+		if (rotate)
+		{
+			base.transform.Rotate(new Vector3(0f, 20f * Time.fixedDeltaTime, 0f));
+		}
+	}
+}

@@ -1,0 +1,28 @@
+using BehaviorDesigner.Runtime.Tasks;
+using Tanks;
+using AI;
+
+[TaskCategory("AI")]
+public class UseActiveAbility : Action
+{
+    public SharedTankVehicle currentTank;
+
+    public override void OnStart()
+    {
+
+    }
+
+    public override TaskStatus OnUpdate()
+    {
+        if (currentTank.Value == null)
+        {
+            currentTank.Value = gameObject.GetComponent<TankVehicle>();
+        }
+        if (currentTank.Value == null)
+        {
+            return TaskStatus.Failure;
+        }
+        currentTank.Value.ut.UseActiveAbilityNew();
+        return TaskStatus.Success;
+    }
+}

@@ -1,0 +1,19 @@
+using System;
+using BehaviorDesigner.Runtime.Tasks;
+using BehaviorDesigner.Runtime;
+
+public class WinScenario:Action{ 
+
+
+	// Use this for initialization
+	public override void OnStart () {
+		EventExecutor.WinLoseScenario(true);
+		return;		
+	}
+	
+	
+	public override TaskStatus OnUpdate(){
+		return TaskStatus.Success;	
+	}
+
+}
