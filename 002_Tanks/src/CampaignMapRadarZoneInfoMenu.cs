@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using Tanks.Battle;
 
 public class CampaignMapRadarZoneInfoMenu : UIMenu {
 	

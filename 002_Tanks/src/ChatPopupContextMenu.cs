@@ -1,4 +1,4 @@
-using SocialManager;
+using static SocialManager;
 using UnityEngine;
 using Tanks;
 using System;

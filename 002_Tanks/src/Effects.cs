@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Tanks;
-using Tanks.Battle;
 using UnityEngine;
 
 public class Effects : MonoBehaviour {

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using UnityEngine;
 using Tanks;
-using Tanks.Actions;
+using static Tanks.Actions;
 
 public class OfferBase : UIMenu
 {

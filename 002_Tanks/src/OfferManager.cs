@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Tanks;
-using Tanks.Actions;
+using static Tanks.Actions;
 
 public class OfferManager : UIMenu
 {

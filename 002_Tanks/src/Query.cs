@@ -5,10 +5,7 @@ using System.Collections.Generic;
 using System;
 using System.Linq;
 using Tanks.TankControllers;
-using Assets.Scripts.Battle.Bot;
-using Assets.Scripts.Battle;
 using Assets.Scripts.ServerTypes;
-using Battle.BattleTanks;
 using Utility;
 
 public partial class Query : MonoBehaviour

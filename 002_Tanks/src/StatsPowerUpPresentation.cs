@@ -1,5 +1,5 @@
 using Tanks;
-using Tanks.Skills;
+using static Tanks.Skills;
 using UnityEngine;
 
 public class StatsPowerUpPresentation : DefaultPowerUpPresentation {

@@ -1,6 +1,5 @@
 using BehaviorDesigner.Runtime.Tasks;
 using Tanks;
-using AI;
 
 [TaskCategory("AI")]
 public class UseActiveAbility : Action

@@ -1,6 +1,5 @@
 using BehaviorDesigner.Runtime.Tasks;
 using Tanks;
-using AI;
 using BehaviorDesigner.Runtime;
 using UnityEngine;
 

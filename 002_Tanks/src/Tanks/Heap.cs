@@ -21,7 +21,6 @@ using Assets.Scripts.FoE.Models.Missions;
 using Assets.Scripts.FoE.BattleLogic;
 using Assets.Scripts.UI.Tank;
 using Tanks.RandomEvents;
-using Tanks.Battle.ClientCore.Impl;
 using FoE.ServerClient;
 using Common;
 using Tanks.Lobby.ClientNavigation;
@@ -30,16 +29,12 @@ using Tanks.Lobby.ClientControllers;
 using Tanks.Lobby.ClientCommunicator;
 using Tanks;
 using Tanks.Lobby.ClientCommunicator.Models;
-using Tanks.Battle.ClientCore.API;
 using Tanks.Models;
 using Tanks.Utils;
-using Tanks.Battle;
 using Tanks.Models.Missions;
-using Tanks.Battle.ClientCore;
 using Tanks.Models.Battle;
 using EnumerableExtensions;
 using Tanks.Lobby.ClientControllers.Battle.Rewards;
-using Tanks.Battle.ClientCore.Model;
 
 using Tanks.Lobby.ClientNavigation.Commands;
 
