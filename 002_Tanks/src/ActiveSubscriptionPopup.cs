@@ -1,5 +1,3 @@
-using Logic;
-using Service;
 using Tanks;
 using UnityEngine;
 

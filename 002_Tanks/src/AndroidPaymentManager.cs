@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using Tanks;
-using SimpleJSON;
 
 public class AndroidPaymentManager : MonoBehaviour
 {

@@ -2,7 +2,7 @@ using UnityEngine;
 
 public class BaseOfferRenderer : MonoBehaviour
 {
-    public virtual void SetData(UserAction action)
+    public virtual void SetData(Tanks.UserAction action)
     {
 
     }

@@ -1,6 +1,5 @@
 using System;
 using Tanks;
-using UI;
 using UnityEngine;
 
 /// <summary>

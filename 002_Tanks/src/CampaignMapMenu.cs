@@ -1,5 +1,4 @@
 using Tanks;
-using Tanks.Extensions;
 using UnityEngine;
 using System;
 using System.Collections;

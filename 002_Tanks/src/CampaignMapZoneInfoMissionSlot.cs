@@ -1,6 +1,5 @@
 using Tanks;
 using UnityEngine;
-using NguiTools;
 
 public class CampaignMapZoneInfoMissionSlot : MonoBehaviour {
 

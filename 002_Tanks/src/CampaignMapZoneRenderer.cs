@@ -3,7 +3,6 @@ using Tanks;
 using System.Collections.Generic;
 using Vectrosity;
 using ObjectPool;
-using NguiTools;
 
 [ExecuteInEditMode]
 public class CampaignMapZoneRenderer : MonoBehaviour

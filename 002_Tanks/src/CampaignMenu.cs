@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Tanks;
 using System;
 using System.Linq;
-using Zenject;
 
 
 public class CampaignMenu : UIMenu

@@ -1,4 +1,3 @@
-using CnControls;
 using System.Collections.Generic;
 using Tanks;
 using UnityEngine;

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Tanks;
-using UI;
 
 public class DeathMatchPopup : UIMenu {
 	private const float refreshInterval = 1f; 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using RestClient;
 
 public class EventMapEncounterPopup : UIMenu 
 {

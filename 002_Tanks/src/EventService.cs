@@ -9,7 +9,6 @@
  */
 using System;
 using System.Collections.Generic;
-using EventsMisc;
 using System.Linq;
 using UnityEngine;
 using Tanks;

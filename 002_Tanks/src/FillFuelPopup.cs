@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using System.Collections.Generic;
-using Valdavio;
 
 /// <summary>
 /// Контроллер окошка для пополнения боевых действий
@@ -44,12 +43,12 @@ public class FillFuelPopup : UIMenu
 	
 	private static int GetFuelPrice()
 	{
-		return Valdavio.Settings.GetFuelPrice();
+		return Settings.GetFuelPrice();
 	}
 	
 	private static int GetEventFuelPrice()
 	{
-		return (int)Valdavio.Settings.Get<JSONObject>(Valdavio.Def.EventFuelPrice).n;
+		return (int)Settings.Get<JSONObject>(Def.EventFuelPrice).n;
 	}
 	
 	public void OnBtnClickClose()

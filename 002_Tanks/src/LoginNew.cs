@@ -10,7 +10,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using com.playGenesis.VkUnityPlugin;
 using Facebook;
-using Lib.ExtendedNGui.Scripts;
 using Bravadex;
 using Tanks;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using Lib.ExtendedNGui.Scripts;
 using System;
 using Tanks;
 using UnityEngine;

@@ -11,9 +11,9 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
-internal class NGUIToolsExt
+internal static class NGUIToolsExt
 {
-	public static void BringForwardInParent(GameObject go)
+	public static void BringForwardInParent(this GameObject go)
 	{
 		// AdjustDepth reports 1 when it moved panels and 2 when it moved widgets, and the matching
 		// set under the parent is then renumbered; go must have a parent here.
@@ -28,7 +28,7 @@ internal class NGUIToolsExt
 		}
 	}
 
-	public static void BringForwardInParent(GameObject parent, GameObject go)
+	public static void BringForwardInParent(this GameObject parent, GameObject go)
 	{
 		// Example: if the highest widget depth under parent is 7, go's widgets at 0 and 2 become 8
 		// and 10.
@@ -128,7 +128,7 @@ internal class NGUIToolsExt
 		}
 	}
 	 
-	public static int GetMaxPanelDepth(GameObject parent)
+	public static int GetMaxPanelDepth(this GameObject parent)
 	{
 		var maxDepthObjects = new List<UIPanel>();
 		var parentPanel = parent.GetComponent<UIPanel>();
@@ -212,5 +212,11 @@ internal class NGUIToolsExt
 			return 2;
 		}
 		return 0;
+	}
+
+	// The extension form of UIUtility.ClearUIGridOrTable that the menus also call.
+	public static void ClearUIGridOrTable(this Transform tr)
+	{
+		UIUtility.ClearUIGridOrTable(tr);
 	}
 }

@@ -3,7 +3,6 @@
  * scales a power value from the strongest tanks, and tells whether its type is one of the
  * player-versus-player modes.
  */
-using Managers;
 using System.Collections.Generic;
 using Tanks;
 using UnityEngine;

@@ -5,8 +5,6 @@ using com.playGenesis.VkUnityPlugin;
 using Facebook;
 using Bravadex;
 using Tanks;
-using Tanks.Lobby.SquadMenu;
-using Tanks.Lobby.SquadMenu.Data;
 using UnityEngine;
 
 public class ProfileMenu : UIMenu

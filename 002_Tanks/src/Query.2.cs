@@ -112,7 +112,7 @@ public partial class Query : MonoBehaviour
             DialogScreen.ShowInfo(Localization.Get(error), null, null, afterWarningWrap1, afterWarningWrap2);
         }
 
-        url = SC.Server != ServerType.Dev ? SC.ProdURL : SC.DevURL;
+        url = SC.Server != SC._SERVER.DEVELOP ? SC.ProdURL : SC.DevURL;
         ClientGet(() => { GetBundleInfo(); });
     }
 

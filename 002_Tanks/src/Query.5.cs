@@ -1,6 +1,3 @@
-using Assets.Scripts.Tanks;
-using Assets.Scripts.Tanks.ModulesFramework;
-using Assets.Scripts.Tanks.Service;
 using Pathfinding.Serialization.JsonFx;
 using System;
 using System.Collections.Generic;

@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System;
 using System.Linq;
-using Tanks.TankControllers;
 using Assets.Scripts.ServerTypes;
 using Utility;
 
@@ -157,7 +156,7 @@ public partial class Query : MonoBehaviour
     public static double TimeDiff;
     public double[] EventBuildingRepM;
     public double deathMatchEndTime;
-    public string url = SC.Server == ServerType.Develop ? SC.DevURL : SC.ProdURL;
+    public string url = SC.Server == SC._SERVER.DEVELOP ? SC.DevURL : SC.ProdURL;
 
     private double ReqLatency = 100;
 

@@ -204,7 +204,7 @@ public partial class RTMTankRenderer : MonoBehaviour
 			case Tanks._GameMode.Single:
 				if (Tanks.Heap.currentBattleType == Tanks.BattleType.SingleCampaign)
 				{
-					if (Tanks.Heap.currentCampaign.difficulty == Tanks.Difficulty.EASY)
+					if (Tanks.Heap.currentCampaign.difficulty == Tanks.ServerDifficulty.Easy)
 					{
 						disabledTank = true;
 					}

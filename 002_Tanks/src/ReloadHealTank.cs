@@ -127,7 +127,7 @@ public class ReloadHealTank : UIMenu
             int restoreKitCount = bonusCount != 0 ? bonusCount : 0;
 			
 			restoreKitAmountLabel.text = restoreKitCount.ToString();
-			restorePrice.text = restoreKitCount <= 0 ? Valdavio.Settings.Get<JSONObject>(Valdavio.Def.MissionEventResurrectTankCost).n.ToString() : 1.ToString();
+			restorePrice.text = restoreKitCount <= 0 ? Settings.Get<JSONObject>(Def.MissionEventResurrectTankCost).n.ToString() : 1.ToString();
 			restoreResourceIcon.spriteName = restoreKitCount <= 0 ? "gold" : "restore_icon_01";
 			
 			goldRestoreButton.gameObject.SetActive(restoreKitCount <= 0);
@@ -253,7 +253,7 @@ public class ReloadHealTank : UIMenu
 
     public void OnRestoreForGoldClick()
     {
-        if (Query.instance.CurrentUser.gold < Valdavio.Settings.Get<JSONObject>(Valdavio.Def.MissionEventResurrectTankCost).n)
+        if (Query.instance.CurrentUser.gold < Settings.Get<JSONObject>(Def.MissionEventResurrectTankCost).n)
         {
             PurchaseMenu.Show(true, null);
             return;

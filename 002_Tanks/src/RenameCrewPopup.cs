@@ -1,5 +1,4 @@
 using System;
-using JSONClass;
 using Tanks;
 using UnityEngine;
 

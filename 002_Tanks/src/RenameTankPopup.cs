@@ -22,7 +22,7 @@ public class RenameTankPopup : UIMenu
 		RenameTankPopup instance = winObj.GetComponent<RenameTankPopup>();
 		instance.currentTankName = selectedTank.GetName();
 		instance.selectedTank = selectedTank;
-		instance.renamePrice = (int)Valdavio.Settings.Get<JSONObject>(Valdavio.Def.TankRenameCost).n;
+		instance.renamePrice = (int)Settings.Get<JSONObject>(Def.TankRenameCost).n;
 		instance.onYes = onYes;
         instance.inputName.value = instance.currentTankName;
         instance.Init(()=>{

@@ -1,5 +1,6 @@
 using System;
 using BehaviorDesigner.Runtime.Tasks;
+using Action = BehaviorDesigner.Runtime.Tasks.Action;
 using BehaviorDesigner.Runtime;
 using UnityEngine;
 using Tanks;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Tanks;
-using Tanks.TankLogic;
 using UnityEngine;
 using Random = UnityEngine.Random;
 

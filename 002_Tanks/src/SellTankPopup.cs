@@ -45,7 +45,7 @@ public class SellTankPopup : UIMenu
 	
 	public void SetData()
 	{
-		double sellPrice= Valdavio.Settings.Get<JSONObject>(Valdavio.Def.SellTankPrice).n;
+		double sellPrice= Settings.Get<JSONObject>(Def.SellTankPrice).n;
 		partsItemRenderer.SetData(BonusType.Parts, 0, (int)System.Math.Ceiling(tank.unit.parts*sellPrice));
 		partsContainer.gameObject.SetActive(tank.unit.parts > 0);
 		moneyItemRenderer.SetData(BonusType.Money, 0, (int)System.Math.Ceiling(tank.unit.money*sellPrice));

@@ -1,4 +1,3 @@
-using Server;
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;

@@ -1,12 +1,6 @@
-using Service;
 using System.Collections.Generic;
-using Logic;
 using System;
-using Device;
-using Lib;
-using Hangar;
 using System.Linq;
-using Tanks.TournamentModule;
 using Tanks;
 using UnityEngine;
 

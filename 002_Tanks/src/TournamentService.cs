@@ -10,7 +10,6 @@
 using System.Collections.Generic;
 using Tanks;
 using System;
-using ExitGames.Client.Photon.LoadBalancing;
 using UnityEngine;
 
 public class TournamentService : AbstractService

@@ -1,8 +1,5 @@
 using UnityEngine;
-using Tanks.Lobby.ClientNavigation;
 using BehaviorDesigner.Runtime;
-using Tanks.Lobby.ClientControls;
-using Tanks.ClientControls.Lib;
 
 public class TutorialMenu : MonoBehaviour {
 

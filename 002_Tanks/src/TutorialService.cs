@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Tanks.Lobby.ClientNavigation;
 using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;
-using Tanks.Lobby.ClientControls;
 
 public class TutorialService : MonoBehaviour {
 

@@ -1,8 +1,6 @@
 using System;
 using Tanks;
 using UnityEngine;
-using Service;
-using Logic;
 
 public class VipPopup : UIMenu
 {

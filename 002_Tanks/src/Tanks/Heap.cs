@@ -1,42 +1,11 @@
-using Assets.Scripts.UI._2D;
 using UnityEngine;
 using System.Collections.Generic;
 using System;
 using System.Linq;
-using Assets.Scripts.Tutor;
-using Assets.Scripts.UI.CommonControllers;
-using Assets.Scripts.UI.Common.Campaign;
 using MiniJSON;
-using Assets.Scripts.UI.Common.Bonus;
-using Assets.Scripts.UI.Common.Resource;
-using Assets.Scripts.UI.Common.Resource.Old;
-using Assets.Scripts.UI.Tutorial;
-using Assets.Scripts.UI.BattleHud;
-using Assets.Script.GameServer;
-using Assets.Scripts.UI.Common.Rank;
 
-using Assets.Scripts.UI.Common.FreeExp;
-using Assets.Scripts.UI.Common.RuPostPost;
-using Assets.Scripts.FoE.Models.Missions;
-using Assets.Scripts.FoE.BattleLogic;
-using Assets.Scripts.UI.Tank;
-using Tanks.RandomEvents;
-using FoE.ServerClient;
-using Common;
-using Tanks.Lobby.ClientNavigation;
-using Tanks.Lobby.ClientCommunicator.Impl;
-using Tanks.Lobby.ClientControllers;
-using Tanks.Lobby.ClientCommunicator;
 using Tanks;
-using Tanks.Lobby.ClientCommunicator.Models;
-using Tanks.Models;
-using Tanks.Utils;
-using Tanks.Models.Missions;
-using Tanks.Models.Battle;
-using EnumerableExtensions;
-using Tanks.Lobby.ClientControllers.Battle.Rewards;
 
-using Tanks.Lobby.ClientNavigation.Commands;
 
 namespace Tanks
 {

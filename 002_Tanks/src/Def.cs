@@ -1,0 +1,48 @@
+/*
+ * Keys of the server settings that Settings holds. Settings.FromJson pairs the i-th member with the
+ * i-th element of the server's settings array, so the declaration order is the data's order.
+ */
+public enum Def
+{
+    FuelPrice,
+    FuelPerLvl,
+    EventFuelPrice,
+    QueueGold,
+    QueueCampaign,
+    GoldPerAd,
+    ScanRadarCost,
+    RadarScanDelay,
+    RefreshMarketPrice,
+    ExchangeComponentPrice,
+    SellTankPrice,
+    TankRenameCost,
+    UnitHireBattles,
+    UnitHirePriceG,
+    UnitHirePriceMPercent,
+    UnitHireTimeH,
+    UnitSharingTimeH,
+    UnitSharingCancelTimeH,
+    SendGiftMoney,
+    SendGiftParts,
+    UserFriendReward,
+    PVPDailyCount,
+    BattleMaxAttempts,
+    BattleAttemptsCost,
+    ArenaAttackBonusPrice,
+    ArenaDefenceBonusPrice,
+    ArenaBonusDuration,
+    ClanCreatePrice,
+    ClanCreateMinLevel,
+    ClanChangeFlagPrice,
+    ClanChangeLogoPrice,
+    ClanChangeTaxPrice,
+    ClanChangeOwner,
+    ClanBuySkillLvl1,
+    ClanBuySkillLvl2,
+    ClanBuySkillLvl3,
+    ClanBuySkillLvl4,
+    ClanBuySkillLvl5,
+    EventMapBonusMaxLimit,
+    EventMapBonusPriceGold,
+    MissionEventResurrectTankCost
+}

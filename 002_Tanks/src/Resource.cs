@@ -1,0 +1,10 @@
+/*
+ * Common resources an encounter action can ask for, numbered as the BonusType they are paid in, so a
+ * requirement built from them reads as that bonus type.
+ */
+public enum Resource
+{
+    Gold = Tanks.BonusType.Gold,
+    Metal = Tanks.BonusType.Parts,
+    ItemByItemID = Tanks.BonusType.Item
+}

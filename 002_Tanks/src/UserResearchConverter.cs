@@ -1,0 +1,27 @@
+/*
+ * Reads a research record: which unit (and which of its upgrades) the user researches and when it
+ * ends. The keys are the field names.
+ */
+using System;
+using System.Collections.Generic;
+using Tanks;
+
+[System.SerializableAttribute()]
+public class UserResearchConverter : AbstractJsonConverter
+{
+    public override bool CanConvert(Type type)
+    {
+        return type == typeof(UserResearch);
+    }
+
+    public override Object ReadJson(Type type, Dictionary<string, Object> values)
+    {
+        var obj = new UserResearch();
+        obj.id = SafeCastInt(values, "id", null);//id
+        obj.userId = SafeCastInt(values, "userId", null);//userId
+        obj.unitId = SafeCastInt(values, "unitId", null);//unitId
+        obj.upgradeId = SafeCastInt(values, "upgradeId", null);//upgradeId
+        obj.time = SafeCastDouble(values, "time", null);//time
+        return obj;
+    }
+}
