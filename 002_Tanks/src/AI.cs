@@ -117,7 +117,7 @@ public class AI : MonoBehaviour
 
         if (hu == null) return;
 
-        Transform tr = BuildManager.SpawnCPU(hu.unit.name, pos, rot, side, hu, hu.unit);
+        Transform tr = BuildManager.SpawnCPU(hu.unit.name, pos, rot, side, hu, hu.unit, true, true);
         if (tr == null) return;
 
         TankVehicle vehicle = tr.gameObject.GetComponentInChildren<TankVehicle>();

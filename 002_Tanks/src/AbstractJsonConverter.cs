@@ -33,6 +33,15 @@ public abstract class AbstractJsonConverter : JsonConverter
         return values != null && values.TryGetValue(key, out value) && value != null;
     }
 
+    /// <summary>
+    /// Whether the key is present; its value (which may be null) comes out.
+    /// </summary>
+    protected bool GetValueByKey(Dictionary<string, object> values, string key, out object value)
+    {
+        value = null;
+        return values != null && values.TryGetValue(key, out value);
+    }
+
     protected int SafeCastInt(Dictionary<string, object> values, string key, int? defaultValue)
     {
         object value;

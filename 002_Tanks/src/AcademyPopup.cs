@@ -109,7 +109,7 @@ public class AcademyPopup : UIMenu
 			trainingItemContainers[i].gameObject.BringForwardInParent(instance);
 			instance.transform.localScale = new Vector3 (2, 2, 2);
 			itemRenderers.Add(instance.GetComponent<ItemRenderer>());
-			itemRenderers[i].SetData(BonusType.Item, trainingItemIds[i]);
+			itemRenderers[i].SetData(BonusType.Item, trainingItemIds[i], 0);
 			itemRenderers[i].SetSelectable(false);
 			itemRenderers[i].SetEnabled(false);
 		}

@@ -6,7 +6,7 @@ public class AcademySkillStatRenderer : MonoBehaviour {
 	public UILabel bonusValueLabel1;
 	public UILabel bonusValueLabel2;
 
-	public void SetData(string text, double? value1, double? value2)
+	public void SetData(string text, double? value1, double? value2 = null)
 	{
 		bonusTypeLabel.text = text;
 		bonusValueLabel1.text = value1.ToString();

@@ -121,7 +121,7 @@ public class AdManager : MonoBehaviour
 		}
 	}
 
-    public void ShowAd(AdRewardType type, object[] args = null)
+    public void ShowAd(AdRewardType type, params object[] args)
     {
         AdManager.args = args;
         reward = type;

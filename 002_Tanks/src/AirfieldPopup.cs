@@ -129,7 +129,7 @@ public class AirfieldPopup : UIMenu
         }, delegate(RequestResult errorResult)
         {
             ActionScreen.Hide();
-            DialogScreen.ShowInfo(Localization.Get(errorResult.ErrorKey), default(Action), default(Action), null, null);
+            DialogScreen.ShowInfo(Localization.Get(errorResult.ErrorKey), null, null, null, null);
         });
         onUpdate.Invoke();
         Close();
@@ -138,7 +138,7 @@ public class AirfieldPopup : UIMenu
     private static void OnError(RequestResult error)
     {
         ActionScreen.Hide();
-        DialogScreen.ShowInfo(Localization.Get(error.ErrorKey), default(Action), default(Action), null, null);
+        DialogScreen.ShowInfo(Localization.Get(error.ErrorKey), null, null, null, null);
     }
 
 }

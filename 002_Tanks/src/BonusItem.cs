@@ -1,6 +1,5 @@
 using System;
 using Tanks;
-using Tanks.TankControllers;
 using UnityEngine;
 using System.Collections.Generic;
 

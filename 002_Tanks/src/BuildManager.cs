@@ -1,9 +1,5 @@
 using Assets.Scripts.MapTriggers;
-using Pathfinding.RVO;
-using RAIN.Action;
-using RAIN.Core;
 using RAIN.Navigation.Targets;
-using RAIN.Serialization;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -96,7 +92,7 @@ public class BuildManager : MonoBehaviour
         {
             foreach (var b in impBuildings)
             {
-                TriggerUnit triggerUnit = b.GetComponent<TriggerUnit>();
+                Assets.Scripts.MapTriggers.TriggerUnit triggerUnit = b.GetComponent<Assets.Scripts.MapTriggers.TriggerUnit>();
                 if (triggerUnit != null)
                 {
                     if (triggerUnit.eventType == TriggerClass.EventType.MissionLose || triggerUnit.eventType == TriggerClass.EventType.MissionWin)
@@ -1309,8 +1305,8 @@ public class BuildManager : MonoBehaviour
             foreach (TriggerScene tr in trigger)
                 tr.Execute(type);
 
-            TriggerObject[] obj = FindObjectsOfType<TriggerObject>();
-            foreach (TriggerObject tObj in obj)
+            Assets.Scripts.MapTriggers.TriggerObject[] obj = FindObjectsOfType<Assets.Scripts.MapTriggers.TriggerObject>();
+            foreach (Assets.Scripts.MapTriggers.TriggerObject tObj in obj)
                 tObj.Execute(type);
         }
     }

@@ -19,7 +19,7 @@ public class BuildingActionForGoldPopup : UIMenu
         float ratio = calculateRatio(baseShopOffer);
         if (ratio == 0f)
         {
-            DialogScreen.ShowInfo(Localization.Get("ERROFFER"), default(System.Action), default(System.Action), null, null);
+            DialogScreen.ShowInfo(Localization.Get("ERROFFER"), null, null, null, null);
             return;
         }
         component.desc1Label.text = intro;

@@ -48,7 +48,7 @@ public class BuildingAddWorkerPopup : UIMenu
 
             if (!string.IsNullOrEmpty(result))
             {
-                DialogScreen.ShowInfo(Localization.Get(result), default(System.Action), default(System.Action), null, null);
+                DialogScreen.ShowInfo(Localization.Get(result), null, null, null, null);
                 return;
             }
             Close();

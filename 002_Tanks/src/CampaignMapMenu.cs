@@ -216,7 +216,7 @@ public class CampaignMapMenu : UIMenu
         deathMatchButton.SetActive(Query.instance.CurrentUser.Tier >= 3);
 
         bool hasHangar = BuildingHelper.HasBuildingByType(BuildingType.Hangar);
-        Dictionary<long, UserItem> items = ItemService.Instance.ListUserUserItems();
+        Dictionary<int, UserItem> items = ItemService.Instance.ListUserUserItems();
         buttonCrews.gameObject.SetActive(BuildingHelper.HasBuildingByType(BuildingType.OfficerSchool));
         buttonItems.gameObject.SetActive(hasHangar || (items != null && items.Count > 0));
 

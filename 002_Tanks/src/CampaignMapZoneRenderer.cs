@@ -2,7 +2,6 @@ using UnityEngine;
 using Tanks;
 using System.Collections.Generic;
 using Vectrosity;
-using ObjectPool;
 
 [ExecuteInEditMode]
 public class CampaignMapZoneRenderer : MonoBehaviour

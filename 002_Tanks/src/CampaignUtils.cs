@@ -48,9 +48,9 @@ public class CampaignUtils : MonoBehaviour
 		return missions.All(campaign => Query.instance.IsCampaignEpisodeCompletedByDifficulty(campaignId, campaign.episode, Tanks.ServerDifficulty.Easy));
 	}
 
-	public static bool IsZoneCampaignMissionFinished(int campaignId, int missionId)
+	public static bool IsZoneCampaignMissionFinished(int zone, int number)
 	{
-		bool missionComplete = Query.instance.IsCampaignEpisodeCompletedByDifficulty(campaignId, missionId, Tanks.ServerDifficulty.Easy);
+		bool missionComplete = Query.instance.IsCampaignEpisodeCompletedByDifficulty(zone, number, Tanks.ServerDifficulty.Easy);
 		return missionComplete;
 	}
 

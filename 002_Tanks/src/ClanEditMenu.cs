@@ -67,7 +67,7 @@ public class ClanEditMenu : UIMenu
         currentLogoKey = currentClan.logo;
         currentTax = (int) currentClan.tax;
         currentJoinPrice = currentClan.join_price;
-        currentJoinType = currentClan.join_price == -1 ? Clan.JoinType.Open : Clan.JoinType.Close;
+        currentJoinType = currentClan.join_price == -1 ? Clan.JoinType.Open : Clan.JoinType.Invite;
 
         inputClanName.value = currentClan.name;
         labelJoinType.text = Localization.Get("clan.joinType" + currentJoinType);

@@ -34,7 +34,7 @@ public class ClanMailMenu : UIMenu
 
 		ActionScreen.Show(Localization.Get("WAIT"));
 		ClanService.Instance.SendBroadcastMail(labelText.label.text,
-											   onRequestComplete: (RequestResult result) => {
+											   onSend: (RequestResult result) => {
 												   ActionScreen.Hide();
 		                                           
 		                                           FastPopup.Show(Localization.Get("clanProfileMenu.mailSent"), string.Empty);
@@ -42,7 +42,7 @@ public class ClanMailMenu : UIMenu
 		                                           ProcessAction(this.onSend);
 												   Close();
 											   },
-											   onRequestError: (RequestResult error) => {
+											   onError: (RequestResult error) => {
 												   ActionScreen.Hide();
 		                                           
 		                                           DialogScreen.ShowInfo(Localization.Get(error.ErrorKey));

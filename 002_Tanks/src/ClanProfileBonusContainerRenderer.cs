@@ -56,7 +56,7 @@ public class ClanProfileBonusContainerRenderer : MonoBehaviour
 		ActionScreen.Show(Localization.Get("WAIT"));
 
 		ClanService.Instance.BuyClanSkill(skillType,
-		                                  onRequestComplete: (RequestResult result) => {
+		                                  onUpgradeSkill: (RequestResult result) => {
 												user.SpendMoney(clanSkillLevelConfig.money);
 												user.UpgradeSkill(skillType);
 												
@@ -68,7 +68,7 @@ public class ClanProfileBonusContainerRenderer : MonoBehaviour
 											
 												FastPopup.Show("OK", string.Empty);
 											},
-		                                  onRequestError: OnRequestError,
+		                                  onError: OnRequestError,
 		                                  onFail: OnRequestFail);
 	}
 

@@ -174,13 +174,13 @@ public class ClanProfileMenu : UIMenu
 	{
 		ActionScreen.Show(Localization.Get("WAIT"));
 		ClanService.Instance.GetClanById(currentClan.id,
-		                                 onLoadComplete: (Clan clan) => {
+		                                 onGetClan: (Clan clan) => {
 			Query.instance.clan.Update(clan);
 			UpdateOnDonate();
 
 			ActionScreen.Hide();
 		},
-		onRequestError: (RequestResult error) => {
+		onError: (RequestResult error) => {
 			DialogScreen.ShowInfo(Localization.Get(error.ErrorKey));
 			ActionScreen.Hide();
 		});

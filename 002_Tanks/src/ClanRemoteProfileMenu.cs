@@ -57,7 +57,7 @@ public class ClanRemoteProfileMenu : UIMenu
 	{
 		ActionScreen.Show(Localization.Get("WAIT"));
 		ClanService.Instance.JoinClanManual(clan.id,
-		                                    onRequestSuccess: (Clan resultClan) => {
+		                                    onJoinClan: (Clan resultClan) => {
 			Query.instance.clan = resultClan;
 			
 			Query.instance.CurrentUser.clan_id = resultClan.id;
@@ -74,7 +74,7 @@ public class ClanRemoteProfileMenu : UIMenu
 			ProcessAction(this.onJoin);
 			Close();
 		},
-		onRequestError: (RequestResult error) => {
+		onError: (RequestResult error) => {
 			ActionScreen.Hide();
 			DialogScreen.ShowInfo(Localization.Get(error.ErrorKey));
 		});

@@ -381,7 +381,7 @@ public class ClanService : AbstractService
 
 	//Join clan manual
 	public void JoinClanManual(int clanId,
-		Action onComplete,
+		Action onComplete = null,
         Action<Clan> onJoinClan = null, 
 		Action<RequestResult> onError = null,
         Action<string> onFail = null)

@@ -39,7 +39,7 @@ public class ClanStatementMenu : UIMenu
 
 		ActionScreen.Show(Localization.Get("WAIT"));
 		ClanService.Instance.ChangeClanStatement(labelText.label.text,
-		                                         onRequestComplete: (RequestResult result) => {
+		                                         onChange: (RequestResult result) => {
 													clan.statement = labelText.label.text;
 													
 													ActionScreen.Hide();
@@ -48,7 +48,7 @@ public class ClanStatementMenu : UIMenu
 													ProcessAction(this.onEdit);
 													Close();
 												},
-		                                         onRequestError: (RequestResult error) => {
+		                                         onError: (RequestResult error) => {
 		                                             ActionScreen.Hide();
 		                                             DialogScreen.ShowInfo(Localization.Get(error.ErrorKey));
 		                                         });

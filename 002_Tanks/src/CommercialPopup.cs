@@ -18,7 +18,7 @@ public class CommercialPopup : UIMenu
 	{
 		GameObject gameObject = NGUITools.AddChild(rewardContainer.gameObject, rewardPrefab);
 		rewardRenderer = gameObject.GetComponent<ItemRenderer>();
-		rewardRenderer.SetSelectable(selectable: false);
+		rewardRenderer.SetSelectable(false);
 		rewardRenderer.transform.localScale = new Vector3(2f, 2f, 2f);
 		rewardContainer.gameObject.BringForwardInParent(rewardRenderer.gameObject);
 	}

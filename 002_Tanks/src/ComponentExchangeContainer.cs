@@ -45,7 +45,7 @@ public class ComponentExchangeContainer : MonoBehaviour
 
         foreach (ItemParameters itemSettings in items.Values)
         {
-            if(itemSettings.type!= UserItem.Type.EvolvePart || itemSettings.itemConfig.tier!=tier ||itemSettings.itemConfig.id ==item.itemId)
+            if(itemSettings.type!= global::UserItem.Type.EvolvePart || itemSettings.itemConfig.tier!=tier ||itemSettings.itemConfig.id ==item.itemId)
             {
                 continue;
             }

@@ -55,7 +55,7 @@ public class ComponentShopRefreshPopup : UIMenu
         long timeLeft = (long)(OFFER_REFRESH_INTERVAL - serverTime % OFFER_REFRESH_INTERVAL);
         
         refreshTimeLabel.text = String.Format(Localization.Get("componentShopRefreshPopup.waitingTime"),
-            Tanks.Utility.TimeUtility.FormatTimeShort((int)timeLeft / 1000));
+            Utility.TimeUtility.FormatTimeShort((int)timeLeft / 1000));
     }
 
     public void OnClick()

@@ -63,7 +63,7 @@ public class DeathMatchPopup : UIMenu {
 	}
 
 	private void RefreshTime() {
-		timeLeftLabel.text = UI.Utility.TimeUtility.FormatTimeShort ((localEndTime - Query.GetTimeNow())*0.001);
+		timeLeftLabel.text = Utility.TimeUtility.FormatTimeShort ((localEndTime - Query.GetTimeNow())*0.001);
 	}
 
 	// BUTTONS

@@ -19,7 +19,7 @@ public class FastPopup: UIMenu
 	private float timeToLive;
 	private Transform hideTo;
 	
-	public static void Show(string text, string title = "", Color? color = null, Transform hideTo = null, string imageName = null, float timeToLive = FastPopup.TimeToLive)
+	public static void Show(string text, string title = "", Color? color = null, Transform hideTo = null, string imageName = null, float delay = FastPopup.TimeToLive)
 	{
 		var instance = FindObjectOfType(typeof(FastPopup)) as FastPopup;
 		if (instance != null)
@@ -29,7 +29,7 @@ public class FastPopup: UIMenu
 
         var handler = Create<UIRoot, FastPopup>("GUI/popups/Fast Popup");
         instance = handler.GetComponent<FastPopup>();
-        instance.timeToLive = timeToLive;
+        instance.timeToLive = delay;
 		
 		if (imageName != null)
 		{

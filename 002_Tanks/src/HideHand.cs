@@ -4,8 +4,6 @@ using Action = BehaviorDesigner.Runtime.Tasks.Action;
 using BehaviorDesigner.Runtime;
 using UnityEngine;
 using TouchScript;
-using TouchScript.Tags;
-using TouchScript.Layers;
 
 public class HideHand : Action {
 	

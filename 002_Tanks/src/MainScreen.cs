@@ -168,7 +168,7 @@ public class MainScreen : MonoBehaviour
 
         OfferManager.withoutOfferPeriod = false;
 
-        if (OfferManager.CanShow() && TutorialService.Instance.CurrentTutorialStatus == TutorialStatus.Finished)
+        if (OfferManager.CanShow() && TutorialService.Instance.CurrentTutorialStatus != BehaviorDesigner.Runtime.Tasks.TaskStatus.Running)
         {
             StartCoroutine(DelayedOfferManagerShow());
         }
@@ -222,7 +222,7 @@ public class MainScreen : MonoBehaviour
             PopupManager.ClosePopup(typeof(OfferManager));
             OfferManager.shownAtLogin = true;
         });
-        AnaliticsManager.SpecialOffer(shown: false);
+        AnaliticsManager.SpecialOffer(self: false);
     }
 
     /// <summary>
@@ -623,7 +623,7 @@ public class MainScreen : MonoBehaviour
 
         topMenu.gameObject.SetActive(true);
         var currentMenu = OfferManager.Show(() => PopupManager.ClosePopup(popupType));
-        AnaliticsManager.SpecialOffer(shown: true);
+        AnaliticsManager.SpecialOffer(self: true);
     }
 
     public void ShowNavigationMenu()
@@ -1351,7 +1351,7 @@ public class MainScreen : MonoBehaviour
                 DialogScreen.ShowInfo(Localization.Get(err.ErrorKey));
                 ShowRatingMenu();
             });
-        AnaliticsManager.ArenaBattleStart(level: Query.instance.CurrentUser.level, power: Heap.selectedSquadTotalPower);
+        AnaliticsManager.ArenaBattleStart(playerLvl: Query.instance.CurrentUser.level, power: Heap.selectedSquadTotalPower);
     }
 
     private void OnDeviceAwake(Boolean awakeState)

@@ -146,7 +146,7 @@ public class MercenariesTabContent : MonoBehaviour
 		
 		infoLabelName.text = Localization.Get(!available ? "selectionUnits.nextRecruitment" : "selectionUnits.availableToRecruit");
 		
-		double millisecondsInDay = (double) SharingService.milliSecondsInDay;
+		double millisecondsInDay = (double) Utility.TimeUtility.MillisecondsInDay;
 		
 		double timeLeft = millisecondsInDay - Query.LocalTimeToServer(Query.GetTimeNow()) % millisecondsInDay;
 		

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
-using ObjectPoolSystem;
 using ExitGames.Client.Photon;
 using Pathfinding.Serialization.JsonFx;
 using Tanks;

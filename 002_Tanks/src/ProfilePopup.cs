@@ -81,7 +81,7 @@ public class ProfilePopup : UIMenu
         Tanks.User user = Query.instance.CurrentUser;
 
         labelName.text = user.name;
-        labelBattleTag.text = string.Format("#{0}", user.id.GetCode());
+        labelBattleTag.text = string.Format("#{0}", TriHex.GetCode(user.id));
 
         labelLevel.text = user.level.ToString();
 

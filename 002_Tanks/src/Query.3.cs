@@ -35,7 +35,7 @@ public partial class Query : MonoBehaviour
     {
         if (!this.LimitTriggers.Any<double>())
             return;
-        double timeNow = this.GetTimeNow();
+        double timeNow = GetTimeNow();
         List<double> doubleList = new List<double>();
         bool setNew = false;
         using (List<double>.Enumerator enumerator = this.LimitTriggers.GetEnumerator())
@@ -43,7 +43,7 @@ public partial class Query : MonoBehaviour
             while (enumerator.MoveNext())
             {
                 double current = enumerator.Current;
-                if (this.ServerTimeToLocal(current) > timeNow)
+                if (ServerTimeToLocal(current) > timeNow)
                     doubleList.Add(current);
                 else
                     setNew = true;
@@ -195,9 +195,9 @@ public partial class Query : MonoBehaviour
             while (enumerator.MoveNext())
             {
                 Tanks.UserBuilding current = enumerator.Current;
-                if (current.reset && current.time <= this.LocalTimeToServer(timeNow) && (!this.buildingConstructed.Contains(current) && !current.accelerated))
+                if (current.reset && current.time <= LocalTimeToServer(timeNow) && (!this.buildingConstructed.Contains(current) && !current.accelerated))
                     this.buildingConstructed.Add(current);
-                if (current.reset && current.time <= this.LocalTimeToServer(timeNow) && (current.type == Tanks.BuildingType.HeadQuarters || current.type == Tanks.BuildingType.Market || (current.type == Tanks.BuildingType.Factory || current.type == Tanks.BuildingType.EventTower)) && current.time >= current.collectTime)
+                if (current.reset && current.time <= LocalTimeToServer(timeNow) && (current.type == Tanks.BuildingType.HeadQuarters || current.type == Tanks.BuildingType.Market || (current.type == Tanks.BuildingType.Factory || current.type == Tanks.BuildingType.EventTower)) && current.time >= current.collectTime)
                 {
                     if (current.GetBuilding() != null && current.GetOldBuilding() != null)
                     {
@@ -510,7 +510,7 @@ public partial class Query : MonoBehaviour
                 AnaliticsManager.SpeedUpBuildingForItem(building.zone, (int) building.GetBuilding().type, building.GetLevel(), minutes);
             this.TierChange();
             onAccelerate(requestResult);
-        }), onError, (Action<RequestResult>) null);
+        }), onError, (Action<string>) null);
     }
 
     public List<Tanks.HangarUnit> GetTanksInZone(int zone)
@@ -583,18 +583,18 @@ public partial class Query : MonoBehaviour
                 Query.bnf = (Action) (() => MainScreen.instance.ShowGold());
             Action action = Query.bnf;
             Action dontActionCallback = (Action) (() => callbackWrap("ERRINSUFFICIENTRESOURCES"));
-            this.DialogScreen.Show(message, actionText, action, dontActionCallback, Localization.Get("YES"), Localization.Get("NO"), new int?(), (Sprite) null);
+            DialogScreen.Show(message, actionText, action, dontActionCallback, Localization.Get("YES"), Localization.Get("NO"), new int?(), (string) null);
         }
         else
         {
-            this.ActionScreen.Show(Localization.Get("LOAD"), string.Empty, string.Empty);
+            ActionScreen.Show(Localization.Get("LOAD"), string.Empty, string.Empty);
             this.SendPost("BuyQueue", JsonHelper.EmptyParameters, (Action<JSONObject, string>) ((j, s) =>
             {
                 this.CurrentUser.gold -= num;
                 this.CurrentUser.AddFlag(Tanks.Flags.ThirdBuildingQueue);
                 this.MoneyChanged();
                 this.BuildingQueueChanged();
-                this.ActionScreen.Hide();
+                ActionScreen.Hide();
                 callbackWrap((string) null);
             }), callbackWrap);
         }
@@ -641,14 +641,14 @@ public partial class Query : MonoBehaviour
         string postData = str3 + str4 + "\",\"nm\":\"" + name + "\"}";
         this.SendPost("LinkAccount", postData, (Action<JSONObject, string>) ((j, s) =>
         {
-            this.ActionScreen.Hide();
+            ActionScreen.Hide();
             Tanks.Heap.selectedUnits = null;
             Tanks.Heap.selectedPowerUps.Clear();
             Tanks.Heap.ClearSavedTankData();
             Tanks.Heap.ClearSavedPowerUpData();
             this.ConvertionsOnDataLoaded();
             SocialManager.Instance.Disappear();
-            this.ActionScreen.Show(Localization.Get("WAIT"), Localization.Get("LOAD"), string.Empty);
+            ActionScreen.Show(Localization.Get("WAIT"), Localization.Get("LOAD"), string.Empty);
             Tanks.Heap.LoadStartMenu((Action) null);
         }), new Action<string>(this.ShowError));
     }
@@ -700,9 +700,9 @@ public partial class Query : MonoBehaviour
                 string str5 = PlayerPrefs.GetString("PlayerName", "Guest") + " " + PlayerPrefs.GetString("PlayerLevel", "1") + " " + Localization.Get("remoteUserProfileMenu.labelClanLevel") + ". ";
                 if (PlayerPrefs.GetString("PlayerLevel", "1") != "1")
                 {
-                    this.ProfileLinkPopup.Show((Action) (() =>
+                    ProfileLinkPopup.Show((Action) (() =>
                     {
-                        this.ActionScreen.Show(Localization.Get("WAIT"), string.Empty, string.Empty);
+                        ActionScreen.Show(Localization.Get("WAIT"), string.Empty, string.Empty);
                         if (!login)
                         {
                             this.LinkAccount(type, id, name);

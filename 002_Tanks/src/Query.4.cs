@@ -837,9 +837,9 @@ public partial class Query : MonoBehaviour
 
 	public void HangarChanged()
 	{
-		if (bmr != null)
+		if (onHangarChanged != null)
 		{
-			bmr();
+			onHangarChanged();
 		}
 	}
 

@@ -742,9 +742,9 @@ public partial class Query : MonoBehaviour
                 break;
             }
         }
-        if (bmw != null)
+        if (onMailChanged != null)
         {
-            bmw();
+            onMailChanged();
         }
     }
 
@@ -759,9 +759,9 @@ public partial class Query : MonoBehaviour
                 break;
             }
         }
-        if (bmw != null)
+        if (onMailChanged != null)
         {
-            bmw();
+            onMailChanged();
         }
     }
 
@@ -772,33 +772,33 @@ public partial class Query : MonoBehaviour
 
     public void MoneyChanged()
     {
-        if (bmp != null)
+        if (onMoneyChanged != null)
         {
-            bmp();
+            onMoneyChanged();
         }
     }
 
     public void ItemsBagChanged()
     {
-        if (bmv != null)
+        if (onItemsBagChanged != null)
         {
-            bmv();
+            onItemsBagChanged();
         }
     }
 
     public void ProfileNameChanged()
     {
-        if (bmt != null)
+        if (onProfileNameChanged != null)
         {
-            bmt();
+            onProfileNameChanged();
         }
     }
 
     public void BuildingQueueChanged()
     {
-        if (bmu != null)
+        if (onBuildingQueueChanged != null)
         {
-            bmu();
+            onBuildingQueueChanged();
         }
     }
 
@@ -827,9 +827,9 @@ public partial class Query : MonoBehaviour
                 MoneyChanged();
                 int prevTier = CurrentUser.Tier;
                 PlayerPrefs.SetString("PlayerLevel", CurrentUser.level.ToString());
-                if (bmq != null)
+                if (onLevelChanged != null)
                 {
-                    bmq();
+                    onLevelChanged();
                 }
                 TodoService.Instance.ProcessTodoStep(TodoService.TodoStepType.LevelUp);
                 ChatManager.Instance.ChangeName();

@@ -172,7 +172,7 @@ public partial class Query : MonoBehaviour
     public bool GameIdLoaded;
 
     public int summWoundChance;
-    private readonly List<double> LimitTriggers = new List<double>();
+    private List<double> LimitTriggers = new List<double>();
 
     private float adminWindowShowTime;
 
@@ -433,7 +433,7 @@ public partial class Query : MonoBehaviour
 
                     if (json.GetField("r").b)
                     {
-                        session.Success(json, www.responseHeaders["TIME"]);
+                        session.Success(ConvertData<T>(json, www.text), www.responseHeaders["TIME"]);
                     }
                     else
                     {

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Tanks;
-using Tanks.Lobby;
 using UnityEngine;
 
 public class RTMCrewAbilityRenderer : MonoBehaviour {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Tanks;
 using UnityEngine;
-using Tanks.Lobby;
 
 public class RTMPowerUpRenderer : MonoBehaviour {
     public UISprite cooldown;

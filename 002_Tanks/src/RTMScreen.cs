@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Tanks;
 using ExitGames.Client.Photon;
-using Tanks.TutorialPvE;
 
 public class RTMScreen : MonoBehaviour {
 

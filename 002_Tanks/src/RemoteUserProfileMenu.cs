@@ -159,9 +159,9 @@ public class RemoteUserProfileMenu : UIMenu
             labelClanName.text = Localization.Get("profileMenu.noDivision");
             iconClanRank.spriteName = string.Empty;
             if(Query.instance.CurrentUser.clan_id > 0 && 
-                (Query.instance.CurrentUser.clan_position == (int)Clan.RankType.Officer || 
-                    Query.instance.CurrentUser.clan_position == (int)Clan.RankType.Leader) ||
-                    Query.instance.CurrentUser.clan_position == (int)Clan.RankType.Owner)
+                (Query.instance.CurrentUser.clan_position == (int)Clan.RankType.RankMajor || 
+                    Query.instance.CurrentUser.clan_position == (int)Clan.RankType.RankColonel) ||
+                    Query.instance.CurrentUser.clan_position == (int)Clan.RankType.RankOwner)
             {
                 buttonInvite.isEnabled = true;
             }

@@ -4,7 +4,7 @@
  */
 public enum Resource
 {
-    Gold = Tanks.BonusType.Gold,
-    Metal = Tanks.BonusType.Parts,
-    ItemByItemID = Tanks.BonusType.Item
+    Gold = (int)Tanks.BonusType.Gold,
+    Metal = (int)Tanks.BonusType.Parts,
+    ItemByItemID = (int)Tanks.BonusType.Item
 }

@@ -21,7 +21,7 @@ public class ScenarioStep : Action
 			return TaskStatus.RUNNING;
 		}
 
-		var tObj = go.GetComponent<TriggerObject>();
+		var tObj = go.GetComponent<Assets.Scripts.MapTriggers.TriggerObject>();
 		if(tObj == null) {
 			Debug.LogError("Not found TriggerObject script on gameObject");
 			return TaskStatus.FAILURE;

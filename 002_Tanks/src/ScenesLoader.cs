@@ -307,7 +307,7 @@ public class ScenesLoader : MonoBehaviour
                 if(scriptType == typeof(TriggerObjectView)){
 
                     TriggerObjectView objectView = JsonHelper.JsonTo<TriggerObjectView>(scriptViewsJsonString);
-                    TriggerObject component = currentGameObject.GetComponent<TriggerObject>();
+                    Assets.Scripts.MapTriggers.TriggerObject component = currentGameObject.GetComponent<Assets.Scripts.MapTriggers.TriggerObject>();
                     component.SetData(objectView);
                 }
 
@@ -315,7 +315,7 @@ public class ScenesLoader : MonoBehaviour
                 {
                     
                     TriggerUnitView unitView = JsonHelper.JsonTo<TriggerUnitView>(scriptViewsJsonString);
-                    TriggerUnit component = currentGameObject.GetComponent<TriggerUnit>();
+                    Assets.Scripts.MapTriggers.TriggerUnit component = currentGameObject.GetComponent<Assets.Scripts.MapTriggers.TriggerUnit>();
                     component.SetData(unitView);
                 }
 
@@ -329,7 +329,7 @@ public class ScenesLoader : MonoBehaviour
                 if(scriptType == typeof(TriggerZoneView))
                 {
                     TriggerZoneView view = JsonHelper.JsonTo<TriggerZoneView>(scriptViewsJsonString);    
-                    TriggerZone component = currentGameObject.GetComponent<TriggerZone>();
+                    Assets.Scripts.MapTriggers.TriggerZone component = currentGameObject.GetComponent<Assets.Scripts.MapTriggers.TriggerZone>();
                     component.SetData(view);
                 }
 

@@ -1,7 +1,6 @@
 using BehaviorDesigner.Runtime.Tasks;
 using BehaviorDesigner.Runtime;
 using UnityEngine;
-using RAIN.Navigation.Graph;
 using Tanks;
 
 public class SearchTargets : Conditional {

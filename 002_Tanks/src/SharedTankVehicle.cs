@@ -1,6 +1,6 @@
 /*
  * A behaviour tree variable that holds the tank (its TankVehicle) a tree drives, shared by the
- * tree's AI tasks.
+ * tree's AI tasks through Value.
  */
 using System;
 using BehaviorDesigner.Runtime;
@@ -9,8 +9,4 @@ using Tanks;
 [Serializable]
 public class SharedTankVehicle : SharedVariable<TankVehicle>
 {
-    public static implicit operator SharedTankVehicle(TankVehicle value)
-    {
-        return new SharedTankVehicle { Value = value };
-    }
 }

@@ -347,7 +347,7 @@ public class SocialManager : ScriptableObject
     private void GCLink()
     {
         if (string.IsNullOrEmpty(PlayerPrefs.GetString("PlayerTWID", string.Empty)))
-            Query.instance.AccountLinked(2, GameCenterManager.Player.Id);
+            Query.instance.AccountLinked(2, GameCenterManager.Player.Id, Query.instance.CurrentUser.name);
     }
 
     private void GameCenterLoginFail()
@@ -1482,7 +1482,7 @@ public class SocialManager : ScriptableObject
         }
         if (!autolink)
         {
-            Query.instance.AccountLinked(2, ID);
+            Query.instance.AccountLinked(2, ID, Query.instance.CurrentUser.name);
         }
         else
         {

@@ -6,7 +6,7 @@ using Tanks;
 
 public class SpawnUnit : BehaviorDesigner.Runtime.Tasks.Action
 {
-    public TriggerObject spawnUnit;
+    public Assets.Scripts.MapTriggers.TriggerObject spawnUnit;
 
     public override void OnStart()
     {

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using System.Collections.Generic;
 using RAIN.Navigation.Waypoints;
-using RAIN.Core;
 
 
 [Serializable]

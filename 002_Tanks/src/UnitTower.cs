@@ -29,6 +29,7 @@ public class UnitTower : MonoBehaviour
     public static event Action<UnitTower> onDestroyE;
 
     public const float RespawnDelay = 20f;
+    private const int CrewBuffID = -1;
 
     // What the unit is and whose it is.
     public _TowerType type = _TowerType.AttackUnit;
@@ -75,6 +76,7 @@ public class UnitTower : MonoBehaviour
     public Material lineMaterial;
     public VectorLine spline;
     public BehaviorAI behavior = new BehaviorAI();
+    public BuffGrid buffGrid;
 
     // Aiming.
     public UnitTower target;
@@ -134,7 +136,6 @@ public class UnitTower : MonoBehaviour
 
     private readonly List<BuffStat> buffs = new List<BuffStat>();
     private readonly List<BattleWound> wounds = new List<BattleWound>();
-    private readonly List<ActiveAbilityEffect> abilityEffects = new List<ActiveAbilityEffect>();
     private int towerID;
     private int currentShell;
     private bool dead;
@@ -153,6 +154,10 @@ public class UnitTower : MonoBehaviour
         tv = GetComponent<TankVehicle>();
         vn = GetComponent<VehicleNetwork>();
         aip = GetComponent<AIPath>();
+        if (buffGrid == null)
+        {
+            buffGrid = GetComponentInChildren<BuffGrid>();
+        }
     }
 
     public void InitTower(int id)
@@ -503,6 +508,11 @@ public class UnitTower : MonoBehaviour
         {
             hitTarget.ApplyDamage(damage, placeHit, true);
         }
+        AddResultDamageMade(damage, placeHit);
+        if (currentResultUnit != null && damage > 0)
+        {
+            currentResultUnit.AddDamagedTankID(hitTarget.hangarID);
+        }
         if (hitTarget.IsDead())
         {
             destroyedUnits++;
@@ -776,6 +786,17 @@ public class UnitTower : MonoBehaviour
         {
             ShowBuffEffect(buff.buffCategory);
         }
+        // The buff's icon over the unit, blinking before it runs out; a debuff lowers a figure.
+        float duration = (float)(buff.expireTime - GetTime());
+        if (buffGrid != null && duration > 0f)
+        {
+            bool isDebuff = false;
+            foreach (double value in buff.stats.Values)
+            {
+                isDebuff |= value < 0;
+            }
+            buffGrid.Add(this, buff.name, duration, Mathf.Min(ActiveAbilityEffect.BLINK_TIME, duration), isDebuff, buff.buffID);
+        }
         if (buff.stats != null && buff.stats.ContainsKey(Skills.ParamType.maxHPPr))
         {
             float add = HPAttribute.baseMaxHP * (float)buff.stats[Skills.ParamType.maxHPPr] / 100f;
@@ -885,26 +906,49 @@ public class UnitTower : MonoBehaviour
         Changed();
     }
 
-    // The crew's passive skills raise the unit's figures by their percentages.
+    // The crew's passive skills raise the unit's figures by their percentages: they stand as one
+    // buff that never runs out.
     public void ApplyCrewStats()
     {
-        if (crew == null || hangarUnit == null)
+        buffs.RemoveAll(b => b.buffID == CrewBuffID);
+        if (crew == null)
         {
             return;
         }
-        foreach (Skills skill in new[] { activeAbilityNew, autoAbilityNew })
+        BuffStat crewBuff = new BuffStat();
+        crewBuff.buffID = CrewBuffID;
+        crewBuff.name = "crew";
+        int[] ids = { crew.skillId1, crew.skillId2, crew.skillId3, crew.skillId4 };
+        int[] levels = { crew.skilllvl1, crew.skilllvl2, crew.skilllvl3, crew.skilllvl4 };
+        for (int i = 0; i < ids.Length; i++)
         {
-            if (skill == null || skill.IsShellSkill())
+            if (ids[i] <= 0 || levels[i] <= 0)
             {
                 continue;
             }
-            double hp = skill.GetParamValueByType(Skills.ParamType.maxHPPr);
-            if (hp > 0)
+            Skills skill = Query.instance.GetSkill(ids[i], levels[i]);
+            if (skill == null)
             {
-                HPAttribute.fullHP = HPAttribute.baseMaxHP * (1f + (float)hp / 100f);
-                HPAttribute.HP = HPAttribute.fullHP;
+                continue;
+            }
+            foreach (KeyValuePair<Skills.ParamType, double> param in skill.GetParams())
+            {
+                if (!param.Key.ToString().EndsWith("Pr"))
+                {
+                    continue;
+                }
+                double value;
+                crewBuff.stats.TryGetValue(param.Key, out value);
+                crewBuff.stats[param.Key] = value + param.Value;
             }
         }
+        if (crewBuff.stats.Count > 0)
+        {
+            buffs.Add(crewBuff);
+        }
+        float hpShare = HPAttribute.fullHP > 0f ? HPAttribute.HP / HPAttribute.fullHP : 1f;
+        HPAttribute.fullHP = Buffed(HPAttribute.baseMaxHP > 0f ? HPAttribute.baseMaxHP : HPAttribute.fullHP, Skills.ParamType.maxHPPr);
+        HPAttribute.HP = HPAttribute.fullHP * hpShare;
         Changed();
     }
 
@@ -958,21 +1002,66 @@ public class UnitTower : MonoBehaviour
 
     public void RemoveActiveAbilityEffect(ActiveAbilityEffect effect)
     {
-        abilityEffects.Remove(effect);
+        if (buffGrid != null)
+        {
+            buffGrid.Remove(effect);
+        }
     }
 
     // Boosters from the air: bombs, artillery and mines.
 
+    // A bomber (pos zero) bombs along its flight from the run's start (spawnPosition) on; a scout
+    // plane (pos given) uncovers the circle around pos for the working time.
     public void BombAttack(Vector3 pos, float workingTime, float radius)
     {
         if (pos == Vector3.zero)
         {
-            startDrop = false;
-            return;
+            StartCoroutine(BombingRun());
         }
+        else
+        {
+            StartCoroutine(Explore(pos, workingTime, radius));
+        }
+    }
+
+    private IEnumerator BombingRun()
+    {
+        Vector3 forward = thisT.forward;
+        forward.y = 0f;
+        while (!startDrop)
+        {
+            Vector3 passed = thisT.position - spawnPosition;
+            passed.y = 0f;
+            if (Vector3.Dot(passed, forward) >= 0f)
+            {
+                startDrop = true;
+                startDropTime = GetTime();
+                break;
+            }
+            yield return null;
+        }
+        float interval = Mathf.Max(0.1f, GetActualStat().cooldown);
+        while (upgradeStat[0].ShellsCount > 0 && !dead)
+        {
+            Vector3 point = new Vector3(thisT.position.x, spawnPosition.y, thisT.position.z);
+            upgradeStat[0].ShellsCount--;
+            PlayShootEffect(shootPoint[0], point, 1, false, 0, null, null, 0);
+            DamageAround(point);
+            yield return new WaitForSeconds(interval);
+        }
+    }
+
+    private IEnumerator Explore(Vector3 pos, float workingTime, float radius)
+    {
         startDrop = true;
         startDropTime = GetTime();
-        StartCoroutine(Strike(pos, radius, workingTime, 0f, 0));
+        GameObject revealer = new GameObject("ExploreRegion");
+        revealer.transform.position = pos;
+        FogOfWar.AddRevealer(revealer.transform, radius);
+        yield return new WaitForSeconds(workingTime);
+        FogOfWar.RemoveRevealer(revealer.transform);
+        Destroy(revealer);
+        startDrop = false;
     }
 
     public void ArtilleryStrike(Vector3 pos, float radius, float workingTime, float delay)
@@ -1007,25 +1096,67 @@ public class UnitTower : MonoBehaviour
             else
             {
                 PlayShootEffect(shootPoint[0], point, 1, false, 0, null, null, 0);
-                foreach (UnitTower other in FindObjectsOfType<UnitTower>())
-                {
-                    if (other.side != side && !other.IsDead() && Vector3.Distance(other.thisT.position, point) <= GetActualStat().aoeRadius)
-                    {
-                        HitTarget(other.thisT.position, other, point, null, null);
-                    }
-                }
+                DamageAround(point);
             }
             yield return new WaitForSeconds(interval);
         }
         startDrop = false;
     }
 
+    // A bomb or shell bursting at a point hits every enemy unit within its blast.
+    private void DamageAround(Vector3 point)
+    {
+        float blast = GetActualStat().aoeRadius;
+        foreach (UnitTower other in FindObjectsOfType<UnitTower>())
+        {
+            if (other.side != side && !other.IsDead() && Vector3.Distance(other.thisT.position, point) <= blast)
+            {
+                HitTarget(other.thisT.position, other, point, null, null);
+            }
+        }
+    }
+
     // Figures with buffs and bonuses applied.
 
+    // The unit's figures as they stand now: the chassis (baseStat) with the loaded shell's figures
+    // (upgradeStat, filled from the shell shop) and every buff's percentages applied.
     public TowerStat GetActualStat()
     {
-        TowerStat stat = upgradeStat != null && currentShell < upgradeStat.Length && upgradeStat[currentShell] != null ? upgradeStat[currentShell] : baseStat;
-        return stat.range > 0 ? stat : baseStat;
+        TowerStat stat = new TowerStat();
+        stat.shootObject = baseStat.shootObject;
+        stat.turretObject = baseStat.turretObject;
+        stat.turretFireAnimationBody = baseStat.turretFireAnimationBody;
+        stat.turretFireAnimation = baseStat.turretFireAnimation;
+        stat.cooldown = baseStat.cooldown;
+        stat.clipSize = baseStat.clipSize;
+        stat.reloadDuration = Buffed(baseStat.reloadDuration, Skills.ParamType.reloadDurationPr);
+        stat.speed = Buffed(baseStat.speed, Skills.ParamType.speedPr);
+        stat.turnSpeed = Buffed(baseStat.turnSpeed, Skills.ParamType.speedPr);
+        stat.turretTurnSpeed = baseStat.turretTurnSpeed;
+        stat.aimingTime = baseStat.aimingTime;
+        stat.frontArmor = Buffed(baseStat.frontArmor, Skills.ParamType.frontArmorPr);
+        stat.sideArmor = Buffed(baseStat.sideArmor, Skills.ParamType.sideArmorPr);
+        stat.backArmor = Buffed(baseStat.backArmor, Skills.ParamType.backArmorPr);
+        stat.accuracyMin = Buffed(baseStat.accuracyMin, Skills.ParamType.minAccuracyPr);
+        stat.accuracyMax = Buffed(baseStat.accuracyMax, Skills.ParamType.maxAccuracyPr);
+        stat.visibilityR = Buffed(baseStat.visibilityR, Skills.ParamType.visibilityRadiusPr);
+        stat.camouflage = baseStat.camouflage;
+        stat.minRange = baseStat.minRange;
+        TowerStat shell = upgradeStat != null && currentShell < upgradeStat.Length ? upgradeStat[currentShell] : null;
+        bool shellLoaded = shell != null && shell.baseShellRange > 0f;
+        TowerStat source = shellLoaded ? shell : baseStat;
+        stat.range = Buffed(source.range, Skills.ParamType.rangePr);
+        stat.armorPiercing = Buffed(source.armorPiercing, Skills.ParamType.piercingPr);
+        stat.koefPiercing = source.koefPiercing;
+        stat.damage = Buffed(source.damage, Skills.ParamType.damagePr);
+        stat.minDamage = Buffed(source.minDamage, Skills.ParamType.damagePr);
+        stat.aoeRadius = source.aoeRadius;
+        stat.shellType = source.shellType;
+        if (shellLoaded && shell.shootObject != null)
+        {
+            stat.shootObject = shell.shootObject;
+        }
+        return stat;
     }
 
     private static double GetBuffValue(UnitTower unit, Skills.ParamType param)
@@ -1049,7 +1180,7 @@ public class UnitTower : MonoBehaviour
 
     public float GetRange()
     {
-        return Buffed(GetActualStat().range, Skills.ParamType.rangePr);
+        return GetActualStat().range;
     }
 
     public float GetAoeRadius()
@@ -1059,17 +1190,17 @@ public class UnitTower : MonoBehaviour
 
     public float GetVisibilityR()
     {
-        return Buffed(baseStat.visibilityR, Skills.ParamType.visibilityRadiusPr);
+        return GetActualStat().visibilityR;
     }
 
     public float GetSpeed()
     {
-        return Buffed(baseStat.speed, Skills.ParamType.speedPr);
+        return GetActualStat().speed;
     }
 
     public float GetTurnSpeed()
     {
-        return Buffed(baseStat.turnSpeed, Skills.ParamType.speedPr);
+        return GetActualStat().turnSpeed;
     }
 
     public float GetAimingTime()
@@ -1079,12 +1210,12 @@ public class UnitTower : MonoBehaviour
 
     public float GetMinAccuracy()
     {
-        return Buffed(baseStat.accuracyMin, Skills.ParamType.minAccuracyPr);
+        return GetActualStat().accuracyMin;
     }
 
     public float GetMaxAccuracy()
     {
-        return Buffed(baseStat.accuracyMax, Skills.ParamType.maxAccuracyPr);
+        return GetActualStat().accuracyMax;
     }
 
     // The chance of hitting a target at its distance: full accuracy up close, falling off towards
@@ -1098,12 +1229,12 @@ public class UnitTower : MonoBehaviour
 
     public float GetArmorPiercing()
     {
-        return Buffed(GetActualStat().armorPiercing, Skills.ParamType.piercingPr);
+        return GetActualStat().armorPiercing;
     }
 
     public float GetSideArmor()
     {
-        return Buffed(GetActualStat().sideArmor, Skills.ParamType.sideArmorPr);
+        return GetActualStat().sideArmor;
     }
 
     public float GetShootProgress()
@@ -1114,7 +1245,7 @@ public class UnitTower : MonoBehaviour
 
     public float GetReloadProgress()
     {
-        float reload = Mathf.Max(0.01f, Buffed(GetActualStat().reloadDuration, Skills.ParamType.reloadDurationPr));
+        float reload = Mathf.Max(0.01f, GetActualStat().reloadDuration);
         return Mathf.Clamp01((Time.time - reloadStartTime) / reload);
     }
 

@@ -1,5 +1,6 @@
 using BehaviorDesigner.Runtime.Tasks;
 using Tanks;
+using static AI;
 using BehaviorDesigner.Runtime;
 using UnityEngine;
 

@@ -1,11 +1,10 @@
 /*
- * The stage a battle scene is in: Idle before it starts, Started once units are placed, Active while
- * the fight goes on, Ended after the result.
+ * The stage a battle scene is in: Idle before it starts, Started once units are placed, Ended after
+ * the result.
  */
 public enum _GameState
 {
     Idle,
     Started,
-    Active,
     Ended
 }

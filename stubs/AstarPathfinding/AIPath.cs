@@ -15,6 +15,9 @@ namespace Pathfinding
         public float forwardLook = 1f;
         public float pickNextWaypointDist = 2f;
 
+        // How near the target counts as there.
+        public float endReachedDistance = 0.2f;
+
         // The point and direction the unit steers to; the unit writes them.
         public Vector3 targetPoint;
         public Vector3 targetDirection;

@@ -10,13 +10,30 @@ namespace TouchScript.Gestures
 
         public float DistanceLimit { get; set; } = float.PositiveInfinity;
 
-        // Delivers a tap: a touch that lasted duration seconds and moved distance.
+        // How many taps in a row make the gesture (2: double tap).
+        public int NumberOfTapsRequired { get; set; } = 1;
+
+        private int tapsDone;
+
+        // Delivers a tap: a touch that lasted duration seconds and moved distance. A tap over the limits
+        // starts the count again.
         public void Tap(float duration = 0f, float distance = 0f)
         {
-            if (!TakesInput || duration > TimeLimit || distance > DistanceLimit)
+            if (!TakesInput)
             {
                 return;
             }
+            if (duration > TimeLimit || distance > DistanceLimit)
+            {
+                tapsDone = 0;
+                return;
+            }
+            tapsDone++;
+            if (tapsDone < NumberOfTapsRequired)
+            {
+                return;
+            }
+            tapsDone = 0;
             SetState(GestureState.Recognized);
             SetState(GestureState.Possible);
         }

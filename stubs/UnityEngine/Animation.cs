@@ -6,13 +6,12 @@ namespace UnityEngine
 {
     public enum WrapMode
     {
-        Default = 0,
         Loop = 2
     }
 
     public sealed class AnimationClip : Object
     {
-        public AnimationClip()
+        AnimationClip()
         {
             name = "";
         }

@@ -6,7 +6,7 @@ namespace UnityEngine
 {
     public sealed class AudioClip : Object
     {
-        public AudioClip()
+        AudioClip()
         {
             name = "";
         }

@@ -204,6 +204,28 @@ namespace UnityEngine
             return found;
         }
 
+        static readonly Dictionary<Type, Dictionary<string, MethodInfo>> noArgsCache = new Dictionary<Type, Dictionary<string, MethodInfo>>();
+
+        // The message method without parameters (the life-cycle calls), or null.
+        public static MethodInfo FindNoArgs(Type type, string name)
+        {
+            Dictionary<string, MethodInfo> table;
+            if (!noArgsCache.TryGetValue(type, out table))
+            {
+                table = new Dictionary<string, MethodInfo>();
+                noArgsCache[type] = table;
+            }
+            MethodInfo found;
+            if (!table.TryGetValue(name, out found))
+            {
+                found = Find(type, name);
+                if (found != null && found.GetParameters().Length != 0)
+                    found = null;
+                table[name] = found;
+            }
+            return found;
+        }
+
         // Calls the message on the target; true when the target has it.
         public static bool Send(object target, string name, object value, bool hasValue)
         {

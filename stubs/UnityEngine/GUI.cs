@@ -17,14 +17,14 @@ namespace UnityEngine
             this.image = image;
         }
 
-        public string text { get; set; }
+        internal string text;
 
-        public Texture image { get; set; }
+        internal Texture image;
     }
 
     public class GUIStyle
     {
-        public string name { get; set; } = "";
+        internal string name = "";
 
         public int fontSize { get; set; }
     }

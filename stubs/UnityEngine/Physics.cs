@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine's physics: Physics queries over the colliders in the scene (their world boxes
 // and spheres, no simulation), RaycastHit, LayerMask, the colliders, Rigidbody, Collision, ContactPoint,
-// PrimitiveType and GameObject.CreatePrimitive.
+// PolygonCollider2D, PrimitiveType and GameObject.CreatePrimitive.
 using System;
 using System.Collections.Generic;
 
@@ -22,12 +22,6 @@ namespace UnityEngine
         }
 
         int m_Mask;
-
-        public int value
-        {
-            get { return m_Mask; }
-            set { m_Mask = value; }
-        }
 
         public static implicit operator int(LayerMask mask) => mask.m_Mask;
 
@@ -58,16 +52,15 @@ namespace UnityEngine
             }
             return -1;
         }
-
     }
 
     public struct RaycastHit
     {
         internal Collider m_Collider;
 
-        public Vector3 point { get; set; }
+        internal float distance;
 
-        public float distance { get; set; }
+        public Vector3 point { get; internal set; }
 
         public Collider collider => m_Collider;
 
@@ -81,7 +74,7 @@ namespace UnityEngine
 
     public class Collision
     {
-        public Collider collider { get; internal set; }
+        internal Collider collider;
 
         public ContactPoint[] contacts { get; internal set; } = new ContactPoint[0];
 
@@ -263,6 +256,12 @@ namespace UnityEngine
                 return b;
             }
         }
+    }
+
+    // A 2D collider given by its outline; no 2D query is made here.
+    public class PolygonCollider2D : Behaviour
+    {
+        public Vector2[] points { get; set; } = new Vector2[0];
     }
 
     public enum RigidbodyConstraints

@@ -1,7 +1,9 @@
 // Stand-in for the Unity engine's frame loop: the life cycle of MonoBehaviours (Awake, OnEnable, Start,
 // FixedUpdate, Update, LateUpdate, OnDisable, OnDestroy), coroutines, Invoke, Destroy and scene loading.
-// The player's stand-in drives it: PlayerLoop.Step(deltaTime) once per frame, PlayerLoop.SceneLoader to
-// create a scene's objects, PlayerLoop.DeferAwake() while it builds objects and sets their fields.
+// The player's stand-in drives it: PlayerLoop.Step(deltaTime) once per frame with the real elapsed time,
+// PlayerLoop.SceneLoader to create a scene's objects (Application.LoadLevel calls it at the end of the frame),
+// PlayerLoop.LoadScene(name) for the first scene, PlayerLoop.DeferAwake() while it builds objects and sets
+// their fields; Resources.Root / Resources.Add / Resources.Provider for assets, Input.* setters for input.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -304,8 +306,8 @@ namespace UnityEngine
 
         static void Call(MonoBehaviour mb, string message)
         {
-            MethodInfo m = MessageTable.Find(mb.GetType(), message);
-            if (m == null || m.GetParameters().Length != 0)
+            MethodInfo m = MessageTable.FindNoArgs(mb.GetType(), message);
+            if (m == null)
                 return;
             object result;
             try

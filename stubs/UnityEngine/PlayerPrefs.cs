@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine: PlayerPrefs kept in a file. The file is $UNITY_PLAYERPREFS, or
-// "playerprefs.txt" in Application.persistentDataPath; PlayerPrefs.Path can set it before first use.
+// Stand-in for the Unity engine: PlayerPrefs kept in a file, written at each change. The file is
+// $UNITY_PLAYERPREFS, or "playerprefs.txt" in Application.persistentDataPath; PlayerPrefs.Path can set it.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -41,7 +41,6 @@ namespace UnityEngine
                 {
                     values = new Dictionary<string, object>();
                     Read();
-                    AppDomain.CurrentDomain.ProcessExit += (s, e) => Save();
                 }
                 return values;
             }

@@ -13,14 +13,11 @@ namespace UnityEngine
 
     public enum TextureWrapMode
     {
-        Repeat = 0,
         Clamp = 1
     }
 
     public enum FilterMode
     {
-        Point = 0,
-        Bilinear = 1,
         Trilinear = 2
     }
 
@@ -53,13 +50,16 @@ namespace UnityEngine
         readonly Dictionary<string, Vector2> offsets = new Dictionary<string, Vector2>();
         readonly Dictionary<string, Vector2> scales = new Dictionary<string, Vector2>();
 
-        public Material(Shader shader)
+        // A loaded material that is missing is a blank one.
+        Material() : this((Shader)null) { }
+
+        internal Material(Shader shader)
         {
             this.shader = shader;
             name = "";
         }
 
-        public Material(Material source)
+        internal Material(Material source)
         {
             shader = source.shader;
             name = source.name;
@@ -83,16 +83,6 @@ namespace UnityEngine
             set { SetColor("_Color", value); }
         }
 
-        public Texture mainTexture
-        {
-            get
-            {
-                Texture t;
-                return textures.TryGetValue("_MainTex", out t) ? t : null;
-            }
-            set { SetTexture("_MainTex", value); }
-        }
-
         public Vector2 mainTextureOffset
         {
             get
@@ -109,7 +99,10 @@ namespace UnityEngine
             set { scales["_MainTex"] = value; }
         }
 
-        public void SetColor(string propertyName, Color color) { colors[propertyName] = color; }
+        public void SetColor(string propertyName, Color color)
+        {
+            colors[propertyName] = color;
+        }
 
         public Color GetColor(string propertyName)
         {
@@ -117,16 +110,25 @@ namespace UnityEngine
             return colors.TryGetValue(propertyName, out c) ? c : Color.white;
         }
 
-        public void SetFloat(string propertyName, float value) { floats[propertyName] = value; }
+        public void SetFloat(string propertyName, float value)
+        {
+            floats[propertyName] = value;
+        }
 
-        public void SetTexture(string propertyName, Texture texture) { textures[propertyName] = texture; }
+        public void SetTexture(string propertyName, Texture texture)
+        {
+            textures[propertyName] = texture;
+        }
 
-        public void SetTextureOffset(string propertyName, Vector2 offset) { offsets[propertyName] = offset; }
+        public void SetTextureOffset(string propertyName, Vector2 offset)
+        {
+            offsets[propertyName] = offset;
+        }
 
         public Vector2 GetTextureScale(string propertyName)
         {
             Vector2 v;
-            return scales.TryGetValue(propertyName, out v) ? v : Vector2.one;
+            return scales.TryGetValue(propertyName, out v) ? v : new Vector2(1f, 1f);
         }
     }
 
@@ -138,7 +140,7 @@ namespace UnityEngine
 
         public TextureWrapMode wrapMode { get; set; }
 
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
+        public FilterMode filterMode { get; set; }
     }
 
     // Keeps its pixels in memory; nothing is uploaded anywhere.
@@ -146,6 +148,9 @@ namespace UnityEngine
     {
         readonly int w, h;
         readonly Color[] pixels;
+
+        // A loaded texture that is missing is a blank 4 x 4 one.
+        Texture2D() : this(4, 4) { }
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.ARGB32, true) { }
 
@@ -176,12 +181,12 @@ namespace UnityEngine
             pixels[y * w + x] = color;
         }
 
-        // Outside the texture, Repeat wraps the coordinates and Clamp holds them at the border.
+        // Outside the texture, the default mode (repeat) wraps the coordinates and Clamp holds them at the border.
         public Color GetPixel(int x, int y)
         {
             if (w == 0 || h == 0)
                 return Color.clear;
-            if (wrapMode == TextureWrapMode.Repeat)
+            if (wrapMode != TextureWrapMode.Clamp)
             {
                 x = ((x % w) + w) % w;
                 y = ((y % h) + h) % h;
@@ -215,12 +220,12 @@ namespace UnityEngine
 
     public sealed class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
+        internal Texture2D texture;
 
-        public Rect rect { get; private set; }
+        internal Rect rect;
 
         // In pixels from the rect's corner.
-        public Vector2 pivot { get; private set; }
+        internal Vector2 pivot;
 
         // pivot is given relative to the rect (0..1), as the engine takes it.
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
@@ -241,7 +246,18 @@ namespace UnityEngine
             name = "";
         }
 
-        public Vector3[] vertices { get; set; } = new Vector3[0];
+        Vector3[] verts = new Vector3[0];
+
+        // Setting the vertices works out the bounds again, as the engine does.
+        public Vector3[] vertices
+        {
+            get { return verts; }
+            set
+            {
+                verts = value ?? new Vector3[0];
+                RecalculateBounds();
+            }
+        }
 
         public int[] triangles { get; set; } = new int[0];
 
@@ -249,7 +265,7 @@ namespace UnityEngine
 
         public Vector3[] normals { get; set; } = new Vector3[0];
 
-        public Bounds bounds { get; set; }
+        internal Bounds bounds;
 
         public void RecalculateBounds()
         {
@@ -336,10 +352,13 @@ namespace UnityEngine
             }
         }
 
+        // A renderer that was given no material gets a blank one.
         void Instance()
         {
             if (instanced)
                 return;
+            if (shared.Length == 0)
+                shared = new Material[] { new Material((Shader)null) };
             for (int i = 0; i < shared.Length; i++)
             {
                 if (shared[i] != null)

@@ -1,5 +1,8 @@
 // Stand-in for the Unity engine: Screen, SleepTimeout and SystemInfo (values the player may set).
 using System;
+using System.IO;
+using System.Security.Cryptography;
+using System.Text;
 
 namespace UnityEngine
 {
@@ -20,6 +23,31 @@ namespace UnityEngine
 
     public static class SystemInfo
     {
+        static string uniqueId;
+
+        // Stable per machine: a hash of the machine id (or of the host name).
+        public static string deviceUniqueIdentifier
+        {
+            get
+            {
+                if (uniqueId == null)
+                {
+                    string seed = Environment.MachineName;
+                    try
+                    {
+                        if (File.Exists("/etc/machine-id"))
+                            seed = File.ReadAllText("/etc/machine-id").Trim();
+                    }
+                    catch (Exception)
+                    {
+                    }
+                    uniqueId = Convert.ToHexString(SHA1.HashData(Encoding.UTF8.GetBytes(seed))).ToLowerInvariant();
+                }
+                return uniqueId;
+            }
+            set { uniqueId = value; }
+        }
+
         public static string deviceModel { get; set; } = "PC";
 
         public static string operatingSystem { get; set; } = Environment.OSVersion.ToString();

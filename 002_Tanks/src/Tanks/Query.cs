@@ -28,7 +28,7 @@ public partial class Query : MonoBehaviour {
         if (ac.type == JSONObject.Type.ARRAY) {
             for (int i = 0; i < ac.list.Count; i++) {
                 string js = ac.list[i].ToString();
-                ac_list[i] = js.JsonTo<Tanks.Actions>();
+                ac_list[i] = JsonHelper.JsonTo<Tanks.Actions>(js);
             }
         }
         return ac_list;
@@ -40,7 +40,7 @@ public partial class Query : MonoBehaviour {
         if (ua.type == JSONObject.Type.ARRAY) {
             for (int i = 0; i < ua.list.Count; i++) {
                 string js = ua.list[i].ToString();
-                ua_list.Add(js.JsonTo<Tanks.UserAction>());
+                ua_list.Add(JsonHelper.JsonTo<Tanks.UserAction>(js));
             }
         }
         return ua_list;
@@ -203,7 +203,7 @@ public partial class Query : MonoBehaviour {
 
     private float[] GetFloatArray(JSONObject json, string name) {
         JSONObject jsonField = json.GetField(name);
-        return jsonField.ToString().JsonTo<float[]>();
+        return JsonHelper.JsonTo<float[]>(jsonField.ToString());
     }
 
     void OnApplicationQuit() {
@@ -492,7 +492,7 @@ namespace Tanks {
             this.u = Convert.ToInt32(mas[6]);
             this.d = Convert.ToInt32(mas[5]);
             this.p = Convert.ToInt32(mas[4]);
-            this.w = mas[7].JsonTo<int[]>();
+            this.w = JsonHelper.JsonTo<int[]>(mas[7]);
 
         }
 

@@ -776,7 +776,7 @@ namespace Tanks
                 }
                 return;
             }
-            if (ut.type != _TowerType.AttackUnit || ut.IsDead() || RTMModel.gameEndStatus != _GameState.Active || ut.vn.waitForReceiveStatsOnConnect || NetworkMenu.pauseOnPlayerConnect)
+            if (ut.type != _TowerType.AttackUnit || ut.IsDead() || RTMModel.gameEndStatus != GameEndStatus.None || ut.vn.waitForReceiveStatsOnConnect || NetworkMenu.pauseOnPlayerConnect)
                 return;
 
             //part 2
@@ -1013,7 +1013,7 @@ namespace Tanks
             if (!ut.isMine && Heap.GameMode == _GameMode.Multi)
                 return;
             
-            if (ut.type != _TowerType.AttackUnit || RTMModel.gameEndStatus != _GameState.Active || ut.vn.waitForReceiveStatsOnConnect || NetworkMenu.pauseOnPlayerConnect)
+            if (ut.type != _TowerType.AttackUnit || RTMModel.gameEndStatus != GameEndStatus.None || ut.vn.waitForReceiveStatsOnConnect || NetworkMenu.pauseOnPlayerConnect)
                 return;
             if (disconnectedUserUnit)
                 return;

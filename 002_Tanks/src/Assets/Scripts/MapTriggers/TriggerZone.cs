@@ -5,7 +5,6 @@ using Pathfinding.Serialization.JsonFx;
 using UnityEngine;
 using Assets.Scripts.Global;
 using Random = UnityEngine.Random;
-using Assets.Scripts.UI;
 
 namespace Assets.Scripts.MapTriggers
 {
