@@ -292,6 +292,20 @@ public class AnaliticsManager : MonoBehaviour
 			GameAnalyticsSDK.GameAnalytics.NewDesignEvent("prog:pvp:botfight_start:deathmatch",  Query.instance.CurrentUser.level);
 	}
 
+    // The PvP battles RTMScreen reports at their start, numbered as StartPVPbattle reads them (EnterPVP
+    // logs a tournament as base vs base and an asynchronous battle as domination).
+    public enum PVPBattleType
+    {
+        Deathmatch = 1,
+        Asynchro = 2,
+        Tournament = 3
+    }
+
+    public static void StartPVPbattle(PVPBattleType type)
+    {
+        StartPVPbattle((int)type);
+    }
+
     //1 sync  2 async  3 basevsbase  4 arena
     public static void StartPVPbattle(int type)
     {

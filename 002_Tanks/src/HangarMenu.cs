@@ -434,7 +434,7 @@ public class HangarMenu : UIMenu
 
         GameObject upgradeContainer;
         int totalCount = 0;
-        for (int i = 0; i < selectedTank.upgradesSet.Count; i++)
+        for (int i = 0; i < selectedTank.upgradesSet.Length; i++)
         {
             for (int j = 0; j < selectedTank.upgradesSet[i]; j++)
             {

@@ -45,7 +45,7 @@ public class HangarTankRenderer : LockableElement
 		SetTank (null, null);
 	}
 
-	public void SetTank(HangarUnit tank, Action<Tanks.HangarUnit> selectedCallback)
+	public void SetTank(HangarUnit tank, Action<Tanks.HangarUnit> selectedCallback = null)
 	{
 		this.selectedCallback = selectedCallback;
 

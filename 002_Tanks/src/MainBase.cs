@@ -187,12 +187,12 @@ public class MainBase : MonoBehaviour
                     }
 
                     Building prefab = Query.instance.GetBuildingByLevel(bLvls[i], (BuildingType)zone.buildingIds[i]);
-                    UserBuilding mock = new UserBuilding(0, zone.zone, (int)prefab.type, -1, 0, false);
+                    UserBuilding mock = new UserBuilding(0, zone.zone, (int)prefab.type, -1, 0, false, 0);
                     mock.OnUpgradeBuilding(prefab);
                     mock.OnUpgradeBuilding(prefab);
                     mock.OnUpgradeBuilding(prefab);
                     this.buildingRenderers[index].gameObject.SetActive(true);
-                    this.buildingRenderers[index].SetData(mock);
+                    this.buildingRenderers[index].SetData(mock, UpdateData);
                     index++;
                 }
             }

@@ -243,7 +243,7 @@ public class MainMenu : UIMenu
 
 	public void OnFriendsClick()
 	{
-		if ((int)SocialManager.socialType == (int)SocialPlatform.NONE)
+		if ((int)SocialManager.socialType == (int)SocialManager.SocialType.None)
 		{
 			DialogScreen.Show(Localization.Get("socialNotLinkedText"),
 				Localization.Get("socialNotLinkedTitle"),

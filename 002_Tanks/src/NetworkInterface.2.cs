@@ -1052,7 +1052,7 @@ public class NetworkInterface : Photon.PunBehaviour
 		if (NetworkMenu.roomID == roomId)
 			return;
 
-		FightService.Instance.LeaveRoom(NetworkMenu.roomID);
+		FightService.Instance.LeaveRoom(NetworkMenu.roomID, false, string.Empty);
 		NetworkMenu.roomID = roomId;
 		FightService.Instance.JoinRoom(NetworkMenu.roomID, Heap.selectedSquadTotalPower, Heap.selectedUnits, Heap.side);
 	}

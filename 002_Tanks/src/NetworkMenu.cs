@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using ExitGames.Client.Photon;
 using Pathfinding.Serialization.JsonFx;
 using Tanks;
+using Coroutine = UnityEngine.Coroutine;
 
 public class NetworkMenu : Photon.MonoBehaviour
 {
@@ -282,7 +283,7 @@ public class NetworkMenu : Photon.MonoBehaviour
     matchMaking = StartCoroutine(MatchMaking());
   }
 
-  public void ReadyToBattle(int power, MissionType type, int allyId)
+  public void ReadyToBattle(int power, MissionType type, int allyId = 0)
   {
     UnityEngine.Debug.Log("power = " + power);
     FightService.Instance.TeamPrepare(

@@ -164,6 +164,15 @@ public partial class RTMTankRenderer : MonoBehaviour
 		}
 	}
 
+	private void UnSubscribe()
+	{
+		if (tank != null)
+		{
+			tank.onChanged = null;
+			tank.onShowHit = null;
+		}
+	}
+
 	private void TankChanged()
 	{
 		string text = tank.tower.hangarUnit.GetName(".shortName");

@@ -421,7 +421,7 @@ public class ResearchMenu : UIMenu
 		else
 		{
 			DataHolder<UpgradeType, float> dataHolder = selectedUpgradeConfig.upgrades[selectedResearch.upgradeId - 1];
-			tankStats.SetUpgrade(Query.instance.GetDefaultUnit(selectedResearch.unitId), selectedResearch.upgradeId, dataHolder.Value1, dataHolder.Value2);
+			tankStats.SetUpgrade(Query.instance.GetDefaultUnit(selectedResearch.unitId), selectedResearch.upgradeId, dataHolder.Value1, dataHolder.Value2, false);
 		}
 	}
 

@@ -415,7 +415,7 @@ public class ScenesLoader : MonoBehaviour
         GameObject prefab = Resources.Load<GameObject>(path + prefabName);
         if(prefab == null){
             foreach(var subFolder in subFoldersForResources){
-                string pathToSubFolder = path + subFolder + Path.AltDirectorySeparatorChar + prefabName;
+                string pathToSubFolder = path + subFolder + System.IO.Path.AltDirectorySeparatorChar + prefabName;
                 prefab = Resources.Load<GameObject>(pathToSubFolder);
                 if(prefab != null){
                     return prefab;

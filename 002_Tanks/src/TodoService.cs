@@ -149,7 +149,7 @@ public class TodoService : AbstractService {
 			}
 		};
 
-		NetworkHelper.SendReceiveData<RequestResult>("ClaimTodoReward", JsonHelper.ToJson(parameters), onSuccess: onSuccess, onError: onError);
+		NetworkHelper.SendReceiveData<RequestResult>("ClaimTodoReward", JsonHelper.ToJson(parameters), onComplete: onSuccess, onError: onError);
 	}
 
 	public bool IsTodoRewardClaimed(int index) {
@@ -168,6 +168,6 @@ public class TodoService : AbstractService {
 			}
 		};
 
-		NetworkHelper.SendReceiveData<RequestResult>("UpdateTodoStep", JsonHelper.ToJson(parameters), onSuccess: onSuccess, onError: onError);
+		NetworkHelper.SendReceiveData<RequestResult>("UpdateTodoStep", JsonHelper.ToJson(parameters), onComplete: onSuccess, onError: onError);
 	}
 }

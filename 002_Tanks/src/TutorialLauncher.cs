@@ -17,6 +17,12 @@ public class TutorialLauncher : MonoBehaviour
     public const int UserMinLevel = 10;
 	public const int UpgradeCount = 0;
 
+	// Officer skill slots, numbered as UserCrew.GetSkillLevelByIndex and the skill requirement tables read them.
+	public static class OFFICER_SKILL
+	{
+		public const int LUCK = 1;
+	}
+
 	static TutorialLauncher _instance;
 
 	bool isCoroutineRunning = false;

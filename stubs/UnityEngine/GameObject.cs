@@ -120,6 +120,7 @@ namespace UnityEngine
                 }
             }
             Component c = AttachNew(componentType);
+            RaiseComponentAdded(c);
             if (inScene && activeInHierarchy)
                 PlayerLoop.Awaken(c);
             return c;

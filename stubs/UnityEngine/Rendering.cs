@@ -3,6 +3,7 @@
 // They keep the values the code sets and draw nothing.
 using System;
 using System.Collections.Generic;
+using System.Collections.Immutable;
 
 namespace UnityEngine
 {
@@ -41,14 +42,15 @@ namespace UnityEngine
         }
     }
 
-    // Keeps its properties by name; "_Color" and "_MainTex" are the ones color and mainTexture name.
+    // Keeps its properties by name; "_Color" is the one color names. The tables are immutable, so a copy made
+    // with Instantiate and its original never change each other.
     public class Material : Object
     {
-        readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
-        readonly Dictionary<string, float> floats = new Dictionary<string, float>();
-        readonly Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
-        readonly Dictionary<string, Vector2> offsets = new Dictionary<string, Vector2>();
-        readonly Dictionary<string, Vector2> scales = new Dictionary<string, Vector2>();
+        ImmutableDictionary<string, Color> colors = ImmutableDictionary<string, Color>.Empty;
+        ImmutableDictionary<string, float> floats = ImmutableDictionary<string, float>.Empty;
+        ImmutableDictionary<string, Texture> textures = ImmutableDictionary<string, Texture>.Empty;
+        ImmutableDictionary<string, Vector2> offsets = ImmutableDictionary<string, Vector2>.Empty;
+        ImmutableDictionary<string, Vector2> scales = ImmutableDictionary<string, Vector2>.Empty;
 
         // A loaded material that is missing is a blank one.
         Material() : this((Shader)null) { }
@@ -63,16 +65,11 @@ namespace UnityEngine
         {
             shader = source.shader;
             name = source.name;
-            foreach (KeyValuePair<string, Color> kv in source.colors)
-                colors[kv.Key] = kv.Value;
-            foreach (KeyValuePair<string, float> kv in source.floats)
-                floats[kv.Key] = kv.Value;
-            foreach (KeyValuePair<string, Texture> kv in source.textures)
-                textures[kv.Key] = kv.Value;
-            foreach (KeyValuePair<string, Vector2> kv in source.offsets)
-                offsets[kv.Key] = kv.Value;
-            foreach (KeyValuePair<string, Vector2> kv in source.scales)
-                scales[kv.Key] = kv.Value;
+            colors = source.colors;
+            floats = source.floats;
+            textures = source.textures;
+            offsets = source.offsets;
+            scales = source.scales;
         }
 
         public Shader shader { get; set; }
@@ -96,12 +93,12 @@ namespace UnityEngine
         public Vector2 mainTextureScale
         {
             get { return GetTextureScale("_MainTex"); }
-            set { scales["_MainTex"] = value; }
+            set { scales = scales.SetItem("_MainTex", value); }
         }
 
         public void SetColor(string propertyName, Color color)
         {
-            colors[propertyName] = color;
+            colors = colors.SetItem(propertyName, color);
         }
 
         public Color GetColor(string propertyName)
@@ -112,17 +109,17 @@ namespace UnityEngine
 
         public void SetFloat(string propertyName, float value)
         {
-            floats[propertyName] = value;
+            floats = floats.SetItem(propertyName, value);
         }
 
         public void SetTexture(string propertyName, Texture texture)
         {
-            textures[propertyName] = texture;
+            textures = textures.SetItem(propertyName, texture);
         }
 
         public void SetTextureOffset(string propertyName, Vector2 offset)
         {
-            offsets[propertyName] = offset;
+            offsets = offsets.SetItem(propertyName, offset);
         }
 
         public Vector2 GetTextureScale(string propertyName)
@@ -317,7 +314,9 @@ namespace UnityEngine
     public class Renderer : Component
     {
         Material[] shared = new Material[0];
-        bool instanced;
+        // The id of the renderer whose own copies the materials are (a copy made with Instantiate keeps the
+        // original's id, so it makes its own copies again).
+        int instancedFor;
 
         public bool enabled { get; set; } = true;
 
@@ -334,7 +333,7 @@ namespace UnityEngine
             set
             {
                 shared = new Material[] { value };
-                instanced = false;
+                instancedFor = 0;
             }
         }
 
@@ -348,14 +347,14 @@ namespace UnityEngine
             set
             {
                 shared = value != null ? (Material[])value.Clone() : new Material[0];
-                instanced = false;
+                instancedFor = 0;
             }
         }
 
         // A renderer that was given no material gets a blank one.
         void Instance()
         {
-            if (instanced)
+            if (instancedFor == GetInstanceID())
                 return;
             if (shared.Length == 0)
                 shared = new Material[] { new Material((Shader)null) };
@@ -368,7 +367,7 @@ namespace UnityEngine
                     shared[i].name = n + " (Instance)";
                 }
             }
-            instanced = true;
+            instancedFor = GetInstanceID();
         }
 
         internal virtual Mesh BoundsMesh
@@ -441,16 +440,31 @@ namespace UnityEngine
 
         public bool orthographic { get; set; } = true;
 
-        // The first enabled camera tagged "MainCamera".
+        static Camera lastMain;
+
+        // The first enabled camera tagged "MainCamera" (the one found last time while it still is one).
         public static Camera main
         {
             get
             {
+                if (IsMain(lastMain))
+                    return lastMain;
+                lastMain = null;
                 foreach (Camera c in FindObjectsOfType<Camera>())
-                    if (c.enabled && c.CompareTag("MainCamera"))
-                        return c;
-                return null;
+                {
+                    if (IsMain(c))
+                    {
+                        lastMain = c;
+                        break;
+                    }
+                }
+                return lastMain;
             }
+        }
+
+        static bool IsMain(Camera c)
+        {
+            return c != null && c.isActiveAndEnabled && c.CompareTag("MainCamera");
         }
 
         static float Width => Math.Max(1, Screen.width);

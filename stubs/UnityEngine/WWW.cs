@@ -5,11 +5,12 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace UnityEngine
 {
-    public class WWW : IDisposable
+    public partial class WWW : IDisposable
     {
         static readonly HttpClient client = new HttpClient(new HttpClientHandler { UseProxy = false, UseCookies = false });
 
@@ -27,6 +28,7 @@ namespace UnityEngine
         public WWW(string url, byte[] postData, Dictionary<string, string> headers)
         {
             this.url = url;
+            Interlocked.Increment(ref pending);
             task = Run(url, postData, headers);
         }
 
@@ -70,6 +72,10 @@ namespace UnityEngine
             {
                 body = new byte[0];
                 errorText = e is TaskCanceledException ? "Request timeout" : (e.InnerException ?? e).Message;
+            }
+            finally
+            {
+                Interlocked.Decrement(ref pending);
             }
         }
 

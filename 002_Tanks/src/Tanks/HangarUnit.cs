@@ -192,7 +192,7 @@ namespace Tanks
 
 		public float GetFullRepairPrice()
 		{
-			return (float) Math.Ceiling(this.unit.maxHP * this.unit.repair / this.unit.maxHP);
+			return (float) Math.Ceiling((double)this.unit.maxHP * this.unit.repair / this.unit.maxHP);
 		}
 
 		public int GetHp()

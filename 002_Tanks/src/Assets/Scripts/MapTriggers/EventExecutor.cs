@@ -5,6 +5,7 @@
  */
 using System.Collections.Generic;
 using Assets.Scripts.MapTriggers;
+using MapTriggers = Assets.Scripts.MapTriggers;
 using Tanks;
 using UnityEngine;
 
@@ -107,10 +108,10 @@ public static class EventExecutor
                 tower.tv.mem.wp = way;
             }
         }
-        AttachTrigger(spawned.gameObject, Get<TriggerUnit>(parameters, "triggerUnit"));
+        AttachTrigger(spawned.gameObject, Get<MapTriggers.TriggerUnit>(parameters, "triggerUnit"));
     }
 
-    public static void SpawnEventTurretTower(ITriggerObjectTurretTower turretTower, TriggerUnit triggerUnit)
+    public static void SpawnEventTurretTower(ITriggerObjectTurretTower turretTower, MapTriggers.TriggerUnit triggerUnit)
     {
         Transform spawned = BuildManager.SpawnTurretTower(turretTower);
         if (spawned != null)
@@ -121,13 +122,13 @@ public static class EventExecutor
 
     // The spawned unit carries the spawning object's unit trigger, so that its destruction
     // counts for the trigger.
-    private static void AttachTrigger(GameObject unit, TriggerUnit triggerUnit)
+    private static void AttachTrigger(GameObject unit, MapTriggers.TriggerUnit triggerUnit)
     {
-        if (triggerUnit == null || !triggerUnit.Enabled || unit.GetComponent<TriggerUnit>() != null)
+        if (triggerUnit == null || !triggerUnit.Enabled || unit.GetComponent<MapTriggers.TriggerUnit>() != null)
         {
             return;
         }
-        TriggerUnit copy = unit.AddComponent<TriggerUnit>();
+        MapTriggers.TriggerUnit copy = unit.AddComponent<MapTriggers.TriggerUnit>();
         copy.SetData(new TriggerUnitView(triggerUnit));
         copy.TaskId = triggerUnit.TaskId;
         copy.SpeechId = triggerUnit.SpeechId;

@@ -1,0 +1,191 @@
+// Stand-in for the Unity player: sets the engine up (resources folder, PlayerPrefs folder, scene loader,
+// placeholders), runs the frame loop at a fixed virtual frame time and carries out the typed commands:
+// tree, click PATH, type PATH TEXT, wait N, quit.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using UnityEngine;
+
+namespace Player
+{
+    public class PlayerHost
+    {
+        public const float FrameTime = 1f / 30f;
+        const int RequestTimeoutMs = 30000;
+
+        public bool Quit { get; private set; }
+
+        /// <summary>Sets the engine up and loads the first scene. serverUrl, when given, replaces the settings
+        /// asset's server addresses (devURL, prodURL, testURL).</summary>
+        public void Start(string resourcesDir, string prefsDir, string serverUrl)
+        {
+            Resources.Root = resourcesDir;
+            Directory.CreateDirectory(prefsDir);
+            Application.persistentDataPath = prefsDir;
+            PlayerPrefs.Path = Path.Combine(prefsDir, "playerprefs.txt");
+            if (!string.IsNullOrEmpty(serverUrl))
+            {
+                foreach (string key in new[] { "devURL", "prodURL", "testURL" })
+                    Assets.Overrides[key] = serverUrl;
+            }
+            Resources.Provider = Placeholders.Provide;
+            Placeholders.Install();
+            PlayerLoop.SceneNames = Scenes.Names;
+            PlayerLoop.SceneLoader = Scenes.Load;
+            PlayerLoop.QuitRequested += () => Quit = true;
+            PlayerLoop.LoadScene(Scenes.FirstScene);
+        }
+
+        /// <summary>Carries out one command line; returns what it prints.</summary>
+        public string Execute(string line)
+        {
+            line = line.Trim();
+            if (line.Length == 0)
+                return "";
+            string[] parts = line.Split(new[] { ' ' }, 2);
+            string arg = parts.Length > 1 ? parts[1].Trim() : "";
+            switch (parts[0])
+            {
+                case "tree":
+                    return Tree();
+                case "click":
+                    return Click(arg);
+                case "type":
+                {
+                    int space = arg.IndexOf(' ');
+                    return space < 0 ? Type(arg, "") : Type(arg.Substring(0, space), arg.Substring(space + 1));
+                }
+                case "wait":
+                    Wait(float.Parse(arg, CultureInfo.InvariantCulture));
+                    return "";
+                case "quit":
+                    Quit = true;
+                    return "";
+                default:
+                    return "unknown command: " + parts[0] + " (tree, click PATH, type PATH TEXT, wait N, quit)\n";
+            }
+        }
+
+        /// <summary>Runs frames for the given virtual seconds; while a WWW request is running, the next frame
+        /// waits for it (as a device would keep drawing frames while the reply comes).</summary>
+        public void Wait(float seconds)
+        {
+            int frames = Math.Max(1, (int)Math.Round(seconds / FrameTime));
+            for (int i = 0; i < frames && !Quit; i++)
+            {
+                int waited = 0;
+                while (WWW.PendingCount > 0 && waited < RequestTimeoutMs)
+                {
+                    Thread.Sleep(2);
+                    waited += 2;
+                }
+                PlayerLoop.Step(FrameTime);
+            }
+        }
+
+        // ---- the scene as a tree ----
+
+        static IEnumerable<GameObject> Roots()
+        {
+            return PlayerLoop.SceneObjects().Where(g => g != null && g.transform.parent == null && g.activeInHierarchy);
+        }
+
+        static IEnumerable<GameObject> Children(GameObject go)
+        {
+            for (int i = 0; i < go.transform.childCount; i++)
+            {
+                GameObject c = go.transform.GetChild(i).gameObject;
+                if (c != null && c.activeSelf)
+                    yield return c;
+            }
+        }
+
+        public string Tree()
+        {
+            StringBuilder sb = new StringBuilder();
+            foreach (GameObject go in Roots())
+                Print(go, 0, sb);
+            return sb.ToString();
+        }
+
+        static void Print(GameObject go, int depth, StringBuilder sb)
+        {
+            sb.Append(' ', depth * 2).Append(go.name);
+            string[] comps = go.GetComponents<Component>()
+                .Where(c => !(c is Transform) && !(c is PlaceholderMark))
+                .Select(c => c.GetType().Name).ToArray();
+            if (comps.Length > 0)
+                sb.Append(" [").Append(string.Join(", ", comps)).Append(']');
+            UILabel label = go.GetComponent<UILabel>();
+            if (label != null)
+                sb.Append(" \"").Append(label.text).Append('"');
+            sb.Append('\n');
+            foreach (GameObject c in Children(go))
+                Print(c, depth + 1, sb);
+        }
+
+        /// <summary>The active object at the path (names joined by '/', from a root).</summary>
+        public static GameObject Find(string path)
+        {
+            string[] names = path.Trim('/').Split('/');
+            foreach (GameObject root in Roots())
+            {
+                GameObject found = Find(root, names, 0);
+                if (found != null)
+                    return found;
+            }
+            return null;
+        }
+
+        static GameObject Find(GameObject go, string[] names, int i)
+        {
+            if (go.name != names[i])
+                return null;
+            if (i == names.Length - 1)
+                return go;
+            foreach (GameObject c in Children(go))
+            {
+                GameObject found = Find(c, names, i + 1);
+                if (found != null)
+                    return found;
+            }
+            return null;
+        }
+
+        // ---- input ----
+
+        // An NGUI click: the press, the release, then the click, sent to the object as NGUI's camera sends them.
+        public string Click(string path)
+        {
+            GameObject go = Find(path);
+            if (go == null)
+                return "no active object " + path + "\n";
+            UIButton button = go.GetComponent<UIButton>();
+            if (button != null && !button.isEnabled)
+                return "button " + path + " is disabled\n";
+            UICamera.hoveredObject = go;
+            UICamera.currentTouchID = -1;
+            UICamera.currentTouch = new UICamera.MouseOrTouch();
+            go.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
+            go.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
+            go.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+            UICamera.hoveredObject = null;
+            return "";
+        }
+
+        public string Type(string path, string text)
+        {
+            GameObject go = Find(path);
+            UIInput input = go == null ? null : go.GetComponent<UIInput>();
+            if (input == null)
+                return "no active input " + path + "\n";
+            input.value = text;
+            input.Submit();
+            return "";
+        }
+    }
+}

@@ -1,0 +1,138 @@
+// Stand-in for the Unity player: the scenes. Engine scenes are not written; this table names, for each scene
+// the game loads by name, the game's own classes the code shows living in it from the start (found by
+// FindObjectOfType, or a static instance set in Awake and never created by code), and the button wiring the
+// scene holds (a UIButton field of a class, with the handler the class has for it). Each object is created
+// with placeholders for its serialized fields (Placeholders.Fill).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+
+namespace Player
+{
+    public static class Scenes
+    {
+        sealed class SceneSpec
+        {
+            public string[] roots = new string[0];   // objects at the scene's root (managers)
+            public string[] ui = new string[0];      // objects under the scene's "UI Root" (menus)
+            public string[] wiring = new string[0];  // "Class.buttonField>Handler"
+        }
+
+        // The first scene comes first (its build index is 0).
+        static readonly Dictionary<string, SceneSpec> table = new Dictionary<string, SceneSpec>
+        {
+            // GamePreload's Start begins the game; ApplicationManager (read by MainScreen, LoginNew), ChatManager
+            // (read by MainScreen.Start) and AdManager keep themselves with DontDestroyOnLoad.
+            { "GamePreload", new SceneSpec { ui = new[] { "GamePreload" }, roots = new[] { "ApplicationManager", "ChatManager", "AdManager" } } },
+            // Heap.DefaultLoadLoginMenu / LoadLoginMenu: the login menu (found by FindObjectOfType<LoginNew>).
+            { "LoginScene", new SceneSpec { ui = new[] { "LoginNew" }, wiring = new[] { "LoginNew.playButton>OnBtnClickLogin" } } },
+            // Heap.LoadStartMenu: the lobby (MainScreen.instance; MainScreen.Start reads NetworkMenu.instance and
+            // TutorialLauncher.Instance()).
+            { "MainScene", new SceneSpec { ui = new[] { "MainScreen" }, roots = new[] { "NetworkMenu", "TutorialLauncher" } } },
+            // ProxyScene.TransitionLoadMap: shows a hint, then ScenesLoader loads the map into EmptyScene.
+            { "ProxyScene", new SceneSpec { ui = new[] { "ProxyScene" } } },
+            // ScenesLoader.EMPTY_SCENE: the map's prefabs are instantiated into it by ScenesLoader.
+            { "EmptyScene", new SceneSpec() },
+        };
+
+        // A map loaded by its name from the data (PhotonNetwork.LoadLevel(Heap.currentMapName)): the battle's
+        // controllers, each with a static instance set in Awake.
+        static readonly SceneSpec mapScene = new SceneSpec
+        {
+            ui = new[] { "RTMScreen" },
+            roots = new[] { "GameControl", "BuildManager", "NetworkMenu", "NetworkInterface", "Effects" }
+        };
+
+        public static string FirstScene
+        {
+            get { return "GamePreload"; }
+        }
+
+        public static string[] Names
+        {
+            get { return table.Keys.ToArray(); }
+        }
+
+        // PlayerLoop.SceneLoader: creates the scene's objects (inside the loop's DeferAwake).
+        public static void Load(string name)
+        {
+            SceneSpec spec;
+            if (!table.TryGetValue(name, out spec))
+                spec = mapScene;
+            Console.WriteLine("[player] scene " + name);
+            Dictionary<string, Component> made = new Dictionary<string, Component>();
+            foreach (string cls in spec.roots)
+                Create(cls, null, made);
+            if (spec.ui.Length > 0)
+            {
+                GameObject root = new GameObject("UI Root");
+                root.AddComponent<UIRoot>();
+                root.AddComponent<UICamera>();
+                foreach (string cls in spec.ui)
+                    Create(cls, root.transform, made);
+            }
+            foreach (string w in spec.wiring)
+                Wire(w, made);
+        }
+
+        static void Create(string className, Transform parent, Dictionary<string, Component> made)
+        {
+            Type type = GameTypes.Find(className);
+            if (type == null)
+            {
+                Console.WriteLine("[player] the game assembly has no class " + className + "; left out of the scene");
+                return;
+            }
+            GameObject go = Placeholders.NewObject(className, parent);
+            made[className] = Placeholders.Add(go, type);
+        }
+
+        // Sets the button's onClick to call the handler, as the scene's wiring does.
+        static void Wire(string wiring, Dictionary<string, Component> made)
+        {
+            string[] parts = wiring.Split('.', '>');
+            Component owner;
+            if (!made.TryGetValue(parts[0], out owner))
+                return;
+            FieldInfo f = owner.GetType().GetField(parts[1], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            UIButton button = f == null ? null : f.GetValue(owner) as UIButton;
+            if (button != null)
+                button.onClick.Add(new EventDelegate((MonoBehaviour)owner, parts[2]));
+        }
+    }
+
+    // The game's classes, found by name in the game's assembly (as the engine finds a scene's scripts).
+    public static class GameTypes
+    {
+        static Assembly game;
+
+        public static Assembly Game
+        {
+            get
+            {
+                if (game == null)
+                    game = Assembly.Load(new AssemblyName("Assembly-CSharp"));
+                return game;
+            }
+        }
+
+        public static Type Find(string name)
+        {
+            Type t = Game.GetType(name, false);
+            if (t != null)
+                return t;
+            Type[] all;
+            try
+            {
+                all = Game.GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                all = e.Types.Where(x => x != null).ToArray();
+            }
+            return all.FirstOrDefault(x => x.Name == name);
+        }
+    }
+}
