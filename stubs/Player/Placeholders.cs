@@ -30,6 +30,11 @@ namespace Player
             GameObject.ComponentAdded += OnComponentAdded;
         }
 
+        public static void Uninstall()
+        {
+            GameObject.ComponentAdded -= OnComponentAdded;
+        }
+
         public static GameObject NewObject(string name, Transform parent)
         {
             GameObject go = new GameObject(name);
@@ -127,9 +132,13 @@ namespace Player
             return RuntimeHelpers.GetUninitializedObject(type);
         }
 
-        // Resources.Provider: a settings asset from <root>/<path>.asset, or a blank prefab where no file is there.
+        // Resources.Provider: a prefab of the scene table, a settings asset from <root>/<path>.asset, or a blank
+        // prefab where no file is there.
         public static UnityEngine.Object Provide(string path, Type type)
         {
+            GameObject listed = Scenes.Prefab(path);
+            if (listed != null)
+                return typeof(Component).IsAssignableFrom(type) ? (UnityEngine.Object)listed.GetComponent(type) : listed;
             string file = Path.Combine(Resources.Root, path.Replace('\\', '/').TrimStart('/'));
             if (File.Exists(file + ".asset"))
                 return Assets.Load(file + ".asset", type);

@@ -12,7 +12,7 @@ using UnityEngine;
 
 namespace Player
 {
-    public class PlayerHost
+    public class PlayerHost : IDisposable
     {
         public const float FrameTime = 1f / 30f;
         const int RequestTimeoutMs = 30000;
@@ -38,6 +38,19 @@ namespace Player
             PlayerLoop.SceneLoader = Scenes.Load;
             PlayerLoop.QuitRequested += () => Quit = true;
             PlayerLoop.LoadScene(Scenes.FirstScene);
+        }
+
+        /// <summary>Unhooks the player from the engine and destroys every object (for a test run in one process).</summary>
+        public void Dispose()
+        {
+            PlayerLoop.SceneLoader = null;
+            Resources.Provider = null;
+            Placeholders.Uninstall();
+            foreach (GameObject go in PlayerLoop.SceneObjects())
+            {
+                if (go != null && go.transform.parent == null)
+                    UnityEngine.Object.DestroyImmediate(go);
+            }
         }
 
         /// <summary>Carries out one command line; returns what it prints.</summary>
@@ -91,7 +104,7 @@ namespace Player
 
         static IEnumerable<GameObject> Roots()
         {
-            return PlayerLoop.SceneObjects().Where(g => g != null && g.transform.parent == null && g.activeInHierarchy);
+            return PlayerLoop.SceneObjects().Where(g => g != null && g.transform.parent == null && g.activeSelf);
         }
 
         static IEnumerable<GameObject> Children(GameObject go)

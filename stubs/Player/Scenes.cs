@@ -15,6 +15,7 @@ namespace Player
     {
         sealed class SceneSpec
         {
+            // "Class" or "Class+Other": an object with the class (and the other components its code reads)
             public string[] roots = new string[0];   // objects at the scene's root (managers)
             public string[] ui = new string[0];      // objects under the scene's "UI Root" (menus)
             public string[] wiring = new string[0];  // "Class.buttonField>Handler"
@@ -30,19 +31,25 @@ namespace Player
             { "LoginScene", new SceneSpec { ui = new[] { "LoginNew" }, wiring = new[] { "LoginNew.playButton>OnBtnClickLogin" } } },
             // Heap.LoadStartMenu: the lobby (MainScreen.instance; MainScreen.Start reads NetworkMenu.instance and
             // TutorialLauncher.Instance()).
-            { "MainScene", new SceneSpec { ui = new[] { "MainScreen" }, roots = new[] { "NetworkMenu", "TutorialLauncher" } } },
+            { "MainScene", new SceneSpec { ui = new[] { "MainScreen" }, roots = new[] { "NetworkMenu+PhotonView", "TutorialLauncher" } } },
             // ProxyScene.TransitionLoadMap: shows a hint, then ScenesLoader loads the map into EmptyScene.
             { "ProxyScene", new SceneSpec { ui = new[] { "ProxyScene" } } },
             // ScenesLoader.EMPTY_SCENE: the map's prefabs are instantiated into it by ScenesLoader.
             { "EmptyScene", new SceneSpec() },
         };
 
-        // A map loaded by its name from the data (PhotonNetwork.LoadLevel(Heap.currentMapName)): the battle's
-        // controllers, each with a static instance set in Awake.
+        // A map loaded by its name from the data (PhotonNetwork.LoadLevel(Heap.currentMapName)), and the prefab
+        // of a campaign map's managers (ScenesLoader: Scenes/Managers/AllManagers; ScenesManager.BaseManagers names
+        // them): the battle's controllers, each with a static instance set in Awake.
         static readonly SceneSpec mapScene = new SceneSpec
         {
             ui = new[] { "RTMScreen" },
-            roots = new[] { "GameControl", "BuildManager", "NetworkMenu", "NetworkInterface", "Effects" }
+            roots = new[] { "Effects", "GameControl", "BuildManager", "AI", "NetworkMenu+PhotonView", "NetworkInterface+PhotonView" }
+        };
+
+        static readonly Dictionary<string, SceneSpec> prefabs = new Dictionary<string, SceneSpec>
+        {
+            { "Scenes/Managers/AllManagers", mapScene },
         };
 
         public static string FirstScene
@@ -62,12 +69,33 @@ namespace Player
             if (!table.TryGetValue(name, out spec))
                 spec = mapScene;
             Console.WriteLine("[player] scene " + name);
+            Build(spec, null);
+        }
+
+        /// <summary>A prefab of the table (made once, kept by Resources), or null.</summary>
+        public static GameObject Prefab(string path)
+        {
+            SceneSpec spec;
+            if (!prefabs.TryGetValue(path, out spec))
+                return null;
+            using (PlayerLoop.DeferAwake())
+            {
+                GameObject prefab = Placeholders.NewObject(System.IO.Path.GetFileName(path), null);
+                Resources.Add(path, prefab);
+                Build(spec, prefab.transform);
+                return prefab;
+            }
+        }
+
+        static void Build(SceneSpec spec, Transform parent)
+        {
             Dictionary<string, Component> made = new Dictionary<string, Component>();
             foreach (string cls in spec.roots)
-                Create(cls, null, made);
+                Create(cls, parent, made);
             if (spec.ui.Length > 0)
             {
                 GameObject root = new GameObject("UI Root");
+                root.transform.parent = parent;
                 root.AddComponent<UIRoot>();
                 root.AddComponent<UICamera>();
                 foreach (string cls in spec.ui)
@@ -77,16 +105,20 @@ namespace Player
                 Wire(w, made);
         }
 
-        static void Create(string className, Transform parent, Dictionary<string, Component> made)
+        static void Create(string entry, Transform parent, Dictionary<string, Component> made)
         {
-            Type type = GameTypes.Find(className);
-            if (type == null)
+            string[] names = entry.Split('+');
+            Type[] types = names.Select(GameTypes.Find).ToArray();
+            int missing = Array.IndexOf(types, null);
+            if (missing >= 0)
             {
-                Console.WriteLine("[player] the game assembly has no class " + className + "; left out of the scene");
+                Console.WriteLine("[player] no class " + names[missing] + " in the game's assemblies; " + names[0] + " left out");
                 return;
             }
-            GameObject go = Placeholders.NewObject(className, parent);
-            made[className] = Placeholders.Add(go, type);
+            GameObject go = Placeholders.NewObject(names[0], parent);
+            for (int i = 1; i < types.Length; i++)
+                Placeholders.Add(go, types[i]);
+            made[names[0]] = Placeholders.Add(go, types[0]);
         }
 
         // Sets the button's onClick to call the handler, as the scene's wiring does.
@@ -103,7 +135,8 @@ namespace Player
         }
     }
 
-    // The game's classes, found by name in the game's assembly (as the engine finds a scene's scripts).
+    // The game's classes, found by name in the game's assembly (as the engine finds a scene's scripts), or in
+    // the libraries it references.
     public static class GameTypes
     {
         static Assembly game;
@@ -123,6 +156,12 @@ namespace Player
             Type t = Game.GetType(name, false);
             if (t != null)
                 return t;
+            foreach (AssemblyName reference in Game.GetReferencedAssemblies())
+            {
+                t = Assembly.Load(reference).GetType(name, false);
+                if (t != null)
+                    return t;
+            }
             Type[] all;
             try
             {

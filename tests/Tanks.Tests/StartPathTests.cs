@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Threading;
 using Player;
 using Xunit;
@@ -28,24 +27,29 @@ namespace Tanks.Tests
 
     public class StartPathTests
     {
-        // Server stand-in on a free port, then the player from GamePreload: a new user is created and logged in,
-        // and the lobby's main screen is shown.
+        // The server's stand-in on a free port, then the player from GamePreload: a new user is created and
+        // logged in, and the lobby's main screen is shown.
         [StartPathFact]
         public void NewUserReachesTheLobby()
         {
             int port = FreePort();
-            using (Process server = StartServer(port))
+            Process server = StartServer(port);
+            try
             {
-                PlayerHost host = new PlayerHost();
-                host.Start(Program.FindResources(), Path.Combine(Path.GetTempPath(), "player-test-" + Guid.NewGuid().ToString("N")),
-                    "http://127.0.0.1:" + port + "/");
-                host.Wait(5);
-                Assert.Equal("", host.Click("UI Root/LoginNew/playButton"));
-                host.Wait(15);
+                using (PlayerHost host = new PlayerHost())
+                {
+                    host.Start(Program.FindResources(), Path.Combine(Path.GetTempPath(), "player-test-" + Guid.NewGuid().ToString("N")),
+                        "http://127.0.0.1:" + port + "/");
+                    host.Wait(5);
+                    Assert.Equal("", host.Click("UI Root/LoginNew/playButton"));
+                    host.Wait(15);
 
-                object mainScreen = GameTypes.Find("MainScreen").GetField("instance", BindingFlags.Public | BindingFlags.Static).GetValue(null);
-                Assert.NotNull(mainScreen);
-                Assert.Contains("MainScreen", host.Tree());
+                    Assert.NotNull(GameTypes.Find("MainScreen").GetField("instance").GetValue(null));
+                    Assert.Contains("MainScreen", host.Tree());
+                }
+            }
+            finally
+            {
                 server.Kill();
             }
         }
@@ -59,16 +63,18 @@ namespace Tanks.Tests
             return port;
         }
 
+        // The server's stand-in, built beside the tests, as its own process; returns once it listens.
         static Process StartServer(int port)
         {
-            ProcessStartInfo psi = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "GameServer.dll") + "\" --port " + port);
-            psi.UseShellExecute = false;
-            Process p = Process.Start(psi);
+            string dll = Path.Combine(AppContext.BaseDirectory, "GameServer.dll");
+            string settings = Path.Combine(Program.FindResources(), "Elements", "tree5.asset");
+            Process p = Process.Start(new ProcessStartInfo("dotnet", "\"" + dll + "\" --port " + port + " --settings \"" + settings + "\"")
+                { UseShellExecute = false });
             for (int i = 0; i < 100; i++)
             {
                 try
                 {
-                    using (TcpClient c = new TcpClient("127.0.0.1", port))
+                    using (new TcpClient("127.0.0.1", port))
                         return p;
                 }
                 catch (SocketException)

@@ -1,0 +1,294 @@
+/*
+ * Stand-in for the game's server: the users it keeps in memory and the r.ashx methods of the client's
+ * start (register, log in, device check, new day, mail, tutorial state, buildings) with a purchase.
+ * Each reply is computed from the request and the user's state; a method it does not know gets the
+ * client's error reply.
+ */
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace GameServer
+{
+    public class Server
+    {
+        public readonly JObject StaticData;
+        private readonly JObject start;
+        private readonly Dictionary<string, UserState> users = new Dictionary<string, UserState>();
+        private int lastId;
+
+        public Server(JObject staticData, JObject start)
+        {
+            StaticData = staticData;
+            this.start = start;
+        }
+
+        // {"r":false,"e":code,"d":"TEXT"}: the error reply the client reads.
+        public static string Error(int code, string text)
+        {
+            return new JObject { { "r", false }, { "e", code }, { "d", text } }.ToString(Formatting.None);
+        }
+
+        // {"r":true,"o":data}: data is a string, as RequestResult.Data and the "o".str readers take it.
+        private static string Ok(string data = null)
+        {
+            JObject reply = new JObject { { "r", true } };
+            if (data != null)
+                reply.Add("o", data);
+            return reply.ToString(Formatting.None);
+        }
+
+        public string Handle(Request request)
+        {
+            JObject body = string.IsNullOrEmpty(request.Body) ? new JObject() : JObject.Parse(request.Body);
+            if (request.Method == "GetUser")
+                return GetUser(request, body);
+
+            UserState user;
+            users.TryGetValue(request.User, out user);
+            if (request.Method == "LogUser")
+                return LogUser(request, user);
+            if (user == null)
+                return Error(108, "NOUSER");
+            if (user.Device != request.Device)
+                return Error(174, "ERRDEVICE");
+
+            switch (request.Method)
+            {
+                case "TryDevice":
+                    return TryDevice(user);
+                case "NewDayStart":
+                    return NewDayStart(user);
+                case "GetMail":
+                    return GetMail(user);
+                case "SaveTutorial":
+                    user.U["ts"] = (string)body["s"] ?? string.Empty;
+                    return Ok();
+                case "GetUserBuildings":
+                    return GetUserBuildings(user);
+                case "BuyShopItem":
+                    return BuyShopItem(user, (int)body["n"]);
+            }
+            return Error(100, "ERR");
+        }
+
+        #region login
+
+        // Register: a fresh user with a new login (socid), the requested name (101 when taken) and
+        // the start the static data defines. The reply is the whole user object.
+        private string GetUser(Request request, JObject body)
+        {
+            string name = (string)body["nm"];
+            int id = ++lastId;
+            if (string.IsNullOrEmpty(name) || name == (string)start["name"])
+                name = (string)start["name"] + id;
+            else if (users.Values.Any(u => (string)u.U["n"] == name))
+                return Error(101, "ERREXIST");
+
+            UserState user = NewUser(id, name, request);
+            users.Add((string)user.U["s"], user);
+            user.U["rg"] = 1;
+            string reply = LoginReply(user);
+            user.U["rg"] = 0;
+            return reply;
+        }
+
+        // Log in by the login the client sends; the device it logs in from becomes the user's.
+        private string LogUser(Request request, UserState user)
+        {
+            if (user == null)
+                return Error(108, "NOUSER");
+            user.Device = request.Device;
+            return LoginReply(user);
+        }
+
+        private UserState NewUser(int id, string name, Request request)
+        {
+            long now = Program.Now();
+            JArray levels = (JArray)StaticData["lv"];
+            JObject first = (JObject)levels[0];
+            UserState user = new UserState();
+            user.Device = request.Device;
+            user.U = new JObject
+            {
+                { "i", id }, { "n", name }, { "s", Program.Md5(name + id + now) }, { "r", 0 },
+                { "l", (int)first["l"] }, { "g", (float?)first["m"] ?? 0 }, { "m", (float?)first["g"] ?? 0 },
+                { "lc", (string)body(request)["lc"] ?? (string)start["locale"] }, { "r1", 0 }, { "r2", 0 },
+                { "r3", 0 }, { "sl", (int)StaticData["si"] }, { "r4", 0 },
+                { "v", (string)body(request)["v"] ?? string.Empty }, { "w", (string)body(request)["w"] ?? string.Empty },
+                { "b", (int)start["flags"] }, { "ps", 1 }, { "pp", (int)start["parts"] }, { "tr", 1 },
+                { "z1", 1 << 1 }, { "z2", 0 }, { "sa", 0 }, { "rs", 0 }, { "sy", 0 }, { "rg", 0 },
+                { "ts", (string)start["ts"] }, { "gt", now }, { "drt", 0 }, { "dri", 0 }
+            };
+
+            // The buildings of zone 1: types from zone 1, levels from zone -1.
+            JObject zone = Zone(1);
+            JObject levelsOfZone = Zone(-1);
+            int buildingId = id * 100;
+            for (int i = 0; i < zone["b"].Count(); i++)
+            {
+                int type = (int)zone["b"][i];
+                if (type == 0)
+                    continue;
+                user.Buildings.Add(new JObject
+                {
+                    { "i", ++buildingId }, { "z", 1 }, { "e", type }, { "l", (int)levelsOfZone["b"][i] },
+                    { "t", now - 1000 }, { "r", false }, { "c", now }
+                });
+            }
+
+            // The hangar: one unit of every tank that costs nothing, with full ammunition of its shell.
+            int unitId = id * 100;
+            foreach (JObject du in StaticData["du"])
+            {
+                if ((float)du["m"] != 0 || (float)du["g"] != 0)
+                    continue;
+                JObject shell = StaticData["ss"].Cast<JObject>()
+                    .FirstOrDefault(s => (int)s["ut"] == (int)du["t"] && (int)s["z"] == (int)du["z"]);
+                user.Units.Add(new JObject
+                {
+                    { "i", ++unitId }, { "t", du["i"] }, { "h", du["hx"] }, { "td", 0 }, { "sn", du["az"] },
+                    { "st", shell == null ? 0 : (int)shell["i"] }, { "en", 0 }, { "et", 0 }, { "rd", false },
+                    { "rr", false }, { "up", 0 }, { "fa", du["fa"] }, { "ba", du["ba"] }, { "ra", du["ra"] },
+                    { "hx", du["hx"] }, { "s", du["sp"] }, { "ts", du["ts"] }, { "am", du["am"] }, { "ax", du["ax"] },
+                    { "v", du["vr"] }, { "g", du["rg"] }, { "a", du["at"] }, { "rn", du["rd"] }, { "pc", du["pc"] },
+                    { "d", du["dg"] }, { "mask", 0 }, { "name", du["n"] }, { "z", 1 }, { "p", 100 }, { "xc", 0 },
+                    { "xt", 0 }, { "xu", 0 }, { "xd", 0 }, { "u", id }, { "su", 0 }
+                });
+            }
+
+            // One row per campaign; the start's finished campaigns have every episode done (easy).
+            List<int> finished = start["finished"].Values<int>().ToList();
+            foreach (int campaign in StaticData["cm"].Select(c => (int)c["c"]).Distinct())
+            {
+                int episodes = 0;
+                if (finished.Contains(campaign))
+                {
+                    foreach (JToken c in StaticData["cm"].Where(c => (int)c["c"] == campaign && (int)c["e"] != 0))
+                        episodes |= 1 << (int)c["e"];
+                }
+                user.Campaigns.Add(new JObject { { "i", campaign }, { "c", campaign }, { "h", 0 }, { "m", 0 }, { "e", episodes } });
+            }
+            return user;
+        }
+
+        private static JObject body(Request request)
+        {
+            return string.IsNullOrEmpty(request.Body) ? new JObject() : JObject.Parse(request.Body);
+        }
+
+        private JObject Zone(int number)
+        {
+            return StaticData["z"].Cast<JObject>().First(z => (int)z["z"] == number);
+        }
+
+        // The whole user object that Query.Login parses.
+        private string LoginReply(UserState user)
+        {
+            JObject reply = new JObject
+            {
+                { "bc", new JArray() }, { "lf", Program.BaseUrl + "Static/" }, { "sv", StaticData["sv"] },
+                { "cv", Program.Version }, { "u", user.U }, { "uu", user.Units }, { "ub", user.Buildings },
+                { "uc", user.Campaigns }, { "us", new JArray() }, { "uw", new JArray() }, { "ur", new JArray() },
+                { "ua", new JArray() }, { "ii", new JArray() }, { "ume", new JArray() }, { "ems", new JObject() }
+            };
+            foreach (KeyValuePair<string, JToken> mail in MailData(user))
+                reply.Add(mail.Key, mail.Value);
+            return reply.ToString(Formatting.None);
+        }
+
+        #endregion
+
+        #region methods
+
+        // The device check: the state waiting for the user (a clan kick, a tournament invite), none here.
+        private string TryDevice(UserState user)
+        {
+            return new JObject { { "r", true }, { "Data", new JObject() } }.ToString(Formatting.None);
+        }
+
+        // A new day: the daily counters and the to-do state start again; the reply is that state.
+        private string NewDayStart(UserState user)
+        {
+            user.U["gt"] = Program.Now();
+            user.U["sa"] = 0;
+            user.U["ma"] = 0;
+            user.U["tos"] = "{}";
+            user.U["tor"] = string.Empty;
+            JObject daily = new JObject { { "gt", user.U["gt"] }, { "sa", 0 }, { "ma", 0 }, { "tos", "{}" }, { "tor", string.Empty } };
+            return Ok(daily.ToString(Formatting.None));
+        }
+
+        private JObject MailData(UserState user)
+        {
+            return new JObject { { "mm", user.Mail }, { "mcc", new JArray() }, { "mcm", new JArray() } };
+        }
+
+        private string GetMail(UserState user)
+        {
+            return Ok(MailData(user).ToString(Formatting.None));
+        }
+
+        private string GetUserBuildings(UserState user)
+        {
+            return Ok(user.Buildings.ToString(Formatting.None));
+        }
+
+        // Money (type 0) or parts (1) for gold, as Shop.GetNumber and GetPrice count them: the item's
+        // percentage of the user's storage limit, at the item's price per unit.
+        private string BuyShopItem(UserState user, int id)
+        {
+            JObject item = StaticData["so"].Cast<JObject>().FirstOrDefault(s => (int)s["i"] == id);
+            if (item == null)
+                return Error(100, "ERR");
+            bool parts = (int)item["t"] == 1;
+            int limit = parts ? Limit(user, 6, 14) : Limit(user, 5, 13);
+            int number = (int)Math.Floor(limit * (double)item["n"] / 100.0);
+            int price = (int)Math.Ceiling(number * ((bool)item["k"] ? (double)item["g"] : (double)item["m"]));
+            if ((float)user.U["g"] < price)
+                return Error(103, "ERRINSUFFICIENTRESOURCES");
+            user.U["g"] = (float)user.U["g"] - price;
+            if (parts)
+                user.U["pp"] = (int)user.U["pp"] + number;
+            else
+                user.U["m"] = (float)user.U["m"] + number;
+            return Ok(price.ToString());
+        }
+
+        // A storage limit as the client's SetLimits counts it: the built storages of that type and the
+        // headquarters' share at its level.
+        private int Limit(UserState user, int storageType, int headquartersType)
+        {
+            int limit = 0;
+            foreach (JObject building in user.Buildings)
+            {
+                int level = (int)building["l"];
+                if (level > 0 && (int)building["e"] == storageType)
+                    limit += StorageSize(storageType, level);
+                if (level > 0 && (int)building["e"] == 1)
+                    limit += StorageSize(headquartersType, level);
+            }
+            return limit;
+        }
+
+        private int StorageSize(int type, int level)
+        {
+            JObject building = StaticData["b"].Cast<JObject>().FirstOrDefault(b => (int)b["e"] == type && (int)b["l"] == level);
+            return building == null ? 0 : (int)building["z"];
+        }
+
+        #endregion
+    }
+
+    public class UserState
+    {
+        public string Device;
+        public JObject U;
+        public JArray Units = new JArray();
+        public JArray Buildings = new JArray();
+        public JArray Campaigns = new JArray();
+        public JArray Mail = new JArray();
+    }
+}
