@@ -1,8 +1,11 @@
 /*
  * Stand-in for the game's server: the HTTP side. Listens on 127.0.0.1 (port 5180, --port N or
  * GAMESERVER_PORT), serves the Static/ files the client downloads (Client.txt with the client version,
- * Static.txt as "json?sign", the bundle lists) and answers the signed POSTs to r.ashx. The keys come
- * from the client's settings asset (Resources/Elements/tree5.asset), so both sides sign alike.
+ * Static.txt as "json?sign", the bundle lists) and answers the signed POSTs to r.ashx. The keys and the
+ * version come from the client's settings asset (--settings PATH, by default
+ * 002_Tanks/Resources/Elements/tree5.asset found upwards), so both sides sign alike. A new user's start
+ * (name, tutorials done, campaigns finished) is read from Start.json beside the program (--start PATH;
+ * Start.lobby.json is a start whose first tutorial mission and first two campaigns are done).
  */
 using System;
 using System.IO;
@@ -50,6 +53,7 @@ namespace GameServer
             BaseUrl = "http://127.0.0.1:" + port + "/";
             server = new Server(JObject.Parse(File.ReadAllText(Path.Combine(StaticFolder, "Static.json"))),
                 JObject.Parse(File.ReadAllText(startPath ?? Path.Combine(AppContext.BaseDirectory, "Start.json"))));
+            server.StaticData["cv"] = Version;
 
             HttpListener listener = new HttpListener();
             listener.Prefixes.Add(BaseUrl);
@@ -90,16 +94,20 @@ namespace GameServer
             Console.WriteLine("Settings: " + path);
         }
 
-        // Walks up from the program's folder to 002_Tanks/Resources/Elements/tree5.asset.
+        // Walks up from the program's folder (then from the working folder) to
+        // 002_Tanks/Resources/Elements/tree5.asset.
         private static string FindSettings()
         {
-            DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory);
-            while (dir != null)
+            foreach (string start in new[] { AppContext.BaseDirectory, Directory.GetCurrentDirectory() })
             {
-                string path = Path.Combine(dir.FullName, "002_Tanks", "Resources", "Elements", "tree5.asset");
-                if (File.Exists(path))
-                    return path;
-                dir = dir.Parent;
+                DirectoryInfo dir = new DirectoryInfo(start);
+                while (dir != null)
+                {
+                    string path = Path.Combine(dir.FullName, "002_Tanks", "Resources", "Elements", "tree5.asset");
+                    if (File.Exists(path))
+                        return path;
+                    dir = dir.Parent;
+                }
             }
             return null;
         }

@@ -1,6 +1,7 @@
 /*
  * Stand-in for the game's server: the users it keeps in memory and the r.ashx methods of the client's
- * start (register, log in, device check, new day, mail, tutorial state, buildings) with a purchase.
+ * start (register, log in, device check, new day, mail, tutorial state, buildings, chat history) and a
+ * purchase.
  * Each reply is computed from the request and the user's state; a method it does not know gets the
  * client's error reply.
  */
@@ -17,6 +18,7 @@ namespace GameServer
         public readonly JObject StaticData;
         private readonly JObject start;
         private readonly Dictionary<string, UserState> users = new Dictionary<string, UserState>();
+        private readonly Dictionary<string, JArray> chatHistory = new Dictionary<string, JArray>();
         private int lastId;
 
         public Server(JObject staticData, JObject start)
@@ -70,6 +72,10 @@ namespace GameServer
                     return GetUserBuildings(user);
                 case "BuyShopItem":
                     return BuyShopItem(user, (int)body["n"]);
+                case "GetChatHistory":
+                    return GetChatHistory(body["sl"].Values<string>());
+                case "AddMessageToHistory":
+                    return AddMessageToHistory(user, (JArray)body["sl"]);
             }
             return Error(100, "ERR");
         }
@@ -87,7 +93,7 @@ namespace GameServer
             else if (users.Values.Any(u => (string)u.U["n"] == name))
                 return Error(101, "ERREXIST");
 
-            UserState user = NewUser(id, name, request);
+            UserState user = NewUser(id, name, request, body);
             users.Add((string)user.U["s"], user);
             user.U["rg"] = 1;
             string reply = LoginReply(user);
@@ -104,7 +110,7 @@ namespace GameServer
             return LoginReply(user);
         }
 
-        private UserState NewUser(int id, string name, Request request)
+        private UserState NewUser(int id, string name, Request request, JObject body)
         {
             long now = Program.Now();
             JArray levels = (JArray)StaticData["lv"];
@@ -115,27 +121,31 @@ namespace GameServer
             {
                 { "i", id }, { "n", name }, { "s", Program.Md5(name + id + now) }, { "r", 0 },
                 { "l", (int)first["l"] }, { "g", (float?)first["m"] ?? 0 }, { "m", (float?)first["g"] ?? 0 },
-                { "lc", (string)body(request)["lc"] ?? (string)start["locale"] }, { "r1", 0 }, { "r2", 0 },
+                { "lc", (string)body["lc"] ?? (string)start["locale"] }, { "r1", 0 }, { "r2", 0 },
                 { "r3", 0 }, { "sl", (int)StaticData["si"] }, { "r4", 0 },
-                { "v", (string)body(request)["v"] ?? string.Empty }, { "w", (string)body(request)["w"] ?? string.Empty },
+                { "v", (string)body["v"] ?? string.Empty }, { "w", (string)body["w"] ?? string.Empty },
                 { "b", (int)start["flags"] }, { "ps", 1 }, { "pp", (int)start["parts"] }, { "tr", 1 },
                 { "z1", 1 << 1 }, { "z2", 0 }, { "sa", 0 }, { "rs", 0 }, { "sy", 0 }, { "rg", 0 },
                 { "ts", (string)start["ts"] }, { "gt", now }, { "drt", 0 }, { "dri", 0 }
             };
 
-            // The buildings of zone 1: types from zone 1, levels from zone -1.
+            // The buildings of zone 1: types from zone 1, levels from zone -1. The headquarters start
+            // with a full fuel tank (collected from the past), the others empty.
             JObject zone = Zone(1);
             JObject levelsOfZone = Zone(-1);
             int buildingId = id * 100;
             for (int i = 0; i < zone["b"].Count(); i++)
             {
                 int type = (int)zone["b"][i];
+                int level = (int)levelsOfZone["b"][i];
                 if (type == 0)
                     continue;
+                JObject building = Building(type, level);
+                double collect = type == 1 && building != null ? now - (int)building["z"] * (double)building["p"] * 1000 : now;
                 user.Buildings.Add(new JObject
                 {
-                    { "i", ++buildingId }, { "z", 1 }, { "e", type }, { "l", (int)levelsOfZone["b"][i] },
-                    { "t", now - 1000 }, { "r", false }, { "c", now }
+                    { "i", ++buildingId }, { "z", 1 }, { "e", type }, { "l", level },
+                    { "t", now - 1000 }, { "r", false }, { "c", collect }
                 });
             }
 
@@ -146,7 +156,7 @@ namespace GameServer
                 if ((float)du["m"] != 0 || (float)du["g"] != 0)
                     continue;
                 JObject shell = StaticData["ss"].Cast<JObject>()
-                    .FirstOrDefault(s => (int)s["ut"] == (int)du["t"] && (int)s["z"] == (int)du["z"]);
+                    .FirstOrDefault(s => (int)s["ut"] == (int)du["t"] && (int)s["s"] == (int)du["sz"]);
                 user.Units.Add(new JObject
                 {
                     { "i", ++unitId }, { "t", du["i"] }, { "h", du["hx"] }, { "td", 0 }, { "sn", du["az"] },
@@ -172,11 +182,6 @@ namespace GameServer
                 user.Campaigns.Add(new JObject { { "i", campaign }, { "c", campaign }, { "h", 0 }, { "m", 0 }, { "e", episodes } });
             }
             return user;
-        }
-
-        private static JObject body(Request request)
-        {
-            return string.IsNullOrEmpty(request.Body) ? new JObject() : JObject.Parse(request.Body);
         }
 
         private JObject Zone(int number)
@@ -275,8 +280,48 @@ namespace GameServer
 
         private int StorageSize(int type, int level)
         {
-            JObject building = StaticData["b"].Cast<JObject>().FirstOrDefault(b => (int)b["e"] == type && (int)b["l"] == level);
+            JObject building = Building(type, level);
             return building == null ? 0 : (int)building["z"];
+        }
+
+        private JObject Building(int type, int level)
+        {
+            return StaticData["b"].Cast<JObject>().FirstOrDefault(b => (int)b["e"] == type && (int)b["l"] == level);
+        }
+
+        // The messages kept for each channel ("#name" and "name" are one channel), one array per
+        // channel asked, oldest first.
+        private string GetChatHistory(IEnumerable<string> channels)
+        {
+            JArray reply = new JArray();
+            foreach (string channel in channels)
+                reply.Add(Channel(channel));
+            return new JObject { { "r", true }, { "o", reply } }.ToString(Formatting.None);
+        }
+
+        // [channel, login name, user name, text]: the message is kept with the sender's id, level,
+        // clan and the server time; the last 50 of a channel are kept.
+        private string AddMessageToHistory(UserState user, JArray message)
+        {
+            JArray history = Channel((string)message[0]);
+            history.Add(new JObject
+            {
+                { "userId", user.U["i"] }, { "userName", (string)message[2] }, { "message", (string)message[3] },
+                { "clanId", user.U["clan_id"] ?? 0 }, { "clanName", string.Empty }, { "level", user.U["l"] },
+                { "stamp", Program.Now() }, { "vip", 0 }
+            });
+            while (history.Count > 50)
+                history.RemoveAt(0);
+            return Ok("OK");
+        }
+
+        private JArray Channel(string name)
+        {
+            name = name.TrimStart('#');
+            JArray history;
+            if (!chatHistory.TryGetValue(name, out history))
+                chatHistory.Add(name, history = new JArray());
+            return history;
         }
 
         #endregion

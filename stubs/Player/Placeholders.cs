@@ -67,11 +67,12 @@ namespace Player
             }
         }
 
-        // The game's serialized fields (public or [SerializeField], not static, readonly or [NonSerialized]) that
-        // are null get a blank of their type; a Unity object field's blank is a child of `owner`.
+        // The serialized fields (public or [SerializeField], not static, readonly or [NonSerialized]) of the game's
+        // and its libraries' classes (NGUI's UIInput.label...) that are null get a blank of their type; a Unity
+        // object field's blank is a child of `owner`.
         static void Fill(object target, Transform owner)
         {
-            for (Type t = target.GetType(); t != null && t.Assembly == GameTypes.Game; t = t.BaseType)
+            for (Type t = target.GetType(); t != null && t.Assembly != typeof(GameObject).Assembly; t = t.BaseType)
             {
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {

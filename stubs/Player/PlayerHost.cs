@@ -36,14 +36,20 @@ namespace Player
             Placeholders.Install();
             PlayerLoop.SceneNames = Scenes.Names;
             PlayerLoop.SceneLoader = Scenes.Load;
-            PlayerLoop.QuitRequested += () => Quit = true;
+            PlayerLoop.QuitRequested += OnQuit;
             PlayerLoop.LoadScene(Scenes.FirstScene);
+        }
+
+        void OnQuit()
+        {
+            Quit = true;
         }
 
         /// <summary>Unhooks the player from the engine and destroys every object (for a test run in one process).</summary>
         public void Dispose()
         {
             PlayerLoop.SceneLoader = null;
+            PlayerLoop.QuitRequested -= OnQuit;
             Resources.Provider = null;
             Placeholders.Uninstall();
             foreach (GameObject go in PlayerLoop.SceneObjects())
@@ -69,8 +75,11 @@ namespace Player
                     return Click(arg);
                 case "type":
                 {
-                    int space = arg.IndexOf(' ');
-                    return space < 0 ? Type(arg, "") : Type(arg.Substring(0, space), arg.Substring(space + 1));
+                    // names may hold spaces ("UI Root"): the path is the longest start of the line naming an object
+                    int space = arg.LastIndexOf(' ');
+                    while (space > 0 && Find(arg.Substring(0, space)) == null)
+                        space = arg.LastIndexOf(' ', space - 1);
+                    return space <= 0 ? Type(arg, "") : Type(arg.Substring(0, space), arg.Substring(space + 1));
                 }
                 case "wait":
                     Wait(float.Parse(arg, CultureInfo.InvariantCulture));

@@ -1,7 +1,8 @@
-// Stand-in for the Unity player: the program. Options: --resources DIR (the game's Resources folder; found by
-// walking up from the program's or the working folder to 002_Tanks/Resources), --prefs DIR (PlayerPrefs' folder; a fresh temp
-// folder by default, so each run is a new user), --server URL (replaces the settings' server address),
-// --run "cmd; cmd" (runs the commands and exits; otherwise commands are read from standard input).
+// Stand-in for the Unity player: the program. Options: --resources DIR (the game's Resources folder; else
+// $UNITY_RESOURCES, or found by walking up from the program's or the working folder to 002_Tanks/Resources),
+// --prefs DIR (PlayerPrefs' folder; a fresh temp folder by default, so each run is a new user), --server URL
+// (replaces the settings' server address), --run "cmd; cmd" (runs the commands and exits; otherwise commands
+// are read from standard input, one a line).
 using System;
 using System.IO;
 
@@ -51,9 +52,12 @@ namespace Player
             return 0;
         }
 
-        // Walks up from the program's folder, then from the working folder.
+        // $UNITY_RESOURCES, or walks up from the program's folder, then from the working folder.
         public static string FindResources()
         {
+            string set = Environment.GetEnvironmentVariable("UNITY_RESOURCES");
+            if (!string.IsNullOrEmpty(set))
+                return set;
             foreach (string start in new[] { AppContext.BaseDirectory, Environment.CurrentDirectory })
             {
                 for (DirectoryInfo d = new DirectoryInfo(start); d != null; d = d.Parent)

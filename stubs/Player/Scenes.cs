@@ -1,8 +1,8 @@
 // Stand-in for the Unity player: the scenes. Engine scenes are not written; this table names, for each scene
 // the game loads by name, the game's own classes the code shows living in it from the start (found by
-// FindObjectOfType, or a static instance set in Awake and never created by code), and the button wiring the
-// scene holds (a UIButton field of a class, with the handler the class has for it). Each object is created
-// with placeholders for its serialized fields (Placeholders.Fill).
+// FindObjectOfType, or a static instance set in Awake and never created by code), the button wiring the scene
+// holds (a UIButton field of a class, with the handler the class has for it), and the one prefab of such
+// objects the game loads (a campaign map's managers). Each object gets placeholders for its serialized fields.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using Player;
 using Xunit;
@@ -38,6 +39,8 @@ namespace Tanks.Tests
             {
                 using (PlayerHost host = new PlayerHost())
                 {
+                    // the settings asset is read anew, as in a new process (an earlier test may have left SC's copy)
+                    GameTypes.Find("SC").GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
                     host.Start(Program.FindResources(), Path.Combine(Path.GetTempPath(), "player-test-" + Guid.NewGuid().ToString("N")),
                         "http://127.0.0.1:" + port + "/");
                     host.Wait(5);
@@ -63,13 +66,15 @@ namespace Tanks.Tests
             return port;
         }
 
-        // The server's stand-in, built beside the tests, as its own process; returns once it listens.
+        // The server's stand-in, built beside the tests, as its own process, with its start for a user past the
+        // first tutorial mission (so the login leads to the lobby); returns once it listens.
         static Process StartServer(int port)
         {
             string dll = Path.Combine(AppContext.BaseDirectory, "GameServer.dll");
             string settings = Path.Combine(Program.FindResources(), "Elements", "tree5.asset");
-            Process p = Process.Start(new ProcessStartInfo("dotnet", "\"" + dll + "\" --port " + port + " --settings \"" + settings + "\"")
-                { UseShellExecute = false });
+            string start = Path.Combine(AppContext.BaseDirectory, "Start.lobby.json");
+            Process p = Process.Start(new ProcessStartInfo("dotnet",
+                "\"" + dll + "\" --port " + port + " --settings \"" + settings + "\" --start \"" + start + "\"") { UseShellExecute = false });
             for (int i = 0; i < 100; i++)
             {
                 try

@@ -1,0 +1,152 @@
+using System.Collections.Generic;
+using BehaviorDesigner.Runtime;
+using BehaviorDesigner.Runtime.Tasks;
+using Tanks;
+using UnityEngine;
+using Xunit;
+
+namespace Tanks.Tests
+{
+    public class BattleTests
+    {
+        readonly List<GameObject> made = new List<GameObject>();
+
+        // A mission's scenarios as the scenes loader queues them: the ScenarioManager skips an object
+        // without a tree, runs the mission's tree of the game's tasks (Prepare, Pause, WinScenario) to
+        // its end, which wins the battle, and then starts the next scenario.
+        [Fact]
+        public void MissionScenarioRunsToWin()
+        {
+            try
+            {
+                Scene scene = new Scene("mission");
+                GameObject after = Tree(new Pause { time = 100 });
+                scene.GetScenarios.Enqueue(Make("no tree"));
+                scene.GetScenarios.Enqueue(Tree(new Prepare(), new Pause { time = 1 }, new WinScenario()));
+                scene.GetScenarios.Enqueue(after);
+                Make("ScenarioManager").AddComponent<ScenarioManager>().SetSceneToProcess(scene);
+                PlayerLoop.Step(0.25f);
+                Assert.Equal(GameEndStatus.None, RTMModel.gameEndStatus);
+                for (int i = 0; i < 8; i++)
+                    PlayerLoop.Step(0.25f);
+                Assert.Equal(GameEndStatus.Win, RTMModel.gameEndStatus);
+                Assert.Equal(_GameState.Ended, GameControl.gameState);
+                Assert.Equal(TaskStatus.Running, after.GetComponent<BehaviorTree>().ExecutionStatus);
+                Assert.Empty(scene.GetScenarios);
+            }
+            finally
+            {
+                CleanUp();
+            }
+        }
+
+        // A shot pierces when its piercing reaches the armour of the side it hits (front within 45
+        // degrees, back beyond 135, side between); a piercing shot that takes the last health destroys
+        // the unit and counts for the shooter.
+        [Theory]
+        [InlineData(0f, false)]
+        [InlineData(90f, true)]
+        [InlineData(180f, true)]
+        public void ShotPiercesTheArmourOfTheSideHit(float angle, bool pierced)
+        {
+            try
+            {
+                Make("UI").AddComponent<UI>();
+                UnitTower target = Unit(Side.Enemy);
+                target.Init();
+                target.baseStat.frontArmor = 50f;
+                target.baseStat.sideArmor = 30f;
+                target.baseStat.backArmor = 20f;
+                target.SetFullHP(40);
+                UnitTower shooter = Unit(Side.Self);
+                shooter.transform.position = Quaternion.AngleAxis(angle, Vector3.up) * Vector3.forward * 10f;
+                shooter.baseStat.armorPiercing = 30f;
+                shooter.baseStat.koefPiercing = 1f;
+                shooter.baseStat.minDamage = shooter.baseStat.damage = 40f;
+
+                shooter.HitTarget(target.transform.position, target, Vector3.zero, null, null);
+
+                Assert.Equal(pierced ? 0f : 40f, target.HPAttribute.HP);
+                Assert.Equal(pierced, target.IsDead());
+                Assert.Equal(pierced, RTMModel.enemyTanks[0].dead);
+                Assert.Equal(pierced ? 1 : 0, shooter.destroyedUnits);
+                Assert.Equal(GameEndStatus.None, RTMModel.gameEndStatus);
+            }
+            finally
+            {
+                UI.ui = null;
+                CleanUp();
+            }
+        }
+
+        // The end of a battle: a side with no unit standing loses (the enemy's fall ends only a network
+        // battle; a mission's triggers end their own), and when the time is up the points decide.
+        [Theory]
+        [InlineData(_GameMode.Single, _PlayerSide.SideA, true, false, false, 0, 0, GameEndStatus.Lose)]
+        [InlineData(_GameMode.Multi, _PlayerSide.SideA, false, true, false, 0, 0, GameEndStatus.Win)]
+        [InlineData(_GameMode.Single, _PlayerSide.SideA, false, true, false, 0, 0, GameEndStatus.None)]
+        [InlineData(_GameMode.Multi, _PlayerSide.SideA, false, false, true, 3, 1, GameEndStatus.Win)]
+        [InlineData(_GameMode.Multi, _PlayerSide.SideB, false, false, true, 3, 1, GameEndStatus.Lose)]
+        [InlineData(_GameMode.Multi, _PlayerSide.SideB, false, false, true, 2, 2, GameEndStatus.Tie)]
+        public void BattleEndsByUnitsLeftOrPoints(_GameMode mode, _PlayerSide side, bool myDead, bool enemyDead, bool timeIsUp,
+            int pointsA, int pointsB, GameEndStatus expected)
+        {
+            _GameMode oldMode = Heap.GameMode;
+            _PlayerSide oldSide = Heap.side;
+            try
+            {
+                Heap.GameMode = mode;
+                Heap.side = side;
+                RTMModel.sideAPoints = pointsA;
+                RTMModel.sideBPoints = pointsB;
+                UnitTower mine = Unit(Side.Self);
+                UnitTower enemy = Unit(Side.Enemy);
+                if (myDead)
+                    mine.SetDead();
+                if (enemyDead)
+                    enemy.SetDead();
+                // Ended already: only the decision runs, not the exchange of results.
+                GameControl.gameState = _GameState.Ended;
+
+                RTMModel.CheckEndGame(timeIsUp);
+
+                Assert.Equal(expected, RTMModel.gameEndStatus);
+            }
+            finally
+            {
+                Heap.GameMode = oldMode;
+                Heap.side = oldSide;
+                CleanUp();
+            }
+        }
+
+        GameObject Make(string name)
+        {
+            GameObject go = new GameObject(name);
+            made.Add(go);
+            return go;
+        }
+
+        GameObject Tree(params Task[] tasks)
+        {
+            GameObject go = Make("scenario");
+            go.AddComponent<BehaviorTree>().GetBehaviorSource().rootTasks.AddRange(tasks);
+            return go;
+        }
+
+        UnitTower Unit(Side side)
+        {
+            UnitTower tower = Make("unit").AddComponent<UnitTower>();
+            RTMModel.AddTank(new Tank(tower, null, side));
+            return tower;
+        }
+
+        void CleanUp()
+        {
+            foreach (GameObject go in made)
+                Object.DestroyImmediate(go);
+            RTMModel.Clean();
+            GameControl.gameState = _GameState.Idle;
+        }
+    }
+}
