@@ -10,27 +10,11 @@ using Xunit;
 
 namespace Tanks.Tests
 {
-    // Skipped while the game's assembly lacks the classes of the start path (the core not yet in the build).
-    public sealed class StartPathFactAttribute : FactAttribute
-    {
-        public StartPathFactAttribute()
-        {
-            foreach (string name in new[] { "GamePreload", "ApplicationManager", "LoginNew", "MainScreen", "Query", "SC" })
-            {
-                if (GameTypes.Find(name) == null)
-                {
-                    Skip = "the game's assembly does not hold " + name + " yet (files still in NotYetBuilt)";
-                    return;
-                }
-            }
-        }
-    }
-
     public class StartPathTests
     {
         // The server's stand-in on a free port, then the player from GamePreload: a new user is created and
         // logged in, and the lobby's main screen is shown.
-        [StartPathFact]
+        [Fact]
         public void NewUserReachesTheLobby()
         {
             int port = FreePort();
@@ -40,14 +24,14 @@ namespace Tanks.Tests
                 using (PlayerHost host = new PlayerHost())
                 {
                     // the settings asset is read anew, as in a new process (an earlier test may have left SC's copy)
-                    GameTypes.Find("SC").GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+                    typeof(SC).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
                     host.Start(Program.FindResources(), Path.Combine(Path.GetTempPath(), "player-test-" + Guid.NewGuid().ToString("N")),
                         "http://127.0.0.1:" + port + "/");
                     host.Wait(5);
                     Assert.Equal("", host.Click("UI Root/LoginNew/playButton"));
                     host.Wait(15);
 
-                    Assert.NotNull(GameTypes.Find("MainScreen").GetField("instance").GetValue(null));
+                    Assert.NotNull(MainScreen.instance);
                     Assert.Contains("MainScreen", host.Tree());
                 }
             }
