@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Tanks;
 using UnityEngine;
-using UnityEngine.Events;
 
 public class BaseBuildingRenderer : MonoBehaviour {
 	private const float fxUpdateFrequency = 0.5f;

@@ -52,18 +52,6 @@ public class UIScrollView : MonoBehaviour
     }
 
     /// <summary>
-    /// Whether the content is wider than the view and the view scrolls horizontally.
-    /// </summary>
-    public bool shouldMoveHorizontally
-    {
-        get
-        {
-            Rect view;
-            return canMoveHorizontally && GetView(out view) && bounds.size.x > view.width + 0.5f;
-        }
-    }
-
-    /// <summary>
     /// Whether the content is taller than the view and the view scrolls vertically.
     /// </summary>
     public bool shouldMoveVertically

@@ -110,16 +110,6 @@ namespace UnityEngine
             Input.EndFrame();
         }
 
-        /// <summary>Sends OnApplicationPause(paused) to every active behaviour.</summary>
-        public static void SendApplicationPause(bool paused)
-        {
-            foreach (MonoBehaviour mb in behaviours.ToArray())
-            {
-                if (Object.Exists(mb) && mb.isActiveAndEnabled)
-                    MessageTable.Send(mb, "OnApplicationPause", paused, true);
-            }
-        }
-
         /// <summary>Sends OnApplicationQuit to every behaviour.</summary>
         public static void SendApplicationQuit()
         {
