@@ -453,7 +453,10 @@ public partial class Query : MonoBehaviour
                             ErrClient();
                         }
 
-                        session.Fail(error);
+                        if (session.onError != null)
+                            session.Error(new RequestResult { Id = Convert.ToInt32(json.GetField("e").n), ErrorKey = error, Status = false });
+                        else
+                            session.Fail(error);
                     }
                 }
                 else

@@ -9,6 +9,7 @@
  */
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Security.Cryptography;
 using System.Text;
@@ -51,8 +52,7 @@ namespace GameServer
             LoadSettings(settingsPath ?? FindSettings());
             StaticFolder = Path.Combine(AppContext.BaseDirectory, "Static");
             BaseUrl = "http://127.0.0.1:" + port + "/";
-            server = new Server(JObject.Parse(File.ReadAllText(Path.Combine(StaticFolder, "Static.json"))),
-                JObject.Parse(File.ReadAllText(startPath ?? Path.Combine(AppContext.BaseDirectory, "Start.json"))));
+            server = new Server(LoadStatic(), JObject.Parse(File.ReadAllText(startPath ?? Path.Combine(AppContext.BaseDirectory, "Start.json"))));
             server.StaticData["cv"] = Version;
 
             HttpListener listener = new HttpListener();
@@ -73,6 +73,16 @@ namespace GameServer
                 }
                 context.Response.Close();
             }
+        }
+
+        // Static.json, then each area's rows from the other Static/*.json files, in the order of their names
+        // (an array's rows are added to the same key's rows).
+        private static JObject LoadStatic()
+        {
+            JObject data = JObject.Parse(File.ReadAllText(Path.Combine(StaticFolder, "Static.json")));
+            foreach (string file in Directory.GetFiles(StaticFolder, "*.json").Where(f => Path.GetFileName(f) != "Static.json").OrderBy(f => f))
+                data.Merge(JObject.Parse(File.ReadAllText(file)), new JsonMergeSettings { MergeArrayHandling = MergeArrayHandling.Concat });
+            return data;
         }
 
         // The settings asset: JSON of SC's serialized fields. Missing file: empty keys.

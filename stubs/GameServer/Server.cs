@@ -1,24 +1,24 @@
 /*
- * Stand-in for the game's server: the users it keeps in memory and the r.ashx methods of the client's
- * start (register, log in, device check, new day, mail, tutorial state, buildings, chat history) and a
- * purchase.
+ * Stand-in for the game's server: the users it keeps in memory, the login and the dispatch of r.ashx
+ * methods. Each area's methods stand in their own file of this partial class (Server.<Area>.cs), each
+ * named as the r.ashx method it answers and taking the user and the request's body.
  * Each reply is computed from the request and the user's state; a method it does not know gets the
  * client's error reply.
  */
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace GameServer
 {
-    public class Server
+    public partial class Server
     {
         public readonly JObject StaticData;
         private readonly JObject start;
         private readonly Dictionary<string, UserState> users = new Dictionary<string, UserState>();
-        private readonly Dictionary<string, JArray> chatHistory = new Dictionary<string, JArray>();
         private int lastId;
 
         public Server(JObject staticData, JObject start)
@@ -34,7 +34,7 @@ namespace GameServer
         }
 
         // {"r":true,"o":data}: data is a string, as RequestResult.Data and the "o".str readers take it.
-        private static string Ok(string data = null)
+        internal static string Ok(string data = null)
         {
             JObject reply = new JObject { { "r", true } };
             if (data != null)
@@ -57,26 +57,10 @@ namespace GameServer
             if (user.Device != request.Device)
                 return Error(174, "ERRDEVICE");
 
-            switch (request.Method)
-            {
-                case "TryDevice":
-                    return TryDevice(user);
-                case "NewDayStart":
-                    return NewDayStart(user);
-                case "GetMail":
-                    return GetMail(user);
-                case "SaveTutorial":
-                    user.U["ts"] = (string)body["s"] ?? string.Empty;
-                    return Ok();
-                case "GetUserBuildings":
-                    return GetUserBuildings(user);
-                case "BuyShopItem":
-                    return BuyShopItem(user, (int)body["n"]);
-                case "GetChatHistory":
-                    return GetChatHistory(body["sl"].Values<string>());
-                case "AddMessageToHistory":
-                    return AddMessageToHistory(user, (JArray)body["sl"]);
-            }
+            MethodInfo method = GetType().GetMethod(request.Method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic,
+                null, new[] { typeof(UserState), typeof(JObject) }, null);
+            if (method != null && method.ReturnType == typeof(string))
+                return (string)method.Invoke(this, new object[] { user, body });
             return Error(100, "ERR");
         }
 
@@ -208,58 +192,16 @@ namespace GameServer
 
         #region methods
 
+        private string SaveTutorial(UserState user, JObject body)
+        {
+            user.U["ts"] = (string)body["s"] ?? string.Empty;
+            return Ok();
+        }
+
         // The device check: the state waiting for the user (a clan kick, a tournament invite), none here.
-        private string TryDevice(UserState user)
+        private string TryDevice(UserState user, JObject body)
         {
             return new JObject { { "r", true }, { "Data", new JObject() } }.ToString(Formatting.None);
-        }
-
-        // A new day: the daily counters and the to-do state start again; the reply is that state.
-        private string NewDayStart(UserState user)
-        {
-            user.U["gt"] = Program.Now();
-            user.U["sa"] = 0;
-            user.U["ma"] = 0;
-            user.U["tos"] = "{}";
-            user.U["tor"] = string.Empty;
-            JObject daily = new JObject { { "gt", user.U["gt"] }, { "sa", 0 }, { "ma", 0 }, { "tos", "{}" }, { "tor", string.Empty } };
-            return Ok(daily.ToString(Formatting.None));
-        }
-
-        private JObject MailData(UserState user)
-        {
-            return new JObject { { "mm", user.Mail }, { "mcc", new JArray() }, { "mcm", new JArray() } };
-        }
-
-        private string GetMail(UserState user)
-        {
-            return Ok(MailData(user).ToString(Formatting.None));
-        }
-
-        private string GetUserBuildings(UserState user)
-        {
-            return Ok(user.Buildings.ToString(Formatting.None));
-        }
-
-        // Money (type 0) or parts (1) for gold, as Shop.GetNumber and GetPrice count them: the item's
-        // percentage of the user's storage limit, at the item's price per unit.
-        private string BuyShopItem(UserState user, int id)
-        {
-            JObject item = StaticData["so"].Cast<JObject>().FirstOrDefault(s => (int)s["i"] == id);
-            if (item == null)
-                return Error(100, "ERR");
-            bool parts = (int)item["t"] == 1;
-            int limit = parts ? Limit(user, 6, 14) : Limit(user, 5, 13);
-            int number = (int)Math.Floor(limit * (double)item["n"] / 100.0);
-            int price = (int)Math.Ceiling(number * ((bool)item["k"] ? (double)item["g"] : (double)item["m"]));
-            if ((float)user.U["g"] < price)
-                return Error(103, "ERRINSUFFICIENTRESOURCES");
-            user.U["g"] = (float)user.U["g"] - price;
-            if (parts)
-                user.U["pp"] = (int)user.U["pp"] + number;
-            else
-                user.U["m"] = (float)user.U["m"] + number;
-            return Ok(price.ToString());
         }
 
         // A storage limit as the client's SetLimits counts it: the built storages of that type and the
@@ -289,45 +231,10 @@ namespace GameServer
             return StaticData["b"].Cast<JObject>().FirstOrDefault(b => (int)b["e"] == type && (int)b["l"] == level);
         }
 
-        // The messages kept for each channel ("#name" and "name" are one channel), one array per
-        // channel asked, oldest first.
-        private string GetChatHistory(IEnumerable<string> channels)
-        {
-            JArray reply = new JArray();
-            foreach (string channel in channels)
-                reply.Add(Channel(channel));
-            return new JObject { { "r", true }, { "o", reply } }.ToString(Formatting.None);
-        }
-
-        // [channel, login name, user name, text]: the message is kept with the sender's id, level,
-        // clan and the server time; the last 50 of a channel are kept.
-        private string AddMessageToHistory(UserState user, JArray message)
-        {
-            JArray history = Channel((string)message[0]);
-            history.Add(new JObject
-            {
-                { "userId", user.U["i"] }, { "userName", (string)message[2] }, { "message", (string)message[3] },
-                { "clanId", user.U["clan_id"] ?? 0 }, { "clanName", string.Empty }, { "level", user.U["l"] },
-                { "stamp", Program.Now() }, { "vip", 0 }
-            });
-            while (history.Count > 50)
-                history.RemoveAt(0);
-            return Ok("OK");
-        }
-
-        private JArray Channel(string name)
-        {
-            name = name.TrimStart('#');
-            JArray history;
-            if (!chatHistory.TryGetValue(name, out history))
-                chatHistory.Add(name, history = new JArray());
-            return history;
-        }
-
         #endregion
     }
 
-    public class UserState
+    public partial class UserState
     {
         public string Device;
         public JObject U;

@@ -1,0 +1,127 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using Player;
+using Xunit;
+
+namespace Tanks.Tests
+{
+    // The game as the README starts it: the server's stand-in as its own process on a free port with a start
+    // file, then the player from GamePreload in this process. The exceptions the game logs (the engine's
+    // Debug writes "EXCEPTION: ..." to standard error) are kept in Exceptions.
+    public sealed class GameRun : IDisposable
+    {
+        public readonly PlayerHost Host = new PlayerHost();
+        public readonly int Port;
+        public readonly List<string> Exceptions = new List<string>();
+        readonly Process server;
+        readonly TextWriter oldError = Console.Error;
+
+        public GameRun(string start = "Start.lobby.json", string prefs = null)
+        {
+            Port = FreePort();
+            server = StartServer(Port, start);
+            Console.SetError(new ExceptionWriter(this));
+            // the settings asset is read anew, as in a new process (an earlier test may have left SC's copy)
+            typeof(SC).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            Host.Start(Program.FindResources(), prefs ?? NewPrefs(), "http://127.0.0.1:" + Port + "/");
+        }
+
+        /// <summary>A new user logged in and shown the lobby, as the README's run does.</summary>
+        public static GameRun Lobby(string start = "Start.lobby.json")
+        {
+            GameRun run = new GameRun(start);
+            run.Run("wait 5; click UI Root/LoginNew/playButton; wait 15");
+            return run;
+        }
+
+        public static string NewPrefs()
+        {
+            return Path.Combine(Path.GetTempPath(), "player-test-" + Guid.NewGuid().ToString("N"));
+        }
+
+        /// <summary>Runs the commands ("cmd; cmd", as the player's --run); returns what they print.</summary>
+        public string Run(string commands)
+        {
+            StringBuilder printed = new StringBuilder();
+            foreach (string cmd in commands.Split(';'))
+                printed.Append(Host.Execute(cmd));
+            return printed.ToString();
+        }
+
+        /// <summary>Asserts that no command printed a failure (no object, a disabled button) and no exception was logged.</summary>
+        public void RunClean(string commands)
+        {
+            Assert.Equal("", Run(commands));
+            Assert.Empty(Exceptions);
+        }
+
+        public void Dispose()
+        {
+            Host.Dispose();
+            Console.SetError(oldError);
+            server.Kill();
+        }
+
+        static int FreePort()
+        {
+            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
+        // The server's stand-in, built beside the tests, as its own process; returns once it listens.
+        static Process StartServer(int port, string start)
+        {
+            string dll = Path.Combine(AppContext.BaseDirectory, "GameServer.dll");
+            string settings = Path.Combine(Program.FindResources(), "Elements", "tree5.asset");
+            Process p = Process.Start(new ProcessStartInfo("dotnet",
+                "\"" + dll + "\" --port " + port + " --settings \"" + settings + "\" --start \"" + Path.Combine(AppContext.BaseDirectory, start) + "\"")
+                { UseShellExecute = false, RedirectStandardOutput = true });
+            p.BeginOutputReadLine();
+            for (int i = 0; i < 100; i++)
+            {
+                try
+                {
+                    using (new TcpClient("127.0.0.1", port))
+                        return p;
+                }
+                catch (SocketException)
+                {
+                    Thread.Sleep(100);
+                }
+            }
+            return p;
+        }
+
+        sealed class ExceptionWriter : TextWriter
+        {
+            readonly GameRun run;
+
+            public ExceptionWriter(GameRun run)
+            {
+                this.run = run;
+            }
+
+            public override Encoding Encoding
+            {
+                get { return Encoding.UTF8; }
+            }
+
+            public override void WriteLine(string value)
+            {
+                if (value != null && value.StartsWith("EXCEPTION: "))
+                    run.Exceptions.Add(value);
+                run.oldError.WriteLine(value);
+            }
+        }
+    }
+}
