@@ -180,8 +180,8 @@ namespace GameServer
             {
                 { "bc", new JArray() }, { "lf", Program.BaseUrl + "Static/" }, { "sv", StaticData["sv"] },
                 { "cv", Program.Version }, { "u", user.U }, { "uu", user.Units }, { "ub", user.Buildings },
-                { "uc", user.Campaigns }, { "us", new JArray() }, { "uw", new JArray() }, { "ur", new JArray() },
-                { "ua", new JArray() }, { "ii", new JArray() }, { "ume", new JArray() }, { "ems", new JObject() }
+                { "uc", user.Campaigns }, { "us", new JArray() }, { "uw", new JArray() }, { "ur", user.Crews },
+                { "ua", user.Offers }, { "ii", user.Items }, { "ume", user.Event }, { "ems", user.EventState }
             };
             foreach (KeyValuePair<string, JToken> mail in MailData(user))
                 reply.Add(mail.Key, mail.Value);
@@ -242,5 +242,10 @@ namespace GameServer
         public JArray Buildings = new JArray();
         public JArray Campaigns = new JArray();
         public JArray Mail = new JArray();
+        public JArray Crews = new JArray();
+        public JArray Items = new JArray();
+        public JArray Offers = new JArray();
+        public JToken Event = new JArray();
+        public JObject EventState = new JObject();
     }
 }
