@@ -203,6 +203,9 @@ public class EventService : AbstractService
 
     public int GetBonusAdsAttempt(Cell.BonusType type)
     {
+        // Free gold for ads is counted where AdManager.GetFreeGold counts it: 10^7 a watch in the user's EventFuelRestoreAttempt.
+        if (type == Cell.BonusType.FreeGold)
+            return Query.instance.CurrentUser.EventFuelRestoreAttempt / 10000000;
         return PlayerPrefs.GetInt(AdsAttemptsKey(type), 0);
     }
 

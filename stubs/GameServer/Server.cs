@@ -104,7 +104,7 @@ namespace GameServer
             user.U = new JObject
             {
                 { "i", id }, { "n", name }, { "s", Program.Md5(name + id + now) }, { "r", 0 },
-                { "l", (int)first["l"] }, { "g", (float?)first["m"] ?? 0 }, { "m", (float?)first["g"] ?? 0 },
+                { "l", (int)first["l"] }, { "g", (float?)first["g"] ?? 0 }, { "m", (float?)first["m"] ?? 0 },
                 { "lc", (string)body["lc"] ?? (string)start["locale"] }, { "r1", 0 }, { "r2", 0 },
                 { "r3", 0 }, { "sl", (int)StaticData["si"] }, { "r4", 0 },
                 { "v", (string)body["v"] ?? string.Empty }, { "w", (string)body["w"] ?? string.Empty },
@@ -114,7 +114,8 @@ namespace GameServer
             };
 
             // The buildings of zone 1: types from zone 1, levels from zone -1. The headquarters start
-            // with a full fuel tank (collected from the past), the others empty.
+            // with a full fuel tank, the market and the factory full (collected from the past), the
+            // others empty. A Ground slot is removable: it can be cleared for gold (Query.Build).
             JObject zone = Zone(1);
             JObject levelsOfZone = Zone(-1);
             int buildingId = id * 100;
@@ -125,11 +126,11 @@ namespace GameServer
                 if (type == 0)
                     continue;
                 JObject building = Building(type, level);
-                double collect = type == 1 && building != null ? now - (int)building["z"] * (double)building["p"] * 1000 : now;
+                double collect = (type == 1 || type == 3 || type == 4) && building != null ? now - (int)building["z"] * (double)building["p"] * 1000 : now;
                 user.Buildings.Add(new JObject
                 {
                     { "i", ++buildingId }, { "z", 1 }, { "e", type }, { "l", level },
-                    { "t", now - 1000 }, { "r", false }, { "c", collect }
+                    { "t", now - 1000 }, { "r", type == 19 }, { "c", collect }
                 });
             }
 

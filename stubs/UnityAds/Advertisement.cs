@@ -1,5 +1,5 @@
-// Stand-in for Unity Ads (UnityEngine.Advertisements): the ad service is not rebuilt, so it shows
-// nothing. Initialize succeeds, no placement is ever ready, and Show tells its caller Failed.
+// Stand-in for Unity Ads (UnityEngine.Advertisements): the ad service is not rebuilt. Once initialised
+// an ad is ready for every placement, and showing one draws nothing and tells its caller Finished at once.
 using System;
 
 namespace UnityEngine.Advertisements
@@ -31,17 +31,17 @@ namespace UnityEngine.Advertisements
             isInitialized = true;
         }
 
-        /// <summary>No ads are served, so no placement is ever ready.</summary>
+        /// <summary>Every placement is ready once the service is initialised.</summary>
         public static bool IsReady(string placementId)
         {
-            return false;
+            return isInitialized;
         }
 
-        /// <summary>Shows nothing and reports Failed to the caller's callback.</summary>
+        /// <summary>Shows nothing and reports Finished to the caller's callback (Failed before Initialize).</summary>
         public static void Show(string placementId, ShowOptions options)
         {
             if (options != null && options.resultCallback != null)
-                options.resultCallback(ShowResult.Failed);
+                options.resultCallback(isInitialized ? ShowResult.Finished : ShowResult.Failed);
         }
     }
 }
