@@ -13,6 +13,17 @@ public class EventDelegate
     string mMethodName;
     Callback mCallback;
 
+    /// <summary>The component whose method is called (null for a plain delegate).</summary>
+    public MonoBehaviour target
+    {
+        get { return mTarget; }
+    }
+
+    public string methodName
+    {
+        get { return mMethodName; }
+    }
+
     public EventDelegate(Callback call)
     {
         mCallback = call;
@@ -43,7 +54,15 @@ public class EventDelegate
                 Debug.LogError("EventDelegate: " + mTarget.GetType() + " has no method " + mMethodName + "()");
                 return false;
             }
-            method.Invoke(mTarget, null);
+            try
+            {
+                method.Invoke(mTarget, null);
+            }
+            catch (TargetInvocationException e) when (e.InnerException != null)
+            {
+                // the handler's own exception, as a direct call would throw it
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+            }
             return true;
         }
         return false;

@@ -6,7 +6,9 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using UnityEngine;
@@ -28,11 +30,13 @@ namespace Player
         public static void Install()
         {
             GameObject.ComponentAdded += OnComponentAdded;
+            GameObject.ComponentMissing = OnComponentMissing;
         }
 
         public static void Uninstall()
         {
             GameObject.ComponentAdded -= OnComponentAdded;
+            GameObject.ComponentMissing = null;
         }
 
         public static GameObject NewObject(string name, Transform parent)
@@ -67,6 +71,119 @@ namespace Player
             }
         }
 
+        // The game's calls that only probe whether an object has a component ("Class" for all of a class's
+        // methods, "Class.Method"): a blank object answers them with nothing, as a prefab without it would.
+        static readonly HashSet<string> probes = new HashSet<string>
+        {
+            "NGUIToolsExt",                     // panel/widget depths of what is there; DepthSkipLayer marks
+            "ChatMenu.UpdateReceivedMessages",  // a chat line is a ChatMessageRenderer or a SystemChatMessageRenderer
+            "SoundManager.Awake",               // adds its AudioListener when there is none
+            "TriggerUnit",
+            "AntiTankMineNetwork",
+        };
+
+        // Where the class asked for is abstract and no subclass's name fits the object's, the class its prefabs hold.
+        static readonly Dictionary<string, string> concreteOf = new Dictionary<string, string>
+        {
+            { "UIRect", "UIWidget" },           // ConstructionQueuePanel.colliderLayer: anchored, drawn as a widget
+            { "UIBasicSprite", "UISprite" },
+        };
+
+        [ThreadStatic] static bool answering;
+
+        // GameObject.ComponentMissing: the game's code asking a blank object for a component gets a blank of the
+        // class (the concrete class where it is abstract or a base), added to the object as its prefab would
+        // hold it. The engine's, the libraries' and the player's own lookups and the probes above get nothing.
+        static Component OnComponentMissing(GameObject go, Type type)
+        {
+            if (answering || go == null || !typeof(Component).IsAssignableFrom(type) || Unspecific(type))
+                return null;
+            answering = true;
+            try
+            {
+                if (go.GetComponent<PlaceholderMark>() == null || !AskedByGame())
+                    return null;
+                Type concrete = Concrete(type, go.name);
+                return concrete == null ? null : Add(go, concrete);
+            }
+            finally
+            {
+                answering = false;
+            }
+        }
+
+        // The first caller outside the engine's and the player's code is the game's, and not a probe.
+        static bool AskedByGame()
+        {
+            foreach (StackFrame frame in new StackTrace(2, false).GetFrames())
+            {
+                MethodBase m = frame.GetMethod();
+                Type t = m == null ? null : m.DeclaringType;
+                if (t == null || t.Assembly == typeof(GameObject).Assembly || t.Assembly == typeof(Placeholders).Assembly)
+                    continue;
+                if (t.Assembly != GameTypes.Game)
+                    return false;
+                string method = m.Name;
+                while (t.DeclaringType != null)
+                {
+                    // a lambda or iterator is named <Method>b__0 inside a nested class
+                    if (t.Name.StartsWith("<"))
+                        method = t.Name;
+                    t = t.DeclaringType;
+                }
+                if (method.StartsWith("<"))
+                    method = method.Substring(1, method.IndexOf('>') - 1);
+                return !probes.Contains(t.Name) && !probes.Contains(t.Name + "." + method);
+            }
+            return false;
+        }
+
+        // Component, Behaviour, MonoBehaviour: any script at all.
+        static bool Unspecific(Type type)
+        {
+            return type == typeof(Component) || type == typeof(Behaviour) || type == typeof(MonoBehaviour);
+        }
+
+        static readonly Dictionary<Type, Type[]> subclasses = new Dictionary<Type, Type[]>();
+
+        /// <summary>The class a blank object named `name` holds when a component of `type` is asked for: the
+        /// concrete subclass whose own part of the name ("Item" of ComponentShopItem beside ComponentShopBase)
+        /// the object's name holds, else the class itself, or for an abstract class the one its prefabs hold.</summary>
+        public static Type Concrete(Type type, string name)
+        {
+            if (type.IsInterface)
+                return null;
+            if (Unspecific(type))
+                return type;
+            Type[] subs;
+            if (!subclasses.TryGetValue(type, out subs))
+            {
+                subs = GameTypes.All().Where(x => x.IsSubclassOf(type) && !x.IsAbstract && !x.IsGenericTypeDefinition).ToArray();
+                subclasses[type] = subs;
+            }
+            string lower = name.Replace("(Clone)", "").ToLowerInvariant();
+            Type best = null;
+            int bestLength = 0;
+            foreach (Type sub in subs)
+            {
+                int common = 0;
+                while (common < sub.Name.Length && common < type.Name.Length && sub.Name[common] == type.Name[common])
+                    common++;
+                string own = sub.Name.Substring(common).ToLowerInvariant();
+                if (own.Length >= 3 && own.Length > bestLength && lower.Contains(own))
+                {
+                    best = sub;
+                    bestLength = own.Length;
+                }
+            }
+            if (best != null)
+                return best;
+            if (!type.IsAbstract)
+                return type;
+            string fallback;
+            return concreteOf.TryGetValue(type.Name, out fallback) ? GameTypes.Find(fallback) : null;
+        }
+
         // The serialized fields (public or [SerializeField], not static, readonly or [NonSerialized]) of the game's
         // and its libraries' classes (NGUI's UIInput.label...) that are null get a blank of their type; a Unity
         // object field's blank is a child of `owner`.
@@ -95,14 +212,17 @@ namespace Player
                 return Activator.CreateInstance(type);
             if (type == typeof(string))
                 return "";
-            if (type.IsAbstract || typeof(Delegate).IsAssignableFrom(type))
-                return null;
             if (type == typeof(GameObject))
                 return owner == null ? null : NewObject(name, owner);
             if (type == typeof(Transform))
                 return owner == null ? null : NewObject(name, owner).transform;
             if (typeof(Component).IsAssignableFrom(type))
-                return owner == null ? null : Add(NewObject(name, owner), type);
+            {
+                Type concrete = owner == null ? null : Concrete(type, name);
+                return concrete == null ? null : Add(NewObject(name, owner), concrete);
+            }
+            if (type.IsAbstract || typeof(Delegate).IsAssignableFrom(type))
+                return null;
             if (typeof(ScriptableObject).IsAssignableFrom(type))
                 return createInstance.MakeGenericMethod(type).Invoke(null, null);
             if (typeof(UnityEngine.Object).IsAssignableFrom(type))
@@ -153,8 +273,9 @@ namespace Player
             {
                 prefab = NewObject(Path.GetFileName(file), null);
                 Resources.Add(path, prefab);
-                if (typeof(Component).IsAssignableFrom(type) && type != typeof(Transform) && !type.IsAbstract)
-                    Add(prefab, type);
+                Type concrete = typeof(Component).IsAssignableFrom(type) && type != typeof(Transform) ? Concrete(type, prefab.name) : null;
+                if (concrete != null)
+                    Add(prefab, concrete);
             }
             return type == typeof(Transform) ? prefab.transform : typeof(Component).IsAssignableFrom(type) ? (UnityEngine.Object)prefab.GetComponent(type) : prefab;
         }

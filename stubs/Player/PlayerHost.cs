@@ -1,6 +1,6 @@
 // Stand-in for the Unity player: sets the engine up (resources folder, PlayerPrefs folder, scene loader,
 // placeholders), runs the frame loop at a fixed virtual frame time and carries out the typed commands:
-// tree, click PATH, type PATH TEXT, wait N, quit.
+// tree, click PATH, click PATH METHOD, type PATH TEXT, wait N, quit.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -72,7 +72,13 @@ namespace Player
                 case "tree":
                     return Tree();
                 case "click":
+                {
+                    // click PATH METHOD: the last word names a method when the line before it names an object
+                    int space = arg.LastIndexOf(' ');
+                    if (Find(arg) == null && space > 0 && arg.IndexOf('/', space) < 0 && Find(arg.Substring(0, space)) != null)
+                        return ClickWired(arg.Substring(0, space), arg.Substring(space + 1));
                     return Click(arg);
+                }
                 case "type":
                 {
                     // names may hold spaces ("UI Root"): the path is the longest start of the line naming an object
@@ -88,7 +94,7 @@ namespace Player
                     Quit = true;
                     return "";
                 default:
-                    return "unknown command: " + parts[0] + " (tree, click PATH, type PATH TEXT, wait N, quit)\n";
+                    return "unknown command: " + parts[0] + " (tree, click PATH [METHOD], type PATH TEXT, wait N, quit)\n";
             }
         }
 
@@ -186,6 +192,36 @@ namespace Player
             GameObject go = Find(path);
             if (go == null)
                 return "no active object " + path + "\n";
+            return Click(go, path);
+        }
+
+        // The prefab's button wired to the public method of a component of the object at the path: the button
+        // under the object whose onClick calls it, else (the prefab's wiring not being written) a button made as
+        // the object's child named after the method, its onClick calling the method; then that button is clicked.
+        public string ClickWired(string path, string method)
+        {
+            GameObject go = Find(path);
+            if (go == null)
+                return "no active object " + path + "\n";
+            foreach (UIButton b in go.GetComponentsInChildren<UIButton>())
+            {
+                foreach (EventDelegate d in b.onClick)
+                {
+                    if (d != null && d.target != null && d.target.gameObject == go && d.methodName == method)
+                        return Click(b.gameObject, path + " " + method);
+                }
+            }
+            MonoBehaviour target = go.GetComponents<MonoBehaviour>().FirstOrDefault(c =>
+                !(c is PlaceholderMark) && c.GetType().GetMethod(method, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public, null, System.Type.EmptyTypes, null) != null);
+            if (target == null)
+                return "no component of " + path + " has a public method " + method + "()\n";
+            GameObject wired = Placeholders.NewObject(method, go.transform);
+            wired.AddComponent<UIButton>().onClick.Add(new EventDelegate(target, method));
+            return Click(wired, path + " " + method);
+        }
+
+        string Click(GameObject go, string path)
+        {
             UIButton button = go.GetComponent<UIButton>();
             if (button != null && !button.isEnabled)
                 return "button " + path + " is disabled\n";

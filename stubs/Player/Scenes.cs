@@ -151,6 +151,33 @@ namespace Player
             }
         }
 
+        static Type[] all;
+
+        /// <summary>Every class of the game's assembly and of the libraries it references.</summary>
+        public static Type[] All()
+        {
+            if (all == null)
+            {
+                List<Type> list = new List<Type>(Loadable(Game));
+                foreach (AssemblyName reference in Game.GetReferencedAssemblies())
+                    list.AddRange(Loadable(Assembly.Load(reference)));
+                all = list.ToArray();
+            }
+            return all;
+        }
+
+        static Type[] Loadable(Assembly a)
+        {
+            try
+            {
+                return a.GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                return e.Types.Where(x => x != null).ToArray();
+            }
+        }
+
         public static Type Find(string name)
         {
             Type t = Game.GetType(name, false);

@@ -115,7 +115,7 @@ namespace UnityEngine
                 RequireComponent rc = (RequireComponent)a;
                 foreach (Type req in new[] { rc.m_Type0, rc.m_Type1 })
                 {
-                    if (req != null && GetComponent(req) == null && !req.IsAbstract)
+                    if (req != null && Lookup(req) == null && !req.IsAbstract)
                         AddComponent(req);
                 }
             }
@@ -144,10 +144,17 @@ namespace UnityEngine
                 if (c is T && !c.destroyed)
                     return (T)(object)c;
             }
-            return default(T);
+            Component added = RaiseComponentMissing(typeof(T));
+            return added is T ? (T)(object)added : default(T);
         }
 
         public Component GetComponent(Type type)
+        {
+            return Lookup(type) ?? RaiseComponentMissing(type);
+        }
+
+        // The engine's own lookup: the component if the object has it, never answered by the player's hook.
+        internal Component Lookup(Type type)
         {
             foreach (Component c in ComponentList)
             {
@@ -193,7 +200,10 @@ namespace UnityEngine
         {
             List<Component> list = new List<Component>();
             Collect(typeof(T), false, list, true);
-            return list.Count > 0 ? (T)(object)list[0] : default(T);
+            if (list.Count > 0)
+                return (T)(object)list[0];
+            Component added = RaiseComponentMissing(typeof(T));
+            return added is T ? (T)(object)added : default(T);
         }
 
         public T[] GetComponentsInChildren<T>()
@@ -217,9 +227,9 @@ namespace UnityEngine
             {
                 if (!t.gameObject.activeInHierarchy)
                     continue;
-                T c = t.gameObject.GetComponent<T>();
+                Component c = t.gameObject.Lookup(typeof(T));
                 if (c != null)
-                    return c;
+                    return (T)(object)c;
             }
             return default(T);
         }

@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine: the hooks the player's stand-in uses beside the frame loop: an event raised
-// when a component is added to an object (before it wakes), and the number of WWW requests still running.
+// when a component is added to an object (before it wakes), a question asked when a component is missing,
+// and the number of WWW requests still running.
 using System;
 
 namespace UnityEngine
@@ -13,6 +14,15 @@ namespace UnityEngine
         {
             if (ComponentAdded != null)
                 ComponentAdded(c);
+        }
+
+        /// <summary>Asked when GetComponent or GetComponentInChildren finds no component of the type on an object:
+        /// the player may answer with the component its prefab would hold (added to the object), or null.</summary>
+        public static Func<GameObject, Type, Component> ComponentMissing;
+
+        Component RaiseComponentMissing(Type type)
+        {
+            return ComponentMissing == null ? null : ComponentMissing(this, type);
         }
     }
 
