@@ -145,7 +145,7 @@ namespace GameServer
             if (collected <= 0)
                 return Error(100, "ERR");
             building["c"] = Math.Max(now - limit * unit, collect) + unit * collected;
-            user.U[field] = (float)user.U[field] + collected;
+            user.U[field] = market ? (JToken)((float)user.U[field] + collected) : (int)user.U[field] + collected;
             if (market && collected >= 400)
                 TodoStep(user, 151);
             return Ok();
