@@ -1,7 +1,7 @@
 /*
  * Stand-in for the game's server: the HTTP side. Listens on 127.0.0.1 (port 5180, --port N or
  * GAMESERVER_PORT), serves the Static/ files the client downloads (Client.txt with the client version,
- * Static.txt as "json?sign", the bundle lists) and answers the signed POSTs to r.ashx. The keys and the
+ * Static.txt as "json?sign", the bundle lists, each bundle's folder packed as one file) and answers the signed POSTs to r.ashx. The keys and the
  * version come from the client's settings asset (--settings PATH, by default
  * 002_Tanks/Resources/Elements/tree5.asset found upwards), so both sides sign alike. A new user's start
  * (name, tutorials done, campaigns finished) is read from Start.json beside the program (--start PATH;
@@ -179,9 +179,21 @@ namespace GameServer
                 return json + "?" + Md5(json + Rkey);
             }
             string path = Path.GetFullPath(Path.Combine(StaticFolder, name));
+            if (Directory.Exists(path))
+                return PackBundle(path);
             if (!File.Exists(path))
                 return null;
             return File.ReadAllText(path).Replace("{url}", BaseUrl).Replace("{env}", Environment).Trim();
+        }
+
+        // A bundle is a folder of plain files (Static/<env>/<bundle>/); it is served as one file, a JSON object of
+        // the files' texts by their paths in the folder, which the engine's stand-in unpacks (AssetBundle).
+        private static string PackBundle(string folder)
+        {
+            JObject packed = new JObject();
+            foreach (string file in Directory.GetFiles(folder, "*", SearchOption.AllDirectories).OrderBy(f => f, StringComparer.Ordinal))
+                packed[Path.GetRelativePath(folder, file).Replace('\\', '/')] = File.ReadAllText(file);
+            return packed.ToString(Formatting.None);
         }
 
         private static void Write(HttpListenerResponse response, string text)

@@ -133,7 +133,7 @@ namespace GameServer
                 });
             }
 
-            // The hangar: one unit of every tank that costs nothing, with full ammunition of its shell.
+            // The hangar: one unit of every tank that costs nothing, with full ammunition of its shell and a crew.
             int unitId = id * 100;
             foreach (JObject du in StaticData["du"])
             {
@@ -151,6 +151,7 @@ namespace GameServer
                     { "d", du["dg"] }, { "mask", 0 }, { "name", du["n"] }, { "z", 1 }, { "p", 100 }, { "xc", 0 },
                     { "xt", 0 }, { "xu", 0 }, { "xd", 0 }, { "u", id }, { "su", 0 }
                 });
+                AddStartCrew(user, (JObject)user.Units.Last);
             }
 
             // One row per campaign; the start's finished campaigns have every episode done (easy).

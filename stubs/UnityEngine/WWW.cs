@@ -1,10 +1,11 @@
 // Stand-in for the Unity engine: WWW (real HTTP GET and POST with System.Net.Http), AssetBundle
-// (a local folder of assets, or blank) and Caching.
+// (the downloaded bundle's files, packed by the server as one JSON object) and Caching.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
 using System.Text;
+using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -109,15 +110,16 @@ namespace UnityEngine
             get { return isDone ? headersIn : new Dictionary<string, string>(); }
         }
 
-        // The bundle named by the URL's file name, from AssetBundle.LocalRoot (blank when there is none).
+        // The bundle packed in the downloaded bytes (null for a failed download or bytes that are no bundle); a bundle
+        // got through LoadFromCacheOrDownload is then in the cache at its version.
         public AssetBundle assetBundle
         {
             get
             {
-                if (bundle == null)
+                if (bundle == null && isDone && errorText == null && body != null)
                 {
-                    bundle = AssetBundle.ForUrl(url);
-                    if (bundleVersion >= 0)
+                    bundle = AssetBundle.FromPacked(url, body);
+                    if (bundle != null && bundleVersion >= 0)
                         Caching.MarkCached(url, bundleVersion);
                 }
                 return bundle;
@@ -166,52 +168,40 @@ namespace UnityEngine
         }
     }
 
-    // A bundle is a folder <LocalRoot>/<bundle name> of assets (text files are text assets); a missing folder is a blank bundle.
+    // A bundle as the server packs it: a JSON object of the bundle's files, {"path/name.ext": "file text"}. Load(name)
+    // finds a file by its name without folder or extension: a text file is a TextAsset, a ".prefab" file a prefab
+    // built from its plain form ({"name", "components": [class names], "children": [...]}), any other file (art)
+    // a blank of the type asked for. The main asset is the file named "main" (the list of the bundle's assets).
     public class AssetBundle : Object
     {
-        readonly string folder;
+        static readonly string[] textExtensions = { ".txt", ".json", ".bytes", ".xml", ".csv" };
+        readonly Dictionary<string, string> files = new Dictionary<string, string>();
+        readonly Dictionary<string, Object> loaded = new Dictionary<string, Object>();
 
-        /// <summary>Where bundles live: $UNITY_ASSETBUNDLES, or "AssetBundles" beside the program.</summary>
-        public static string LocalRoot { get; set; } = DefaultRoot();
-
-        static string DefaultRoot()
+        // The bundle packed in the downloaded bytes; null when they are no bundle (as the engine gives).
+        internal static AssetBundle FromPacked(string url, byte[] packed)
         {
-            string p = Environment.GetEnvironmentVariable("UNITY_ASSETBUNDLES");
-            return string.IsNullOrEmpty(p) ? Path.Combine(AppContext.BaseDirectory, "AssetBundles") : p;
-        }
-
-        internal AssetBundle(string folder)
-        {
-            this.folder = folder;
-        }
-
-        internal static AssetBundle ForUrl(string url)
-        {
-            string file = url;
-            int q = file.IndexOfAny(new[] { '?', '#' });
-            if (q >= 0)
-                file = file.Substring(0, q);
-            file = Path.GetFileNameWithoutExtension(file.TrimEnd('/'));
-            AssetBundle b = new AssetBundle(Path.Combine(LocalRoot, file));
-            b.name = file;
+            AssetBundle b = new AssetBundle();
+            try
+            {
+                using (JsonDocument doc = JsonDocument.Parse(packed))
+                {
+                    foreach (JsonProperty p in doc.RootElement.EnumerateObject())
+                        b.files[p.Name] = p.Value.GetString();
+                }
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+            int q = url.IndexOfAny(new[] { '?', '#' });
+            b.name = Path.GetFileNameWithoutExtension((q >= 0 ? url.Substring(0, q) : url).TrimEnd('/'));
             return b;
         }
 
         public Object mainAsset
         {
-            get
-            {
-                if (!Directory.Exists(folder))
-                    return null;
-                string[] files = Directory.GetFiles(folder);
-                Array.Sort(files, StringComparer.Ordinal);
-                foreach (string f in files)
-                {
-                    if (Path.GetFileNameWithoutExtension(f) == "main")
-                        return Load("main", typeof(Object));
-                }
-                return files.Length > 0 ? Load(Path.GetFileNameWithoutExtension(files[0]), typeof(Object)) : null;
-            }
+            get { return Load("main", typeof(TextAsset)); }
         }
 
         public Object Load(string name)
@@ -221,12 +211,67 @@ namespace UnityEngine
 
         public Object Load(string name, Type type)
         {
-            Object o = Resources.LoadFromFolder(folder, name, type ?? typeof(Object));
-            return o ?? Resources.Placeholder(name, type ?? typeof(Object));
+            type = type ?? typeof(Object);
+            foreach (KeyValuePair<string, string> f in files)
+            {
+                if (Path.GetFileNameWithoutExtension(f.Key) != name)
+                    continue;
+                Object asset;
+                if (!loaded.TryGetValue(f.Key, out asset))
+                {
+                    string ext = Path.GetExtension(f.Key);
+                    if (Array.IndexOf(textExtensions, ext) >= 0)
+                        asset = new TextAsset(f.Value);
+                    else if (ext == ".prefab")
+                        asset = Prefab(JsonDocument.Parse(f.Value).RootElement);
+                    else
+                        asset = Resources.Placeholder(name, type);
+                    if (asset == null)
+                        continue;
+                    asset.name = name;
+                    loaded[f.Key] = asset;
+                }
+                if (type.IsInstanceOfType(asset))
+                    return asset;
+                if (asset is GameObject && typeof(Component).IsAssignableFrom(type))
+                    return ((GameObject)asset).GetComponent(type);
+            }
+            return null;
+        }
+
+        static GameObject Prefab(JsonElement e)
+        {
+            GameObject go = GameObject.CreateUnregistered(e.GetProperty("name").GetString());
+            JsonElement list;
+            if (e.TryGetProperty("components", out list))
+            {
+                foreach (JsonElement c in list.EnumerateArray())
+                    go.AttachNew(ComponentType(c.GetString()));
+            }
+            if (e.TryGetProperty("children", out list))
+            {
+                foreach (JsonElement c in list.EnumerateArray())
+                    Prefab(c).transform.AttachTo(go.transform);
+            }
+            return go;
+        }
+
+        static Type ComponentType(string className)
+        {
+            foreach (System.Reflection.Assembly a in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                foreach (Type t in a.GetTypes())
+                {
+                    if ((t.FullName == className || t.Name == className) && typeof(Component).IsAssignableFrom(t))
+                        return t;
+                }
+            }
+            throw new ArgumentException("no component class " + className);
         }
 
         public void Unload(bool unloadAllLoadedObjects)
         {
+            loaded.Clear();
         }
     }
 
