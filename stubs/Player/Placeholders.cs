@@ -1,8 +1,10 @@
 // Stand-in for the Unity player: blank placeholders for what the scenes and prefabs would hold. An object the
 // player makes (a scene object, a missing prefab, a field's child) carries a PlaceholderMark; a component added
-// to such an object (by the player or by the game, e.g. UIMenu.Create adding the menu to a blank prefab) gets a
-// blank of the type each serialized field names: a child object with that component, an empty list or array,
-// an empty string, or a serializable class's object (as the engine deserializes a scene's fields).
+// to such an object (by the player or by the game, e.g. UIMenu.Create adding the menu to a blank prefab) gets the
+// fields its prefab data gives (PrefabData.cs), then a blank of the type each other serialized field names: a child
+// object with that component, an empty list or array, an empty string, or a serializable class's object (as the
+// engine deserializes a scene's fields). The game's code asking such an object for a component it lacks gets a
+// blank of it (OnComponentMissing).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -63,7 +65,14 @@ namespace Player
             try
             {
                 using (PlayerLoop.DeferAwake())
+                {
+                    PrefabData.Apply(c);
                     Fill(c, c.transform);
+                }
+                // an engine component's material (a projector's, FogOfWar.Init) is a blank one
+                PropertyInfo material = c.GetType().Assembly == typeof(GameObject).Assembly ? c.GetType().GetProperty("material") : null;
+                if (material != null && material.PropertyType == typeof(Material) && material.CanWrite && material.GetValue(c) == null)
+                    material.SetValue(c, NewInstance(typeof(Material)));
             }
             finally
             {
@@ -88,6 +97,10 @@ namespace Player
             { "UIRect", "UIWidget" },           // ConstructionQueuePanel.colliderLayer: anchored, drawn as a widget
             { "UIBasicSprite", "UISprite" },
         };
+
+        // A battle's units and control points are placed by the game (BuildManager, the map's triggers): a field
+        // of their classes stays empty until then, so no blank unit runs its updates.
+        static readonly HashSet<string> placedOnly = new HashSet<string> { "UnitTower", "TankVehicle", "VehicleNetwork", "ControlPoint" };
 
         [ThreadStatic] static bool answering;
 
@@ -195,7 +208,7 @@ namespace Player
                 {
                     if (f.IsInitOnly || f.IsNotSerialized || (!f.IsPublic && !f.IsDefined(typeof(SerializeField), true)))
                         continue;
-                    if (f.GetValue(target) != null)
+                    if (f.GetValue(target) != null || placedOnly.Contains(f.FieldType.Name))
                         continue;
                     object blank = Blank(f.FieldType, f.Name, owner);
                     if (blank != null)

@@ -25,13 +25,16 @@ namespace Player
         static readonly Dictionary<string, SceneSpec> table = new Dictionary<string, SceneSpec>
         {
             // GamePreload's Start begins the game; ApplicationManager (read by MainScreen, LoginNew), ChatManager
-            // (read by MainScreen.Start) and AdManager keep themselves with DontDestroyOnLoad.
-            { "GamePreload", new SceneSpec { ui = new[] { "GamePreload" }, roots = new[] { "ApplicationManager", "ChatManager", "AdManager" } } },
+            // (read by MainScreen.Start), AdManager and SoundManager (its music list, SoundManager.PlayRandom) keep
+            // themselves with DontDestroyOnLoad.
+            { "GamePreload", new SceneSpec { ui = new[] { "GamePreload" }, roots = new[] { "ApplicationManager", "ChatManager", "AdManager", "SoundManager" } } },
             // Heap.DefaultLoadLoginMenu / LoadLoginMenu: the login menu (found by FindObjectOfType<LoginNew>).
             { "LoginScene", new SceneSpec { ui = new[] { "LoginNew" }, wiring = new[] { "LoginNew.playButton>OnBtnClickLogin" } } },
             // Heap.LoadStartMenu: the lobby (MainScreen.instance; MainScreen.Start reads NetworkMenu.instance and
             // TutorialLauncher.Instance()).
-            { "MainScene", new SceneSpec { ui = new[] { "MainScreen" }, roots = new[] { "NetworkMenu+PhotonView", "TutorialLauncher" } } },
+            // World2D holds the base's map (found by MainBase.Init, CampaignMapMenu), ModelPreview the hangar's
+            // tank model (HangarMenu.SetData), TutorialService the tutorials (MainScreen, TutorialLauncher).
+            { "MainScene", new SceneSpec { ui = new[] { "MainScreen" }, roots = new[] { "NetworkMenu+PhotonView", "TutorialLauncher", "World2D", "ModelPreview", "TutorialService" } } },
             // ProxyScene.TransitionLoadMap: shows a hint, then ScenesLoader loads the map into EmptyScene.
             { "ProxyScene", new SceneSpec { ui = new[] { "ProxyScene" } } },
             // ScenesLoader.EMPTY_SCENE: the map's prefabs are instantiated into it by ScenesLoader.
@@ -40,11 +43,14 @@ namespace Player
 
         // A map loaded by its name from the data (PhotonNetwork.LoadLevel(Heap.currentMapName)), and the prefab
         // of a campaign map's managers (ScenesLoader: Scenes/Managers/AllManagers; ScenesManager.BaseManagers names
-        // them): the battle's controllers, each with a static instance set in Awake.
+        // them): the battle's controllers, each with a static instance set in Awake; the map's camera
+        // (Camera.main), the pathfinder (AstarPath.active), the fog (FOWInit), the damage texts (Tanks.UI.ui), the
+        // tutor's speech (TutorScreen.instance) and the map's gestures (TileMap, after GameControl; EnableMap).
         static readonly SceneSpec mapScene = new SceneSpec
         {
-            ui = new[] { "RTMScreen" },
-            roots = new[] { "Effects", "GameControl", "BuildManager", "AI", "NetworkMenu+PhotonView", "NetworkInterface+PhotonView" }
+            ui = new[] { "RTMScreen", "TutorScreen" },
+            roots = new[] { "Camera#MainCamera", "Effects", "GameControl", "BuildManager", "AI", "NetworkMenu+PhotonView", "NetworkInterface+PhotonView",
+                "AstarPath", "FogOfWar", "Tanks.UI", "TileMap+PanGesture+TapGesture+ScaleGesture" }
         };
 
         static readonly Dictionary<string, SceneSpec> prefabs = new Dictionary<string, SceneSpec>
@@ -98,6 +104,10 @@ namespace Player
                 root.transform.parent = parent;
                 root.AddComponent<UIRoot>();
                 root.AddComponent<UICamera>();
+                // the menus' camera, under UI Root as NGUI makes it (ClanMemberContextMenu.Layout)
+                GameObject camera = new GameObject("Camera");
+                camera.transform.parent = root.transform;
+                camera.AddComponent<Camera>();
                 foreach (string cls in spec.ui)
                     Create(cls, root.transform, made);
             }
@@ -105,9 +115,11 @@ namespace Player
                 Wire(w, made);
         }
 
+        // "Class+Other#Tag": the object is named after the class (without its namespace) and tagged.
         static void Create(string entry, Transform parent, Dictionary<string, Component> made)
         {
-            string[] names = entry.Split('+');
+            string[] tagged = entry.Split('#');
+            string[] names = tagged[0].Split('+');
             Type[] types = names.Select(GameTypes.Find).ToArray();
             int missing = Array.IndexOf(types, null);
             if (missing >= 0)
@@ -115,7 +127,9 @@ namespace Player
                 Console.WriteLine("[player] no class " + names[missing] + " in the game's assemblies; " + names[0] + " left out");
                 return;
             }
-            GameObject go = Placeholders.NewObject(names[0], parent);
+            GameObject go = Placeholders.NewObject(types[0].Name, parent);
+            if (tagged.Length > 1)
+                go.tag = tagged[1];
             for (int i = 1; i < types.Length; i++)
                 Placeholders.Add(go, types[i]);
             made[names[0]] = Placeholders.Add(go, types[0]);
@@ -189,16 +203,7 @@ namespace Player
                 if (t != null)
                     return t;
             }
-            Type[] all;
-            try
-            {
-                all = Game.GetTypes();
-            }
-            catch (ReflectionTypeLoadException e)
-            {
-                all = e.Types.Where(x => x != null).ToArray();
-            }
-            return all.FirstOrDefault(x => x.Name == name);
+            return Loadable(Game).FirstOrDefault(x => x.Name == name) ?? All().FirstOrDefault(x => x.Name == name);
         }
     }
 }

@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine: Resources, loading from a folder of the game's resources.
 // The root is Resources.Root ($UNITY_RESOURCES, or "Resources" beside the program). A text asset is a file:
-// Load("Elements/tree5") reads <root>/Elements/tree5.txt (or .json, .bytes, .xml, .csv, or the bare name).
+// Load("Elements/tree5") reads <root>/Elements/tree5.txt (or .json, .bytes, .xml, .csv, or the bare name);
+// a material, texture or sound file (.mat, .png, .wav ...) is a blank asset of its kind.
 // The player may add assets it builds (Resources.Add) or answer loads itself (Resources.Provider).
 // A missing asset of another type is a blank placeholder (a GameObject for an untyped load).
 using System;
@@ -110,16 +111,31 @@ namespace UnityEngine
             return null;
         }
 
+        // Asset files whose contents are art, by extension: a blank asset of the kind (the file may be empty).
+        static readonly Dictionary<string, Type> artKinds = new Dictionary<string, Type>
+        {
+            { ".mat", typeof(Material) },
+            { ".png", typeof(Texture2D) }, { ".jpg", typeof(Texture2D) }, { ".tga", typeof(Texture2D) },
+            { ".wav", typeof(AudioClip) }, { ".ogg", typeof(AudioClip) }, { ".mp3", typeof(AudioClip) },
+        };
+
+        // What the file at the path holds, if the type asked for takes it: a text file is a TextAsset, a material,
+        // texture or sound file a blank asset of its kind.
         internal static Object LoadFromFolder(string folder, string path, Type type)
         {
-            if (!type.IsAssignableFrom(typeof(TextAsset)))
-                return null;
             string file = FindTextFile(folder, path);
-            if (file == null)
-                return null;
-            TextAsset asset = new TextAsset(File.ReadAllBytes(file));
-            asset.name = Path.GetFileName(path);
-            return asset;
+            if (file != null && type.IsAssignableFrom(typeof(TextAsset)))
+            {
+                TextAsset asset = new TextAsset(File.ReadAllBytes(file));
+                asset.name = Path.GetFileName(path);
+                return asset;
+            }
+            foreach (KeyValuePair<string, Type> kind in artKinds)
+            {
+                if (type.IsAssignableFrom(kind.Value) && File.Exists(Path.Combine(folder, path.Replace('\\', '/').TrimStart('/')) + kind.Key))
+                    return kind.Value == typeof(Texture2D) ? new Texture2D(1, 1) { name = Path.GetFileName(path) } : Placeholder(path, kind.Value);
+            }
+            return null;
         }
 
         // A blank object standing for an asset that is not there (null for a missing text asset).
