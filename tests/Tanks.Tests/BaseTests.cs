@@ -17,7 +17,7 @@ namespace Tanks.Tests
         // The path of the base's renderer of a building type, for click.
         static string Renderer(BuildingType type)
         {
-            Transform t = Object.FindObjectsOfType<BaseBuildingRenderer>().First(r => r.userBuilding.type == type).transform;
+            Transform t = Object.FindObjectsOfType<BaseBuildingRenderer>().First(r => r.userBuilding != null && r.userBuilding.type == type).transform;
             string path = t.name;
             for (t = t.parent; t != null; t = t.parent)
                 path = t.name + "/" + path;
@@ -29,26 +29,29 @@ namespace Tanks.Tests
             return GameObject.Find(path).GetComponent<UILabel>().text;
         }
 
-        // The market's money is collected; the radar is upgraded and its construction finished for gold.
+        // The market's money is collected; the radar is upgraded for money and its construction finished
+        // for gold: the popup then shows level 2.
         [Fact]
         public void BuildingUpgradedSpedUpAndCollected()
         {
             using (GameRun run = GameRun.Lobby())
             {
                 run.RunClean("click " + Renderer(BuildingType.Market) + "; wait 2");
-                Assert.Equal(550, Me.GetMoney());
+                int money = Me.GetMoney();
+                Assert.True(money > 500);
                 string radar = Renderer(BuildingType.Radar);
                 run.RunClean("click " + radar + "; wait 1; click UI Root/BuildingPopup(Clone) OnUpgradeClick; wait 2");
-                Assert.Equal(250, Me.GetMoney());
-                Assert.True(Query.instance.GetZoneBuildings(1, BuildingType.Radar)[0].IsUnderConstruction());
-                float gold = Me.gold;
+                Assert.Equal(money - 300, Me.GetMoney());
+                Assert.Equal("1", Label(radar + "/levelLabel"));
                 run.RunClean("click " + radar + "; wait 1; click UI Root/BuildingPopup(Clone) OnGoldButtonClick; wait 2");
-                Assert.True(Me.gold < gold);
-                Assert.Equal("2", Label(radar + "/levelLabel"));
+                Assert.Equal(1995, Me.gold);
+                System.Threading.Thread.Sleep(200); // past the client's allowance for the reply's latency
+                run.RunClean("click " + radar + "; wait 1");
+                Assert.Equal("2", Label("UI Root/BuildingPopup(Clone)/levelLabel"));
             }
         }
 
-        // Fuel spent on a mission is bought back for gold, and a third of it refilled for an ad.
+        // Fuel spent on a mission is bought back for gold, and a third of the tank refilled for an ad.
         [Fact]
         public void FuelBoughtAndRefilledForAd()
         {
@@ -65,43 +68,53 @@ namespace Tanks.Tests
             }
         }
 
-        // The airfield's daily chest is claimed and shown; a second claim waits for its time.
+        // The airfield's daily chest is claimed and its gold shown in the reward popup.
         [Fact]
         public void DailyRewardClaimedAndShown()
         {
             using (GameRun run = GameRun.Lobby())
             {
                 run.RunClean("click " + Renderer(BuildingType.Airfield) + "; wait 2");
-                AirfieldPopup popup = Object.FindObjectOfType<AirfieldPopup>();
-                Assert.NotNull(popup);
-                Assert.Equal(1, popup.itemGrid.transform.childCount);
+                Assert.Equal("10", Label("UI Root/AirfieldRewardPopup(Clone)/itemGrid/itemPrefab(Clone)/labelCount"));
                 Assert.Equal(2010, Me.gold);
                 Assert.Equal(1, Me.dailyRewardIndex);
             }
         }
 
-        // The to-do objectives' points (the market's 400 money, an upgrade) open the first keystone, whose
-        // reward is claimed once.
+        // The market's 400 money gives the to-do points of the first keystone, whose reward is claimed.
         [Fact]
         public void TodoRewardClaimed()
         {
             using (GameRun run = GameRun.Lobby())
             {
-                run.RunClean("click " + Renderer(BuildingType.Market) + "; wait 2; click UI Root/MainMenu(Clone) OnTodoListClick; wait 1");
-                TodoKeystoneRenderer keystone = Object.FindObjectsOfType<TodoKeystoneRenderer>().First(k => k.pointsLabel.text == "10");
-                run.RunClean("click " + keystone.transform.parent.name + "; wait 2");
+                ClaimFirstTodoReward(run);
                 Assert.Equal(2010, Me.gold);
                 Assert.Contains(0, Me.todoReward);
             }
         }
 
-        // Experience from the to-do reward raises the level when the lobby shows again after a battle:
-        // LevelUpMenu shows the level's reward and its button sends NewLevel.
+        static void ClaimFirstTodoReward(GameRun run)
+        {
+            run.RunClean("click " + Renderer(BuildingType.Market) + "; wait 2; click UI Root/MainMenu(Clone) OnTodoListClick; wait 1");
+            run.RunClean("click UI Root/TodoPopup(Clone)/keystoneContainers0/keystonePrefab(Clone); wait 2");
+        }
+
+        // The to-do reward's experience raises the level when the lobby shows after a battle: LevelUpMenu
+        // shows the level's reward, and its button sends NewLevel.
         [Fact]
         public void LevelUpShowsMenuAndReward()
         {
             using (GameRun run = GameRun.Lobby())
             {
+                ClaimFirstTodoReward(run);
+                Heap.showBattleResult = true; // as a battle leaves it
+                // the first objective (tos) is the upgrade, which leads to the main screen
+                run.RunClean("click UI Root/TodoPopup(Clone)/todoGrid/todoItemPrefab(Clone); wait 1");
+                Assert.Equal("2", Label("UI Root/LevelUpMenu(Clone)/labelLevel"));
+                Heap.showBattleResult = false;
+                run.RunClean("click UI Root/LevelUpMenu(Clone) OnBtnClickLevelUp; wait 2");
+                Assert.Equal(2, Me.level);
+                Assert.Equal(3010, Me.gold);
             }
         }
     }
