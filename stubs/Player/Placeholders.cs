@@ -111,18 +111,20 @@ namespace Player
         {
             if (answering || go == null || !typeof(Component).IsAssignableFrom(type) || Unspecific(type))
                 return null;
+            bool blank;
             answering = true;
             try
             {
-                if (go.GetComponent<PlaceholderMark>() == null || !AskedByGame())
-                    return null;
-                Type concrete = Concrete(type, go.name);
-                return concrete == null ? null : Add(go, concrete);
+                blank = go.GetComponent<PlaceholderMark>() != null;
             }
             finally
             {
                 answering = false;
             }
+            if (!blank || !AskedByGame())
+                return null;
+            Type concrete = Concrete(type, go.name);
+            return concrete == null ? null : Add(go, concrete);
         }
 
         // The first caller outside the engine's and the player's code is the game's, and not a probe.
@@ -160,7 +162,7 @@ namespace Player
         static readonly Dictionary<Type, Type[]> subclasses = new Dictionary<Type, Type[]>();
 
         /// <summary>The class a blank object named `name` holds when a component of `type` is asked for: the
-        /// concrete subclass whose own part of the name ("Item" of ComponentShopItem beside ComponentShopBase)
+        /// concrete subclass whose own part of its name ("Item" of ComponentShopItem beside ComponentShopBase)
         /// the object's name holds, else the class itself, or for an abstract class the one its prefabs hold.</summary>
         public static Type Concrete(Type type, string name)
         {
@@ -179,10 +181,13 @@ namespace Player
             int bestLength = 0;
             foreach (Type sub in subs)
             {
-                int common = 0;
+                int common = 0, tail = 0;
                 while (common < sub.Name.Length && common < type.Name.Length && sub.Name[common] == type.Name[common])
                     common++;
-                string own = sub.Name.Substring(common).ToLowerInvariant();
+                while (tail < sub.Name.Length - common && tail < type.Name.Length - common
+                    && sub.Name[sub.Name.Length - 1 - tail] == type.Name[type.Name.Length - 1 - tail])
+                    tail++;
+                string own = sub.Name.Substring(common, sub.Name.Length - common - tail).ToLowerInvariant();
                 if (own.Length >= 3 && own.Length > bestLength && lower.Contains(own))
                 {
                     best = sub;

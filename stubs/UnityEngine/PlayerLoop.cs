@@ -421,8 +421,7 @@ namespace UnityEngine
                 WWW www = y as WWW;
                 if (www != null)
                 {
-                    if (www.isDone)
-                        continue;
+                    // resumed by the frame loop, never within the yield, however soon the reply came (as the engine)
                     c.wait = Coroutine.Wait.Condition;
                     c.ready = () => www.isDone;
                     return;
