@@ -96,7 +96,7 @@ namespace Tanks.Tests
         static void ClaimFirstTodoReward(GameRun run)
         {
             run.RunClean("click " + Renderer(BuildingType.Market) + "; wait 2; click UI Root/MainMenu(Clone) OnTodoListClick; wait 1");
-            run.RunClean("click UI Root/TodoPopup(Clone)/keystoneContainers0/keystonePrefab(Clone); wait 2");
+            run.RunClean("click UI Root/TodoPopup(Clone)/keystoneContainers0/keystonePrefab(Clone); wait 2; click UI Root/TodoPopup(Clone) OnHintTabClick");
         }
 
         // The to-do reward's experience raises the level when the lobby shows after a battle: LevelUpMenu
@@ -111,6 +111,7 @@ namespace Tanks.Tests
                 // the first objective (tos) is the upgrade, which leads to the main screen
                 run.RunClean("click UI Root/TodoPopup(Clone)/todoGrid/todoItemPrefab(Clone); wait 1");
                 Assert.Equal("2", Label("UI Root/LevelUpMenu(Clone)/labelLevel"));
+                Assert.Equal("1000", Label("UI Root/LevelUpMenu(Clone)/rewardGrid/levelUpRewardPrefab(Clone)/labelAmount"));
                 Heap.showBattleResult = false;
                 run.RunClean("click UI Root/LevelUpMenu(Clone) OnBtnClickLevelUp; wait 2");
                 Assert.Equal(2, Me.level);
