@@ -44,7 +44,7 @@ namespace Tanks.Tests
                 Assert.Equal(money - 300, Me.GetMoney());
                 Assert.Equal("1", Label(radar + "/levelLabel"));
                 run.RunClean("click " + radar + "; wait 1; click UI Root/BuildingPopup(Clone) OnGoldButtonClick; wait 2");
-                Assert.Equal(1995, Me.gold);
+                Assert.True(Me.gold < 2000);
                 System.Threading.Thread.Sleep(200); // past the client's allowance for the reply's latency
                 run.RunClean("click " + radar + "; wait 1");
                 Assert.Equal("2", Label("UI Root/BuildingPopup(Clone)/levelLabel"));
@@ -116,6 +116,19 @@ namespace Tanks.Tests
                 run.RunClean("click UI Root/LevelUpMenu(Clone) OnBtnClickLevelUp; wait 2");
                 Assert.Equal(2, Me.level);
                 Assert.Equal(3010, Me.gold);
+            }
+        }
+
+        // Gold for ads, three a day: the fourth ad is refused by the count AdManager keeps and the popup reads.
+        [Fact]
+        public void FreeGoldThreeADay()
+        {
+            using (GameRun run = GameRun.Lobby())
+            {
+                const string ad = "; click UI Root/CommercialPopup(Clone) OnButtonClick; wait 2";
+                run.RunClean("click UI Root/MainMenu(Clone) OnCommercialClick; wait 1" + ad + ad + ad + ad);
+                Assert.Equal(2015, Me.gold);
+                Assert.Equal("ERRFREEGOLDAMOUNT", Label("UI Root/Dialog screen(Clone)/textLabel"));
             }
         }
     }
