@@ -1,6 +1,6 @@
 // Stand-in for the Unity player: sets the engine up (resources folder, PlayerPrefs folder, scene loader,
 // placeholders), runs the frame loop at a fixed virtual frame time and carries out the typed commands:
-// tree, click PATH, click PATH METHOD, type PATH TEXT, wait N, quit.
+// tree, click PATH, click PATH METHOD, type PATH TEXT, wait N, pause, resume, quit.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -34,6 +34,8 @@ namespace Player
             }
             Resources.Provider = Placeholders.Provide;
             Placeholders.Install();
+            // the chat client paces its lines by the game's time, as `wait` runs it
+            yIRC.IrcClient.Clock = () => DateTime.MinValue.AddSeconds(Time.realtimeSinceStartup);
             PlayerLoop.SceneNames = Scenes.Names;
             PlayerLoop.SceneLoader = Scenes.Load;
             PlayerLoop.QuitRequested += OnQuit;
@@ -52,6 +54,7 @@ namespace Player
             PlayerLoop.QuitRequested -= OnQuit;
             Resources.Provider = null;
             Placeholders.Uninstall();
+            yIRC.IrcClient.Clock = () => DateTime.UtcNow;
             foreach (GameObject go in PlayerLoop.SceneObjects())
             {
                 if (go != null && go.transform.parent == null)
@@ -87,6 +90,10 @@ namespace Player
                         space = arg.LastIndexOf(' ', space - 1);
                     return space <= 0 ? Type(arg, "") : Type(arg.Substring(0, space), arg.Substring(space + 1));
                 }
+                case "pause":
+                    return Pause(true);
+                case "resume":
+                    return Pause(false);
                 case "wait":
                     Wait(float.Parse(arg, CultureInfo.InvariantCulture));
                     return "";
@@ -94,7 +101,7 @@ namespace Player
                     Quit = true;
                     return "";
                 default:
-                    return "unknown command: " + parts[0] + " (tree, click PATH [METHOD], type PATH TEXT, wait N, quit)\n";
+                    return "unknown command: " + parts[0] + " (tree, click PATH [METHOD], type PATH TEXT, wait N, pause, resume, quit)\n";
             }
         }
 
@@ -113,6 +120,18 @@ namespace Player
                 }
                 PlayerLoop.Step(FrameTime);
             }
+        }
+
+        /// <summary>The application going to the background (true) or back (false): OnApplicationPause to every
+        /// active object of the scene, as the device sends it.</summary>
+        public string Pause(bool paused)
+        {
+            foreach (GameObject go in PlayerLoop.SceneObjects().ToArray())
+            {
+                if (go != null && go.activeInHierarchy)
+                    go.SendMessage("OnApplicationPause", paused, SendMessageOptions.DontRequireReceiver);
+            }
+            return "";
         }
 
         // ---- the scene as a tree ----

@@ -31,6 +31,10 @@ namespace yIRC
         private readonly byte[] readBuffer = new byte[4096];
         private readonly Queue<string> sendQueue = new Queue<string>();
         private DateTime lastSend = DateTime.MinValue;
+
+        /// <summary>The clock that paces the sends (SendDelay): the wall clock, or the host's (a player whose
+        /// frames run in game time sets the game's clock).</summary>
+        public static Func<DateTime> Clock = () => DateTime.UtcNow;
         private readonly List<string> joinedChannels = new List<string>();
         private readonly Dictionary<string, IrcUser> users = new Dictionary<string, IrcUser>(StringComparer.OrdinalIgnoreCase);
         private IListConsumer<ChannelInfo> channelListConsumer;
@@ -244,7 +248,7 @@ namespace yIRC
                 return;
             try
             {
-                while (sendQueue.Count > 0 && (DateTime.UtcNow - lastSend).TotalMilliseconds >= SendDelay)
+                while (sendQueue.Count > 0 && (Clock() - lastSend).TotalMilliseconds >= SendDelay)
                 {
                     string line = sendQueue.Peek();
                     if (!registered && !(line.StartsWith("NICK ") || line.StartsWith("USER ") || line.StartsWith("QUIT")))
@@ -263,7 +267,7 @@ namespace yIRC
         {
             byte[] bytes = Encoding.GetBytes(line + "\r\n");
             stream.Write(bytes, 0, bytes.Length);
-            lastSend = DateTime.UtcNow;
+            lastSend = Clock();
         }
 
         private void Close()
