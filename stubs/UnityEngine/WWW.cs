@@ -170,8 +170,8 @@ namespace UnityEngine
 
     // A bundle as the server packs it: a JSON object of the bundle's files, {"path/name.ext": "file text"}. Load(name)
     // finds a file by its name without folder or extension: a text file is a TextAsset, a ".prefab" file a prefab
-    // built from its plain form ({"name", "components": [class names], "children": [...]}), any other file (art)
-    // a blank of the type asked for. The main asset is the file named "main" (the list of the bundle's assets).
+    // built from its plain form (see Fill), any other file (art) a blank of the type asked for. The main asset is
+    // the file named "main" (the list of the bundle's assets).
     public class AssetBundle : Object
     {
         static readonly string[] textExtensions = { ".txt", ".json", ".bytes", ".xml", ".csv" };
@@ -223,7 +223,12 @@ namespace UnityEngine
                     if (Array.IndexOf(textExtensions, ext) >= 0)
                         asset = new TextAsset(f.Value);
                     else if (ext == ".prefab")
-                        asset = Prefab(JsonDocument.Parse(f.Value).RootElement);
+                    {
+                        GameObject prefab = GameObject.CreateUnregistered(name);
+                        using (JsonDocument doc = JsonDocument.Parse(f.Value))
+                            Fill(prefab, doc.RootElement);
+                        asset = prefab;
+                    }
                     else
                         asset = Resources.Placeholder(name, type);
                     if (asset == null)
@@ -239,21 +244,34 @@ namespace UnityEngine
             return null;
         }
 
-        static GameObject Prefab(JsonElement e)
+        // A prefab's plain form, as the player's prefab data writes an object: "class" (the component class it holds)
+        // and "children" ({"path/name": "Class" or {its own data}}; the objects on a path are made as named).
+        static void Fill(GameObject go, JsonElement e)
         {
-            GameObject go = GameObject.CreateUnregistered(e.GetProperty("name").GetString());
-            JsonElement list;
-            if (e.TryGetProperty("components", out list))
+            JsonElement value;
+            if (e.ValueKind == JsonValueKind.String)
+                go.AttachNew(ComponentType(e.GetString()));
+            if (e.ValueKind != JsonValueKind.Object)
+                return;
+            if (e.TryGetProperty("class", out value))
+                go.AttachNew(ComponentType(value.GetString()));
+            if (!e.TryGetProperty("children", out value))
+                return;
+            foreach (JsonProperty child in value.EnumerateObject())
             {
-                foreach (JsonElement c in list.EnumerateArray())
-                    go.AttachNew(ComponentType(c.GetString()));
+                Transform t = go.transform;
+                foreach (string part in child.Name.Split('/'))
+                {
+                    Transform next = t.Find(part);
+                    if (next == null)
+                    {
+                        next = GameObject.CreateUnregistered(part).transform;
+                        next.AttachTo(t);
+                    }
+                    t = next;
+                }
+                Fill(t.gameObject, child.Value);
             }
-            if (e.TryGetProperty("children", out list))
-            {
-                foreach (JsonElement c in list.EnumerateArray())
-                    Prefab(c).transform.AttachTo(go.transform);
-            }
-            return go;
         }
 
         static Type ComponentType(string className)
