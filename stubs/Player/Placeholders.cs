@@ -111,21 +111,18 @@ namespace Player
         {
             if (answering || go == null || !typeof(Component).IsAssignableFrom(type) || Unspecific(type))
                 return null;
-            // only the question is guarded: the added component's Awake may ask for the other components its
-            // prefab holds (CampaignMap's PanGesture), which are answered in turn
-            Type concrete;
             answering = true;
             try
             {
                 if (go.GetComponent<PlaceholderMark>() == null || !AskedByGame())
                     return null;
-                concrete = Concrete(type, go.name);
+                Type concrete = Concrete(type, go.name);
+                return concrete == null ? null : Add(go, concrete);
             }
             finally
             {
                 answering = false;
             }
-            return concrete == null ? null : Add(go, concrete);
         }
 
         // The first caller outside the engine's and the player's code is the game's, and not a probe.
