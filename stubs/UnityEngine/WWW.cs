@@ -190,7 +190,7 @@ namespace UnityEngine
                         b.files[p.Name] = p.Value.GetString();
                 }
             }
-            catch (Exception)
+            catch (Exception e) when (e is JsonException || e is InvalidOperationException)
             {
                 return null;
             }
