@@ -236,6 +236,16 @@ namespace Player
                 return owner == null ? null : NewObject(name, owner).transform;
             if (typeof(Component).IsAssignableFrom(type))
             {
+                // a prefab's reference to the game's component of an object it is made under (a slot's menu,
+                // SelectedUnitSlot2.su), not a new one of its own
+                for (Transform up = owner == null || type.Assembly != GameTypes.Game ? null : owner.parent; up != null; up = up.parent)
+                {
+                    foreach (Component c in up.GetComponents<Component>())
+                    {
+                        if (type.IsInstanceOfType(c))
+                            return c;
+                    }
+                }
                 Type concrete = owner == null ? null : Concrete(type, name);
                 return concrete == null ? null : Add(NewObject(name, owner), concrete);
             }
