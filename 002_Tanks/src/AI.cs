@@ -206,6 +206,7 @@ public class AI : MonoBehaviour
 
         if (aiThreadRunning) return;
 
+        StartCoroutine(AI_thread());
     }
 
 

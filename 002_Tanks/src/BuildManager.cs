@@ -547,6 +547,7 @@ public class BuildManager : MonoBehaviour
                     if (result.user.ID == defUnitRes.user.ID)
                     {
                         defUnitRes.units.Add(unitResult);
+                        unitResult.currUser = defUnitRes;
                         unitBattleResult = defUnitRes.units.Last();
                         break;
                     }
@@ -708,6 +709,7 @@ public class BuildManager : MonoBehaviour
             tower.ApplyCrewStats();
             UnitBattleResult unitBattleResult = new UnitBattleResult(name, -1, 100, 100, 1, 1, 0, 0, 0, 0, 0, 0, 0, 0, TankType.Car, -1, string.Empty, 0);
             NetworkMenu.BattleResults[!IsEnemy ? 0 : 1].units.Add(unitBattleResult);
+            unitBattleResult.currUser = NetworkMenu.BattleResults[!IsEnemy ? 0 : 1];
             tower.currentResultUnit = unitBattleResult;
             return tower.transform;
         }
@@ -768,6 +770,7 @@ public class BuildManager : MonoBehaviour
                 hangarUnit.shell_num, hangarUnit.extra_shell_num, 0, 0, 0, 0, 0, 0, 0, 0, hangarUnit.unit.type, hangarUnit.unit.id, hangarUnit.GetJSONStats(), hangarUnit.power);
         InitUserResultIfNULL();
         NetworkMenu.BattleResults.LastOrDefault().units.Add(unitBattleResult);
+        unitBattleResult.currUser = NetworkMenu.BattleResults.LastOrDefault();
         tower.currentResultUnit = unitBattleResult;
 
         ClearBuildPoint();

@@ -358,7 +358,7 @@ public static class RTMModel
 
     // Decides whether the battle is over: a side whose units are all destroyed loses; when the
     // time is up the side with more points wins. A status set before (a surrender, a mission
-    // trigger) stands.
+    // trigger) stands. A single battle's end runs the mission's actions and sends its result.
     public static void CheckEndGame(bool timeIsUp)
     {
         if (gameEndStatus == GameEndStatus.None)
@@ -369,7 +369,7 @@ public static class RTMModel
             {
                 gameEndStatus = GameEndStatus.Lose;
             }
-            else if (enemyTanks.Count > 0 && !enemyAlive && Heap.GameMode == _GameMode.Multi)
+            else if (enemyTanks.Count > 0 && !enemyAlive)
             {
                 gameEndStatus = GameEndStatus.Win;
             }
@@ -394,8 +394,20 @@ public static class RTMModel
         }
         else
         {
+            RunMissionActions();
             CalculateResultExpMoney();
             ApplyRewardAndSwitchToEndGame();
+        }
+    }
+
+    // The mission's own actions on its end (the tutorial's first mission saves itself on the win).
+    private static void RunMissionActions()
+    {
+        MissionActions actions = Heap.MissionActions;
+        Action action = actions == null ? null : gameEndStatus == GameEndStatus.Win ? actions.OnWin : gameEndStatus == GameEndStatus.Lose ? actions.OnLose : null;
+        if (action != null)
+        {
+            action();
         }
     }
 
@@ -445,8 +457,23 @@ public static class RTMModel
         }
     }
 
+    // A won campaign episode goes to the server (Query.EpisodeComplete shows the end menu with its reward, then
+    // the lobby), a radar mission likewise (RadarService.CompleteMission switches to the end); the rest end here.
     public static void ApplyRewardAndSwitchToEndGame()
     {
+        if (Heap.currentBattleType == BattleType.SingleCampaign && gameEndStatus == GameEndStatus.Win)
+        {
+            switchGameStatus(false);
+            Query.instance.EpisodeComplete(Heap.currentCampaignId, Heap.currentCampaingEpisodeId, Heap.currentCampaignEpisodeDifficlty, () => Heap.LoadStartMenu());
+            return;
+        }
+        if (Heap.currentBattleType == BattleType.RadarMissions && Heap.currentNewMission != null)
+        {
+            switchGameStatus(false);
+            RadarService.Instance.CompleteMission(Heap.currentNewMission.id, Heap.currentNewMission.missionId, Heap.currentDailyMissionID,
+                gameEndStatus == GameEndStatus.Win, Heap.currentDailyMissionID, -1, Heap.selectedSquadTotalPower);
+            return;
+        }
         string result = Query.instance.CompleteBattleResult(Heap.currentResultUser);
         Query.instance.ApplyCompleteBattleResult(result, null, true, 0, 0, 0);
         switchGameStatus(true);

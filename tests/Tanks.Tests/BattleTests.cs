@@ -13,12 +13,20 @@ namespace Tanks.Tests
 
         // A mission's scenarios as the scenes loader queues them: the ScenarioManager skips an object
         // without a tree, runs the mission's tree of the game's tasks (Prepare, Pause, WinScenario) to
-        // its end, which wins the battle, and then starts the next scenario.
+        // its end, which wins the battle (the mission's OnWin runs, the result is kept), and then starts
+        // the next scenario.
         [Fact]
         public void MissionScenarioRunsToWin()
         {
+            _GameMode oldMode = Heap.GameMode;
+            BattleType oldType = Heap.currentBattleType;
+            bool won = false;
             try
             {
+                Heap.GameMode = _GameMode.Single;
+                Heap.currentBattleType = BattleType.SingleTutorial;
+                Heap.currentResultUser = new UserBattleResult();
+                Heap.MissionActions = new MissionActions { OnWin = () => won = true, OnLose = () => Assert.Fail("lost") };
                 Scene scene = new Scene("mission");
                 GameObject after = Tree(new Pause { time = 100 });
                 scene.GetScenarios.Enqueue(Make("no tree"));
@@ -30,19 +38,25 @@ namespace Tanks.Tests
                 for (int i = 0; i < 8; i++)
                     PlayerLoop.Step(0.25f);
                 Assert.Equal(GameEndStatus.Win, RTMModel.gameEndStatus);
+                Assert.Equal(GameEndStatus.Win, Heap.gameEndStatus);
+                Assert.True(won);
                 Assert.Equal(_GameState.Ended, GameControl.gameState);
                 Assert.Equal(TaskStatus.Running, after.GetComponent<BehaviorTree>().ExecutionStatus);
                 Assert.Empty(scene.GetScenarios);
             }
             finally
             {
+                Heap.GameMode = oldMode;
+                Heap.currentBattleType = oldType;
+                Heap.MissionActions = null;
+                Object.DestroyImmediate(Query.instance.gameObject);
                 CleanUp();
             }
         }
 
         // A shot pierces when its piercing reaches the armour of the side it hits (front within 45
         // degrees, back beyond 135, side between); a piercing shot that takes the last health destroys
-        // the unit and counts for the shooter.
+        // the unit, counts for the shooter and, the last enemy gone, wins.
         [Theory]
         [InlineData(0f, false)]
         [InlineData(90f, true)]
@@ -64,13 +78,15 @@ namespace Tanks.Tests
                 shooter.baseStat.koefPiercing = 1f;
                 shooter.baseStat.minDamage = shooter.baseStat.damage = 40f;
 
+                // Ended already: only the decision runs, not the exchange of results.
+                GameControl.gameState = _GameState.Ended;
                 shooter.HitTarget(target.transform.position, target, Vector3.zero, null, null);
 
                 Assert.Equal(pierced ? 0f : 40f, target.HPAttribute.HP);
                 Assert.Equal(pierced, target.IsDead());
                 Assert.Equal(pierced, RTMModel.enemyTanks[0].dead);
                 Assert.Equal(pierced ? 1 : 0, shooter.destroyedUnits);
-                Assert.Equal(GameEndStatus.None, RTMModel.gameEndStatus);
+                Assert.Equal(pierced ? GameEndStatus.Win : GameEndStatus.None, RTMModel.gameEndStatus);
             }
             finally
             {
@@ -79,12 +95,13 @@ namespace Tanks.Tests
             }
         }
 
-        // The end of a battle: a side with no unit standing loses (the enemy's fall ends only a network
-        // battle; a mission's triggers end their own), and when the time is up the points decide.
+        // The end of a battle: a side with no unit standing loses (in a mission as in a network battle),
+        // and when the time is up the points decide.
         [Theory]
         [InlineData(_GameMode.Single, _PlayerSide.SideA, true, false, false, 0, 0, GameEndStatus.Lose)]
         [InlineData(_GameMode.Multi, _PlayerSide.SideA, false, true, false, 0, 0, GameEndStatus.Win)]
-        [InlineData(_GameMode.Single, _PlayerSide.SideA, false, true, false, 0, 0, GameEndStatus.None)]
+        [InlineData(_GameMode.Single, _PlayerSide.SideA, false, true, false, 0, 0, GameEndStatus.Win)]
+        [InlineData(_GameMode.Single, _PlayerSide.SideA, false, false, false, 0, 0, GameEndStatus.None)]
         [InlineData(_GameMode.Multi, _PlayerSide.SideA, false, false, true, 3, 1, GameEndStatus.Win)]
         [InlineData(_GameMode.Multi, _PlayerSide.SideB, false, false, true, 3, 1, GameEndStatus.Lose)]
         [InlineData(_GameMode.Multi, _PlayerSide.SideB, false, false, true, 2, 2, GameEndStatus.Tie)]

@@ -552,6 +552,7 @@ namespace Tanks
                     }
                     HangarUnit unit = Query.instance.GetHangarUnitByID(tanks[i]);
                     UnitBattleResult tankResult = new UnitBattleResult(unit.GetName(), unit.id, unit.GetHp(), unit.GetBaseMaxHp(), unit.shell_num, unit.extra_shell_num, 0, 0, 0, 0, 0, 0, 0, 0, unit.unit.type, unit.unit.id, unit.GetJSONStats(), unit.power);
+                    tankResult.currUser = resultUser;
                     resultUser.units.Add(tankResult);
                 }
             }

@@ -48,7 +48,7 @@ public static class EventExecutor
             return;
         }
         RTMModel.gameEndStatus = win ? GameEndStatus.Win : GameEndStatus.Lose;
-        RTMModel.switchGameStatus(false);
+        RTMModel.CheckEndGame(false);
     }
 
     public static void SpawnEvent(Dictionary<string, object> parameters)

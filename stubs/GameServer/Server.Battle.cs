@@ -1,0 +1,191 @@
+/*
+ * Stand-in for the game's server: the battle's methods (the start of a battle, the fuel it costs, a campaign
+ * episode completed, the radar's missions). Each mirrors what the client does with the reply: the balance
+ * before the repairs the client then makes, the fuel taken from the headquarters, the episode's rewards,
+ * the zone it opens with its buildings, the battle's result carried into the hangar.
+ */
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace GameServer
+{
+    public partial class Server
+    {
+        const int BonusMoney = 0, BonusGold = 1, BonusParts = 2, BonusExperience = 3;
+
+        // PreBattleStart {a: unit ids, money, gold}: the balance as the server has it (the client corrects its own
+        // to it), then the repairs the client makes (FightService.TryToRepairUserUnits): each damaged unit of the
+        // squad, in order, while the money covers its price.
+        private string PreBattleStart(UserState user, JObject body)
+        {
+            JObject reply = new JObject { { "money", (int)(float)user.U["m"] }, { "gold", (int)(float)user.U["g"] } };
+            foreach (int id in body["a"].Values<int>())
+            {
+                JObject unit = UserUnit(user, id);
+                if (unit == null || (int)unit["h"] == 0)
+                    continue;
+                JObject du = DefaultUnit((int)unit["t"]);
+                double price = Math.Ceiling(-(int)unit["h"] * (double)du["rm"] / (int)du["hx"]);
+                if ((int)(float)user.U["m"] >= price)
+                {
+                    unit["h"] = 0;
+                    user.U["m"] = (float)user.U["m"] - (int)price;
+                }
+            }
+            return Ok(reply.ToString(Formatting.None));
+        }
+
+        // SpendFuel {f}: the headquarters' fuel is its barrels collected since "c" (one per production time, up
+        // to its storage); spending moves "c" on by the barrels spent, as UserBuilding.SetTime does.
+        private string SpendFuel(UserState user, JObject body)
+        {
+            int count = (int)body["f"];
+            JObject hq = user.Buildings.Cast<JObject>().FirstOrDefault(b => (int)b["e"] == 1);
+            JObject config = hq == null ? null : Building(1, (int)hq["l"]);
+            if (config == null)
+                return Error(100, "ERR");
+            double ms = (double)config["p"] * 1000;
+            double now = Program.Now();
+            int limit = Limit(user, 7, 1);
+            double collect = Math.Max((double)hq["c"], now - limit * ms);
+            int fuel = ms <= 0 ? 0 : (int)Math.Floor((now - collect) / ms);
+            if (fuel < count)
+                return Error(100, "campaignMenu.labelNotEnoughFuel");
+            hq["c"] = collect + count * ms;
+            return Ok();
+        }
+
+        // EpisodeComplete {t: campaign, q: episode, d: difficulty, s: "[result]"}: the episode becomes done, its
+        // rewards (and the campaign's, when this completes it) are added, the zone it opens gets its buildings,
+        // and the result is carried into the hangar. The reply "o" holds what Query.EpisodeComplete reads: "o"
+        // (the reward's repair), "b" (the new buildings' ids), "e"/"c" (the item rewards), "uw" (wounds).
+        private string EpisodeComplete(UserState user, JObject body)
+        {
+            int campaign = (int)body["t"], episode = (int)body["q"], difficulty = (int)body["d"];
+            JObject row = CampaignRow(campaign, episode, difficulty);
+            JObject progress = user.Campaigns.Cast<JObject>().FirstOrDefault(c => (int)c["c"] == campaign);
+            if (row == null || progress == null)
+                return Error(100, "ERR");
+            string flagsKey = difficulty == 2 ? "h" : difficulty == 1 ? "m" : "e";
+            for (int e = episode - 1; e > 0; e--)
+            {
+                if (((int)progress["e"] & (1 << e)) == 0)
+                    return Error(100, "ERR");
+            }
+
+            JObject reply = new JObject { { "o", new JObject { { "repair", 0 } } }, { "uw", new JArray() } };
+            bool wasComplete = CampaignComplete(user, campaign, difficulty);
+            progress[flagsKey] = (int)progress[flagsKey] | (1 << episode);
+            Reward(user, row, reply, "e");
+            if (!wasComplete && CampaignComplete(user, campaign, difficulty))
+            {
+                JObject whole = CampaignRow(campaign, 0, difficulty);
+                if (whole != null)
+                    Reward(user, whole, reply, "c");
+            }
+            ApplyResult(user, (string)body["s"]);
+            return Ok(reply.ToString(Formatting.None));
+        }
+
+        // The row's three rewards as the client adds them (money and parts up to the storage), and the zone it
+        // opens (the new buildings' ids in "b").
+        private void Reward(UserState user, JObject row, JObject reply, string itemKey)
+        {
+            OpenZone(user, (int)row["z"], reply);
+            for (int i = 1; i <= 3; i++)
+            {
+                int type = (int)row["r" + i], value = (int)row["n" + i];
+                switch (type)
+                {
+                    case BonusMoney:
+                        user.U["m"] = Math.Min((float)user.U["m"] + value, Math.Max((float)user.U["m"], Limit(user, 5, 13)));
+                        break;
+                    case BonusGold:
+                        user.U["g"] = (float)user.U["g"] + value;
+                        break;
+                    case BonusExperience:
+                        user.U["r1"] = (int)user.U["r1"] + value;
+                        break;
+                    case BonusParts:
+                        user.U["pp"] = Math.Min((int)user.U["pp"] + value, Math.Max((int)user.U["pp"], Limit(user, 6, 14)));
+                        break;
+                }
+            }
+        }
+
+        // A zone not yet open is opened with its buildings (types from the zone, levels from its negative twin).
+        private void OpenZone(UserState user, int zone, JObject reply)
+        {
+            int zones = (int)user.U["z1"];
+            if (zone <= 0 || zone > 30 || (zones & (1 << zone)) != 0 || !StaticData["z"].Any(z => (int)z["z"] == zone))
+                return;
+            user.U["z1"] = zones | (1 << zone);
+            JArray ids = new JArray();
+            JObject types = Zone(zone), levels = Zone(-zone);
+            long now = Program.Now();
+            int next = user.Buildings.Count == 0 ? (int)user.U["i"] * 100 : user.Buildings.Max(b => (int)b["i"]);
+            for (int i = 0; i < types["b"].Count(); i++)
+            {
+                int type = (int)types["b"][i];
+                if (type == 0)
+                    continue;
+                ids.Add(++next);
+                user.Buildings.Add(new JObject
+                {
+                    { "i", next }, { "z", zone }, { "e", type }, { "l", (int)levels["b"][i] }, { "t", now }, { "r", false }, { "c", now }
+                });
+            }
+            reply["b"] = ids;
+        }
+
+        // The result's units ("id:hp lost:shells:extra shells:experience:...") carried into the hangar, as
+        // Query.ApplyCompleteBattleResult does.
+        private void ApplyResult(UserState user, string result)
+        {
+            if (string.IsNullOrEmpty(result))
+                return;
+            foreach (JToken res in JArray.Parse(result.Replace("'", "\"")))
+            {
+                foreach (string line in res["t"].Values<string>())
+                {
+                    string[] parts = line.Split(':');
+                    JObject unit = UserUnit(user, int.Parse(parts[0]));
+                    if (unit == null)
+                        continue;
+                    unit["h"] = int.Parse(parts[1]);
+                    unit["sn"] = int.Parse(parts[2]);
+                    unit["en"] = int.Parse(parts[3]);
+                    JObject crew = user.Crews.Cast<JObject>().FirstOrDefault(c => (int)c["id"] == (int)unit["td"]);
+                    if (crew != null)
+                        crew["experience"] = (int)crew["experience"] + int.Parse(parts[4]);
+                }
+            }
+        }
+
+        private bool CampaignComplete(UserState user, int campaign, int difficulty)
+        {
+            JObject progress = user.Campaigns.Cast<JObject>().First(c => (int)c["c"] == campaign);
+            int flags = (int)progress[difficulty == 2 ? "h" : difficulty == 1 ? "m" : "e"];
+            return StaticData["cm"].Where(c => (int)c["c"] == campaign && (int)c["d"] == difficulty && (int)c["e"] != 0)
+                .All(c => (flags & (1 << (int)c["e"])) != 0);
+        }
+
+        private JObject CampaignRow(int campaign, int episode, int difficulty)
+        {
+            return StaticData["cm"].Cast<JObject>().FirstOrDefault(c => (int)c["c"] == campaign && (int)c["e"] == episode && (int)c["d"] == difficulty);
+        }
+
+        private JObject UserUnit(UserState user, int id)
+        {
+            return user.Units.Cast<JObject>().FirstOrDefault(u => (int)u["i"] == id);
+        }
+
+        private JObject DefaultUnit(int id)
+        {
+            return StaticData["du"].Cast<JObject>().First(d => (int)d["i"] == id);
+        }
+    }
+}
