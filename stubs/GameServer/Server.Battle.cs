@@ -1,7 +1,7 @@
 /*
- * Stand-in for the game's server: the battle's methods (the start of a battle, the fuel it costs, a campaign
- * episode completed, the radar's missions). Each mirrors what the client does with the reply: the balance
- * before the repairs the client then makes, the fuel taken from the headquarters, the episode's rewards,
+ * Stand-in for the game's server: the battle's methods (the start of a battle, a campaign episode completed,
+ * the radar's missions; the fuel a battle costs is the base's SpendFuel). Each mirrors what the client does
+ * with the reply: the balance before the repairs the client then makes, the episode's rewards,
  * the zone it opens with its buildings, the battle's result carried into the hangar.
  */
 using System;
@@ -36,26 +36,6 @@ namespace GameServer
                 }
             }
             return Ok(reply.ToString(Formatting.None));
-        }
-
-        // SpendFuel {f}: the headquarters' fuel is its barrels collected since "c" (one per production time, up
-        // to its storage); spending moves "c" on by the barrels spent, as UserBuilding.SetTime does.
-        private string SpendFuel(UserState user, JObject body)
-        {
-            int count = (int)body["f"];
-            JObject hq = user.Buildings.Cast<JObject>().FirstOrDefault(b => (int)b["e"] == 1);
-            JObject config = hq == null ? null : Building(1, (int)hq["l"]);
-            if (config == null)
-                return Error(100, "ERR");
-            double ms = (double)config["p"] * 1000;
-            double now = Program.Now();
-            int limit = Limit(user, 7, 1);
-            double collect = Math.Max((double)hq["c"], now - limit * ms);
-            int fuel = ms <= 0 ? 0 : (int)Math.Floor((now - collect) / ms);
-            if (fuel < count)
-                return Error(100, "campaignMenu.labelNotEnoughFuel");
-            hq["c"] = collect + count * ms;
-            return Ok();
         }
 
         // EpisodeComplete {t: campaign, q: episode, d: difficulty, s: "[result]"}: the episode becomes done, its
