@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using System.Collections;
 using Tanks;
@@ -282,6 +283,12 @@ public class TutorialLauncher : MonoBehaviour
 		AnaliticsManager.TutorialStartStep("tutorial_first_mission");
 		Heap.GameMode = _GameMode.Single;
 		Campaign selected = availableEpisodes[0];
+		// The squad: the strongest tanks of the hangar, as many as the mission takes (as the next campaign mission
+		// is played without the tank selection, MainScreen.AutoPlayNextCampaignOrSwhoCampaignMap).
+		Heap.selectedUnits = new int[5];
+		List<HangarUnit> hangar = Query.instance.GetHangar().OrderByDescending(u => u.power).ToList();
+		for (int i = 0; i < selected.maxUnits && i < hangar.Count; i++)
+			Heap.selectedUnits[i] = hangar[i].id;
 		Heap.currentCampaign = selected;
 		Heap.currentBattleType = BattleType.SingleCampaign;
 		Heap.currentCampaignId = selected.campaign;

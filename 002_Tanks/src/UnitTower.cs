@@ -182,6 +182,12 @@ public class UnitTower : MonoBehaviour
         HPAttribute.Reset();
         shotsInClip = GetActualStat().clipSize;
         thisObj.SetActive(true);
+        if (spline == null)
+        {
+            // The target line is there from the start, hidden (GameControl.ShowIndicator hides it every frame).
+            DrawLine(thisT.position, thisT.position);
+            spline.active = false;
+        }
     }
 
     // Starts the unit's own work: looking for targets and firing.

@@ -19,6 +19,7 @@ namespace Player
             public string[] roots = new string[0];   // objects at the scene's root (managers)
             public string[] ui = new string[0];      // objects under the scene's "UI Root" (menus)
             public string[] wiring = new string[0];  // "Class.buttonField>Handler"
+            public string self;                      // "Class+Other": the components of a prefab's own object
         }
 
         // The first scene comes first (its build index is 0).
@@ -56,6 +57,9 @@ namespace Player
         static readonly Dictionary<string, SceneSpec> prefabs = new Dictionary<string, SceneSpec>
         {
             { "Scenes/Managers/AllManagers", mapScene },
+            // TankBuilder.GetTank: a unit's skeleton, which the tank's view and data complete (UnitTower.Awake finds
+            // its vehicle, its network part and path follower; InitTankData sets the collider and the body's mass).
+            { "Prefabs/TankSkeleton", new SceneSpec { self = "UnitTower+TankVehicle+PhotonView+VehicleNetwork+AIPath+Seeker+BoxCollider+Rigidbody" } },
         };
 
         public static string FirstScene
@@ -88,6 +92,8 @@ namespace Player
             {
                 GameObject prefab = Placeholders.NewObject(System.IO.Path.GetFileName(path), null);
                 Resources.Add(path, prefab);
+                foreach (string cls in spec.self == null ? new string[0] : spec.self.Split('+'))
+                    Placeholders.Add(prefab, GameTypes.Find(cls));
                 Build(spec, prefab.transform);
                 return prefab;
             }

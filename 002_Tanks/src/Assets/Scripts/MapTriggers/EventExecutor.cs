@@ -75,6 +75,8 @@ public static class EventExecutor
             return;
         }
         UnitTower tower = spawned.GetComponent<UnitTower>();
+        // The battle's model holds the spawned unit on its side (the units' targets, the end of the battle).
+        RTMModel.AddTank(new Tank(tower, tower.tv, side == TriggerClass.Side.Enemy ? Side.Enemy : side == TriggerClass.Side.Ally ? Side.Ally : Side.Self));
         if (parameters.ContainsKey("hp") && Get<int>(parameters, "hp") > 0)
         {
             tower.SetFullHP(Get<int>(parameters, "hp"));
