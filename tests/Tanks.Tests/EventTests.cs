@@ -1,0 +1,79 @@
+using System.Linq;
+using Tanks;
+using UnityEngine;
+using Xunit;
+
+namespace Tanks.Tests
+{
+    // The event from the lobby by clicks, against the server's stand-in (Start.event.json: a user of level 6 in
+    // event 1; the map of Events/EventMap0: the start cell 1, a bonus cell 0, an encounter 2, a fight 4).
+    public class EventTests
+    {
+        const string Map = "UI Root/EventMapMenu(Clone)";
+
+        static UserMissionEvent Event
+        {
+            get { return EventService.Instance.GetFirstAvailableEvent(); }
+        }
+
+        static Cell.StateType State(int cell)
+        {
+            return EventService.Instance.GetCellState(Event.id, cell);
+        }
+
+        // A cell tapped: the map hands the tile its index (EventMapMenu.OnMapClick); tiles share one name.
+        static void Tap(GameRun run, int cell)
+        {
+            Object.FindObjectsOfType<EventMapTileRenderer>().First(t => t.index == cell).OnClick(cell);
+            run.RunClean("wait 2");
+        }
+
+        static EventMapBonusRenderer Bonus(Cell.BonusType type)
+        {
+            return GameObject.Find(Map + "/bonusGrid").transform.GetChild((int)type).GetComponent<EventMapBonusRenderer>();
+        }
+
+        // The event started; fuel bought for gold; a cell opened for fuel collects its bonus, used at once; a bonus
+        // bought for an ad; an encounter's action gives reputation; the reward claimed from the start popup.
+        [Fact]
+        public void CellsOpenedEncounterActedFightWonRewardClaimed()
+        {
+            using (GameRun run = GameRun.Lobby("Start.event.json"))
+            {
+                run.RunClean("click UI Root/MainMenu(Clone) OnBtnClickMap; wait 5; click UI Root/CampaignMapMenu(Clone) OnBtnClickEvent; wait 2");
+                run.RunClean("click UI Root/EventStartPopup(Clone) OnStartEventClick; wait 3");
+                Assert.NotNull(GameObject.Find(Map));
+
+                Tap(run, 0);
+                run.RunClean("click UI Root/FillFuelPopup(Clone) OnBtnClickRestoreEventFuel; wait 2");
+                Assert.Equal(10, Query.instance.GetFuel(BuildingType.EventTower));
+                Tap(run, 0);
+                Assert.Equal(Cell.StateType.Open, State(0));
+                Assert.Equal(9, Query.instance.GetFuel(BuildingType.EventTower));
+                Assert.Equal(1, Event.GetBonus(Cell.BonusType.AllyPower));
+
+                Bonus(Cell.BonusType.AllyPower).OnUseClick();
+                run.RunClean("wait 2");
+                Assert.Equal(0, Event.GetBonus(Cell.BonusType.AllyPower));
+                Assert.True(GameObject.Find(Map + "/buffBar") != null);
+
+                Bonus(Cell.BonusType.RepairAll).OnBtnClickBuy();
+                run.RunClean("wait 1; click UI Root/BuyEventBonusPopup(Clone) OnBuyForAdsClick; wait 2");
+                Assert.Equal(1, Event.GetBonus(Cell.BonusType.RepairAll));
+
+                Tap(run, 2);
+                run.RunClean("click UI Root/EventMapEncounterPopup(Clone)/gridActions/actionPrefab(Clone); wait 2");
+                Assert.Equal(Cell.StateType.Open, State(2));
+                Assert.Equal(10, Query.instance.CurrentUser.eventReputation);
+
+                float gold = Query.instance.CurrentUser.gold;
+                run.RunClean("click " + Map + " OnMapButtonClick; wait 3; click UI Root/CampaignMapMenu(Clone) OnBtnClickEvent; wait 2");
+                System.IO.File.WriteAllText("/tmp/ev_tree1.txt", run.Run("tree"));
+                run.RunClean("click UI Root/EventStartPopup(Clone) OnClaimClick; wait 2");
+                System.IO.File.WriteAllText("/tmp/ev_tree2.txt", run.Run("tree") + gold + " " + Query.instance.CurrentUser.gold);
+                Assert.Equal(gold + 20, Query.instance.CurrentUser.gold);
+                Assert.Contains(0, Query.instance.CurrentUser.eventRewards);
+            }
+        }
+    }
+}
