@@ -1,7 +1,7 @@
 /*
- * The screen after a battle: whether the battle was won, lost or tied, both teams' players with
- * their results, and the best vehicles of the battle (the five that destroyed most, then dealt most
- * damage). The players come from NetworkMenu.BattleResults and are split into teams by the side of
+ * The screen after a battle: whether the battle was won, lost or tied, the player's reward, both
+ * teams' players with their results, and the best vehicles of the battle (the five that destroyed
+ * most, then dealt most damage). The players come from NetworkMenu.BattleResults and are split into teams by the side of
  * the current player (Heap.currentResultUser). Next closes the screen and goes on.
  */
 using System;
@@ -15,6 +15,7 @@ public class BattleResultMenu : UIMenu
     private const int BestTanksCount = 5;
 
     public UILabel titleLabel;
+    public UILabel rewardLabel;
     public BattleResultTeamResultContainer teamResults;
     public BattleResultBestTankWindow bestTankWindow;
 
@@ -51,6 +52,7 @@ public class BattleResultMenu : UIMenu
             .ToList();
 
         titleLabel.text = Localization.Get("battleResultMenu.status." + own.gameStatus.VictoryStatus);
+        rewardLabel.text = string.Format(Localization.Get("battleResultMenu.reward"), (int)own.reward.Money, own.reward.Exp, own.reward.Parts, (int)own.reward.Gold);
         teamResults.SetData(allies, enemies, bestTanks);
         if (bestTankWindow != null)
         {

@@ -67,10 +67,6 @@ namespace GameServer
                     Reward(user, whole, reply, "c");
             }
             ApplyResult(user, (string)body["s"]);
-            // The client dates the opened zone's buildings by its request's time plus the latency it assumes
-            // (Query.ReqLatency, 100 ms): a reply sooner than that finds them still being built.
-            if (reply["b"] != null)
-                System.Threading.Thread.Sleep(150);
             return Ok(reply.ToString(Formatting.None));
         }
 

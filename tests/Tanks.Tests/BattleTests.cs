@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;
 using Tanks;
@@ -10,6 +11,48 @@ namespace Tanks.Tests
     public class BattleTests
     {
         readonly List<GameObject> made = new List<GameObject>();
+
+        // A campaign mission from the lobby: the map's trigger spawns the enemy at the battle's start, the squad
+        // destroys it, the won episode goes to the server and its reward shows in the results; back on the map the
+        // episode is done and the next one is offered.
+        [Fact]
+        public void CampaignMissionIsWonAndItsEpisodeSent()
+        {
+            using (GameRun run = GameRun.Lobby())
+            {
+                run.RunClean("click UI Root/MainMenu(Clone) OnBtnClickMap; wait 5; click UI Root/CampaignMapMenu(Clone) OnBtnClickNextMission; wait 2;"
+                    + "click UI Root/CampaignMenu(Clone) OnBtnClickBattle; wait 3; click UI Root/SelectionUnits(Clone) OnBattleClick; wait 60");
+                Assert.Equal(GameEndStatus.Win, RTMModel.gameEndStatus);
+                Assert.Equal(Query.instance.Units.Count, RTMModel.myTanks.Count);
+                Assert.True(RTMModel.enemyTanks.Single().dead);
+                Assert.Contains("light_t1", run.Host.Tree());
+
+                run.RunClean("click AllManagers(Clone)/UI Root/GameEndMenu(Clone) OnBtnClickClaimRewards; wait 20");
+                Assert.Contains("Reward: 0 money, 100 experience", Object.FindObjectOfType<BattleResultMenu>().rewardLabel.text);
+
+                run.RunClean("click UI Root/BattleResultMenu(Clone) OnBtnClickNext; wait 5; click UI Root/CampaignMapMenu(Clone) OnBtnClickNextMission; wait 2");
+                Assert.True(Query.instance.IsCampaignEpisodeCompletedByDifficulty(3, 1, ServerDifficulty.Easy));
+                Assert.Equal("c03_m02.objective", Object.FindObjectOfType<CampaignMenu>().labelMissionDescription.text);
+            }
+        }
+
+        // A new user with the server's default start goes from the login into the tutorial's first mission with the
+        // hangar's tanks, wins it and, claiming the reward, lands in the lobby with the tutorial saved.
+        [Fact]
+        public void NewUserPlaysTheFirstMissionIntoTheLobby()
+        {
+            using (GameRun run = new GameRun("Start.json"))
+            {
+                run.RunClean("wait 5; click UI Root/LoginNew/playButton; wait 60");
+                Assert.Equal(System.Math.Min(Query.instance.Units.Count, Heap.currentCampaign.maxUnits), RTMModel.myTanks.Count);
+                Assert.Equal(GameEndStatus.Win, RTMModel.gameEndStatus);
+
+                run.RunClean("click AllManagers(Clone)/UI Root/GameEndMenu(Clone) OnBtnClickClaimRewards; wait 20");
+                Assert.True(TutorialManager.IsTutorialFinished("tutorial_first_mission"));
+                Assert.Equal("MainScene", Application.loadedLevelName);
+                Assert.NotNull(Object.FindObjectOfType<BattleResultMenu>());
+            }
+        }
 
         // A mission's scenarios as the scenes loader queues them: the ScenarioManager skips an object
         // without a tree, runs the mission's tree of the game's tasks (Prepare, Pause, WinScenario) to
