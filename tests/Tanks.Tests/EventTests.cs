@@ -66,11 +66,18 @@ namespace Tanks.Tests
                 Assert.Equal(Cell.StateType.Open, State(2));
                 Assert.Equal(10, Query.instance.CurrentUser.eventReputation);
 
+                Tap(run, 4);
+                System.IO.File.WriteAllText("/tmp/ev_tree1.txt", run.Run("tree"));
+                run.RunClean("click UI Root/SelectionUnits(Clone) OnBattleClick; wait 60");
+                System.IO.File.WriteAllText("/tmp/ev_tree2.txt", run.Run("tree"));
+                Assert.Equal(GameEndStatus.Win, RTMModel.gameEndStatus);
+                run.RunClean("click AllManagers(Clone)/UI Root/GameEndMenu(Clone) OnBtnClickClaimRewards; wait 20");
+                System.IO.File.WriteAllText("/tmp/ev_tree3.txt", run.Run("tree"));
+                run.RunClean("click UI Root/BattleResultMenu(Clone) OnBtnClickNext; wait 5");
+                System.IO.File.WriteAllText("/tmp/ev_tree4.txt", run.Run("tree"));
                 float gold = Query.instance.CurrentUser.gold;
                 run.RunClean("click " + Map + " OnMapButtonClick; wait 3; click UI Root/CampaignMapMenu(Clone) OnBtnClickEvent; wait 2");
-                System.IO.File.WriteAllText("/tmp/ev_tree1.txt", run.Run("tree"));
                 run.RunClean("click UI Root/EventStartPopup(Clone) OnClaimClick; wait 2");
-                System.IO.File.WriteAllText("/tmp/ev_tree2.txt", run.Run("tree") + gold + " " + Query.instance.CurrentUser.gold);
                 Assert.Equal(gold + 20, Query.instance.CurrentUser.gold);
                 Assert.Contains(0, Query.instance.CurrentUser.eventRewards);
             }
