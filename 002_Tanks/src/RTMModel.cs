@@ -471,7 +471,8 @@ public static class RTMModel
         {
             switchGameStatus(false);
             RadarService.Instance.CompleteMission(Heap.currentNewMission.id, Heap.currentNewMission.missionId, Heap.currentDailyMissionID,
-                gameEndStatus == GameEndStatus.Win, Heap.currentDailyMissionID, -1, Heap.selectedSquadTotalPower);
+                gameEndStatus == GameEndStatus.Win, Heap.currentDailyMissionID, -1, Heap.selectedSquadTotalPower, null,
+                reply => Debug.Log(reply.ErrorKey), error => Debug.Log(error.ErrorKey));
             return;
         }
         string result = Query.instance.CompleteBattleResult(Heap.currentResultUser);

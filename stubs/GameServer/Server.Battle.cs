@@ -70,6 +70,58 @@ namespace GameServer
             return Ok(reply.ToString(Formatting.None));
         }
 
+        // GetRadarMissions {u: squad power, b: scan for an ad}: a scan finds as many missions as the radar's level plus
+        // one (BuildingHelper.GetRadarMissionsCount), from the static rows "rmt", in the zones the user has opened; they
+        // replace the user's missions. A scan not paid by an ad counts, and past the first costs the scan's gold
+        // (Def.ScanRadarCost), as CampaignMapMenu.OnScan takes them.
+        private string GetRadarMissions(UserState user, JObject body)
+        {
+            JObject radar = user.Buildings.Cast<JObject>().Where(b => (int)b["e"] == 9 && (int)b["l"] > 0).OrderByDescending(b => (int)b["l"]).FirstOrDefault();
+            if (radar == null)
+                return Error(100, "ERR");
+            bool forAd = string.Equals((string)body["b"], "True", StringComparison.OrdinalIgnoreCase);
+            int cost = (int)StaticData["def"][6];
+            if (!forAd)
+            {
+                if ((int)user.U["sa"] >= 1 && (float)user.U["g"] < cost)
+                    return Error(100, "ERRINSUFFICIENTRESOURCES");
+                user.U["sa"] = (int)user.U["sa"] + 1;
+                if ((int)user.U["sa"] > 1)
+                    user.U["g"] = (float)user.U["g"] - cost;
+            }
+            user.U["rs"] = Program.Now();
+            List<int> zones = StaticData["z"].Select(z => (int)z["z"]).Where(z => z > 0 && ((int)user.U["z1"] & (1 << z)) != 0).ToList();
+            JArray templates = (JArray)StaticData["rmt"];
+            user.RadarMissions.Clear();
+            for (int i = 0; i < (int)radar["l"] + 1; i++)
+            {
+                JObject mission = (JObject)templates[i % templates.Count].DeepClone();
+                mission["id"] = ++user.LastRadarMission;
+                mission["uz"] = zones[i % zones.Count];
+                user.RadarMissions.Add(mission);
+            }
+            return Ok(user.RadarMissions.ToString(Formatting.None));
+        }
+
+        // CompleteRadarMission {d: the user's mission, b: won, s: "[result]", ...}: the mission leaves the user's list, a
+        // win brings its reward (money and parts up to the storage, experience), the result is carried into the hangar.
+        // The reply is the reward as FightService.ProcessBattleResult reads it, with the "OK" the client checks.
+        private string CompleteRadarMission(UserState user, JObject body)
+        {
+            JObject mission = user.RadarMissions.Cast<JObject>().FirstOrDefault(m => (int)m["id"] == (int)body["d"]);
+            if (mission == null)
+                return Error(100, "ERR");
+            user.RadarMissions.Remove(mission);
+            bool won = string.Equals((string)body["b"], "True", StringComparison.OrdinalIgnoreCase);
+            int money = won ? (int)mission["m"] : 0, parts = won ? (int)mission["pp"] : 0, exp = won ? (int)mission["exp"] : 0;
+            user.U["m"] = Math.Min((float)user.U["m"] + money, Math.Max((float)user.U["m"], Limit(user, 5, 13)));
+            user.U["pp"] = Math.Min((int)user.U["pp"] + parts, Math.Max((int)user.U["pp"], Limit(user, 6, 14)));
+            user.U["r1"] = (int)user.U["r1"] + exp;
+            ApplyResult(user, (string)body["s"]);
+            JObject reward = new JObject { { "money", money }, { "parts", parts }, { "exp", exp }, { "rating", user.U["r"] } };
+            return new JObject { { "r", true }, { "d", "OK" }, { "o", reward.ToString(Formatting.None) } }.ToString(Formatting.None);
+        }
+
         // The row's three rewards as the client adds them (money and parts up to the storage), and the zone it
         // opens (the new buildings' ids in "b").
         private void Reward(UserState user, JObject row, JObject reply, string itemKey)
@@ -167,5 +219,10 @@ namespace GameServer
         {
             return StaticData["du"].Cast<JObject>().First(d => (int)d["i"] == id);
         }
+    }
+
+    public partial class UserState
+    {
+        public int LastRadarMission;
     }
 }

@@ -36,6 +36,28 @@ namespace Tanks.Tests
             }
         }
 
+        // A radar scan from the campaign map finds missions (the radar's level plus one); the first is played in the
+        // same battle and, won, completed on the server, which drops it and gives its reward, shown in the results.
+        [Fact]
+        public void RadarMissionIsScannedPlayedAndCompleted()
+        {
+            using (GameRun run = GameRun.Lobby())
+            {
+                run.RunClean("click UI Root/MainMenu(Clone) OnBtnClickMap; wait 5; click UI Root/CampaignMapMenu(Clone) OnRadarButtonClick; wait 2;"
+                    + "click UI Root/RadarScanPopup(Clone) OnBtnClickScan; wait 3");
+                Assert.Equal(BuildingHelper.GetRadarMissionsCount(), Query.instance.userNewMissions.Count);
+
+                run.RunClean("click UI Root/CampaignMapMenu(Clone) OnRadarButtonClick; wait 2; click UI Root/CampaignMenu(Clone) OnBtnClickBattle; wait 3;"
+                    + "click UI Root/SelectionUnits(Clone) OnBattleClick; wait 60");
+                Assert.Equal(BattleType.RadarMissions, Heap.currentBattleType);
+                Assert.True(RTMModel.enemyTanks.Single().dead);
+
+                run.RunClean("click AllManagers(Clone)/UI Root/GameEndMenu(Clone) OnBtnClickClaimRewards; wait 20");
+                Assert.Equal("Reward: 150 money, 30 experience, 20 parts, 0 gold", Object.FindObjectOfType<BattleResultMenu>().rewardLabel.text);
+                Assert.Equal(BuildingHelper.GetRadarMissionsCount() - 1, Query.instance.userNewMissions.Count);
+            }
+        }
+
         // A new user with the server's default start goes from the login into the tutorial's first mission with the
         // hangar's tanks, wins it and, claiming the reward, lands in the lobby with the tutorial saved.
         [Fact]
