@@ -18,12 +18,14 @@ namespace GameServer
         const int Headquarters = 1, Market = 4, Factory = 3, Ground = 19, StorageFuel = 7;
         const int FreeGoldCount = 10000000; // the place of the free-gold count in "ea", as AdManager adds it
 
-        // A new day: the daily counters and the to-do state start again; the reply is that state.
+        // A new day: the daily counters (the ads for free gold among them) and the to-do state start again;
+        // the reply is that state.
         private string NewDayStart(UserState user, JObject body)
         {
             user.U["gt"] = Program.Now();
             user.U["sa"] = 0;
             user.U["ma"] = 0;
+            user.U["ea"] = ((int?)user.U["ea"] ?? 0) % FreeGoldCount;
             user.U["tos"] = "{}";
             user.U["tor"] = string.Empty;
             JObject daily = new JObject { { "gt", user.U["gt"] }, { "sa", 0 }, { "ma", 0 }, { "tos", "{}" }, { "tor", string.Empty } };
