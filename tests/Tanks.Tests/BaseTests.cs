@@ -14,10 +14,15 @@ namespace Tanks.Tests
             get { return Query.instance.CurrentUser; }
         }
 
+        static BaseBuildingRenderer Building(BuildingType type)
+        {
+            return Object.FindObjectsOfType<BaseBuildingRenderer>().First(r => r.userBuilding != null && r.userBuilding.type == type);
+        }
+
         // The path of the base's renderer of a building type, for click.
         static string Renderer(BuildingType type)
         {
-            Transform t = Object.FindObjectsOfType<BaseBuildingRenderer>().First(r => r.userBuilding != null && r.userBuilding.type == type).transform;
+            Transform t = Building(type).transform;
             string path = t.name;
             for (t = t.parent; t != null; t = t.parent)
                 path = t.name + "/" + path;
@@ -27,6 +32,14 @@ namespace Tanks.Tests
         static string Label(string path)
         {
             return GameObject.Find(path).GetComponent<UILabel>().text;
+        }
+
+        // Frames after the client's allowance for a reply's latency (ReqLatency) has passed, so that its
+        // clock reads the server's time of the last reply as past.
+        static void Later(GameRun run)
+        {
+            System.Threading.Thread.Sleep(200);
+            run.RunClean("wait 2");
         }
 
         // The market's money is collected; the radar is upgraded for money and its construction finished
@@ -42,10 +55,10 @@ namespace Tanks.Tests
                 string radar = Renderer(BuildingType.Radar);
                 run.RunClean("click " + radar + "; wait 1; click UI Root/BuildingPopup(Clone) OnUpgradeClick; wait 2");
                 Assert.Equal(money - 300, Me.GetMoney());
-                Assert.Equal("1", Label(radar + "/levelLabel"));
+                Assert.Equal("1", Building(BuildingType.Radar).levelLabel.text);
                 run.RunClean("click " + radar + "; wait 1; click UI Root/BuildingPopup(Clone) OnGoldButtonClick; wait 2");
                 Assert.True(Me.gold < 2000);
-                System.Threading.Thread.Sleep(200); // past the client's allowance for the reply's latency
+                Later(run);
                 run.RunClean("click " + radar + "; wait 1");
                 Assert.Equal("2", Label("UI Root/BuildingPopup(Clone)/levelLabel"));
             }
@@ -60,10 +73,12 @@ namespace Tanks.Tests
                 const string fuel = "UI Root/MainScreen/topMenu/fuelMenu";
                 RadarService.Instance.SpendFuel(10, null, r => { });
                 run.RunClean("wait 2; click " + fuel + " OnFuelClick; wait 1; click UI Root/FillFuelPopup(Clone) OnBtnClickRestoreNormalFuel; wait 2");
+                Later(run);
                 Assert.Equal("15/15", Label(fuel + "/labelFuelCurrent"));
                 Assert.Equal(1990, Me.gold);
                 RadarService.Instance.SpendFuel(10, null, r => { });
                 run.RunClean("wait 2; click " + fuel + " OnFuelClick; wait 1; click UI Root/FillFuelPopup(Clone) OnBtnClickRestoreNormalFuelForAds; wait 2");
+                Later(run);
                 Assert.Equal("10/15", Label(fuel + "/labelFuelCurrent"));
             }
         }
