@@ -52,7 +52,9 @@ namespace GameServer
             if (type == Ground)
             {
                 int price = (int)StaticData["br"];
-                if (!(bool)building["r"] || Gold(user) < price)
+                if (!(bool)building["r"])
+                    return Error(100, "ERR");
+                if (Gold(user) < price)
                     return Error(103, "ERRINSUFFICIENTRESOURCES");
                 user.U["g"] = Gold(user) - price;
                 building["l"] = 1;
@@ -178,7 +180,7 @@ namespace GameServer
                 return Error(103, "ERRINSUFFICIENTRESOURCES");
             JObject hq = HeadquartersOf(user);
             user.U["g"] = Gold(user) - price;
-            hq["c"] = Program.Now() - FuelUnit(user, hq) * Limit(user, StorageFuel, Headquarters);
+            hq["c"] = Program.Now() - FuelUnit(hq) * Limit(user, StorageFuel, Headquarters);
             return Ok();
         }
 
@@ -196,7 +198,7 @@ namespace GameServer
             int count = (int)body["f"];
             long now = Program.Now();
             JObject hq = HeadquartersOf(user);
-            double unit = FuelUnit(user, hq);
+            double unit = FuelUnit(hq);
             int limit = Limit(user, StorageFuel, Headquarters);
             if (count < 0 || Math.Min(limit, Math.Floor((now - (double)hq["c"]) / unit)) < count)
                 return Error(100, "ERRFUEL");
@@ -223,7 +225,7 @@ namespace GameServer
 
             JObject hq = HeadquartersOf(user);
             long now = Program.Now();
-            double unit = FuelUnit(user, hq);
+            double unit = FuelUnit(hq);
             int limit = Limit(user, StorageFuel, Headquarters);
             int fuel = (int)Math.Min(limit, Math.Floor((now - (double)hq["c"]) / unit));
             if (fuel != limit)
@@ -353,7 +355,7 @@ namespace GameServer
         }
 
         // Milliseconds to make one barrel of fuel at the headquarters.
-        private double FuelUnit(UserState user, JObject hq)
+        private double FuelUnit(JObject hq)
         {
             return (double)InEffect(hq, Program.Now())["p"] * 1000;
         }
