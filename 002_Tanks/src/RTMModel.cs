@@ -458,7 +458,7 @@ public static class RTMModel
     }
 
     // A won campaign episode goes to the server (Query.EpisodeComplete shows the end menu with its reward, then
-    // the lobby), a radar mission likewise (RadarService.CompleteMission switches to the end); the rest end here.
+    // the lobby), a radar or event mission likewise (RadarService.CompleteMission switches to the end); the rest end here.
     public static void ApplyRewardAndSwitchToEndGame()
     {
         if (Heap.currentBattleType == BattleType.SingleCampaign && gameEndStatus == GameEndStatus.Win)
@@ -467,7 +467,7 @@ public static class RTMModel
             Query.instance.EpisodeComplete(Heap.currentCampaignId, Heap.currentCampaingEpisodeId, Heap.currentCampaignEpisodeDifficlty, () => Heap.LoadStartMenu());
             return;
         }
-        if (Heap.currentBattleType == BattleType.RadarMissions && Heap.currentNewMission != null)
+        if ((Heap.currentBattleType == BattleType.RadarMissions || Heap.currentBattleType == BattleType.EventMission) && Heap.currentNewMission != null)
         {
             switchGameStatus(false);
             RadarService.Instance.CompleteMission(Heap.currentNewMission.id, Heap.currentNewMission.missionId, Heap.currentDailyMissionID,

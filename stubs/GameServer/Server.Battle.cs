@@ -110,7 +110,7 @@ namespace GameServer
         {
             JObject mission = user.RadarMissions.Cast<JObject>().FirstOrDefault(m => (int)m["id"] == (int)body["d"]);
             if (mission == null)
-                return Error(100, "ERR");
+                return CompleteEventMission(user, body) ?? Error(100, "ERR");
             user.RadarMissions.Remove(mission);
             bool won = string.Equals((string)body["b"], "True", StringComparison.OrdinalIgnoreCase);
             int money = won ? (int)mission["m"] : 0, parts = won ? (int)mission["pp"] : 0, exp = won ? (int)mission["exp"] : 0;

@@ -45,12 +45,16 @@ namespace GameServer
                     { "state", Closed }, { "bonus", cell == null ? 0 : (int?)cell["bonus"] ?? 0 }
                 });
             }
+            // The fight missions' ids are the user's missions' own (as a radar mission's), so a mission's end names one.
+            JArray fights = (JArray)StaticData["evf"][eventId.ToString()].DeepClone();
+            foreach (JObject fight in fights)
+                fight["id"] = ++user.LastRadarMission;
             JObject userEvent = new JObject
             {
                 { "id", id }, { "userId", id }, { "eventId", eventId }, { "startTime", Program.Now() },
                 { "userTier", user.U["tr"] }, { "userPower", 0 }, { "mapData", mapData }, { "lastCellIndex", 0 },
                 { "repMultiply", 1 }, { "bonus", string.Join(",", new int[BonusKinds]) }, { "squadData", "[]" },
-                { "fightMissionsData", StaticData["evf"][eventId.ToString()].DeepClone() },
+                { "fightMissionsData", fights },
                 { "targetMissionsData", new JArray() }, { "encounterMissionsData", new JArray() }
             };
             OpenEventCell(userEvent, (int)map["start"]);
@@ -244,6 +248,32 @@ namespace GameServer
             unit["hp"] = MaxHp(user, id);
             userEvent["squadData"] = squad.ToString(Formatting.None);
             return Ok();
+        }
+
+        // The end of an event's fight mission, sent as a radar mission's (RadarService.CompleteMission, d: the mission):
+        // null when d is no fight mission of the user's event. A win opens the fight's cell (the map's fight cells
+        // take the fight missions in turn, as EventMapMenu lays them) and brings the mission's money and experience;
+        // the result is carried into the hangar. The reply is CompleteRadarMission's.
+        private string CompleteEventMission(UserState user, JObject body)
+        {
+            JObject userEvent = user.Event.Cast<JObject>().FirstOrDefault(e => e["fightMissionsData"].Any(m => (int)m["id"] == (int)body["d"]));
+            if (userEvent == null)
+                return null;
+            JArray fights = (JArray)userEvent["fightMissionsData"];
+            JObject mission = fights.Cast<JObject>().First(m => (int)m["id"] == (int)body["d"]);
+            int index = (int)StaticData["evm"]["cells"].Where(c => (int)c["type"] == CellFight).OrderBy(c => (int)c["index"])
+                .ElementAt(fights.IndexOf(mission))["index"];
+            bool won = string.Equals((string)body["b"], "True", StringComparison.OrdinalIgnoreCase);
+            if (!CanOpen(userEvent, index))
+                return Error(100, "ERR");
+            int money = won ? (int)mission["money"] : 0, exp = won ? (int)mission["exp"] : 0;
+            if (won)
+                OpenEventCell(userEvent, index);
+            AddBonus(user, 0, money);
+            AddBonus(user, 3, exp);
+            ApplyResult(user, (string)body["s"]);
+            JObject reward = new JObject { { "money", money }, { "parts", 0 }, { "exp", exp }, { "rating", user.U["r"] } };
+            return new JObject { { "r", true }, { "d", "OK" }, { "o", reward.ToString(Formatting.None) } }.ToString(Formatting.None);
         }
 
         #endregion

@@ -34,12 +34,15 @@ namespace Tanks.Tests
         }
 
         // The event started; fuel bought for gold; a cell opened for fuel collects its bonus, used at once; a bonus
-        // bought for an ad; an encounter's action gives reputation; the reward claimed from the start popup.
+        // bought for an ad; an encounter's action gives reputation; the fight cell's battle won and its mission's
+        // reward kept; the reward claimed from the start popup.
         [Fact]
         public void CellsOpenedEncounterActedFightWonRewardClaimed()
         {
-            using (GameRun run = GameRun.Lobby("Start.event.json"))
+            string prefs = GameRun.NewPrefs();
+            using (GameRun run = new GameRun("Start.event.json", prefs))
             {
+                run.RunClean("wait 5; click UI Root/LoginNew/playButton; wait 15");
                 run.RunClean("click UI Root/MainMenu(Clone) OnBtnClickMap; wait 5; click UI Root/CampaignMapMenu(Clone) OnBtnClickEvent; wait 2");
                 run.RunClean("click UI Root/EventStartPopup(Clone) OnStartEventClick; wait 3");
                 Assert.NotNull(GameObject.Find(Map));
@@ -67,19 +70,23 @@ namespace Tanks.Tests
                 Assert.Equal(10, Query.instance.CurrentUser.eventReputation);
 
                 Tap(run, 4);
-                System.IO.File.WriteAllText("/tmp/ev_tree1.txt", run.Run("tree"));
                 run.RunClean("click UI Root/SelectionUnits(Clone) OnBattleClick; wait 60");
-                System.IO.File.WriteAllText("/tmp/ev_tree2.txt", run.Run("tree"));
                 Assert.Equal(GameEndStatus.Win, RTMModel.gameEndStatus);
                 run.RunClean("click AllManagers(Clone)/UI Root/GameEndMenu(Clone) OnBtnClickClaimRewards; wait 20");
-                System.IO.File.WriteAllText("/tmp/ev_tree3.txt", run.Run("tree"));
+                Assert.Contains("Reward: 100 money, 10 experience", Object.FindObjectOfType<BattleResultMenu>().rewardLabel.text);
                 run.RunClean("click UI Root/BattleResultMenu(Clone) OnBtnClickNext; wait 5");
-                System.IO.File.WriteAllText("/tmp/ev_tree4.txt", run.Run("tree"));
+                Assert.NotNull(GameObject.Find(Map));
                 float gold = Query.instance.CurrentUser.gold;
                 run.RunClean("click " + Map + " OnMapButtonClick; wait 3; click UI Root/CampaignMapMenu(Clone) OnBtnClickEvent; wait 2");
                 run.RunClean("click UI Root/EventStartPopup(Clone) OnClaimClick; wait 2");
                 Assert.Equal(gold + 20, Query.instance.CurrentUser.gold);
                 Assert.Contains(0, Query.instance.CurrentUser.eventRewards);
+
+                // the fight's cell done, as the next login shows it
+                run.Host.Dispose();
+                run.Host.Start(Player.Program.FindResources(), prefs, "http://127.0.0.1:" + run.Port + "/");
+                run.RunClean("wait 5; click UI Root/LoginNew/playButton; wait 15");
+                Assert.Equal(Cell.StateType.Open, State(4));
             }
         }
     }
