@@ -272,8 +272,34 @@ namespace GameServer
             AddBonus(user, 0, money);
             AddBonus(user, 3, exp);
             ApplyResult(user, (string)body["s"]);
+            KeepSquad(user, userEvent, index, (string)body["s"]);
             JObject reward = new JObject { { "money", money }, { "parts", 0 }, { "exp", exp }, { "rating", user.U["r"] } };
             return new JObject { { "r", true }, { "d", "OK" }, { "o", reward.ToString(Formatting.None) } }.ToString(Formatting.None);
+        }
+
+        // The squad's units as the fight left them (the result's "unitId:lost hp:..." lines): their hit points on the map,
+        // read when the next fight spawns them (a unit at 0 is dead until revived).
+        private void KeepSquad(UserState user, JObject userEvent, int index, string result)
+        {
+            if (string.IsNullOrEmpty(result))
+                return;
+            JArray squad = JArray.Parse((string)userEvent["squadData"]);
+            foreach (JToken res in JArray.Parse(result.Replace("'", "\"")))
+            {
+                foreach (string line in res["t"].Values<string>())
+                {
+                    string[] parts = line.Split(':');
+                    JObject unit = user.Units.Cast<JObject>().FirstOrDefault(u => (int)u["i"] == int.Parse(parts[0]));
+                    if (unit == null)
+                        continue;
+                    JObject state = squad.Cast<JObject>().FirstOrDefault(u => (int)u["unitId"] == (int)unit["i"]);
+                    if (state == null)
+                        squad.Add(state = new JObject { { "unitId", unit["i"] }, { "defaultUnitId", unit["t"] }, { "isBot", false } });
+                    state["cellIndex"] = index;
+                    state["hp"] = Math.Max(0, MaxHp(user, (int)unit["i"]) + int.Parse(parts[1]));
+                }
+            }
+            userEvent["squadData"] = squad.ToString(Formatting.None);
         }
 
         #endregion

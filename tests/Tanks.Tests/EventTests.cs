@@ -87,6 +87,7 @@ namespace Tanks.Tests
                 run.Host.Start(Player.Program.FindResources(), prefs, "http://127.0.0.1:" + run.Port + "/");
                 run.RunClean("wait 5; click UI Root/LoginNew/playButton; wait 15");
                 Assert.Equal(Cell.StateType.Open, State(4));
+                Assert.Equal(Query.instance.Units.Count, Event.squadData.Count(u => u.hp > 0));
             }
         }
     }
