@@ -506,12 +506,20 @@ public class UnitTower : MonoBehaviour
         hitTarget.whoHit = thisT.position;
         inflictedDamage += damage;
         exp += damage * 0.1f;
+        bool killed = false;
         if (hitTarget.vn != null && Heap.GameMode == _GameMode.Multi)
         {
             hitTarget.vn.SendDamage(damage, WoundType.None, 0, placeHit, this);
         }
         else
         {
+            // The kill counts before the damage lands: the target's fall may end the battle, whose result is
+            // taken at once.
+            killed = !hitTarget.IsDead() && hitTarget.HPAttribute.HP <= damage;
+            if (killed)
+            {
+                destroyedUnits++;
+            }
             hitTarget.ApplyDamage(damage, placeHit, true);
         }
         AddResultDamageMade(damage, placeHit);
@@ -519,7 +527,7 @@ public class UnitTower : MonoBehaviour
         {
             currentResultUnit.AddDamagedTankID(hitTarget.hangarID);
         }
-        if (hitTarget.IsDead())
+        if (!killed && hitTarget.IsDead())
         {
             destroyedUnits++;
         }

@@ -29,6 +29,7 @@ namespace Tanks.Tests
 
                 run.RunClean("click AllManagers(Clone)/UI Root/GameEndMenu(Clone) OnBtnClickClaimRewards; wait 20");
                 Assert.Contains("Reward: 0 money, 100 experience", Object.FindObjectOfType<BattleResultMenu>().rewardLabel.text);
+                Assert.Equal(1, Heap.currentResultUser.units.Sum(u => u.destroyedUnits));
 
                 run.RunClean("click UI Root/BattleResultMenu(Clone) OnBtnClickNext; wait 5; click UI Root/CampaignMapMenu(Clone) OnBtnClickNextMission; wait 2");
                 Assert.True(Query.instance.IsCampaignEpisodeCompletedByDifficulty(3, 1, ServerDifficulty.Easy));
