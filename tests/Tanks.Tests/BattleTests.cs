@@ -203,6 +203,27 @@ namespace Tanks.Tests
             }
         }
 
+        // A mission's trigger that loses the battle stands even with the enemy destroyed.
+        [Fact]
+        public void ScenarioLossStandsOverTheEnemysFall()
+        {
+            try
+            {
+                RTMModel.Clean();
+                Unit(Side.Self);
+                Unit(Side.Enemy).SetDead();
+                GameControl.gameState = _GameState.Ended;
+
+                EventExecutor.WinLoseScenario(false);
+
+                Assert.Equal(GameEndStatus.Lose, RTMModel.gameEndStatus);
+            }
+            finally
+            {
+                CleanUp();
+            }
+        }
+
         GameObject Make(string name)
         {
             GameObject go = new GameObject(name);
