@@ -58,7 +58,7 @@ namespace Tanks.Tests
                 Bonus(Cell.BonusType.AllyPower).OnUseClick();
                 run.RunClean("wait 2");
                 Assert.Equal(0, Event.GetBonus(Cell.BonusType.AllyPower));
-                Assert.True(GameObject.Find(Map + "/buffBar") != null);
+                Assert.NotNull(GameObject.Find(Map + "/buffBar"));
 
                 Bonus(Cell.BonusType.RepairAll).OnBtnClickBuy();
                 run.RunClean("wait 1; click UI Root/BuyEventBonusPopup(Clone) OnBuyForAdsClick; wait 2");
