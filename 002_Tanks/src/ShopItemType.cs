@@ -1,9 +1,10 @@
 /*
- * Pages of the component shop, opened by their number.
+ * Pages of the component shop, opened by their number (ComponentShop.SetData's tabs: 0 components,
+ * 1 supplies, 2 crews).
  */
 public enum ShopItemType
 {
     Module = 0,
-    Crew = 1,
-    Consumable = 2
+    Consumable = 1,
+    Crew = 2
 }

@@ -165,6 +165,7 @@ namespace GameServer
                 }
                 user.Campaigns.Add(new JObject { { "i", campaign }, { "c", campaign }, { "h", 0 }, { "m", 0 }, { "e", episodes } });
             }
+            GiveStartItems(user);
             return user;
         }
 

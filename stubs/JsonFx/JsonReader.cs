@@ -1,5 +1,6 @@
 // Stand-in for JsonFx (Pathfinding.Serialization.JsonFx): JsonReader. Newtonsoft.Json reads the text into
-// plain values (JSON objects as Dictionary<string, object>, arrays as object[], whole numbers as int, or
+// plain values (JSON objects as Dictionary<string, object>, arrays as object[] (Int32[] when every item is a
+// whole number that fits an int), whole numbers as int, or
 // long when they do not fit, other numbers as double); these are then shaped into the requested type:
 // a registered converter that claims the type reads each JSON object meant for it (at any depth), and
 // other classes get their public fields and properties filled from the keys that carry their names (the
@@ -69,6 +70,10 @@ namespace Pathfinding.Serialization.JsonFx
                             continue;
                         list.Add(ReadValue(reader));
                     }
+                    // an array of whole numbers only comes as Int32[], as JsonFx types an array whose
+                    // items share one type (PurchaseResultConverter checks for it)
+                    if (list.Count > 0 && list.TrueForAll(item => item is int))
+                        return list.ConvertAll(item => (int)item).ToArray();
                     return list.ToArray();
                 case JsonToken.Integer:
                     if (reader.Value is long)
@@ -136,7 +141,7 @@ namespace Pathfinding.Serialization.JsonFx
             if (type.IsPrimitive || type == typeof(decimal))
                 return Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
 
-            object[] array = value as object[];
+            object[] array = value is int[] ? Array.ConvertAll((int[])value, item => (object)item) : value as object[];
             if (array != null)
                 return CoerceArray(array, type);
 
