@@ -32,7 +32,7 @@ namespace Tanks.Tests
                 int money = user.GetMoney();
                 int before = Amount(offer.itemId);
 
-                run.RunClean("click UI Root/ComponentShop(Clone)/itemGrid/itemPrefab(Clone) OnClick; wait 1; "
+                run.RunClean("click UI Root/ComponentShop(Clone)/itemGrid/itemPrefab(Clone); wait 1; "
                     + "click UI Root/ShopPurchaseItemPopup(Clone) OnBuyClick; wait 2");
                 Assert.True(offer.sold);
                 Assert.NotNull(PlayerHost.Find("UI Root/ShopPurchaseComplete(Clone)"));
@@ -47,23 +47,24 @@ namespace Tanks.Tests
         }
 
         // The chest used: its reward (5 gold, 2 components) is granted and shown; then a component sold, through
-        // the warning that the full money storage loses the money.
+        // the warning that the money storage, already past its limit, loses the money.
         [Fact]
         public void ChestIsUsedAndItsRewardShownThenAnItemIsSold()
         {
             using (GameRun run = GameRun.Lobby("Start.shop.json"))
             {
-                run.RunClean("click UI Root/MainMenu(Clone) OnBtnClickItems; wait 2; click " + Items + "/itemsGrid/itemPrefab(Clone) OnClick; "
+                run.RunClean("click UI Root/MainMenu(Clone) OnBtnClickItems; wait 2; click " + Items + "/itemsGrid/itemPrefab(Clone); "
                     + "click " + Items + " OnBtnClickUseItem; wait 2");
                 Assert.Equal(0, Amount(2));
                 Assert.Equal(55, Query.instance.CurrentUser.gold);
                 Assert.Equal(5, Amount(1));
                 Assert.NotNull(PlayerHost.Find("UI Root/ShopPurchaseComplete(Clone)/prefabContainer/ChestBonusesRenderer(Clone)"));
 
-                run.RunClean("click UI Root/ShopPurchaseComplete(Clone) OnBtnClickClose; click " + Items + "/itemsGrid/itemPrefab(Clone) OnClick; "
+                int money = Query.instance.CurrentUser.GetMoney();
+                run.RunClean("click UI Root/ShopPurchaseComplete(Clone) OnBtnClickClose; click " + Items + "/itemsGrid/itemPrefab(Clone); "
                     + "click " + Items + " OnBtnClickSellItem; click UI Root/FullStoragePopup(Clone) OnBtn1Click; wait 2");
                 Assert.Equal(4, Amount(1));
-                Assert.Equal(Query.instance.LimitMoney, Query.instance.CurrentUser.GetMoney());
+                Assert.Equal(money, Query.instance.CurrentUser.GetMoney());
             }
         }
 
@@ -75,7 +76,7 @@ namespace Tanks.Tests
             using (GameRun run = GameRun.Lobby("Start.shop.json"))
             {
                 User user = Query.instance.CurrentUser;
-                run.RunClean("click UI Root/MainScreen/topMenu ShowBuyGold; wait 1; click UI Root/PurchaseMenu(Clone)/grid/slot000 OnClick; wait 2");
+                run.RunClean("click UI Root/MainScreen/topMenu ShowBuyGold; wait 1; click UI Root/PurchaseMenu(Clone)/grid/slot000; wait 2");
                 Assert.Equal(50, user.gold);
                 Assert.Null(PlayerHost.Find("UI Root/ShopPurchaseComplete(Clone)"));
                 Assert.Equal(PaymentManager.GOLD_PACK_01, PlayerPrefs.GetString("LastProduct"));
