@@ -254,7 +254,8 @@ namespace GameServer
         }
 
         // One item used: its handlers run in turn, as the client's do (ItemService.ProcessOnUseHandlers);
-        // a chest's bonuses (its handler's args) are granted and sent back under the handler's number.
+        // a chest's bonuses (its handler's args, a JSON list of bonuses) are granted and sent back under the
+        // handler's number; a chest that lists none gives nothing.
         private string UseItem(UserState user, JObject body)
         {
             JObject stack = Stack(user, body);
@@ -274,7 +275,7 @@ namespace GameServer
                     AddMoney(user, int.Parse(values[0]));
                     AddParts(user, int.Parse(values[1]));
                 }
-                else if (name == "ChestOnUseItemHandler" || name == "OrderItemOnUseItemHandler")
+                else if ((name == "ChestOnUseItemHandler" || name == "OrderItemOnUseItemHandler") && !string.IsNullOrEmpty(args))
                 {
                     JArray bonuses = JArray.Parse(args);
                     foreach (JObject bonus in bonuses)

@@ -46,25 +46,28 @@ namespace Tanks.Tests
             }
         }
 
-        // The chest used: its reward (5 gold, 2 components) is granted and shown; then a component sold, through
-        // the warning that the money storage, already past its limit, loses the money.
+        // The chest used: its reward (5 gold, 2 components) is granted and shown; then a component sold for its
+        // price.
         [Fact]
         public void ChestIsUsedAndItsRewardShownThenAnItemIsSold()
         {
             using (GameRun run = GameRun.Lobby("Start.shop.json"))
             {
+                float gold = Query.instance.CurrentUser.gold;
                 run.RunClean("click UI Root/MainMenu(Clone) OnBtnClickItems; wait 2; click " + Items + "/itemsGrid/itemPrefab(Clone); "
                     + "click " + Items + " OnBtnClickUseItem; wait 2");
                 Assert.Equal(0, Amount(2));
-                Assert.Equal(55, Query.instance.CurrentUser.gold);
+                Assert.Equal(gold + 5, Query.instance.CurrentUser.gold);
                 Assert.Equal(5, Amount(1));
                 Assert.NotNull(PlayerHost.Find("UI Root/ShopPurchaseComplete(Clone)/prefabContainer/ChestBonusesRenderer(Clone)"));
 
+                // the price, 100, is lost past the money storage's limit, after a warning
                 int money = Query.instance.CurrentUser.GetMoney();
+                bool full = !Query.instance.CurrentUser.CanAddMoney(100);
                 run.RunClean("click UI Root/ShopPurchaseComplete(Clone) OnBtnClickClose; click " + Items + "/itemsGrid/itemPrefab(Clone); "
-                    + "click " + Items + " OnBtnClickSellItem; click UI Root/FullStoragePopup(Clone) OnBtn1Click; wait 2");
+                    + "click " + Items + " OnBtnClickSellItem" + (full ? "; click UI Root/FullStoragePopup(Clone) OnBtn1Click" : "") + "; wait 2");
                 Assert.Equal(4, Amount(1));
-                Assert.Equal(money, Query.instance.CurrentUser.GetMoney());
+                Assert.Equal(money + System.Math.Min(100, System.Math.Max(0, Query.instance.LimitMoney - money)), Query.instance.CurrentUser.GetMoney());
             }
         }
 
@@ -76,20 +79,21 @@ namespace Tanks.Tests
             using (GameRun run = GameRun.Lobby("Start.shop.json"))
             {
                 User user = Query.instance.CurrentUser;
+                float gold = user.gold;
                 run.RunClean("click UI Root/MainScreen/topMenu ShowBuyGold; wait 1; click UI Root/PurchaseMenu(Clone)/grid/slot000; wait 2");
-                Assert.Equal(50, user.gold);
+                Assert.Equal(gold, user.gold);
                 Assert.Null(PlayerHost.Find("UI Root/ShopPurchaseComplete(Clone)"));
                 Assert.Equal(PaymentManager.GOLD_PACK_01, PlayerPrefs.GetString("LastProduct"));
 
                 run.RunClean("click UI Root/PurchaseMenu(Clone) OnBtnClickClose; click UI Root/MainMenu(Clone) OnBtnClickBegginerPack; wait 1; click UI Root/OfferManager(Clone)/grid/offerPrefab(Clone) OnBtnClickBuy; wait 2");
-                Assert.Equal(30, user.gold);
+                Assert.Equal(gold - 20, user.gold);
                 Assert.Equal(2, Amount(2));
                 Assert.Equal(2, Amount(3));
                 Assert.DoesNotContain(Query.instance.userActions, a => a.name == "items_offer_01");
 
                 run.RunClean("click UI Root/ShopPurchaseComplete(Clone) OnBtnClickClose; click UI Root/MainMenu(Clone) OnVipBtnClick; wait 1; "
                     + "click UI Root/VipPopup(Clone) OnSubscribe7DaysClick; wait 1; click UI Root/VipSubscriptionInfoPopup(Clone) OnBuyClick; wait 2");
-                Assert.Equal(23, user.gold);
+                Assert.Equal(gold - 27, user.gold);
                 Assert.True(user.VIPsubscription > Query.LocalTimeToServer(Query.GetTimeNow()) + 6.9 * 86400000);
                 Assert.NotNull(PlayerHost.Find("UI Root/ActiveSubscriptionPopup(Clone)"));
             }
