@@ -39,7 +39,8 @@ namespace GameServer
         #region market
 
         // "d" 0: the market of the current six hours, made anew when they change. "d" n > 0: the page of
-        // slot n - 1 refreshed for gold (Def.RefreshMarketPrice), one more of the day's attempts.
+        // slot n - 1 refreshed for gold (Def.RefreshMarketPrice), one more of the refreshes the user's VIP
+        // level allows (VIPConfig.MarketAttempts).
         private string GetMarket(UserState user, JObject body)
         {
             int slot = int.Parse((string)body["d"] ?? "0");
@@ -59,7 +60,7 @@ namespace GameServer
                     return Error(100, "ERR");
                 int price = (int)StaticData["def"][8];
                 int attempts = (int?)user.U["ma"] ?? 0;
-                if (attempts >= VipRow(user)[10])
+                if (attempts >= VipRow(user)[8])
                     return Error(100, "COMPONENT_SHOP_REFRESH_LIMIT_REACHED");
                 if ((float)user.U["g"] < price)
                     return Error(103, "ERRGOLD");

@@ -1,11 +1,11 @@
 /*
- * Further columns of a VIP table row, after the VIPdata ones: the market purchases a day allowed at
- * that VIP level.
+ * Further names of a VIP table row's columns: the market refreshes a day allowed at that VIP level,
+ * the column VipPopup shows as the shop refresh bonus (VIPdata.MarketRefreshBonus).
  */
 namespace Tanks
 {
     public enum VIPConfig
     {
-        MarketAttempts = 10
+        MarketAttempts = 8
     }
 }
