@@ -169,6 +169,12 @@ namespace GameServer
         // item (Single: the item itself; GroupGold/GroupMoney: its kind for gold/money).
         private int ActionDiscount(UserState user, int itemType, int itemId, bool forGold)
         {
+            JObject offer = DiscountOffer(user, itemType, itemId, forGold);
+            return offer == null ? 0 : (int)offer["d"];
+        }
+
+        private JObject DiscountOffer(UserState user, int itemType, int itemId, bool forGold)
+        {
             double now = Program.Now();
             JObject found = null;
             foreach (JObject offer in user.Offers)
@@ -181,7 +187,7 @@ namespace GameServer
                 if (types.Length > 0 && types[0] == itemType && ((kind == 1 && ids[0] == itemId) || (kind == 3 && forGold) || (kind == 2 && !forGold)))
                     found = offer;
             }
-            return found == null ? 0 : (int)found["d"];
+            return found;
         }
 
         private JObject NewCrew(UserState user, JObject crew)
@@ -190,7 +196,7 @@ namespace GameServer
             return new JObject
             {
                 { "id", user.LastCrewId }, { "user", user.U["i"] }, { "crewId", crew["i"] }, { "name", crew["n"] },
-                { "side", crew["i"] }, { "tier", 1 }, { "level", 1 }, { "experience", 0 }, { "battleLevelUps", 0 },
+                { "tier", 1 }, { "level", 1 }, { "experience", 0 }, { "battleLevelUps", 0 },
                 { "battleLevelProgress", 0 }, { "eliteSkillId", crew["is"] ?? 0 }, { "skillId1", crew["s1"] ?? 0 },
                 { "skillId2", crew["s2"] ?? 0 }, { "skillId3", crew["s3"] ?? 0 }, { "skillId4", crew["s4"] ?? 0 },
                 { "skillId5", crew["s5"] ?? 0 }, { "skilllvl1", 1 }, { "skilllvl2", 0 }, { "skilllvl3", 0 },
@@ -389,7 +395,8 @@ namespace GameServer
         }
 
         // "n": the VIP table's column of the price (VIPdata GoldFor1Day, GoldFor7Day, GoldFor30Day) at
-        // the user's level, less a running VIP offer's discount (VIPService.BuySubscription).
+        // the user's level, less a running VIP offer's discount (VIPService.BuySubscription), the offer
+        // then gone unless it has no counter.
         private string BuySubscription(UserState user, JObject body)
         {
             int column = int.Parse((string)body["n"] ?? "0");
@@ -398,12 +405,15 @@ namespace GameServer
                 return Error(100, "ERR");
             int days = column == 4 ? 30 : column == 3 ? 7 : 1;
             int cost = row[column];
-            int discount = ActionDiscount(user, 10, days, true);
-            cost -= (int)Math.Ceiling(discount * cost / 100.0);
+            JObject offer = DiscountOffer(user, 10, days, true);
+            if (offer != null)
+                cost -= (int)Math.Ceiling((int)offer["d"] * cost / 100.0);
             if ((float)user.U["g"] < cost)
                 return Error(103, "ERRGOLD");
             user.U["g"] = (float)user.U["g"] - cost;
             ExtendVip(user, days, Program.Now());
+            if (offer != null && (int)offer["c"] > 0)
+                user.Offers.Remove(offer);
             return Ok();
         }
 
