@@ -249,6 +249,8 @@ public class ResearchService : AbstractService
                     HangarUnit hangarUnit = Query.instance.UnitConvert(receivedData.unit);
                     Query.instance.Units = Query.instance.Units ?? new List<HangarUnit>();
                     Query.instance.Units.Add(hangarUnit);
+                    Query.instance.ChangeSlot(Query.instance.Units.Count - 1, false, hangarUnit);
+                    Query.instance.HangarChanged();
                     Query.instance.MoneyChanged();
                     ProcessAction(onGet, hangarUnit);
                 }
@@ -281,6 +283,7 @@ public class ResearchService : AbstractService
                         Query.instance.Units.Remove(tank);
                     }
                     Query.instance.Slots = null;
+                    Query.instance.HangarChanged();
                     Query.instance.MoneyChanged();
                     ProcessAction(onGet);
                 }

@@ -133,7 +133,8 @@ namespace GameServer
                 });
             }
 
-            // The hangar: one unit of every tank that costs nothing, with full ammunition of its shell.
+            // The hangar: one unit of every tank that costs nothing, with full ammunition of its shell and no
+            // upgrade set (fa...d count the upgrade points set in each stat).
             int unitId = id * 100;
             foreach (JObject du in StaticData["du"])
             {
@@ -145,10 +146,10 @@ namespace GameServer
                 {
                     { "i", ++unitId }, { "t", du["i"] }, { "h", du["hx"] }, { "td", 0 }, { "sn", du["az"] },
                     { "st", shell == null ? 0 : (int)shell["i"] }, { "en", 0 }, { "et", 0 }, { "rd", false },
-                    { "rr", false }, { "up", 0 }, { "fa", du["fa"] }, { "ba", du["ba"] }, { "ra", du["ra"] },
-                    { "hx", du["hx"] }, { "s", du["sp"] }, { "ts", du["ts"] }, { "am", du["am"] }, { "ax", du["ax"] },
-                    { "v", du["vr"] }, { "g", du["rg"] }, { "a", du["at"] }, { "rn", du["rd"] }, { "pc", du["pc"] },
-                    { "d", du["dg"] }, { "mask", 0 }, { "name", du["n"] }, { "z", 1 }, { "p", 100 }, { "xc", 0 },
+                    { "rr", false }, { "up", 0 }, { "fa", 0 }, { "ba", 0 }, { "ra", 0 },
+                    { "hx", 0 }, { "s", 0 }, { "ts", 0 }, { "am", 0 }, { "ax", 0 },
+                    { "v", 0 }, { "g", 0 }, { "a", 0 }, { "rn", 0 }, { "pc", 0 },
+                    { "d", 0 }, { "mask", 0 }, { "name", du["n"] }, { "z", 1 }, { "p", 100 }, { "xc", 0 },
                     { "xt", 0 }, { "xu", 0 }, { "xd", 0 }, { "u", id }, { "su", 0 }
                 });
             }
@@ -180,7 +181,7 @@ namespace GameServer
             {
                 { "bc", new JArray() }, { "lf", Program.BaseUrl + "Static/" }, { "sv", StaticData["sv"] },
                 { "cv", Program.Version }, { "u", user.U }, { "uu", user.Units }, { "ub", user.Buildings },
-                { "uc", user.Campaigns }, { "us", new JArray() }, { "uw", new JArray() }, { "ur", user.Crews },
+                { "uc", user.Campaigns }, { "us", user.Shells }, { "uw", user.Wounds }, { "rr", Researches(user) }, { "ur", user.Crews },
                 { "ua", user.Offers }, { "ii", user.Items }, { "ume", user.Event }, { "ems", user.EventState }
             };
             foreach (KeyValuePair<string, JToken> mail in MailData(user))
