@@ -2,8 +2,8 @@
  * The research tree: vehicles are researched along the tech tree links (Query.TechTreeLinks) and
  * then bought; each vehicle's upgrades (numbered from 1, as in its UpgradeConfig) are researched
  * and then set on a vehicle in the hangar. A research of the user (Query.userResearches) holds the
- * server time at which it ends; a research the user has not started is created on demand and is not
- * stored. Requests go to the server; on success the local state follows the change.
+ * server time at which it ends; a research the user has not started is created on demand and kept
+ * apart until the server starts it. Requests go to the server; on success the local state follows the change.
  */
 using System;
 using System.Collections.Generic;
@@ -39,13 +39,24 @@ public class ResearchService : AbstractService
         {
             return research;
         }
-        return new UserResearch
+        // The same not started research for the same ids: the menus keep the one they show and read its state
+        // again once the server has started it (StoreResearch).
+        research = notStarted.Find(r => r.unitId == unitId && r.upgradeId == upgradeId);
+        if (research != null)
+        {
+            return research;
+        }
+        research = new UserResearch
         {
             userId = Query.instance.CurrentUser != null ? Query.instance.CurrentUser.id : 0,
             unitId = unitId,
             upgradeId = upgradeId
         };
+        notStarted.Add(research);
+        return research;
     }
+
+    private readonly List<UserResearch> notStarted = new List<UserResearch>();
 
     /// <summary>
     /// Researched once its end time has passed, Researching before that. One not started is
@@ -352,9 +363,17 @@ public class ResearchService : AbstractService
         return Query.instance.userResearches.Contains(research);
     }
 
-    private static void StoreResearch(UserResearch research)
+    // The server's research goes into the one the menus hold for its ids.
+    private void StoreResearch(UserResearch research)
     {
-        Query.instance.userResearches.RemoveAll(r => r.unitId == research.unitId && r.upgradeId == research.upgradeId);
-        Query.instance.userResearches.Add(research);
+        UserResearch known = GetOrCreateResearch(research.unitId, research.upgradeId);
+        known.id = research.id;
+        known.userId = research.userId;
+        known.time = research.time;
+        notStarted.Remove(known);
+        if (!Query.instance.userResearches.Contains(known))
+        {
+            Query.instance.userResearches.Add(known);
+        }
     }
 }

@@ -27,7 +27,9 @@ namespace GameServer
             user.Crews.Add(new JObject
             {
                 { "id", id }, { "user", user.U["i"] }, { "crewId", template["i"] }, { "name", template["n"] },
-                { "tier", 1 }, { "level", 1 }, { "experience", 0 }
+                { "tier", 1 }, { "level", 1 }, { "experience", 0 }, { "skillId1", template["s1"] ?? 0 },
+                { "skillId2", template["s2"] ?? 0 }, { "skillId3", template["s3"] ?? 0 }, { "skillId4", template["s4"] ?? 0 },
+                { "skillId5", template["s5"] ?? 0 }
             });
             unit["td"] = id;
         }

@@ -53,13 +53,7 @@ namespace GameServer
             return StaticData["un"].Cast<JObject>().FirstOrDefault(c => (int)c["t"] == (int)du["t"] && (int)c["r"] == (int)du["sz"]);
         }
 
-        private double Setting(int index)
-        {
-            return (double)StaticData["def"][index];
-        }
-
         private static float Money(UserState user) { return (float)user.U["m"]; }
-        private static float Gold(UserState user) { return (float)user.U["g"]; }
         private static int Parts(UserState user) { return (int)user.U["pp"]; }
         private static void AddMoney(UserState user, double n) { user.U["m"] = (float)(Money(user) + n); }
         private static void AddGold(UserState user, double n) { user.U["g"] = (float)(Gold(user) + n); }
@@ -360,7 +354,7 @@ namespace GameServer
             if (unit == null || string.IsNullOrEmpty(name))
                 return Error(100, "ERR");
             bool renamed = ((int)unit["mask"] & MaskRenamed) != 0;
-            int price = renamed ? (int)Setting(DefTankRenameCost) : 0;
+            int price = renamed ? (int)Def(DefTankRenameCost) : 0;
             if (Gold(user) < price)
                 return Error(103, "ERRGOLD");
             AddGold(user, -price);
@@ -378,7 +372,7 @@ namespace GameServer
             if (user.Units.Count <= 1)
                 return Error(100, "ERRLASTTANK");
             JObject du = DefaultUnit((int)unit["t"]);
-            double share = Setting(DefSellTankPrice);
+            double share = Def(DefSellTankPrice);
             AddMoney(user, Math.Ceiling((double)du["m"] * share));
             AddParts(user, (int)Math.Ceiling((int)du["prs"] * share));
             AddGold(user, Math.Ceiling((double)du["g"] * share));
@@ -403,7 +397,7 @@ namespace GameServer
             if ((int)unit["xc"] != 0)
                 return Error(100, "ERR");
             unit["xc"] = clan;
-            unit["xt"] = Program.Now() + Setting(DefUnitSharingTimeH) * 3600000.0;
+            unit["xt"] = Program.Now() + Def(DefUnitSharingTimeH) * 3600000.0;
             unit["xu"] = 0;
             unit["xd"] = 0;
             return Ok();
@@ -440,7 +434,7 @@ namespace GameServer
             JObject du = DefaultUnit((int)unit["t"]);
             double gmc = (double?)StaticData["gmc"] ?? 1;
             int priceInMoney = (int)Math.Ceiling(gmc * (double)du["g"] + (double)du["m"]);
-            int price = (int)Math.Ceiling(priceInMoney * Setting(DefUnitHirePriceMPercent) / 100.0);
+            int price = (int)Math.Ceiling(priceInMoney * Def(DefUnitHirePriceMPercent) / 100.0);
             if (Money(user) < price)
                 return Error(103, "ERRINSUFFICIENTRESOURCES");
             AddMoney(user, -price);
@@ -459,7 +453,7 @@ namespace GameServer
         // Hiring again once the hire limit is reached, for gold.
         private string HireAgain(UserState user, JObject body)
         {
-            int price = (int)Setting(DefUnitHirePriceG);
+            int price = (int)Def(DefUnitHirePriceG);
             if (Gold(user) < price)
                 return Error(103, "ERRGOLD");
             AddGold(user, -price);
@@ -668,7 +662,7 @@ namespace GameServer
             if (crew == null || string.IsNullOrEmpty(name))
                 return Error(100, "ERR");
             JToken template = StaticData["cs"].FirstOrDefault(c => (int)c["i"] == (int)crew["crewId"]);
-            int price = template == null || (string)template["n"] != name ? (int)Setting(DefTankRenameCost) : 0;
+            int price = template == null || (string)template["n"] != name ? (int)Def(DefTankRenameCost) : 0;
             if (Gold(user) < price)
                 return Error(103, "ERRGOLD");
             AddGold(user, -price);

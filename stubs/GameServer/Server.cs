@@ -168,6 +168,9 @@ namespace GameServer
                 }
                 user.Campaigns.Add(new JObject { { "i", campaign }, { "c", campaign }, { "h", 0 }, { "m", 0 }, { "e", episodes } });
             }
+            // The start's items in the user's bag.
+            foreach (JToken item in start["items"] ?? new JArray())
+                user.Items.Add(new JObject { { "id", user.Items.Count + 1 }, { "userId", id }, { "itemId", item["itemId"] }, { "amount", item["amount"] } });
             return user;
         }
 

@@ -1,67 +1,117 @@
-using System;
 using System.Linq;
-using Player;
+using System.Reflection;
 using Tanks;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace Tanks.Tests
 {
+    // The hangar, research and the officer school from the lobby, by clicks; then the game's state, the tree and
+    // what the server keeps (a second login through Query's own login path).
     public class HangarTests
     {
-        readonly ITestOutputHelper output;
+        const string MainMenu = "UI Root/MainMenu(Clone)", Hangar = "UI Root/HangarMenu(Clone)",
+            Research = "UI Root/ResearchMenu(Clone)", Academy = "UI Root/AcademyPopup(Clone)";
 
-        public HangarTests(ITestOutputHelper output)
+        // The lobby, with what other areas' screens logged on the way left out. A menu of an earlier run in this
+        // process (destroyed without closing) must not hear the hangar's changes, as in a new process. A start that
+        // stays on the login screen (a first run in a process now and then does) is started anew.
+        static GameRun Lobby()
         {
-            this.output = output;
+            for (int i = 0; ; i++)
+            {
+                typeof(Query).GetField("onHangarChanged", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+                GameRun run = GameRun.Lobby();
+                if (Player.PlayerHost.Find("UI Root/MainScreen") != null || i == 2)
+                {
+                    run.Exceptions.Clear();
+                    return run;
+                }
+                run.Dispose();
+            }
         }
 
-        static void Bridge(Component c)
+        // Logs in again as the game starts (LogUser, then the static data that turns the user's units into the hangar's).
+        static void LogInAgain(GameRun run)
         {
-            HangarMenu m = c as HangarMenu;
-            if (m != null && m.upgradesGrid != null)
-                for (int i = 0; i < 6; i++)
-                    Placeholders.NewObject("upgrade" + i, m.upgradesGrid.transform).AddComponent<HangarUpgradeRenderer>();
-            TankStats ts = c as TankStats;
-            if (ts != null && ts.grid != null)
-                for (int i = 0; i < 14; i++)
-                    Placeholders.NewObject("stat" + i, ts.grid.transform);
+            Query.instance.LogUser(() => Query.instance.LoadStatic(() => { }, null), null, "{}");
+            run.Run("wait 2");
+        }
+
+        static HangarUnit SelectedTank()
+        {
+            return Object.FindObjectOfType<HangarMenu>().selectedTank;
         }
 
         [Fact]
-        public void Explore()
+        public void TankRenamedAndSoldAmmunitionKeptUpgradeSetAndDropped()
         {
-            using (GameRun run = GameRun.Lobby())
+            using (GameRun run = Lobby())
             {
-                for (int i = 0; i < 20 && MainScreen.instance == null; i++)
-                    run.Run("wait 1");
-                output.WriteLine("lobby: " + (MainScreen.instance != null));
-                run.Exceptions.Clear();
-                GameObject.ComponentAdded += Bridge;
-                Placeholders.NewObject("ModelPreview", null).AddComponent<ModelPreview>();
-                foreach (string cmd in System.IO.File.ReadAllLines("/tmp/hangar/cmds.txt"))
-                {
-                    output.WriteLine("> " + cmd + "\n" + run.Run(cmd));
-                    if (run.Exceptions.Count > 0)
-                    {
-                        output.WriteLine(string.Join("\n", run.Exceptions));
-                        break;
-                    }
-                }
-                Query q = Query.instance;
-                output.WriteLine("researches: " + string.Join(";", q.userResearches.Select(r => r.unitId + "/" + r.upgradeId + "@" + r.time)));
-                output.WriteLine("units: " + string.Join(";", q.Units.Select(u => u.id + ":" + u.unit.id + " " + u.name + " set=" + u.GetUpgradesSet() + " su=" + u.setUpgrades + " sn=" + u.shell_num + " rd=" + u.autoReload + " mask=" + u.mask)));
-                output.WriteLine("money " + q.CurrentUser.GetMoney() + " gold " + q.CurrentUser.gold + " parts " + q.CurrentUser.GetDetails());
-                HangarMenu hm = UnityEngine.Object.FindObjectOfType<HangarMenu>();
-                if (hm != null)
-                {
-                    Transform t = hm.upgradesLayer.transform;
-                    output.WriteLine("upgradesLayer children: " + t.childCount);
-                    for (int i = 0; i < t.childCount; i++)
-                        output.WriteLine(t.GetChild(i).name + ": " + string.Join(",", t.GetChild(i).gameObject.GetComponents<Component>().Select(c => c.GetType().Name)));
-                }
-                output.WriteLine(run.Host.Tree());
+                run.RunClean("click " + MainMenu + " OnBtnClickHangar; wait 2; click " + Hangar + " OnTankRenameClick; wait 1;" +
+                    "type UI Root/RenameTankPopup(Clone)/inputName Tiger; click UI Root/RenameTankPopup(Clone) OnBtnClickRename; wait 2");
+                HangarUnit sold = SelectedTank();
+                Assert.Contains("nameLabel [UILabel] \"Tiger\"", run.Host.Tree());
+                run.RunClean("click " + Hangar + " OnTankSellClick; wait 1; click UI Root/SellTankPopup(Clone) OnSellClick; wait 2");
+                Assert.DoesNotContain(sold, Query.instance.Units);
+                Assert.DoesNotContain("\"Tiger\"", run.Host.Tree());
+
+                run.RunClean("click " + Hangar + " OnAmmoClick; wait 1; click " + Hangar + "/rightAmmoContainer AmmoMinusPressed;" +
+                    "click " + Hangar + "/rightAmmoContainer AmmoConfirmPressed; wait 2");
+                HangarUnit tank = SelectedTank();
+                int ammo = tank.unit.ammoSize - tank.unit.clipsize;
+                Assert.Equal(ammo, tank.shell_num);
+
+                // the first upgrade researched (from the hangar's research button), set, then dropped
+                run.RunClean("click " + Hangar + " ShowUpgrades; wait 1; click " + Hangar + " OnResearchClick; wait 2;" +
+                    "click " + Research + "/upgradesLayer/researchUpgradeRenderer(Clone); wait 1; click " + Research + " OnBuyUpgradeClick; wait 2;" +
+                    "click " + Research + " OnSetUpgradeClick; wait 2; click " + Hangar + " ShowUpgrades; wait 1; click " + Hangar + " BuyUpgradeClick; wait 2");
+                Assert.True(tank.IsSetUpgrade(1));
+                Assert.Contains("upgradesCountLabel [UILabel] \"1/3\"", run.Host.Tree());
+                run.RunClean("click " + Hangar + " DropUpgradeClick; wait 2");
+                Assert.False(tank.IsSetUpgrade(1));
+                Assert.Equal(0, tank.GetUpgradesSet());
+
+                LogInAgain(run);
+                Assert.Equal(ammo, Query.instance.Units.Single(u => u.id == tank.id).shell_num);
+                Assert.DoesNotContain(Query.instance.Units, u => u.id == sold.id);
+            }
+        }
+
+        [Fact]
+        public void TankResearchedSpedUpAndBought()
+        {
+            using (GameRun run = Lobby())
+            {
+                run.RunClean("click " + MainMenu + " OnResearchClick; wait 2; click " + Research + "/tanksLayer/researchTankRenderer(Clone); wait 1;" +
+                    "click " + Research + " OnBuyUpgradeClick; wait 2");
+                UserResearch research = ResearchService.Instance.GetOrCreateResearch(200);
+                Assert.Equal(ResearchState.Researching, ResearchService.Instance.GetState(research));
+                run.RunClean("click " + Research + " OnSpeedUpClick; wait 2");
+                Assert.Equal(ResearchState.Researched, ResearchService.Instance.GetState(research));
+
+                run.RunClean("click " + Research + " OnBuyClick; wait 1; click UI Root/Dialog screen(Clone) OnYesButton; wait 2;" +
+                    "click UI Root/MainScreen/topMenu ShowNavigation; wait 1; click UI Root/NavigationMenu(Clone) OnBtnClickShowHangar; wait 2");
+                Assert.Contains("nameLabel [UILabel] \"light_t1_a\"", run.Host.Tree());
+                LogInAgain(run);
+                Assert.Contains(Query.instance.Units, u => u.unit.id == 200);
+            }
+        }
+
+        [Fact]
+        public void CrewSkillUpgradedCrewRenamedAndTrained()
+        {
+            using (GameRun run = Lobby())
+            {
+                run.RunClean("click " + MainMenu + " OnBtnClickAcademy; wait 2; click " + Academy + " OnUpgradeSkillClick; wait 2;" +
+                    "click " + Academy + " OnRenameClick; wait 1; type UI Root/RenameCrewPopup(Clone)/inputName Ivan;" +
+                    "click UI Root/RenameCrewPopup(Clone) OnBtnClickRename; wait 2; click " + Academy + " OnTrainingTabClick; wait 1;" +
+                    "click " + Academy + " OnPlusBtnClick; click " + Academy + " OnPlusBtnClick; click " + Academy + " OnTrainClick; wait 2");
+                LogInAgain(run);
+                UserCrew crew = Query.instance.userCrews.Single(c => c.name == "Ivan");
+                Assert.Equal(1, crew.skilllvl2);
+                Assert.Equal(2, crew.level);
+                Assert.Equal(3, ItemService.Instance.GetUserItemByItemId(90).amount);
             }
         }
     }
