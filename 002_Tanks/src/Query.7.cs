@@ -365,12 +365,13 @@ public partial class Query : MonoBehaviour
 
     #region files
 
-    // The local copy of the static data file; false when it cannot be written.
+    // The local copy of the static data file, in the application's own data folder (the path, as
+    // ApplicationManager.GetFilePath gives it, is within that folder); false when it cannot be written.
     private bool Save(string path, string text)
     {
         try
         {
-            File.WriteAllText(path, text);
+            File.WriteAllText(Application.persistentDataPath + path, text);
             return true;
         }
         catch (Exception e)
@@ -383,6 +384,7 @@ public partial class Query : MonoBehaviour
     // An empty string when there is no local copy yet.
     private string Load(string path)
     {
+        path = Application.persistentDataPath + path;
         return File.Exists(path) ? File.ReadAllText(path) : string.Empty;
     }
 

@@ -34,8 +34,11 @@ namespace Tanks.Tests
         // Logs in again as the game starts (LogUser, then the static data that turns the user's units into the hangar's).
         static void LogInAgain(GameRun run)
         {
-            Query.instance.LogUser(() => Query.instance.LoadStatic(() => { }, null), null, "{}");
-            run.Run("wait 2");
+            bool loaded = false;
+            Query.instance.LogUser(() => Query.instance.LoadStatic(() => loaded = true, null), null, "{}");
+            for (int i = 0; i < 10 && !loaded; i++)
+                run.Run("wait 1");
+            Assert.True(loaded);
         }
 
         static HangarUnit SelectedTank()
