@@ -466,6 +466,9 @@ namespace GameServer
 
         #region research and buying
 
+        // The upgrade types of each class (HangarUnit.upgradeListByClass): attack, defence, electroparts, movement.
+        private static readonly int[][] upgradeClasses = { new[] { 14, 11, 12, 13 }, new[] { 2, 1, 3, 4 }, new[] { 8, 7, 9, 10 }, new[] { 5, 6 } };
+
         // Starts researching vehicle u (up 0) or its upgrade up: the requirements are paid, a vehicle's
         // research ends after its time requirement (minutes), an upgrade's at once.
         private string ResearchUnit(UserState user, JObject body)
@@ -490,7 +493,15 @@ namespace GameServer
                 JObject config = UpgradeConfig(du);
                 if (config == null || up > 12)
                     return Error(100, "ERR");
-                requirements = new List<JToken> { new JObject { { "t", 0 }, { "n", config["m"] } } };
+                // money, and the evolve part of the upgrade's class (ResearchService.GetReqComponentId)
+                int type = (int)config["u" + up];
+                int upgradeClass = Array.FindIndex(upgradeClasses, c => c.Contains(type));
+                JToken part = StaticData["ii"].FirstOrDefault(i => (string)i["type"] == "EvolvePart" && (int)i["param"] == upgradeClass);
+                requirements = new List<JToken>
+                {
+                    new JObject { { "t", 0 }, { "n", config["m"] } },
+                    new JObject { { "t", 4 }, { "o", part == null ? 0 : (int)part["id"] }, { "n", config["c"] } }
+                };
             }
             if (!HasRequirements(user, requirements))
                 return Error(103, "ERRINSUFFICIENTRESOURCES");
