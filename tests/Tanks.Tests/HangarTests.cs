@@ -87,8 +87,11 @@ namespace Tanks.Tests
                     "click " + Research + " OnBuyUpgradeClick; wait 2");
                 UserResearch research = ResearchService.Instance.GetOrCreateResearch(200);
                 Assert.Equal(ResearchState.Researching, ResearchService.Instance.GetState(research));
+                // the menu's research is the started one: its speed-up costs the 10 minutes left at 1 gold each
+                float gold = Query.instance.CurrentUser.gold;
                 run.RunClean("click " + Research + " OnSpeedUpClick; wait 2");
                 Assert.Equal(ResearchState.Researched, ResearchService.Instance.GetState(research));
+                Assert.Equal(gold - 10, Query.instance.CurrentUser.gold);
 
                 run.RunClean("click " + Research + " OnBuyClick; wait 1; click UI Root/Dialog screen(Clone) OnYesButton; wait 2;" +
                     "click UI Root/MainScreen/topMenu ShowNavigation; wait 1; click UI Root/NavigationMenu(Clone) OnBtnClickShowHangar; wait 2");
