@@ -24,7 +24,7 @@ namespace GameServer
             JObject reply = new JObject { { "money", (int)(float)user.U["m"] }, { "gold", (int)(float)user.U["g"] } };
             foreach (int id in body["a"].Values<int>())
             {
-                JObject unit = UserUnit(user, id);
+                JObject unit = UnitOf(user, id);
                 if (unit == null || (int)unit["h"] == 0)
                     continue;
                 JObject du = DefaultUnit((int)unit["t"]);
@@ -184,7 +184,7 @@ namespace GameServer
                 foreach (string line in res["t"].Values<string>())
                 {
                     string[] parts = line.Split(':');
-                    JObject unit = UserUnit(user, int.Parse(parts[0]));
+                    JObject unit = UnitOf(user, int.Parse(parts[0]));
                     if (unit == null)
                         continue;
                     unit["h"] = int.Parse(parts[1]);
@@ -208,16 +208,6 @@ namespace GameServer
         private JObject CampaignRow(int campaign, int episode, int difficulty)
         {
             return StaticData["cm"].Cast<JObject>().FirstOrDefault(c => (int)c["c"] == campaign && (int)c["e"] == episode && (int)c["d"] == difficulty);
-        }
-
-        private JObject UserUnit(UserState user, int id)
-        {
-            return user.Units.Cast<JObject>().FirstOrDefault(u => (int)u["i"] == id);
-        }
-
-        private JObject DefaultUnit(int id)
-        {
-            return StaticData["du"].Cast<JObject>().First(d => (int)d["i"] == id);
         }
     }
 

@@ -289,7 +289,7 @@ namespace GameServer
                 foreach (string line in res["t"].Values<string>())
                 {
                     string[] parts = line.Split(':');
-                    JObject unit = user.Units.Cast<JObject>().FirstOrDefault(u => (int)u["i"] == int.Parse(parts[0]));
+                    JObject unit = UnitOf(user, int.Parse(parts[0]));
                     if (unit == null)
                         continue;
                     JObject state = squad.Cast<JObject>().FirstOrDefault(u => (int)u["unitId"] == (int)unit["i"]);
@@ -426,8 +426,8 @@ namespace GameServer
         // A unit's full hit points: its tank's (du hx, as a new unit's h).
         private int MaxHp(UserState user, int unitId)
         {
-            JObject unit = user.Units.Cast<JObject>().FirstOrDefault(u => (int)u["i"] == unitId);
-            JToken tank = unit == null ? null : StaticData["du"].FirstOrDefault(d => (int)d["i"] == (int)unit["t"]);
+            JObject unit = UnitOf(user, unitId);
+            JObject tank = unit == null ? null : DefaultUnit((int)unit["t"]);
             return tank == null ? 0 : (int)tank["hx"];
         }
 
