@@ -4,8 +4,8 @@
  * owned as a text "n,n,...", the squad as a JSON text, the fight missions), the event's settings as "ems"
  * (UserState.EventState: rewards, reset days, map index). Static data (Static/event.json): "evs" the settings,
  * "evm" the map as the server knows it (cells by index, the start cell, the fuel a cell costs), "eve" the
- * encounters' actions in the client's handler notation, "evf" the fight missions by event. Each method changes the state as
- * EventService's own handling of its reply does and refuses what the state refuses.
+ * encounters' actions in the client's handler notation, "evf" the fight missions by event. Each method changes the
+ * state as EventService's own handling of its reply does and refuses what the state refuses.
  */
 using System;
 using System.Collections.Generic;
@@ -113,16 +113,16 @@ namespace GameServer
             return Ok(new JObject { { "itemUseRequestResult", null } }.ToString(Formatting.None));
         }
 
-        // An action of the encounter on a cell next to an open one: its handlers' effects (ResourcesEncounterHandler:
-        // event fuel, reputation, money, parts, an item; AddBonusEncounterHandler: bonuses), refused when a cost is
-        // not covered; when no handler keeps the cell blocked (a battle), the cell opens.
+        // An action of the encounter on a blocked cell or one next to an open cell: its handlers' effects
+        // (ResourcesEncounterHandler: event fuel, reputation, money, parts; AddBonusEncounterHandler: bonuses), refused
+        // when a cost is not covered; when no handler keeps the cell blocked (a battle), the cell opens.
         private string EventEncounterAction(UserState user, JObject body)
         {
             JObject userEvent = UserEvent(user, body);
             int index = (int?)body["c"] ?? -1;
             JObject cell = EventCell(index);
             if (userEvent == null || cell == null || (int?)cell["encounter"] != (int?)body["n"]
-                || (int)MapState(userEvent, index)["state"] == Open || (int)MapState(userEvent, index)["state"] != Blocked && !CanOpen(userEvent, index))
+                || (int)MapState(userEvent, index)["state"] != Blocked && !CanOpen(userEvent, index))
                 return Error(100, "ERR");
             JObject encounter = StaticData["eve"].Cast<JObject>().FirstOrDefault(e => (int)e["id"] == (int)body["n"]);
             int actionIndex = (int?)body["a"] ?? -1;
