@@ -90,20 +90,20 @@ public class ArenaService : AbstractService
 			ProcessAction(onComplete);
 			if (receivedData != null)
 			{
-				// Expiry is server time plus the configured duration. With server time 1000 and
-				// duration 3600, the bonus expires at 4600, in serverTime's units.
+				// Expiry is server time (milliseconds) plus the configured duration in hours: with
+				// server time 1000 and duration 24, the bonus expires at 1000 + 86400000.
 				double num = Convert.ToDouble(serverTime);
 				if (bonus == DefenceBonus.ARMOR)
 				{
 					// The price is deducted locally only after the server accepts the purchase,
 					// mirroring the check made before sending.
 					Query.instance.CurrentUser.AddMoney(-(int)Settings.Get<JSONObject>(Def.ArenaDefenceBonusPrice).n);
-					battleData.defenseBonusExpirationTime = num + (int)Settings.Get<JSONObject>(Def.ArenaBonusDuration).n;
+					battleData.defenseBonusExpirationTime = num + TimeSpan.FromHours((int)Settings.Get<JSONObject>(Def.ArenaBonusDuration).n).TotalMilliseconds;
 				}
 				if (bonus == DefenceBonus.DAMAGE)
 				{
 					Query.instance.CurrentUser.AddGoldWithoutLimits(-(int)Settings.Get<JSONObject>(Def.ArenaAttackBonusPrice).n);
-					battleData.attackBonusExpirationTime = num + (int)Settings.Get<JSONObject>(Def.ArenaBonusDuration).n;
+					battleData.attackBonusExpirationTime = num + TimeSpan.FromHours((int)Settings.Get<JSONObject>(Def.ArenaBonusDuration).n).TotalMilliseconds;
 				}
 				ProcessAction(onGet);
 			}

@@ -26,7 +26,7 @@ public class BattleArenaBuildingRenderer : BaseBuildingRenderer {
 	protected override void OnBuildingClick() {
 		if (userBuilding.GetLevel() > 0) {
             if (TimeUtility.IsNewDay(Query.instance.CurrentUser.battleDailyRewardTime)) {
-				var battle = FightService.Instance.GetCache<BattleRequestResult>();
+				var battle = ArenaService.Instance.GetCache<BattleRequestResult>();
 
 		        if (battle == null) {
 		            ActionScreen.Show(Localization.Get("WAIT"));

@@ -454,7 +454,7 @@ public class CampaignMapMenu : UIMenu
     {
         if (Utility.TimeUtility.IsNewDay(Query.instance.CurrentUser.battleDailyRewardTime))
         {
-            BattleRequestResult battleCache = FightService.Instance.GetCache<BattleRequestResult>();
+            BattleRequestResult battleCache = ArenaService.Instance.GetCache<BattleRequestResult>();
             if (battleCache == null)
             {
                 ActionScreen.Show(Localization.Get("WAIT"));

@@ -334,8 +334,8 @@ public class FightService : AbstractService
                     user.battlesCount++;
                 }
                 RadarService.Instance.SpendFuel(BuildingType.HeadQuarters, fuel, serverTime);
-                // Drops the cached BattleRequestResult entry once a battle has started.
-                RemoveCache(typeof (BattleRequestResult));
+                // Drops ArenaService's cached BattleRequestResult once a battle has started.
+                ArenaService.Instance.RemoveCache(typeof (BattleRequestResult));
                 TodoService.Instance.ProcessTodoStep(TodoService.TodoStepType.PlayBattleArena);
                 ProcessAction(onGet, receivedData);
             }

@@ -458,9 +458,17 @@ public static class RTMModel
     }
 
     // A won campaign episode goes to the server (Query.EpisodeComplete shows the end menu with its reward, then
-    // the lobby), a radar mission likewise (RadarService.CompleteMission switches to the end); the rest end here.
+    // the lobby), a radar mission likewise (RadarService.CompleteMission switches to the end), an arena battle
+    // too (FightService.EndBattle, then the end); the rest end here.
     public static void ApplyRewardAndSwitchToEndGame()
     {
+        if (Heap.currentBattleType == BattleType.AsynchronousPvP && Heap.opponentUserBattle != null)
+        {
+            switchGameStatus(false);
+            FightService.Instance.EndBattle(Heap.currentNewMission.missionId, Heap.opponentUserBattle.userId, gameEndStatus == GameEndStatus.Win ? 1 : 0,
+                Heap.selectedSquadTotalPower, null, r => switchGameStatus(true), e => switchGameStatus(true));
+            return;
+        }
         if (Heap.currentBattleType == BattleType.SingleCampaign && gameEndStatus == GameEndStatus.Win)
         {
             switchGameStatus(false);

@@ -134,24 +134,14 @@ namespace GameServer
                 });
             }
 
-            // The hangar: one unit of every tank that costs nothing, with full ammunition of its shell and a crew.
+            // The hangar: one unit (the start's "copies" units) of every tank that costs nothing, with full ammunition of
+            // its shell and a crew.
             int unitId = id * 100;
-            foreach (JObject du in StaticData["du"])
+            foreach (JObject du in StaticData["du"].SelectMany(d => Enumerable.Repeat(d, (int?)start["copies"] ?? 1)))
             {
                 if ((float)du["m"] != 0 || (float)du["g"] != 0)
                     continue;
-                JObject shell = StaticData["ss"].Cast<JObject>()
-                    .FirstOrDefault(s => (int)s["ut"] == (int)du["t"] && (int)s["s"] == (int)du["sz"]);
-                user.Units.Add(new JObject
-                {
-                    { "i", ++unitId }, { "t", du["i"] }, { "h", du["hx"] }, { "td", 0 }, { "sn", du["az"] },
-                    { "st", shell == null ? 0 : (int)shell["i"] }, { "en", 0 }, { "et", 0 }, { "rd", false },
-                    { "rr", false }, { "up", 0 }, { "fa", du["fa"] }, { "ba", du["ba"] }, { "ra", du["ra"] },
-                    { "hx", du["hx"] }, { "s", du["sp"] }, { "ts", du["ts"] }, { "am", du["am"] }, { "ax", du["ax"] },
-                    { "v", du["vr"] }, { "g", du["rg"] }, { "a", du["at"] }, { "rn", du["rd"] }, { "pc", du["pc"] },
-                    { "d", du["dg"] }, { "mask", 0 }, { "name", du["n"] }, { "z", 1 }, { "p", 100 }, { "xc", 0 },
-                    { "xt", 0 }, { "xu", 0 }, { "xd", 0 }, { "u", id }, { "su", 0 }
-                });
+                user.Units.Add(NewUnit(du, ++unitId, id));
                 AddStartCrew(user, (JObject)user.Units.Last);
             }
 
@@ -173,6 +163,23 @@ namespace GameServer
         private JObject Zone(int number)
         {
             return StaticData["z"].Cast<JObject>().First(z => (int)z["z"] == number);
+        }
+
+        // A unit of the default unit du as the user object carries it (UserUnitConverter), with full ammunition of its shell.
+        private JObject NewUnit(JToken du, int unitId, int userId)
+        {
+            JObject shell = StaticData["ss"].Cast<JObject>()
+                .FirstOrDefault(s => (int)s["ut"] == (int)du["t"] && (int)s["s"] == (int)du["sz"]);
+            return new JObject
+            {
+                { "i", unitId }, { "t", du["i"] }, { "h", du["hx"] }, { "td", 0 }, { "sn", du["az"] },
+                { "st", shell == null ? 0 : (int)shell["i"] }, { "en", 0 }, { "et", 0 }, { "rd", false },
+                { "rr", false }, { "up", 0 }, { "fa", du["fa"] }, { "ba", du["ba"] }, { "ra", du["ra"] },
+                { "hx", du["hx"] }, { "s", du["sp"] }, { "ts", du["ts"] }, { "am", du["am"] }, { "ax", du["ax"] },
+                { "v", du["vr"] }, { "g", du["rg"] }, { "a", du["at"] }, { "rn", du["rd"] }, { "pc", du["pc"] },
+                { "d", du["dg"] }, { "mask", 0 }, { "name", du["n"] }, { "z", 1 }, { "p", 100 }, { "xc", 0 },
+                { "xt", 0 }, { "xu", 0 }, { "xd", 0 }, { "u", userId }, { "su", 0 }
+            };
         }
 
         // The whole user object that Query.Login parses.
