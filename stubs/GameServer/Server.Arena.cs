@@ -3,7 +3,7 @@
  * and its battle logs. The user's arena figures live in the user object the login sends (rating "r", defence squad
  * "bu", battles today "bc" and their time "blt", the daily reward's time "bdrt", the best league's unclaimed reward
  * "bbrw"); the bonuses, the logs and the opponent found live beside it. An opponent is another user's defence squad,
- * or, where no other user has one, the attacker's own tanks made anew from the static data (du).
+ * or, where no other user has one, as many of the static data's weakest tank (du) as the attacker brings.
  */
 using System;
 using System.Collections.Generic;
@@ -173,13 +173,8 @@ namespace GameServer
             }
             else
             {
-                units = new JArray();
-                foreach (int id in squad)
-                {
-                    JObject unit = NewUnit(DefaultUnit((int)UserUnit(user, id)["t"]), 0, 0);
-                    unit["td"] = 0;
-                    units.Add(unit);
-                }
+                JToken weakest = StaticData["du"].OrderBy(d => (int)d["hx"]).First();
+                units = new JArray(squad.Select(id => NewUnit(weakest, 0, 0)));
                 opponentRating = rating;
                 profile = new JObject { { "id", 0 }, { "name", "Bot" }, { "level", user.U["l"] }, { "rating", rating } };
             }
@@ -235,7 +230,7 @@ namespace GameServer
             return Ok();
         }
 
-        // EndBattle {id: opponent, d: mission, t: 1 won, q: power, brs: the result (BattleResultStat)}: the rating moves by
+        // EndBattle {id: opponent, d: mission, t: 1 won, q: power, brs: the result (BattleResultStat, its units in "us")}: the rating moves by
         // the deltas the scan told, the defender's the other way; the units' health, shells and crews' experience and the
         // money and experience they earned are the user's; each side gets a log entry. The reply is UserBattleReward's.
         private string EndBattle(UserState user, JObject body)
@@ -250,7 +245,7 @@ namespace GameServer
             user.U["r"] = Math.Max(0, before + delta);
             user.U[won ? "r2" : "r3"] = (int)user.U[won ? "r2" : "r3"] + 1;
             int money = 0, exp = 0;
-            foreach (JToken res in body["brs"]?["_units"] ?? new JArray())
+            foreach (JToken res in body["brs"]?["us"] ?? new JArray())
             {
                 money += (int)(double)res["m"];
                 exp += (int)res["exp"];
