@@ -462,7 +462,7 @@ public static class RTMModel
     // too (FightService.EndBattle, then the end); the rest end here.
     public static void ApplyRewardAndSwitchToEndGame()
     {
-        if (Heap.currentBattleType == BattleType.AsynchronousPvP && Heap.opponentUserBattle != null)
+        if (Heap.currentBattleType == BattleType.AsynchronousPvP)
         {
             switchGameStatus(false);
             FightService.Instance.EndBattle(Heap.currentNewMission.missionId, Heap.opponentUserBattle.userId, gameEndStatus == GameEndStatus.Win ? 1 : 0,
