@@ -33,8 +33,8 @@ public class ClanMailMenu : UIMenu
 		Debug.Log("OnBtnClickSend!");
 
 		ActionScreen.Show(Localization.Get("WAIT"));
-		ClanService.Instance.SendBroadcastMail(labelText.label.text,
-											   onSend: (RequestResult result) => {
+		MailService.Instance.ClanMessage(Query.instance.clan.name, labelText.label.text,
+											   onGet: (RequestResult result) => {
 												   ActionScreen.Hide();
 		                                           
 		                                           FastPopup.Show(Localization.Get("clanProfileMenu.mailSent"), string.Empty);

@@ -32,7 +32,7 @@ namespace GameServer
             history.Add(new JObject
             {
                 { "userId", user.U["i"] }, { "userName", (string)message[2] }, { "message", (string)message[3] },
-                { "clanId", user.U["clan_id"] ?? 0 }, { "clanName", string.Empty }, { "level", user.U["l"] },
+                { "clanId", user.U["clan_id"] ?? 0 }, { "clanName", (string)UserClan(user)?["name"] ?? string.Empty }, { "level", user.U["l"] },
                 { "stamp", Program.Now() }, { "vip", 0 }
             });
             while (history.Count > 50)

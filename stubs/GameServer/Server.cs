@@ -104,7 +104,7 @@ namespace GameServer
             user.U = new JObject
             {
                 { "i", id }, { "n", name }, { "s", Program.Md5(name + id + now) }, { "r", 0 },
-                { "l", (int)first["l"] }, { "g", (float?)first["m"] ?? 0 }, { "m", (float?)first["g"] ?? 0 },
+                { "l", (int?)start["level"] ?? (int)first["l"] }, { "g", (float?)first["m"] ?? 0 }, { "m", (float?)first["g"] ?? 0 },
                 { "lc", (string)body["lc"] ?? (string)start["locale"] }, { "r1", 0 }, { "r2", 0 },
                 { "r3", 0 }, { "sl", (int)StaticData["si"] }, { "r4", 0 },
                 { "v", (string)body["v"] ?? string.Empty }, { "w", (string)body["w"] ?? string.Empty },
@@ -185,6 +185,8 @@ namespace GameServer
             };
             foreach (KeyValuePair<string, JToken> mail in MailData(user))
                 reply.Add(mail.Key, mail.Value);
+            if (UserClan(user) != null)
+                reply.Add("clan", UserClan(user));
             return reply.ToString(Formatting.None);
         }
 
