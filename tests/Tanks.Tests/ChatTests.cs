@@ -49,6 +49,46 @@ namespace Tanks.Tests
             }
         }
 
+        // Two players of one clan against one server and the chat server: A (this process) posts in the global and
+        // the clan channel; B (his own process) logs in, sees A's lines in both tabs and posts his own; A sees them come.
+        [Fact]
+        public void TwoPlayersSeeEachOthersLinesInGlobalAndClanChannels()
+        {
+            using (GameRun run = new GameRun("Start.clan.json"))
+            {
+                string b = ClanTests.ClanOfTwo(run);
+                const string Chat = "UI Root/MainScreen/chatPanel";
+                string clan = "#" + Query.instance.clan.id;
+                RunUntil(run, () => ChatManager.Instance.channelsMessages.ContainsKey(clan));
+                Assert.Equal("", run.Run("type " + Chat + "/inputChatMessage Hi all from A; click " + Chat + " OnBtnClickPostMessage;"
+                    + "click " + Chat + " OnBtnClickSwitchToClanChannel; type " + Chat + "/inputChatMessage Hi clan from A; click " + Chat + " OnBtnClickPostMessage; wait 1"));
+                Stopwatch sent = Stopwatch.StartNew();
+                RunUntil(run, () => sent.Elapsed.TotalSeconds > 1); // the lines go out, paced by the wall clock
+
+                string seen = run.RunOther(b, ClanTests.Login + "; tree; click " + Chat + " OnBtnClickSwitchToClanChannel; tree;"
+                    + "type " + Chat + "/inputChatMessage Hi clan from B; click " + Chat + " OnBtnClickPostMessage;"
+                    + "click " + Chat + " OnBtnClickSwitchToGlobalChannel; type " + Chat + "/inputChatMessage Hi all from B; click " + Chat + " OnBtnClickPostMessage; wait 5");
+                int clanTab = seen.LastIndexOf("chatPanel [ChatMenu]");
+                Assert.Contains("\"Hi all from A\"", seen.Substring(0, clanTab));
+                Assert.Contains("\"Hi clan from A\"", seen.Substring(clanTab));
+                RunUntil(run, () => ChatManager.Instance.channelsMessages[Global].Exists(m => m.message == "Hi all from B")
+                    && ChatManager.Instance.channelsMessages[clan].Exists(m => m.message == "Hi clan from B"));
+                Assert.Empty(run.Exceptions);
+            }
+        }
+
+        // Frames by the wall clock (the chat paces its sends by it) until done, for at most 10 seconds.
+        static void RunUntil(GameRun run, Func<bool> done)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            while (!done())
+            {
+                Assert.True(watch.Elapsed.TotalSeconds < 10, "timed out");
+                run.Run("wait 0.05");
+                Thread.Sleep(20);
+            }
+        }
+
         // A private message is kept under the sender's nick, not shown in the channel; the sender's details come
         // from a player's nick only when the sender shares a channel (his real name known), else the nick is the name.
         [Theory]

@@ -1,3 +1,5 @@
+using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
@@ -68,6 +70,65 @@ namespace Tanks.Tests
                 Object.DestroyImmediate(root);
                 Object.DestroyImmediate(Query.instance.gameObject);
             }
+        }
+
+        internal const string Login = "wait 10; click UI Root/LoginNew/playButton; wait 20";
+        internal const string Mail = "click UI Root/MainMenu(Clone) OnMailClick; wait 2; click UI Root/MailPopup(Clone)/mailTable/mailPrefab(Clone); wait 2";
+        internal const string MailButton = "UI Root/MailPopup(Clone)/selectedMailTable/mailContentPrefab(Clone)";
+        const string Profile = "UI Root/ClanProfileMenu(Clone)";
+
+        // Two players against one server: A (this process) creates a clan and invites B, who takes the invite from
+        // his mail and shows in the members' list; A makes him a fighter, donates gold and mails the clan; B reads it.
+        [Fact]
+        public void InviteByMailRankDonationAndClanMail()
+        {
+            using (GameRun run = new GameRun("Start.clan.json"))
+            {
+                string b = ClanOfTwo(run);
+                ShowClanAgain(run);
+                ClanProfileClanMemberRenderer member = Object.FindObjectsOfType<ClanProfileClanMemberRenderer>().Single(r => r.labelName.text != Query.instance.CurrentUser.name);
+                member.gameObject.SendMessage("OnClick");
+                float gold = Query.instance.CurrentUser.gold;
+                string menu = Profile + "/membersContainer/hintSpawnPoint/ClanMemberContextMenu(Clone)";
+                Assert.Equal("", run.Run("click " + menu + " OnRankClick; click " + menu + " OnCorporalClick; wait 1; click UI Root/ClanChangeRankMenu(Clone) OnBtnClickChange; wait 2;"
+                    + "click " + Profile + " OnDonationsTabClick; click " + Profile + "/donateContainer/packsGrid/investPackPrefab(Clone); click " + Profile + "/donateContainer OnBtnClickDonate; wait 2;"
+                    + "click " + Profile + " OnBtnClickMail; wait 1; type UI Root/ClanMailMenu(Clone)/labelText Meet at eight; click UI Root/ClanMailMenu(Clone) OnBtnClickSend; wait 2"));
+                Assert.Equal("clanPosition5", member.labelRank.text);
+                Assert.Equal(gold - 10, Query.instance.CurrentUser.gold);
+                Assert.Equal(10, Query.instance.clan.experience);
+
+                string seen = run.RunOther(b, Login + "; " + Mail + "; tree");
+                Assert.Contains("text [UILabel] \"Meet at eight\"", seen);
+                Assert.Contains("subjectLabel [UILabel] \"Steel\"", seen);
+                ShowClanAgain(run);
+                Assert.Equal("clanPosition5", Object.FindObjectsOfType<ClanProfileClanMemberRenderer>().Single(r => r.labelName.text != Query.instance.CurrentUser.name).labelRank.text);
+                Assert.Empty(run.Exceptions);
+            }
+        }
+
+        // A (this process, level 10 from Start.clan.json) creates the clan "Steel" from the lobby and invites B, a
+        // new user in his own process, by tag; B accepts the invite from his mail. Returns B's prefs folder.
+        internal static string ClanOfTwo(GameRun run)
+        {
+            string b = GameRun.NewPrefs();
+            string tag = Regex.Match(run.RunOther(b, Login + "; tree"), "labelBattleTag \\[UILabel\\] \"#(\\w+)\"").Groups[1].Value;
+            const string C = "UI Root/ClanCreateMenu(Clone)", I = "UI Root/ClanInviteMenu(Clone)";
+            Assert.Equal("", run.Run(Login + "; click UI Root/MainMenu(Clone) OnBtnClickClan; wait 2; type " + C + "/inputClanName Steel; click " + C + " OnBtnClickSelectCountry;"
+                + "click " + C + "/countryGrid/countryRendererPrefab(Clone) OnBtnClickCountrySelect; click " + C + " OnBtnClickCreate; wait 3;"
+                + "click " + Profile + " OnBtnClickInvite; type " + I + "/inputTag " + tag + "; click " + I + " OnBtnClickInvite; wait 2"));
+            string invite = run.RunOther(b, Login + "; " + Mail + "; tree; click " + MailButton + " OnGoldButtonClick; wait 3; tree");
+            Assert.Contains("button1Label [UILabel] \"mailbox.action.accept\"", invite);
+            Assert.Matches("mailTable \\[UITable\\]\\s+selectedMailTable", invite.Substring(invite.LastIndexOf("MailPopup(Clone)"))); // the mail list empty
+            return b;
+        }
+
+        // The clan's profile anew with its members asked again (the lobby's way, MainScreen.ShowClanMenu, first asks
+        // the player's profile, GetProfile, which the profiles' issue answers).
+        static void ShowClanAgain(GameRun run)
+        {
+            Object.DestroyImmediate(GameObject.Find("ClanProfileMenu(Clone)"));
+            ClanProfileMenu.Show(Query.instance.clan, null);
+            run.Run("wait 2");
         }
 
         static T Child<T>(GameObject parent) where T : Component

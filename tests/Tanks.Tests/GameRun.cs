@@ -55,6 +55,24 @@ namespace Tanks.Tests
             return printed.ToString();
         }
 
+        /// <summary>Another player against the same server, as its own player process (the engine is one per
+        /// process): runs the commands with the PlayerPrefs folder (a new folder: a new user; an earlier one: the
+        /// same user again); returns what they print and keeps the exceptions it logs in Exceptions.</summary>
+        public string RunOther(string prefs, string commands)
+        {
+            ProcessStartInfo info = new ProcessStartInfo("dotnet") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+            foreach (string arg in new[] { Path.Combine(AppContext.BaseDirectory, "Player.dll"), "--server", "http://127.0.0.1:" + Port + "/", "--prefs", prefs, "--run", commands })
+                info.ArgumentList.Add(arg);
+            using (Process p = Process.Start(info))
+            {
+                p.ErrorDataReceived += (s, e) => { if (e.Data != null && e.Data.StartsWith("EXCEPTION: ")) lock (Exceptions) Exceptions.Add(e.Data); };
+                p.BeginErrorReadLine();
+                string printed = p.StandardOutput.ReadToEnd();
+                p.WaitForExit();
+                return printed;
+            }
+        }
+
         /// <summary>Asserts that no command printed a failure (no object, a disabled button) and no exception was logged.</summary>
         public void RunClean(string commands)
         {
