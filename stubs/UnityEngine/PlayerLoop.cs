@@ -421,8 +421,7 @@ namespace UnityEngine
                 WWW www = y as WWW;
                 if (www != null)
                 {
-                    if (www.isDone)
-                        continue;
+                    // as the engine, a yielded request resumes the coroutine in a later frame, even when already done
                     c.wait = Coroutine.Wait.Condition;
                     c.ready = () => www.isDone;
                     return;

@@ -86,14 +86,13 @@ namespace Tanks.Tests
             {
                 string b = ClanOfTwo(run);
                 ShowClanAgain(run);
-                ClanProfileClanMemberRenderer member = Object.FindObjectsOfType<ClanProfileClanMemberRenderer>().Single(r => r.labelName.text != Query.instance.CurrentUser.name);
-                member.gameObject.SendMessage("OnClick");
+                OtherMember().gameObject.SendMessage("OnClick");
                 float gold = Query.instance.CurrentUser.gold;
                 string menu = Profile + "/membersContainer/hintSpawnPoint/ClanMemberContextMenu(Clone)";
-                Assert.Equal("", run.Run("click " + menu + " OnRankClick; click " + menu + " OnCorporalClick; wait 1; click UI Root/ClanChangeRankMenu(Clone) OnBtnClickChange; wait 2;"
-                    + "click " + Profile + " OnDonationsTabClick; click " + Profile + "/donateContainer/packsGrid/investPackPrefab(Clone); click " + Profile + "/donateContainer OnBtnClickDonate; wait 2;"
+                Assert.Equal("", run.Run("click " + menu + " OnRankClick; click " + menu + " OnCorporalClick; wait 1; click UI Root/ClanChangeRankMenu(Clone) OnBtnClickChange; wait 2"));
+                Assert.Equal("clanPosition5", OtherMember().labelRank.text);
+                Assert.Equal("", run.Run("click " + Profile + " OnDonationsTabClick; click " + Profile + "/donateContainer/packsGrid/investPackPrefab(Clone); click " + Profile + "/donateContainer OnBtnClickDonate; wait 2;"
                     + "click " + Profile + " OnBtnClickMail; wait 1; type UI Root/ClanMailMenu(Clone)/labelText Meet at eight; click UI Root/ClanMailMenu(Clone) OnBtnClickSend; wait 2"));
-                Assert.Equal("clanPosition5", member.labelRank.text);
                 Assert.Equal(gold - 10, Query.instance.CurrentUser.gold);
                 Assert.Equal(10, Query.instance.clan.experience);
 
@@ -101,7 +100,7 @@ namespace Tanks.Tests
                 Assert.Contains("text [UILabel] \"Meet at eight\"", seen);
                 Assert.Contains("subjectLabel [UILabel] \"Steel\"", seen);
                 ShowClanAgain(run);
-                Assert.Equal("clanPosition5", Object.FindObjectsOfType<ClanProfileClanMemberRenderer>().Single(r => r.labelName.text != Query.instance.CurrentUser.name).labelRank.text);
+                Assert.Equal("clanPosition5", OtherMember().labelRank.text);
                 Assert.Empty(run.Exceptions);
             }
         }
@@ -120,6 +119,11 @@ namespace Tanks.Tests
             Assert.Contains("button1Label [UILabel] \"mailbox.action.accept\"", invite);
             Assert.Matches("mailTable \\[UITable\\]\\s+selectedMailTable", invite.Substring(invite.LastIndexOf("MailPopup(Clone)"))); // the mail list empty
             return b;
+        }
+
+        static ClanProfileClanMemberRenderer OtherMember()
+        {
+            return Object.FindObjectsOfType<ClanProfileClanMemberRenderer>().Single(r => r.labelName.text != Query.instance.CurrentUser.name);
         }
 
         // The clan's profile anew with its members asked again (the lobby's way, MainScreen.ShowClanMenu, first asks
