@@ -105,6 +105,39 @@ namespace Tanks.Tests
             }
         }
 
+        // The mail between two players: A sends B a gift (a mail with its reward) and a private mail; B reads the
+        // private mail and deletes it, then claims the gift's reward; asked again, his mailbox is empty.
+        [Fact]
+        public void PrivateMailReadAndDeletedGiftRewardClaimed()
+        {
+            using (GameRun run = new GameRun("Start.clan.json"))
+            {
+                string b = ClanOfTwo(run);
+                ShowClanAgain(run);
+                OtherMember().gameObject.SendMessage("OnClick");
+                int id = OtherMember().GetMember().id;
+                Assert.Equal("", run.Run("click " + Profile + "/membersContainer/hintSpawnPoint/ClanMemberContextMenu(Clone) OnGiftClick; wait 1; click UI Root/SendGiftPopup(Clone) OnButtonClick; wait 2;"
+                    + "click UI Root/MainMenu(Clone) OnMailClick; wait 2; click UI Root/MailPopup(Clone) ShowNewMail"));
+                MailPopup popup = Object.FindObjectOfType<MailPopup>(); // its inputs' labels, as typed
+                popup.battleTagLabel.text = Tanks.TriHex.GetCode(id);
+                popup.subjectLabel.text = "Hello";
+                popup.contentLabel.text = "See you in battle";
+                Assert.Equal("", run.Run("click UI Root/MailPopup(Clone) SendPrivateMail; wait 2"));
+
+                string seen = run.RunOther(b, Login + "; " + Mail + "; tree; click " + MailButton + " OnGreenButtonClick; wait 2; tree;"
+                    + "click UI Root/MailPopup(Clone)/mailTable/mailPrefab(Clone); wait 2; click " + MailButton + " OnGoldButtonClick; wait 2; tree;"
+                    + "click UI Root/MailPopup(Clone) Close; click UI Root/MainMenu(Clone) OnMailClick; wait 2; tree");
+                string[] trees = seen.Split("ApplicationManager [ApplicationManager]");
+                Assert.Contains("text [UILabel] \"See you in battle\"", trees[1]);
+                Assert.Contains("subjectLabel [UILabel] \"mailbox.gift.subject\"", trees[2]);
+                Assert.DoesNotContain("Hello", trees[2]);
+                int money(string tree) => int.Parse(Regex.Match(tree, "labelMoney \\[UILabel\\] \"(\\d+)\"").Groups[1].Value);
+                Assert.Equal(money(trees[2]) + 100, money(trees[3]));
+                Assert.Matches("mailTable \\[UITable\\]\\s+selectedMailTable", trees[4]);
+                Assert.Empty(run.Exceptions);
+            }
+        }
+
         // A (this process, level 10 from Start.clan.json) creates the clan "Steel" from the lobby and invites B, a
         // new user in his own process, by tag; B accepts the invite from his mail. Returns B's prefs folder.
         internal static string ClanOfTwo(GameRun run)
