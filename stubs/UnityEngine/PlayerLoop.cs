@@ -421,7 +421,7 @@ namespace UnityEngine
                 WWW www = y as WWW;
                 if (www != null)
                 {
-                    // as the engine, a yielded request resumes the coroutine in a later frame, even when already done
+                    // resumed by the frame loop, never within the yield, however soon the reply came (as the engine)
                     c.wait = Coroutine.Wait.Condition;
                     c.ready = () => www.isDone;
                     return;
