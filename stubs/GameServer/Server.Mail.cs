@@ -60,8 +60,8 @@ namespace GameServer
             return Ok("OK");
         }
 
-        // The mail's rewards go to the user (money, gold, parts, experience) and come back as Bonus[]; the mail
-        // goes, a multi mail stays without its rewards (as MailService.ClaimReward keeps it).
+        // The mail's rewards go to the user (money and parts up to the storages' limits, gold, as User.AddNowBonus
+        // adds them) and come back as Bonus[]; the mail goes, a multi mail stays without its rewards (as MailService.ClaimReward keeps it).
         private string ClaimMailReward(UserState user, JObject body)
         {
             JObject mail = MailById(user, (int)body["id"]);
@@ -73,10 +73,9 @@ namespace GameServer
                 int num = (int)bonus["n"];
                 switch ((int)bonus["t"])
                 {
-                    case 0: user.U["m"] = (double)user.U["m"] + num; break;
+                    case 0: user.U["m"] = (double)user.U["m"] + Math.Min(num, Math.Max(0, Limit(user, 5, 13) - (double)user.U["m"])); break;
                     case 1: user.U["g"] = (double)user.U["g"] + num; break;
-                    case 2: user.U["pp"] = (int)user.U["pp"] + num; break;
-                    case 3: user.U["r"] = (int)user.U["r"] + num; break;
+                    case 2: user.U["pp"] = (int)user.U["pp"] + Math.Min(num, Math.Max(0, Limit(user, 6, 14) - (int)user.U["pp"])); break;
                 }
             }
             if ((int)mail["t"] == 4)

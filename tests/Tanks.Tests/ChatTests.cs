@@ -68,9 +68,8 @@ namespace Tanks.Tests
                 string seen = run.RunOther(b, ClanTests.Login + "; tree; click " + Chat + " OnBtnClickSwitchToClanChannel; tree;"
                     + "type " + Chat + "/inputChatMessage Hi clan from B; click " + Chat + " OnBtnClickPostMessage;"
                     + "click " + Chat + " OnBtnClickSwitchToGlobalChannel; type " + Chat + "/inputChatMessage Hi all from B; click " + Chat + " OnBtnClickPostMessage; wait 5");
-                System.IO.File.WriteAllText("/tmp/social-seen.log", seen);
                 int clanTab = seen.LastIndexOf("chatPanel [ChatMenu]");
-                //Assert.Contains("\"Hi all from A\"", seen.Substring(0, clanTab));
+                Assert.Contains("\"Hi all from A\"", seen.Substring(0, clanTab));
                 Assert.Contains("\"Hi clan from A\"", seen.Substring(clanTab));
                 RunUntil(run, () => ChatManager.Instance.channelsMessages[Global].Exists(m => m.message == "Hi all from B")
                     && ChatManager.Instance.channelsMessages[clan].Exists(m => m.message == "Hi clan from B"));

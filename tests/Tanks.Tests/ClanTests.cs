@@ -106,7 +106,7 @@ namespace Tanks.Tests
         }
 
         // The mail between two players: A sends B a gift (a mail with its reward) and a private mail; B reads the
-        // private mail and deletes it, then claims the gift's reward; asked again, his mailbox is empty.
+        // private mail and deletes it, then claims the gift's reward; logged in again, he has it and his mailbox is empty.
         [Fact]
         public void PrivateMailReadAndDeletedGiftRewardClaimed()
         {
@@ -116,7 +116,7 @@ namespace Tanks.Tests
                 ShowClanAgain(run);
                 OtherMember().gameObject.SendMessage("OnClick");
                 int id = OtherMember().GetMember().id;
-                Assert.Equal("", run.Run("click " + Profile + "/membersContainer/hintSpawnPoint/ClanMemberContextMenu(Clone) OnGiftClick; wait 1; click UI Root/SendGiftPopup(Clone) OnButtonClick; wait 2;"
+                Assert.Equal("", run.Run("click " + Profile + "/membersContainer/hintSpawnPoint/ClanMemberContextMenu(Clone) OnGiftClick; wait 1; click UI Root/SendGiftPopup(Clone) OnButtonClick; wait 2; click UI Root/MainScreen/topMenu OnBtnClickBack; wait 2;"
                     + "click UI Root/MainMenu(Clone) OnMailClick; wait 2; click UI Root/MailPopup(Clone) ShowNewMail"));
                 MailPopup popup = Object.FindObjectOfType<MailPopup>(); // its inputs' labels, as typed
                 popup.battleTagLabel.text = Tanks.TriHex.GetCode(id);
@@ -125,15 +125,17 @@ namespace Tanks.Tests
                 Assert.Equal("", run.Run("click UI Root/MailPopup(Clone) SendPrivateMail; wait 2"));
 
                 string seen = run.RunOther(b, Login + "; " + Mail + "; tree; click " + MailButton + " OnGreenButtonClick; wait 2; tree;"
-                    + "click UI Root/MailPopup(Clone)/mailTable/mailPrefab(Clone); wait 2; click " + MailButton + " OnGoldButtonClick; wait 2; tree;"
-                    + "click UI Root/MailPopup(Clone) Close; click UI Root/MainMenu(Clone) OnMailClick; wait 2; tree");
+                    + "click UI Root/MailPopup(Clone)/mailTable/mailPrefab(Clone); wait 2; click " + MailButton + " OnGoldButtonClick; wait 2; tree")
+                    + run.RunOther(b, Login + "; click UI Root/MainMenu(Clone) OnMailClick; wait 2; tree");
                 string[] trees = seen.Split("ApplicationManager [ApplicationManager]");
                 Assert.Contains("text [UILabel] \"See you in battle\"", trees[1]);
-                Assert.Contains("subjectLabel [UILabel] \"mailbox.gift.subject\"", trees[2]);
-                Assert.DoesNotContain("Hello", trees[2]);
-                int money(string tree) => int.Parse(Regex.Match(tree, "labelMoney \\[UILabel\\] \"(\\d+)\"").Groups[1].Value);
-                Assert.Equal(money(trees[2]) + 100, money(trees[3]));
-                Assert.Matches("mailTable \\[UITable\\]\\s+selectedMailTable", trees[4]);
+                string list(string tree) => Regex.Match(tree, "mailTable \\[UITable\\](.*?)selectedMailTable", RegexOptions.Singleline).Groups[1].Value;
+                Assert.Contains("subjectLabel [UILabel] \"mailbox.gift.subject\"", list(trees[2]));
+                Assert.DoesNotContain("Hello", list(trees[2]));
+                int parts(string tree) => int.Parse(Regex.Match(tree, "labelProductionPoints \\[UILabel\\] \"(\\d+)\"").Groups[1].Value);
+                Assert.Equal(parts(trees[2]) + 50, parts(trees[3])); // the money, 100, is over the storage's limit
+                Assert.Equal(parts(trees[3]), parts(trees[4]));
+                Assert.DoesNotContain("mailPrefab", list(trees[4]));
                 Assert.Empty(run.Exceptions);
             }
         }
@@ -163,8 +165,8 @@ namespace Tanks.Tests
         // the player's profile, GetProfile, which the profiles' issue answers).
         static void ShowClanAgain(GameRun run)
         {
-            Object.DestroyImmediate(GameObject.Find("ClanProfileMenu(Clone)"));
-            ClanProfileMenu.Show(Query.instance.clan, null);
+            MainScreen.instance.CurrentMenu.Close();
+            MainScreen.instance.CurrentMenu = ClanProfileMenu.Show(Query.instance.clan, MainScreen.instance.ShowMain);
             run.Run("wait 2");
         }
 

@@ -82,6 +82,9 @@ namespace Tanks.Tests
 
         public void Dispose()
         {
+            // the chat's connection closes as when the application quits (the chat server takes few from one address)
+            if (ChatManager.Instance != null && ChatManager.Instance.ircClient != null)
+                ChatManager.Instance.ircClient.Disconnect();
             Host.Dispose();
             Console.SetError(oldError);
             server.Kill();
