@@ -104,7 +104,7 @@ namespace GameServer
             user.U = new JObject
             {
                 { "i", id }, { "n", name }, { "s", Program.Md5(name + id + now) }, { "r", 0 },
-                { "l", (int?)start["level"] ?? (int)first["l"] }, { "g", (float?)first["m"] ?? 0 }, { "m", (float?)first["g"] ?? 0 },
+                { "l", (int)first["l"] }, { "g", (float?)first["m"] ?? 0 }, { "m", (float?)first["g"] ?? 0 },
                 { "lc", (string)body["lc"] ?? (string)start["locale"] }, { "r1", 0 }, { "r2", 0 },
                 { "r3", 0 }, { "sl", (int)StaticData["si"] }, { "r4", 0 },
                 { "v", (string)body["v"] ?? string.Empty }, { "w", (string)body["w"] ?? string.Empty },
@@ -112,6 +112,8 @@ namespace GameServer
                 { "z1", 1 << 1 }, { "z2", 0 }, { "sa", 0 }, { "rs", 0 }, { "sy", 0 }, { "rg", 0 },
                 { "ts", (string)start["ts"] }, { "gt", now }, { "drt", 0 }, { "dri", 0 }
             };
+            if (start["level"] != null)
+                user.U["l"] = (int)start["level"]; // a start at a later level (Start.clan.json)
 
             // The buildings of zone 1: types from zone 1, levels from zone -1. The headquarters start
             // with a full fuel tank (collected from the past), the others empty.
