@@ -59,10 +59,10 @@ namespace GameServer
         private string CreateClan(UserState user, JObject body)
         {
             string name = ((string)body["name"] ?? string.Empty).Trim();
-            int price = Math.Abs(Def(DefClanCreatePrice));
+            int price = Math.Abs((int)StaticData["def"][DefClanCreatePrice]);
             if (InClan(user))
                 return Error(302, "ERRCLANMEMBER");
-            if ((int)user.U["l"] < Def(DefClanCreateMinLevel))
+            if ((int)user.U["l"] < (int)StaticData["def"][DefClanCreateMinLevel])
                 return Error(303, "ERRLEVEL");
             if (name.Length == 0 || clans.Values.Any(c => string.Equals((string)c["name"], name, StringComparison.OrdinalIgnoreCase)))
                 return Error(304, "ERRCLANNAMEEXIST");
@@ -71,7 +71,7 @@ namespace GameServer
             {
                 double gold = GoldForMoney(price - money);
                 if ((double)user.U["g"] < gold)
-                    return Error(305, "ERRGOLD");
+                    return Error(103, "ERRINSUFFICIENTRESOURCES");
                 user.U["g"] = (double)user.U["g"] - gold;
                 user.U["m"] = 0;
             }
@@ -107,11 +107,11 @@ namespace GameServer
             {
                 string key = (string)p["s"];
                 if (key == "flag")
-                    price += Def(DefClanChangeFlagPrice);
+                    price += (int)StaticData["def"][DefClanChangeFlagPrice];
                 else if (key == "logo")
-                    price += Def(DefClanChangeLogoPrice);
+                    price += (int)StaticData["def"][DefClanChangeLogoPrice];
                 else if (key == "tax")
-                    price += Def(DefClanChangeTaxPrice);
+                    price += (int)StaticData["def"][DefClanChangeTaxPrice];
             }
             if ((double)user.U["m"] < price)
                 return Error(306, "ERRMONEY");
@@ -159,7 +159,7 @@ namespace GameServer
         private string ChangeClanOwnerByTag(UserState user, JObject body)
         {
             UserState member = UserByTag((string)body["s"]);
-            int price = Def(DefClanChangeOwner);
+            int price = (int)StaticData["def"][DefClanChangeOwner];
             if (member == null || member == user || !SameClan(user, member) || OwnRank(user) != Owner)
                 return Error(307, "ERRCLANRANK");
             if ((double)user.U["m"] < price)
@@ -171,7 +171,7 @@ namespace GameServer
             return Ok("OK");
         }
 
-        // A colonel or better sends a member of lower rank away; the kick waits for him at his next device check.
+        // A colonel or better sends a member of lower rank away.
         private string FireFromClan(UserState user, JObject body)
         {
             UserState member = UserById((int)body["id"]);
@@ -271,7 +271,7 @@ namespace GameServer
                 return Error(100, "ERR");
             int gold = (int)packs[index];
             if ((double)user.U["g"] < gold)
-                return Error(305, "ERRGOLD");
+                return Error(103, "ERRINSUFFICIENTRESOURCES");
             user.U["g"] = (double)user.U["g"] - gold;
             double treasury = (double)clan["treasury"] + gold * (double)StaticData["cldgpm"][index];
             JObject next;
@@ -324,14 +324,14 @@ namespace GameServer
         private string SendDivMateGift(UserState user, JObject body)
         {
             UserState member = UserById((int)body["id"]);
-            int money = Def(DefSendGiftMoney), parts = Def(DefSendGiftParts);
+            int money = (int)StaticData["def"][DefSendGiftMoney], parts = (int)StaticData["def"][DefSendGiftParts];
             if (member == null || member == user || !SameClan(user, member))
                 return Error(308, "ERRCLANNOTMEMBER");
             if ((double)user.U["m"] < money || (int)user.U["pp"] < parts)
                 return Error(306, "ERRMONEY");
             user.U["m"] = (double)user.U["m"] - money;
             user.U["pp"] = (int)user.U["pp"] - parts;
-            JArray rewards = new JArray(Reward(0, money), Reward(2, parts));
+            JArray rewards = new JArray(MailBonus(0, money), MailBonus(2, parts));
             SendMail(member, user, 0, "mailbox.gift.subject", "mailbox.gift.message", (int)user.U["clan_id"], rewards);
             return Ok("OK");
         }
@@ -437,17 +437,12 @@ namespace GameServer
             return ClanLevels().FirstOrDefault(l => (int)l["level"] == level);
         }
 
-        private int Def(int index)
-        {
-            return (int)StaticData["def"][index];
-        }
-
-        // Gold for the money a player lacks, at the money offer's ratio (BuildingActionForGoldPopup.calculateRatio
-        // of "money_offer_01": the offer's gold over its money).
+        // Gold for the money a player lacks at the price of the shop's "money_offer_01" (the "so" row named so), as
+        // ClanCreateMenu takes it (BuildingActionForGoldPopup.calculateRatio); no such offer: no price.
         private double GoldForMoney(double money)
         {
-            JObject offer = StaticData["of"].Cast<JObject>().FirstOrDefault(o => (string)o["n"] == "money_offer_01");
-            return offer == null ? double.MaxValue : Math.Ceiling(money * (double)offer["g"] / (double)offer["m"]);
+            JObject offer = StaticData["so"].Cast<JObject>().FirstOrDefault(o => (string)o["l"] == "money_offer_01");
+            return offer == null ? double.MaxValue : money * (double)offer["m"];
         }
 
         #endregion

@@ -112,7 +112,7 @@ namespace GameServer
             return user.Mail.Cast<JObject>().FirstOrDefault(m => (int)m["i"] == id);
         }
 
-        private static JObject Reward(int type, int num)
+        private static JObject MailBonus(int type, int num)
         {
             return new JObject { { "i", 0 }, { "t", type }, { "n", num }, { "s", false }, { "o", 0 } };
         }

@@ -62,12 +62,11 @@ namespace Tanks.Tests
                 RunUntil(run, () => ChatManager.Instance.channelsMessages.ContainsKey(clan));
                 Assert.Equal("", run.Run("type " + Chat + "/inputChatMessage Hi all from A; click " + Chat + " OnBtnClickPostMessage;"
                     + "click " + Chat + " OnBtnClickSwitchToClanChannel; type " + Chat + "/inputChatMessage Hi clan from A; click " + Chat + " OnBtnClickPostMessage; wait 1"));
-                Stopwatch sent = Stopwatch.StartNew();
-                RunUntil(run, () => sent.Elapsed.TotalSeconds > 1); // the lines go out, paced by the wall clock
 
-                string seen = run.RunOther(b, ClanTests.Login + "; tree; click " + Chat + " OnBtnClickSwitchToClanChannel; tree;"
+                // B's frames run in game time; his waits leave the chat server the wall-clock time to answer his login
+                string seen = run.RunOther(b, ClanTests.Login + "; wait 60; tree; click " + Chat + " OnBtnClickSwitchToClanChannel; tree;"
                     + "type " + Chat + "/inputChatMessage Hi clan from B; click " + Chat + " OnBtnClickPostMessage;"
-                    + "click " + Chat + " OnBtnClickSwitchToGlobalChannel; type " + Chat + "/inputChatMessage Hi all from B; click " + Chat + " OnBtnClickPostMessage; wait 5");
+                    + "click " + Chat + " OnBtnClickSwitchToGlobalChannel; type " + Chat + "/inputChatMessage Hi all from B; click " + Chat + " OnBtnClickPostMessage; wait 30");
                 int clanTab = seen.LastIndexOf("chatPanel [ChatMenu]");
                 Assert.Contains("\"Hi all from A\"", seen.Substring(0, clanTab));
                 Assert.Contains("\"Hi clan from A\"", seen.Substring(clanTab));
@@ -77,13 +76,13 @@ namespace Tanks.Tests
             }
         }
 
-        // Frames by the wall clock (the chat paces its sends by it) until done, for at most 10 seconds.
+        // Frames with the wall clock running until done (lines come from another process), for at most 20 seconds.
         static void RunUntil(GameRun run, Func<bool> done)
         {
             Stopwatch watch = Stopwatch.StartNew();
             while (!done())
             {
-                Assert.True(watch.Elapsed.TotalSeconds < 10, "timed out");
+                Assert.True(watch.Elapsed.TotalSeconds < 20, "timed out");
                 run.Run("wait 0.05");
                 Thread.Sleep(20);
             }
