@@ -104,7 +104,7 @@ namespace GameServer
             user.U = new JObject
             {
                 { "i", id }, { "n", name }, { "s", Program.Md5(name + id + now) }, { "r", 0 },
-                { "l", (int)first["l"] }, { "g", (float?)first["m"] ?? 0 }, { "m", (float?)first["g"] ?? 0 },
+                { "l", (int)first["l"] }, { "g", (float?)first["g"] ?? 0 }, { "m", (float?)first["m"] ?? 0 },
                 { "lc", (string)body["lc"] ?? (string)start["locale"] }, { "r1", 0 }, { "r2", 0 },
                 { "r3", 0 }, { "sl", (int)StaticData["si"] }, { "r4", 0 },
                 { "v", (string)body["v"] ?? string.Empty }, { "w", (string)body["w"] ?? string.Empty },
@@ -116,7 +116,8 @@ namespace GameServer
                 user.U["l"] = (int)start["level"]; // a start at a later level (Start.clan.json)
 
             // The buildings of zone 1: types from zone 1, levels from zone -1. The headquarters start
-            // with a full fuel tank (collected from the past), the others empty.
+            // with a full fuel tank, the market and the factory full (collected from the past), the
+            // others empty. A Ground slot is removable: it can be cleared for gold (Query.Build).
             JObject zone = Zone(1);
             JObject levelsOfZone = Zone(-1);
             int buildingId = id * 100;
@@ -127,15 +128,15 @@ namespace GameServer
                 if (type == 0)
                     continue;
                 JObject building = Building(type, level);
-                double collect = type == 1 && building != null ? now - (int)building["z"] * (double)building["p"] * 1000 : now;
+                double collect = (type == 1 || type == 3 || type == 4) && building != null ? now - (int)building["z"] * (double)building["p"] * 1000 : now;
                 user.Buildings.Add(new JObject
                 {
                     { "i", ++buildingId }, { "z", 1 }, { "e", type }, { "l", level },
-                    { "t", now - 1000 }, { "r", false }, { "c", collect }
+                    { "t", now - 1000 }, { "r", type == 19 }, { "c", collect }
                 });
             }
 
-            // The hangar: one unit of every tank that costs nothing, with full ammunition of its shell.
+            // The hangar: one unit of every tank that costs nothing, with full ammunition of its shell and a crew.
             int unitId = id * 100;
             foreach (JObject du in StaticData["du"])
             {
@@ -153,6 +154,7 @@ namespace GameServer
                     { "d", du["dg"] }, { "mask", 0 }, { "name", du["n"] }, { "z", 1 }, { "p", 100 }, { "xc", 0 },
                     { "xt", 0 }, { "xu", 0 }, { "xd", 0 }, { "u", id }, { "su", 0 }
                 });
+                AddStartCrew(user, (JObject)user.Units.Last);
             }
 
             // One row per campaign; the start's finished campaigns have every episode done (easy).
@@ -167,6 +169,7 @@ namespace GameServer
                 }
                 user.Campaigns.Add(new JObject { { "i", campaign }, { "c", campaign }, { "h", 0 }, { "m", 0 }, { "e", episodes } });
             }
+            GiveStartItems(user);
             return user;
         }
 

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;
 using Tanks;
@@ -11,14 +12,87 @@ namespace Tanks.Tests
     {
         readonly List<GameObject> made = new List<GameObject>();
 
+        // A campaign mission from the lobby: the map's trigger spawns the enemy at the battle's start, the squad
+        // destroys it, the won episode goes to the server and its reward shows in the results; back on the map the
+        // episode is done and the next one is offered.
+        [Fact]
+        public void CampaignMissionIsWonAndItsEpisodeSent()
+        {
+            using (GameRun run = GameRun.Lobby())
+            {
+                run.RunClean("click UI Root/MainMenu(Clone) OnBtnClickMap; wait 5; click UI Root/CampaignMapMenu(Clone) OnBtnClickNextMission; wait 2;"
+                    + "click UI Root/CampaignMenu(Clone) OnBtnClickBattle; wait 3; click UI Root/SelectionUnits(Clone) OnBattleClick; wait 60");
+                Assert.Equal(GameEndStatus.Win, RTMModel.gameEndStatus);
+                Assert.Equal(Query.instance.Units.Count, RTMModel.myTanks.Count);
+                Assert.True(RTMModel.enemyTanks.Single().dead);
+                Assert.Contains("light_t1", run.Host.Tree());
+
+                run.RunClean("click AllManagers(Clone)/UI Root/GameEndMenu(Clone) OnBtnClickClaimRewards; wait 20");
+                Assert.Contains("Reward: 0 money, 100 experience", Object.FindObjectOfType<BattleResultMenu>().rewardLabel.text);
+                Assert.Equal(1, Heap.currentResultUser.units.Sum(u => u.destroyedUnits));
+
+                run.RunClean("click UI Root/BattleResultMenu(Clone) OnBtnClickNext; wait 5; click UI Root/CampaignMapMenu(Clone) OnBtnClickNextMission; wait 2");
+                Assert.True(Query.instance.IsCampaignEpisodeCompletedByDifficulty(3, 1, ServerDifficulty.Easy));
+                Assert.Equal("c03_m02.objective", Object.FindObjectOfType<CampaignMenu>().labelMissionDescription.text);
+            }
+        }
+
+        // A radar scan from the campaign map finds missions (the radar's level plus one); the first is played in the
+        // same battle and, won, completed on the server, which drops it and gives its reward, shown in the results.
+        [Fact]
+        public void RadarMissionIsScannedPlayedAndCompleted()
+        {
+            using (GameRun run = GameRun.Lobby())
+            {
+                run.RunClean("click UI Root/MainMenu(Clone) OnBtnClickMap; wait 5; click UI Root/CampaignMapMenu(Clone) OnRadarButtonClick; wait 2;"
+                    + "click UI Root/RadarScanPopup(Clone) OnBtnClickScan; wait 3");
+                Assert.Equal(BuildingHelper.GetRadarMissionsCount(), Query.instance.userNewMissions.Count);
+
+                run.RunClean("click UI Root/CampaignMapMenu(Clone) OnRadarButtonClick; wait 2; click UI Root/CampaignMenu(Clone) OnBtnClickBattle; wait 3;"
+                    + "click UI Root/SelectionUnits(Clone) OnBattleClick; wait 60");
+                Assert.Equal(BattleType.RadarMissions, Heap.currentBattleType);
+                Assert.True(RTMModel.enemyTanks.Single().dead);
+
+                run.RunClean("click AllManagers(Clone)/UI Root/GameEndMenu(Clone) OnBtnClickClaimRewards; wait 20");
+                Assert.Equal("Reward: 150 money, 30 experience, 20 parts, 0 gold", Object.FindObjectOfType<BattleResultMenu>().rewardLabel.text);
+                Assert.Equal(BuildingHelper.GetRadarMissionsCount() - 1, Query.instance.userNewMissions.Count);
+            }
+        }
+
+        // A new user with the server's default start goes from the login into the tutorial's first mission with the
+        // hangar's tanks, wins it and, claiming the reward, lands in the lobby with the tutorial saved.
+        [Fact]
+        public void NewUserPlaysTheFirstMissionIntoTheLobby()
+        {
+            using (GameRun run = new GameRun("Start.json"))
+            {
+                run.RunClean("wait 5; click UI Root/LoginNew/playButton; wait 60");
+                Assert.Equal(System.Math.Min(Query.instance.Units.Count, Heap.currentCampaign.maxUnits), RTMModel.myTanks.Count);
+                Assert.Equal(GameEndStatus.Win, RTMModel.gameEndStatus);
+
+                run.RunClean("click AllManagers(Clone)/UI Root/GameEndMenu(Clone) OnBtnClickClaimRewards; wait 20");
+                Assert.True(TutorialManager.IsTutorialFinished("tutorial_first_mission"));
+                Assert.Equal("MainScene", Application.loadedLevelName);
+                Assert.NotNull(Object.FindObjectOfType<BattleResultMenu>());
+            }
+        }
+
         // A mission's scenarios as the scenes loader queues them: the ScenarioManager skips an object
         // without a tree, runs the mission's tree of the game's tasks (Prepare, Pause, WinScenario) to
-        // its end, which wins the battle, and then starts the next scenario.
+        // its end, which wins the battle (the mission's OnWin runs, the result is kept), and then starts
+        // the next scenario.
         [Fact]
         public void MissionScenarioRunsToWin()
         {
+            _GameMode oldMode = Heap.GameMode;
+            BattleType oldType = Heap.currentBattleType;
+            bool won = false;
             try
             {
+                Heap.GameMode = _GameMode.Single;
+                Heap.currentBattleType = BattleType.SingleTutorial;
+                Heap.currentResultUser = new UserBattleResult();
+                Heap.MissionActions = new MissionActions { OnWin = () => won = true, OnLose = () => Assert.Fail("lost") };
                 Scene scene = new Scene("mission");
                 GameObject after = Tree(new Pause { time = 100 });
                 scene.GetScenarios.Enqueue(Make("no tree"));
@@ -30,19 +104,25 @@ namespace Tanks.Tests
                 for (int i = 0; i < 8; i++)
                     PlayerLoop.Step(0.25f);
                 Assert.Equal(GameEndStatus.Win, RTMModel.gameEndStatus);
+                Assert.Equal(GameEndStatus.Win, Heap.gameEndStatus);
+                Assert.True(won);
                 Assert.Equal(_GameState.Ended, GameControl.gameState);
                 Assert.Equal(TaskStatus.Running, after.GetComponent<BehaviorTree>().ExecutionStatus);
                 Assert.Empty(scene.GetScenarios);
             }
             finally
             {
+                Heap.GameMode = oldMode;
+                Heap.currentBattleType = oldType;
+                Heap.MissionActions = null;
+                Object.DestroyImmediate(Query.instance.gameObject);
                 CleanUp();
             }
         }
 
         // A shot pierces when its piercing reaches the armour of the side it hits (front within 45
         // degrees, back beyond 135, side between); a piercing shot that takes the last health destroys
-        // the unit and counts for the shooter.
+        // the unit, counts for the shooter and, the last enemy gone, wins.
         [Theory]
         [InlineData(0f, false)]
         [InlineData(90f, true)]
@@ -64,13 +144,15 @@ namespace Tanks.Tests
                 shooter.baseStat.koefPiercing = 1f;
                 shooter.baseStat.minDamage = shooter.baseStat.damage = 40f;
 
+                // Ended already: only the decision runs, not the exchange of results.
+                GameControl.gameState = _GameState.Ended;
                 shooter.HitTarget(target.transform.position, target, Vector3.zero, null, null);
 
                 Assert.Equal(pierced ? 0f : 40f, target.HPAttribute.HP);
                 Assert.Equal(pierced, target.IsDead());
                 Assert.Equal(pierced, RTMModel.enemyTanks[0].dead);
                 Assert.Equal(pierced ? 1 : 0, shooter.destroyedUnits);
-                Assert.Equal(GameEndStatus.None, RTMModel.gameEndStatus);
+                Assert.Equal(pierced ? GameEndStatus.Win : GameEndStatus.None, RTMModel.gameEndStatus);
             }
             finally
             {
@@ -79,12 +161,13 @@ namespace Tanks.Tests
             }
         }
 
-        // The end of a battle: a side with no unit standing loses (the enemy's fall ends only a network
-        // battle; a mission's triggers end their own), and when the time is up the points decide.
+        // The end of a battle: a side with no unit standing loses (in a mission as in a network battle),
+        // and when the time is up the points decide.
         [Theory]
         [InlineData(_GameMode.Single, _PlayerSide.SideA, true, false, false, 0, 0, GameEndStatus.Lose)]
         [InlineData(_GameMode.Multi, _PlayerSide.SideA, false, true, false, 0, 0, GameEndStatus.Win)]
-        [InlineData(_GameMode.Single, _PlayerSide.SideA, false, true, false, 0, 0, GameEndStatus.None)]
+        [InlineData(_GameMode.Single, _PlayerSide.SideA, false, true, false, 0, 0, GameEndStatus.Win)]
+        [InlineData(_GameMode.Single, _PlayerSide.SideA, false, false, false, 0, 0, GameEndStatus.None)]
         [InlineData(_GameMode.Multi, _PlayerSide.SideA, false, false, true, 3, 1, GameEndStatus.Win)]
         [InlineData(_GameMode.Multi, _PlayerSide.SideB, false, false, true, 3, 1, GameEndStatus.Lose)]
         [InlineData(_GameMode.Multi, _PlayerSide.SideB, false, false, true, 2, 2, GameEndStatus.Tie)]
@@ -116,6 +199,27 @@ namespace Tanks.Tests
             {
                 Heap.GameMode = oldMode;
                 Heap.side = oldSide;
+                CleanUp();
+            }
+        }
+
+        // A mission's trigger that loses the battle stands even with the enemy destroyed.
+        [Fact]
+        public void ScenarioLossStandsOverTheEnemysFall()
+        {
+            try
+            {
+                RTMModel.Clean();
+                Unit(Side.Self);
+                Unit(Side.Enemy).SetDead();
+                GameControl.gameState = _GameState.Ended;
+
+                EventExecutor.WinLoseScenario(false);
+
+                Assert.Equal(GameEndStatus.Lose, RTMModel.gameEndStatus);
+            }
+            finally
+            {
                 CleanUp();
             }
         }
