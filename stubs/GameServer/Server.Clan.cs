@@ -59,10 +59,10 @@ namespace GameServer
         private string CreateClan(UserState user, JObject body)
         {
             string name = ((string)body["name"] ?? string.Empty).Trim();
-            int price = Math.Abs((int)StaticData["def"][DefClanCreatePrice]);
+            int price = Math.Abs(Def(DefClanCreatePrice));
             if (InClan(user))
                 return Error(302, "ERRCLANMEMBER");
-            if ((int)user.U["l"] < (int)StaticData["def"][DefClanCreateMinLevel])
+            if ((int)user.U["l"] < Def(DefClanCreateMinLevel))
                 return Error(303, "ERRLEVEL");
             if (name.Length == 0 || clans.Values.Any(c => string.Equals((string)c["name"], name, StringComparison.OrdinalIgnoreCase)))
                 return Error(304, "ERRCLANNAMEEXIST");
@@ -107,11 +107,11 @@ namespace GameServer
             {
                 string key = (string)p["s"];
                 if (key == "flag")
-                    price += (int)StaticData["def"][DefClanChangeFlagPrice];
+                    price += Def(DefClanChangeFlagPrice);
                 else if (key == "logo")
-                    price += (int)StaticData["def"][DefClanChangeLogoPrice];
+                    price += Def(DefClanChangeLogoPrice);
                 else if (key == "tax")
-                    price += (int)StaticData["def"][DefClanChangeTaxPrice];
+                    price += Def(DefClanChangeTaxPrice);
             }
             if ((double)user.U["m"] < price)
                 return Error(306, "ERRMONEY");
@@ -159,7 +159,7 @@ namespace GameServer
         private string ChangeClanOwnerByTag(UserState user, JObject body)
         {
             UserState member = UserByTag((string)body["s"]);
-            int price = (int)StaticData["def"][DefClanChangeOwner];
+            int price = Def(DefClanChangeOwner);
             if (member == null || member == user || !SameClan(user, member) || OwnRank(user) != Owner)
                 return Error(307, "ERRCLANRANK");
             if ((double)user.U["m"] < price)
@@ -324,7 +324,7 @@ namespace GameServer
         private string SendDivMateGift(UserState user, JObject body)
         {
             UserState member = UserById((int)body["id"]);
-            int money = (int)StaticData["def"][DefSendGiftMoney], parts = (int)StaticData["def"][DefSendGiftParts];
+            int money = Def(DefSendGiftMoney), parts = Def(DefSendGiftParts);
             if (member == null || member == user || !SameClan(user, member))
                 return Error(308, "ERRCLANNOTMEMBER");
             if ((double)user.U["m"] < money || (int)user.U["pp"] < parts)

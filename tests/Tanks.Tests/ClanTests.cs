@@ -105,7 +105,7 @@ namespace Tanks.Tests
             }
         }
 
-        // The mail between two players: A sends B a gift (a mail with its reward) and a private mail; B reads the
+        // The mail between two players: A collects his market's money and sends B a gift (a mail with its reward) and a private mail; B reads the
         // private mail and deletes it, then claims the gift's reward; logged in again, he has it and his mailbox is empty.
         [Fact]
         public void PrivateMailReadAndDeletedGiftRewardClaimed()
@@ -113,6 +113,9 @@ namespace Tanks.Tests
             using (GameRun run = new GameRun("Start.clan.json"))
             {
                 string b = ClanOfTwo(run);
+                Assert.Equal("", run.Run("click UI Root/MainScreen/topMenu OnBtnClickBack; wait 2"));
+                Transform market = Object.FindObjectsOfType<BaseBuildingRenderer>().First(r => r.userBuilding != null && r.userBuilding.type == Tanks.BuildingType.Market).transform;
+                Assert.Equal("", run.Run("click UI Root/MainScreen/mainBase/" + market.parent.name + "/" + market.name + "; wait 2")); // the gift's money
                 ShowClanAgain(run);
                 OtherMember().gameObject.SendMessage("OnClick");
                 int id = OtherMember().GetMember().id;
@@ -140,15 +143,17 @@ namespace Tanks.Tests
             }
         }
 
-        // A (this process, level 10 from Start.clan.json) creates the clan "Steel" from the lobby and invites B, a
-        // new user in his own process, by tag; B accepts the invite from his mail. Returns B's prefs folder.
+        // A (this process, level 10 from Start.clan.json) creates the clan "Steel" from the lobby, the money he lacks
+        // paid in gold, and invites B, a new user in his own process, by tag; B accepts the invite from his mail.
+        // Returns B's prefs folder.
         internal static string ClanOfTwo(GameRun run)
         {
             string b = GameRun.NewPrefs();
             string tag = Regex.Match(run.RunOther(b, Login + "; tree"), "labelBattleTag \\[UILabel\\] \"#(\\w+)\"").Groups[1].Value;
             const string C = "UI Root/ClanCreateMenu(Clone)", I = "UI Root/ClanInviteMenu(Clone)";
             Assert.Equal("", run.Run(Login + "; click UI Root/MainMenu(Clone) OnBtnClickClan; wait 2; type " + C + "/inputClanName Steel; click " + C + " OnBtnClickSelectCountry;"
-                + "click " + C + "/countryGrid/countryRendererPrefab(Clone) OnBtnClickCountrySelect; click " + C + " OnBtnClickCreate; wait 3;"
+                + "click " + C + "/countryGrid/countryRendererPrefab(Clone) OnBtnClickCountrySelect; click " + C + " OnBtnClickCreate; wait 1;"
+                + "click UI Root/BuildingActionForGoldPopup(Clone) OnBtnClickUpgrade; wait 3;"
                 + "click " + Profile + " OnBtnClickInvite; type " + I + "/inputTag " + tag + "; click " + I + " OnBtnClickInvite; wait 2"));
             string invite = run.RunOther(b, Login + "; " + Mail + "; tree; click " + MailButton + " OnGoldButtonClick; wait 3; tree");
             Assert.Contains("button1Label [UILabel] \"mailbox.action.accept\"", invite);
@@ -165,6 +170,7 @@ namespace Tanks.Tests
         // the player's profile, GetProfile, which the profiles' issue answers).
         static void ShowClanAgain(GameRun run)
         {
+            UIUndoService.RegisterUndoAction(MainScreen.instance.ShowMain);
             MainScreen.instance.CurrentMenu.Close();
             MainScreen.instance.CurrentMenu = ClanProfileMenu.Show(Query.instance.clan, MainScreen.instance.ShowMain);
             run.Run("wait 2");
