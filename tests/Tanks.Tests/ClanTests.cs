@@ -105,8 +105,9 @@ namespace Tanks.Tests
             }
         }
 
-        // The mail between two players: A collects his market's money and sends B a gift (a mail with its reward) and a private mail; B reads the
-        // private mail and deletes it, then claims the gift's reward; logged in again, he has it and his mailbox is empty.
+        // The mail between two players: A collects his market's money and sends B a gift (a mail with its reward) and
+        // a private mail; B reads the private mail and deletes it, then claims the gift's reward; logged in again, he
+        // has it and his mailbox is empty.
         [Fact]
         public void PrivateMailReadAndDeletedGiftRewardClaimed()
         {
