@@ -47,7 +47,7 @@ namespace Player
             {
                 if (p.Name == "class" || p.Name == "children")
                     continue;
-                FieldInfo f = Field(c.GetType(), p.Name);
+                FieldInfo f = Assets.Field(c.GetType(), p.Name, typeof(MonoBehaviour));
                 if (f == null)
                 {
                     Console.WriteLine("[player] " + Folder + "/" + c.GetType().Name + ": no serialized field " + p.Name);
@@ -55,17 +55,6 @@ namespace Player
                 }
                 f.SetValue(c, Value(p.Value, f.FieldType, p.Name, owner));
             }
-        }
-
-        static FieldInfo Field(Type type, string name)
-        {
-            for (Type t = type; t != null && t != typeof(MonoBehaviour); t = t.BaseType)
-            {
-                FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f != null && (f.IsPublic || f.IsDefined(typeof(SerializeField), true)))
-                    return f;
-            }
-            return null;
         }
 
         static object Value(JsonElement v, Type type, string name, Transform owner)
