@@ -26,7 +26,8 @@ public class TopSearchPopup : UIMenu
         this.searchLabel.text = Localization.Get(this.searchForClan ? "topSearchPopup.divisionSearch" : "topSearchPopup.playerSearch");
         this.input.defaultText = Localization.Get(this.searchForClan ? "topSearchPopup.divisionInput" : "topSearchPopup.playerInput");
         this.input.characterLimit = !this.searchForClan ? 5 : 15;
-        this.input.validation = this.searchForClan ? UIInput.Validation.Alphanumeric : UIInput.Validation.Name;
+        // A battle tag holds digits (TriHex), a division's name is a name: the rules stood the other way round.
+        this.input.validation = this.searchForClan ? UIInput.Validation.Name : UIInput.Validation.Alphanumeric;
     }
 
     public void OnSearchClick()
