@@ -104,7 +104,7 @@ namespace GameServer
             user.U = new JObject
             {
                 { "i", id }, { "n", name }, { "s", Program.Md5(name + id + now) }, { "r", 0 },
-                { "l", (int)first["l"] }, { "g", (float?)first["m"] ?? 0 }, { "m", (float?)first["g"] ?? 0 },
+                { "l", (int)first["l"] }, { "g", (float?)first["g"] ?? 0 }, { "m", (float?)first["m"] ?? 0 },
                 { "lc", (string)body["lc"] ?? (string)start["locale"] }, { "r1", 0 }, { "r2", 0 },
                 { "r3", 0 }, { "sl", (int)StaticData["si"] }, { "r4", 0 },
                 { "v", (string)body["v"] ?? string.Empty }, { "w", (string)body["w"] ?? string.Empty },
@@ -114,7 +114,8 @@ namespace GameServer
             };
 
             // The buildings of zone 1: types from zone 1, levels from zone -1. The headquarters start
-            // with a full fuel tank (collected from the past), the others empty.
+            // with a full fuel tank, the market and the factory full (collected from the past), the
+            // others empty. A Ground slot is removable: it can be cleared for gold (Query.Build).
             JObject zone = Zone(1);
             JObject levelsOfZone = Zone(-1);
             int buildingId = id * 100;
@@ -125,15 +126,16 @@ namespace GameServer
                 if (type == 0)
                     continue;
                 JObject building = Building(type, level);
-                double collect = type == 1 && building != null ? now - (int)building["z"] * (double)building["p"] * 1000 : now;
+                double collect = (type == 1 || type == 3 || type == 4) && building != null ? now - (int)building["z"] * (double)building["p"] * 1000 : now;
                 user.Buildings.Add(new JObject
                 {
                     { "i", ++buildingId }, { "z", 1 }, { "e", type }, { "l", level },
-                    { "t", now - 1000 }, { "r", false }, { "c", collect }
+                    { "t", now - 1000 }, { "r", type == 19 }, { "c", collect }
                 });
             }
 
-            // The hangar: one unit of every tank that costs nothing, with full ammunition of its shell.
+            // The hangar: one unit of every tank that costs nothing, with full ammunition of its shell, a crew
+            // and no upgrade set (fa...d count the upgrade points set in each stat).
             int unitId = id * 100;
             foreach (JObject du in StaticData["du"])
             {
@@ -145,12 +147,13 @@ namespace GameServer
                 {
                     { "i", ++unitId }, { "t", du["i"] }, { "h", du["hx"] }, { "td", 0 }, { "sn", du["az"] },
                     { "st", shell == null ? 0 : (int)shell["i"] }, { "en", 0 }, { "et", 0 }, { "rd", false },
-                    { "rr", false }, { "up", 0 }, { "fa", du["fa"] }, { "ba", du["ba"] }, { "ra", du["ra"] },
-                    { "hx", du["hx"] }, { "s", du["sp"] }, { "ts", du["ts"] }, { "am", du["am"] }, { "ax", du["ax"] },
-                    { "v", du["vr"] }, { "g", du["rg"] }, { "a", du["at"] }, { "rn", du["rd"] }, { "pc", du["pc"] },
-                    { "d", du["dg"] }, { "mask", 0 }, { "name", du["n"] }, { "z", 1 }, { "p", 100 }, { "xc", 0 },
+                    { "rr", false }, { "up", 0 }, { "fa", 0 }, { "ba", 0 }, { "ra", 0 },
+                    { "hx", 0 }, { "s", 0 }, { "ts", 0 }, { "am", 0 }, { "ax", 0 },
+                    { "v", 0 }, { "g", 0 }, { "a", 0 }, { "rn", 0 }, { "pc", 0 },
+                    { "d", 0 }, { "mask", 0 }, { "name", du["n"] }, { "z", 1 }, { "p", 100 }, { "xc", 0 },
                     { "xt", 0 }, { "xu", 0 }, { "xd", 0 }, { "u", id }, { "su", 0 }
                 });
+                AddStartCrew(user, (JObject)user.Units.Last);
             }
 
             // One row per campaign; the start's finished campaigns have every episode done (easy).
@@ -165,6 +168,9 @@ namespace GameServer
                 }
                 user.Campaigns.Add(new JObject { { "i", campaign }, { "c", campaign }, { "h", 0 }, { "m", 0 }, { "e", episodes } });
             }
+            // The start's items in the user's bag.
+            foreach (JToken item in start["items"] ?? new JArray())
+                user.Items.Add(new JObject { { "id", user.Items.Count + 1 }, { "userId", id }, { "itemId", item["itemId"] }, { "amount", item["amount"] } });
             return user;
         }
 
@@ -180,7 +186,7 @@ namespace GameServer
             {
                 { "bc", new JArray() }, { "lf", Program.BaseUrl + "Static/" }, { "sv", StaticData["sv"] },
                 { "cv", Program.Version }, { "u", user.U }, { "uu", user.Units }, { "ub", user.Buildings },
-                { "uc", user.Campaigns }, { "us", new JArray() }, { "uw", new JArray() }, { "ur", user.Crews },
+                { "uc", user.Campaigns }, { "us", user.Shells }, { "uw", user.Wounds }, { "rr", Researches(user) }, { "ur", user.Crews },
                 { "ua", user.Offers }, { "ii", user.Items }, { "ume", user.Event }, { "ems", user.EventState }
             };
             foreach (KeyValuePair<string, JToken> mail in MailData(user))
