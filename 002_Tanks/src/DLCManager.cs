@@ -210,7 +210,8 @@ public class DLCManager : MonoBehaviour, IDisposable {
 										  Caching.CleanCache();
 									  }
 
-									  data.Add(keyName, assetBundleRef);
+									  // a later login loads the login's bundles again: the new copy replaces the one kept
+									  data[keyName] = assetBundleRef;
 
 									  if (downloadingMenu != null)
 										  downloadingMenu.UpdateState(1, currentBundleIndex, bundleInfos.Count, CurrentSize);

@@ -27,7 +27,8 @@ public static class Localization
 
     /// <summary>
     /// Name of the current language. Setting it picks that column of a loaded table, or else loads the
-    /// text asset of that name from the resources (keeping the texts there are when there is none).
+    /// text asset of that name from the resources (keeping the texts there are when there is none); the name is
+    /// kept in PlayerPrefs under "Language" for the next start.
     /// </summary>
     public static string language
     {
@@ -40,6 +41,7 @@ public static class Localization
             if (mLanguage == value) return;
             mLanguage = value;
             if (string.IsNullOrEmpty(value)) return;
+            PlayerPrefs.SetString("Language", value);
             if (IndexOfLanguage(value) >= 0)
             {
                 SelectColumn(IndexOfLanguage(value));

@@ -12,7 +12,7 @@ using UnityEngine;
 
 namespace Player
 {
-    public class PlayerHost : IDisposable
+    public partial class PlayerHost : IDisposable
     {
         public const float FrameTime = 1f / 30f;
         const int RequestTimeoutMs = 30000;
@@ -94,6 +94,8 @@ namespace Player
                     return Pause(true);
                 case "resume":
                     return Pause(false);
+                case "touch":
+                    return Touch(arg);
                 case "wait":
                     Wait(float.Parse(arg, CultureInfo.InvariantCulture));
                     return "";

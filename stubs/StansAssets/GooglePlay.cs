@@ -1,7 +1,7 @@
 // Stand-in for the Stan's Assets Google Play plugin (GooglePlayConnection, GooglePlayManager,
 // GoogleCloudMessageService and their results). Sign-in is not rebuilt: Connect signs in the player
-// that the settings file names (see SignInSettings); leaderboards, achievements and cloud messages
-// keep nothing and show nothing.
+// that the settings file names (see SignInSettings); leaderboards and achievements keep nothing and show
+// nothing; registering for cloud messages gives the device a token.
 using System;
 using SA.Common.Pattern;
 using UnityEngine;
@@ -147,10 +147,19 @@ public class GooglePlayManager : Singleton<GooglePlayManager>
 
 public class GoogleCloudMessageService : Singleton<GoogleCloudMessageService>
 {
-    /// <summary>Push messaging is not rebuilt, so no device is ever registered.</summary>
+    /// <summary>The device's token once registered, empty before.</summary>
     public string registrationId = string.Empty;
 
+    /// <summary>Raised with the device's token (the event's data, a string) when the device is registered.</summary>
+    public event System.Action<UnionAssets.FLE.CEvent> TokenReceived;
+
+    /// <summary>Registers the device for push messages: push messaging is not rebuilt, so the device's token is
+    /// made here, one for the run, and handed to the listeners.</summary>
     public void RgisterDevice()
     {
+        if (registrationId == string.Empty)
+            registrationId = "device-" + System.Guid.NewGuid().ToString("N");
+        if (TokenReceived != null)
+            TokenReceived(new UnionAssets.FLE.CEvent(registrationId));
     }
 }

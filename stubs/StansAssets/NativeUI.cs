@@ -1,8 +1,9 @@
 // Stand-in for the Stan's Assets native dialogs, notifications and utilities (AndroidNativeUtility,
 // AndroidRateUsPopUp, AN_PoupsProxy, AndroidMessage, AndroidNotificationManager,
 // IOSNotificationController, ISN_LocalNotification). There is no phone UI: messages go to the log,
-// the rate-us popup never answers, notifications are accepted and shown nowhere, and the system never
-// reports low memory.
+// the rate-us popup never answers, and the system never reports low memory. Scheduled local
+// notifications are kept until cancelled, each as a child object of the manager's object named by its
+// title, text and delay, so the player's tree shows them.
 using System;
 using SA.Common.Pattern;
 using UnityEngine;
@@ -58,14 +59,20 @@ public class AndroidNotificationManager : Singleton<AndroidNotificationManager>
 {
     private int lastId;
 
-    /// <summary>Accepts the notification and returns its id; nothing is shown.</summary>
+    /// <summary>Keeps the notification, to be shown in that many seconds; returns its id.</summary>
     public int ScheduleLocalNotification(string title, string message, int seconds)
     {
-        return ++lastId;
+        ++lastId;
+        GameObject shown = new GameObject(title + ": " + message + " (in " + seconds + " s)");
+        shown.transform.parent = transform;
+        Debug.Log("Notification " + lastId + " scheduled: " + shown.name);
+        return lastId;
     }
 
     public void CancelAllLocalNotifications()
     {
+        for (int i = transform.childCount - 1; i >= 0; i--)
+            DestroyImmediate(transform.GetChild(i).gameObject);
     }
 }
 

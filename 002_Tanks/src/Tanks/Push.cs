@@ -193,10 +193,13 @@ namespace Tanks
 
 		public static void RegDeviceForPushNotifications()
 		{
+			GoogleCloudMessageService.Instance.TokenReceived += OnTokenReceived;
+			GoogleCloudMessageService.Instance.RgisterDevice();
 		}
 		
 		private static void OnTokenReceived (UnionAssets.FLE.CEvent e)
 		{
+			Query.instance.InitializeForPush(Query.DevicePlatform.ANDROID, (string)e.data);
 		}
 	}
 }
