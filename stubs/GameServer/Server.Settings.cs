@@ -89,14 +89,14 @@ namespace GameServer
             if (du == null)
                 return Error(100, "ERR");
             float money = (float)du["m"], gold = (float)du["g"];
-            if ((float)user.U["m"] < money || (float)user.U["g"] < gold)
+            if (Money(user) < money || Gold(user) < gold)
                 return Error(103, "ERRINSUFFICIENTRESOURCES");
             if ((int)user.U["sl"] <= user.Units.Count)
                 return Error(100, "ERRSLOTEXIST");
             if ((int)user.U["l"] < (int)du["lm"])
                 return Error(100, "ERRLEVEL");
-            user.U["m"] = (float)user.U["m"] - money;
-            user.U["g"] = (float)user.U["g"] - gold;
+            AddMoney(user, -money);
+            AddGold(user, -gold);
             JObject unit = NewUnit(user, du);
             user.Units.Add(unit);
             return Ok(new JArray(unit).ToString(Formatting.None));

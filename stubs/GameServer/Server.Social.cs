@@ -21,7 +21,7 @@ namespace GameServer
         {
             UserState other = Linked(SocialId(body), user);
             string reply = other == null ? "{'r':0}"
-                : "{'r':1,'d':[" + (int)other.U["l"] + "," + (int)(float)other.U["g"] + "]}";
+                : "{'r':1,'d':[" + (int)other.U["l"] + "," + (int)Gold(other) + "]}";
             return Ok(reply);
         }
 
@@ -92,7 +92,7 @@ namespace GameServer
             if (count == 0)
                 return Error(100, "ERR");
             user.FriendRewardDay = Program.Now() / DayMs;
-            user.U["g"] = (float)user.U["g"] + count * (int)StaticData["def"][(int)DefUserFriendReward];
+            AddGold(user, count * Def(DefUserFriendReward));
             return Ok("OK");
         }
 
@@ -157,9 +157,9 @@ namespace GameServer
             if ((flags & (1 << FlagChangeName)) != 0)
             {
                 float price = (float)StaticData["cn"];
-                if ((float)user.U["g"] < price)
+                if (Gold(user) < price)
                     return Error(103, "ERRINSUFFICIENTRESOURCES");
-                user.U["g"] = (float)user.U["g"] - price;
+                AddGold(user, -price);
             }
             user.U["b"] = flags | (1 << FlagChangeName);
             user.U["n"] = name;
