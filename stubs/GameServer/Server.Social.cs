@@ -126,8 +126,7 @@ namespace GameServer
         // Another player's public profile by id (the battle tag's number).
         private string GetProfile(UserState user, JObject body)
         {
-            int id = (int)body["id"];
-            UserState other = users.Values.FirstOrDefault(u => (int)u.U["i"] == id);
+            UserState other = UserById((int)body["id"]);
             if (other == null)
                 return Error(108, "ERRNOSUCHUSER");
             return new JObject { { "r", true }, { "o", Profile(other) } }.ToString(Formatting.None);
@@ -139,7 +138,7 @@ namespace GameServer
             return new JObject
             {
                 { "id", user.U["i"] }, { "name", user.U["n"] }, { "level", user.U["l"] },
-                { "clan_position", user.U["clan_position"] ?? 0 }, { "rating", user.U["r"] }, { "clan", null },
+                { "clan_position", user.U["clan_position"] ?? 0 }, { "rating", user.U["r"] }, { "clan", UserClan(user) },
                 { "stats", new JArray(user.U["r2"], user.U["r3"], user.U["r4"]) }, { "bestTanks", best }
             };
         }
@@ -168,8 +167,9 @@ namespace GameServer
 
         private const int FlagChangeName = 1;
 
-        // The top lists: the server's players ranked by rating (the user's own row with its place), the
-        // clans (none kept by this server yet), tournament divisions and death matches.
+        // The top lists: the server's players ranked by rating, its clans by level, then experience (each list
+        // with the user's own row and its place); tournament divisions and death matches, of which this server
+        // keeps no results, are empty.
         private string GetBattleTops(UserState user, JObject body)
         {
             List<UserState> ranked = users.Values.OrderByDescending(u => (int)u.U["r"]).ThenBy(u => (int)u.U["i"]).ToList();
@@ -186,10 +186,20 @@ namespace GameServer
                 if (ranked[i] == user)
                     own = row;
             }
+            JArray clanRows = new JArray();
+            JObject ownClan = null;
+            foreach (JObject clan in clans.Values.OrderByDescending(c => (int)c["level"]).ThenByDescending(c => (double)c["treasury"]).ThenBy(c => (int)c["id"]))
+            {
+                JObject row = JObject.Parse(ClanReply(clan));
+                row["place"] = clanRows.Count + 1;
+                clanRows.Add(row);
+                if ((int)row["id"] == ((int?)user.U["clan_id"] ?? 0))
+                    ownClan = row;
+            }
             JObject top = new JObject
             {
-                { "clans", new JArray() }, { "battles", battles }, { "tournaments", new JArray() },
-                { "deathmatches", new JArray() }, { "clan", null }, { "battle", own }
+                { "clans", clanRows }, { "battles", battles }, { "tournaments", new JArray() },
+                { "deathmatches", new JArray() }, { "clan", ownClan }, { "battle", own }
             };
             return new JObject { { "r", true }, { "o", top } }.ToString(Formatting.None);
         }
