@@ -57,7 +57,6 @@ namespace GameServer
         private static int Parts(UserState user) { return (int)user.U["pp"]; }
         private static void AddMoney(UserState user, double n) { user.U["m"] = (float)(Money(user) + n); }
         private static void AddGold(UserState user, double n) { user.U["g"] = (float)(Gold(user) + n); }
-        private static void AddParts(UserState user, int n) { user.U["pp"] = Parts(user) + n; }
 
         private static int NextId(JArray rows, string key, int first)
         {
@@ -119,15 +118,6 @@ namespace GameServer
                 if ((int)item["amount"] == 0)
                     item.Remove();
             }
-        }
-
-        private void GiveItems(UserState user, int itemId, int amount)
-        {
-            JObject item = user.Items.Cast<JObject>().FirstOrDefault(i => (int)i["itemId"] == itemId);
-            if (item != null)
-                item["amount"] = (int)item["amount"] + amount;
-            else
-                user.Items.Add(new JObject { { "id", NextId(user.Items, "id", 1) }, { "userId", user.U["i"] }, { "itemId", itemId }, { "amount", amount } });
         }
 
         // Bonus rows {t, n, o} as EvolveService.HasRequirements counts what the user owns.
@@ -466,6 +456,9 @@ namespace GameServer
 
         #region research and buying
 
+        // The upgrade types of each class (HangarUnit.upgradeListByClass): attack, defence, electroparts, movement.
+        private static readonly int[][] upgradeClasses = { new[] { 14, 11, 12, 13 }, new[] { 2, 1, 3, 4 }, new[] { 8, 7, 9, 10 }, new[] { 5, 6 } };
+
         // Starts researching vehicle u (up 0) or its upgrade up: the requirements are paid, a vehicle's
         // research ends after its time requirement (minutes), an upgrade's at once.
         private string ResearchUnit(UserState user, JObject body)
@@ -490,7 +483,15 @@ namespace GameServer
                 JObject config = UpgradeConfig(du);
                 if (config == null || up > 12)
                     return Error(100, "ERR");
-                requirements = new List<JToken> { new JObject { { "t", 0 }, { "n", config["m"] } } };
+                // money, and the evolve part of the upgrade's class (ResearchService.GetReqComponentId)
+                int type = (int)config["u" + up];
+                int upgradeClass = Array.FindIndex(upgradeClasses, c => c.Contains(type));
+                JToken part = StaticData["ii"].FirstOrDefault(i => (string)i["type"] == "EvolvePart" && (int)i["param"] == upgradeClass);
+                requirements = new List<JToken>
+                {
+                    new JObject { { "t", 0 }, { "n", config["m"] } },
+                    new JObject { { "t", 4 }, { "o", part == null ? 0 : (int)part["id"] }, { "n", config["c"] } }
+                };
             }
             if (!HasRequirements(user, requirements))
                 return Error(103, "ERRINSUFFICIENTRESOURCES");
@@ -684,7 +685,7 @@ namespace GameServer
             int amount = common == null || (int)common["param"] <= 0 ? 0 : experience / (int)common["param"];
             crew.Remove();
             if (amount > 0)
-                GiveItems(user, 90, amount);
+                AddItem(user, 90, amount);
             return Ok(amount > 0 ? "90," + amount : string.Empty);
         }
 

@@ -13,9 +13,9 @@ namespace Tanks.Tests
         const string MainMenu = "UI Root/MainMenu(Clone)", Hangar = "UI Root/HangarMenu(Clone)",
             Research = "UI Root/ResearchMenu(Clone)", Academy = "UI Root/AcademyPopup(Clone)";
 
-        // The lobby, with what other areas' screens logged on the way left out. A menu of an earlier run in this
-        // process (destroyed without closing) must not hear the hangar's changes, as in a new process. A start that
-        // stays on the login screen (a first run in a process now and then does) is started anew.
+        // The lobby. A menu of an earlier run in this process (destroyed without closing) must not hear the hangar's
+        // changes, as in a new process. A start that stays on the login screen (a first run in a process now and
+        // then does) is started anew.
         static GameRun Lobby()
         {
             for (int i = 0; ; i++)
@@ -23,10 +23,7 @@ namespace Tanks.Tests
                 typeof(Query).GetField("onHangarChanged", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
                 GameRun run = GameRun.Lobby();
                 if (Player.PlayerHost.Find("UI Root/MainScreen") != null || i == 2)
-                {
-                    run.Exceptions.Clear();
                     return run;
-                }
                 run.Dispose();
             }
         }
@@ -34,8 +31,11 @@ namespace Tanks.Tests
         // Logs in again as the game starts (LogUser, then the static data that turns the user's units into the hangar's).
         static void LogInAgain(GameRun run)
         {
-            Query.instance.LogUser(() => Query.instance.LoadStatic(() => { }, null), null, "{}");
-            run.Run("wait 2");
+            bool loaded = false;
+            Query.instance.LogUser(() => Query.instance.LoadStatic(() => loaded = true, null), null, "{}");
+            for (int i = 0; i < 10 && !loaded; i++)
+                run.Run("wait 1");
+            Assert.True(loaded);
         }
 
         static HangarUnit SelectedTank()
@@ -87,8 +87,11 @@ namespace Tanks.Tests
                     "click " + Research + " OnBuyUpgradeClick; wait 2");
                 UserResearch research = ResearchService.Instance.GetOrCreateResearch(200);
                 Assert.Equal(ResearchState.Researching, ResearchService.Instance.GetState(research));
+                // the menu's research is the started one: its speed-up costs the 10 minutes left at 1 gold each
+                float gold = Query.instance.CurrentUser.gold;
                 run.RunClean("click " + Research + " OnSpeedUpClick; wait 2");
                 Assert.Equal(ResearchState.Researched, ResearchService.Instance.GetState(research));
+                Assert.Equal(gold - 10, Query.instance.CurrentUser.gold);
 
                 run.RunClean("click " + Research + " OnBuyClick; wait 1; click UI Root/Dialog screen(Clone) OnYesButton; wait 2;" +
                     "click UI Root/MainScreen/topMenu ShowNavigation; wait 1; click UI Root/NavigationMenu(Clone) OnBtnClickShowHangar; wait 2");
