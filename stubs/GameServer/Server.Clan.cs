@@ -71,7 +71,7 @@ namespace GameServer
             {
                 double gold = GoldForMoney(price - money);
                 if ((double)user.U["g"] < gold)
-                    return Error(305, "ERRGOLD");
+                    return Error(103, "ERRINSUFFICIENTRESOURCES");
                 user.U["g"] = (double)user.U["g"] - gold;
                 user.U["m"] = 0;
             }
@@ -171,7 +171,7 @@ namespace GameServer
             return Ok("OK");
         }
 
-        // A colonel or better sends a member of lower rank away; the kick waits for him at his next device check.
+        // A colonel or better sends a member of lower rank away.
         private string FireFromClan(UserState user, JObject body)
         {
             UserState member = UserById((int)body["id"]);
@@ -271,7 +271,7 @@ namespace GameServer
                 return Error(100, "ERR");
             int gold = (int)packs[index];
             if ((double)user.U["g"] < gold)
-                return Error(305, "ERRGOLD");
+                return Error(103, "ERRINSUFFICIENTRESOURCES");
             user.U["g"] = (double)user.U["g"] - gold;
             double treasury = (double)clan["treasury"] + gold * (double)StaticData["cldgpm"][index];
             JObject next;
@@ -331,7 +331,7 @@ namespace GameServer
                 return Error(306, "ERRMONEY");
             user.U["m"] = (double)user.U["m"] - money;
             user.U["pp"] = (int)user.U["pp"] - parts;
-            JArray rewards = new JArray(Reward(0, money), Reward(2, parts));
+            JArray rewards = new JArray(MailBonus(0, money), MailBonus(2, parts));
             SendMail(member, user, 0, "mailbox.gift.subject", "mailbox.gift.message", (int)user.U["clan_id"], rewards);
             return Ok("OK");
         }
@@ -437,12 +437,12 @@ namespace GameServer
             return ClanLevels().FirstOrDefault(l => (int)l["level"] == level);
         }
 
-        // Gold for the money a player lacks, at the money offer's ratio (BuildingActionForGoldPopup.calculateRatio
-        // of "money_offer_01": the offer's gold over its money).
+        // Gold for the money a player lacks at the price of the shop's "money_offer_01" (the "so" row named so), as
+        // ClanCreateMenu takes it (BuildingActionForGoldPopup.calculateRatio); no such offer: no price.
         private double GoldForMoney(double money)
         {
-            JObject offer = StaticData["of"].Cast<JObject>().FirstOrDefault(o => (string)o["n"] == "money_offer_01");
-            return offer == null ? double.MaxValue : Math.Ceiling(money * (double)offer["g"] / (double)offer["m"]);
+            JObject offer = StaticData["so"].Cast<JObject>().FirstOrDefault(o => (string)o["l"] == "money_offer_01");
+            return offer == null ? double.MaxValue : money * (double)offer["m"];
         }
 
         #endregion
