@@ -50,10 +50,8 @@ namespace GameServer
                 user.FeedbackRewarded = true;
                 foreach (JObject bonus in StaticData["fbb"] ?? new JArray())
                 {
-                    int itemId = (int)bonus["o"];
-                    GiveItems(user, itemId, (int)bonus["n"]);
-                    JToken stack = user.Items.First(i => (int)i["itemId"] == itemId)["id"];
-                    bonuses.Add(new JObject { { "i", stack }, { "t", bonus["t"] }, { "n", bonus["n"] }, { "o", itemId } });
+                    int stack = AddItem(user, (int)bonus["o"], (int)bonus["n"]);
+                    bonuses.Add(new JObject { { "i", stack }, { "t", bonus["t"] }, { "n", bonus["n"] }, { "o", bonus["o"] } });
                 }
             }
             return Ok(bonuses.ToString(Formatting.None));
