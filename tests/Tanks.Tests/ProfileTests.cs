@@ -48,14 +48,21 @@ namespace Tanks.Tests
             }
         }
 
-        // Two players on the server, listed on the players' tab by rating, then by who came first.
+        // The first player's clan on the clans' tab; two players on the server, listed on the players' tab by rating,
+        // then by who came first.
         [Fact]
-        public void TopsListPlayersInOrder()
+        public void TopsListClansAndPlayersInOrder()
         {
-            using (GameRun run = GameRun.Lobby())
+            using (GameRun run = GameRun.Lobby("Start.clan.json"))
             {
+                const string C = "UI Root/ClanCreateMenu(Clone)";
+                run.RunClean("click UI Root/MainMenu(Clone) OnBtnClickClan; wait 2; type " + C + "/inputClanName Steel; click " + C + " OnBtnClickSelectCountry;" +
+                    "click " + C + "/countryGrid/countryRendererPrefab(Clone) OnBtnClickCountrySelect; click " + C + " OnBtnClickCreate; wait 1;" +
+                    "click UI Root/BuildingActionForGoldPopup(Clone) OnBtnClickUpgrade; wait 3");
                 NextPlayer(run);
-                run.RunClean("click UI Root/MainMenu(Clone) OnBtnClickTop; wait 2; click UI Root/TopPopup(Clone) OnPlayersTabClick; wait 1");
+                run.RunClean("click UI Root/MainMenu(Clone) OnBtnClickTop; wait 2");
+                Assert.Matches("clanNameLabel \\[UILabel\\] \"Steel\"\\s+powerLabel \\[UILabel\\] \"0\"\\s+placeLabel \\[UILabel\\] \"1\"", run.Host.Tree());
+                run.RunClean("click UI Root/TopPopup(Clone) OnPlayersTabClick; wait 1");
                 string tree = run.Host.Tree();
                 int first = tree.IndexOf("nameLabel [UILabel] \"Guest1\""), second = tree.IndexOf("nameLabel [UILabel] \"Guest2\"");
                 Assert.True(first > 0 && second > first, tree);
