@@ -70,10 +70,12 @@ namespace GameServer
                     continue;
                 }
                 long away = Program.Now() - (long)f.U["gt"];
+                JObject clan = UserClan(f);
                 list.Add(new JObject
                 {
-                    { "id", f.U["i"] }, { "n", f.U["n"] }, { "l", f.U["l"] }, { "s", id }, { "r", f.U["r"] },
-                    { "t", f.U["tr"] }, { "ci", f.U["clan_id"] ?? 0 }, { "cn", "" }, { "d", away / 60000 }, { "a", away < DayMs ? 1 : 0 }, { "cl", "" }
+                    { "id", f.U["i"] }, { "n", f.U["n"] }, { "l", f.U["l"] }, { "s", id }, { "r", f.U["r"] }, { "t", f.U["tr"] },
+                    { "ci", f.U["clan_id"] ?? 0 }, { "cn", clan == null ? "" : clan["name"] }, { "d", away / 60000 },
+                    { "a", away < DayMs ? 1 : 0 }, { "cl", clan == null ? "" : clan["logo"] }
                 });
             }
             return new JObject { { "r", true }, { "o", list } }.ToString(Formatting.None);
