@@ -542,32 +542,9 @@ namespace GameServer
                 AddMoney(user, -money);
                 AddParts(user, -parts);
             }
-            JObject unit = NewUnit(user, du);
+            JObject unit = NewUnit(du, NextId(user.Units, "i", (int)user.U["i"] * 100 + 1), (int)user.U["i"]);
             user.Units.Add(unit);
             return Ok(new JObject { { "unit", unit } }.ToString(Formatting.None));
-        }
-
-        // A unit row of a vehicle as the new user's are (Server.NewUser): full health and ammunition, no upgrades.
-        private JObject NewUnit(UserState user, JObject du)
-        {
-            JToken shell = StaticData["ss"].FirstOrDefault(s => (int)s["ut"] == (int)du["t"] && (int)s["s"] == (int)du["sz"]);
-            JObject unit = new JObject
-            {
-                { "i", NextId(user.Units, "i", (int)user.U["i"] * 100 + 1) }, { "t", du["i"] }, { "h", du["hx"] }, { "td", 0 },
-                { "sn", du["az"] }, { "st", shell == null ? 0 : (int)shell["i"] }, { "en", 0 }, { "et", 0 }, { "rd", false },
-                { "rr", false }, { "up", 0 }
-            };
-            foreach (string key in upgradeKeys.Skip(1))
-                unit.Add(key, 0);
-            unit.Add("mask", 0);
-            unit.Add("name", du["n"]);
-            unit.Add("z", 1);
-            unit.Add("p", 100);
-            foreach (string key in new[] { "xc", "xt", "xu", "xd" })
-                unit.Add(key, 0);
-            unit.Add("u", user.U["i"]);
-            unit.Add("su", 0);
-            return unit;
         }
 
         #endregion

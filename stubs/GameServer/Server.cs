@@ -104,7 +104,7 @@ namespace GameServer
             user.U = new JObject
             {
                 { "i", id }, { "n", name }, { "s", Program.Md5(name + id + now) }, { "r", 0 },
-                { "l", (int)first["l"] }, { "g", (float?)first["g"] ?? 0 }, { "m", (float?)first["m"] ?? 0 },
+                { "l", (int?)start["level"] ?? (int)first["l"] }, { "g", (float?)first["g"] ?? 0 }, { "m", (float?)first["m"] ?? 0 },
                 { "lc", (string)body["lc"] ?? (string)start["locale"] }, { "r1", 0 }, { "r2", 0 },
                 { "r3", 0 }, { "sl", (int)StaticData["si"] }, { "r4", 0 },
                 { "v", (string)body["v"] ?? string.Empty }, { "w", (string)body["w"] ?? string.Empty },
@@ -136,25 +136,14 @@ namespace GameServer
                 });
             }
 
-            // The hangar: one unit of every tank that costs nothing, with full ammunition of its shell, a crew
-            // and no upgrade set (fa...d count the upgrade points set in each stat).
+            // The hangar: one unit (the start's "copies" units) of every tank that costs nothing, with full ammunition of
+            // its shell, a crew and no upgrade set.
             int unitId = id * 100;
-            foreach (JObject du in StaticData["du"])
+            foreach (JObject du in StaticData["du"].SelectMany(d => Enumerable.Repeat(d, (int?)start["copies"] ?? 1)))
             {
                 if ((float)du["m"] != 0 || (float)du["g"] != 0)
                     continue;
-                JObject shell = StaticData["ss"].Cast<JObject>()
-                    .FirstOrDefault(s => (int)s["ut"] == (int)du["t"] && (int)s["s"] == (int)du["sz"]);
-                user.Units.Add(new JObject
-                {
-                    { "i", ++unitId }, { "t", du["i"] }, { "h", du["hx"] }, { "td", 0 }, { "sn", du["az"] },
-                    { "st", shell == null ? 0 : (int)shell["i"] }, { "en", 0 }, { "et", 0 }, { "rd", false },
-                    { "rr", false }, { "up", 0 }, { "fa", 0 }, { "ba", 0 }, { "ra", 0 },
-                    { "hx", 0 }, { "s", 0 }, { "ts", 0 }, { "am", 0 }, { "ax", 0 },
-                    { "v", 0 }, { "g", 0 }, { "a", 0 }, { "rn", 0 }, { "pc", 0 },
-                    { "d", 0 }, { "mask", 0 }, { "name", du["n"] }, { "z", 1 }, { "p", 100 }, { "xc", 0 },
-                    { "xt", 0 }, { "xu", 0 }, { "xd", 0 }, { "u", id }, { "su", 0 }
-                });
+                user.Units.Add(NewUnit(du, ++unitId, id));
                 AddStartCrew(user, (JObject)user.Units.Last);
             }
 
@@ -171,12 +160,31 @@ namespace GameServer
                 user.Campaigns.Add(new JObject { { "i", campaign }, { "c", campaign }, { "h", 0 }, { "m", 0 }, { "e", episodes } });
             }
             GiveStartItems(user);
+            JoinEvent(user);
             return user;
         }
 
         private JObject Zone(int number)
         {
             return StaticData["z"].Cast<JObject>().First(z => (int)z["z"] == number);
+        }
+
+        // A unit of the default unit du as the user object carries it (UserUnitConverter), with full ammunition of its shell
+        // and no upgrade set (fa...d count the upgrade points set in each stat).
+        private JObject NewUnit(JToken du, int unitId, int userId)
+        {
+            JObject shell = StaticData["ss"].Cast<JObject>()
+                .FirstOrDefault(s => (int)s["ut"] == (int)du["t"] && (int)s["s"] == (int)du["sz"]);
+            return new JObject
+            {
+                { "i", unitId }, { "t", du["i"] }, { "h", du["hx"] }, { "td", 0 }, { "sn", du["az"] },
+                { "st", shell == null ? 0 : (int)shell["i"] }, { "en", 0 }, { "et", 0 }, { "rd", false },
+                { "rr", false }, { "up", 0 }, { "fa", 0 }, { "ba", 0 }, { "ra", 0 },
+                { "hx", 0 }, { "s", 0 }, { "ts", 0 }, { "am", 0 }, { "ax", 0 },
+                { "v", 0 }, { "g", 0 }, { "a", 0 }, { "rn", 0 }, { "pc", 0 },
+                { "d", 0 }, { "mask", 0 }, { "name", du["n"] }, { "z", 1 }, { "p", 100 }, { "xc", 0 },
+                { "xt", 0 }, { "xu", 0 }, { "xd", 0 }, { "u", userId }, { "su", 0 }
+            };
         }
 
         // The whole user object that Query.Login parses.
