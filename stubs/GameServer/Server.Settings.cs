@@ -95,7 +95,7 @@ namespace GameServer
                 return Error(100, "ERRLEVEL");
             AddMoney(user, -money);
             AddGold(user, -gold);
-            JObject unit = NewUnit(user, du);
+            JObject unit = NewUnit(du, NextId(user.Units, "i", (int)user.U["i"] * 100 + 1), (int)user.U["i"]);
             user.Units.Add(unit);
             return Ok(new JArray(unit).ToString(Formatting.None));
         }

@@ -13,8 +13,6 @@ namespace GameServer
 {
     public partial class Server
     {
-        private const long DayMs = 24L * 60 * 60 * 1000;
-
         // {'r':0}: no other account has this network id; {'r':1,'d':[level,gold]}: one has (the client
         // asks before switching to it).
         private string AccountLinked(UserState user, JObject body)
@@ -75,7 +73,7 @@ namespace GameServer
                 {
                     { "id", f.U["i"] }, { "n", f.U["n"] }, { "l", f.U["l"] }, { "s", id }, { "r", f.U["r"] }, { "t", f.U["tr"] },
                     { "ci", f.U["clan_id"] ?? 0 }, { "cn", clan == null ? "" : clan["name"] }, { "d", away / 60000 },
-                    { "a", away < DayMs ? 1 : 0 }, { "cl", clan == null ? "" : clan["logo"] }
+                    { "a", away < Day ? 1 : 0 }, { "cl", clan == null ? "" : clan["logo"] }
                 });
             }
             return new JObject { { "r", true }, { "o", list } }.ToString(Formatting.None);
@@ -93,7 +91,7 @@ namespace GameServer
             int count = ActiveFriends(user);
             if (count == 0)
                 return Error(100, "ERR");
-            user.FriendRewardDay = Program.Now() / DayMs;
+            user.FriendRewardDay = (long)(Program.Now() / Day);
             AddGold(user, count * Def(DefUserFriendReward));
             return Ok("OK");
         }
@@ -102,10 +100,10 @@ namespace GameServer
 
         private int ActiveFriends(UserState user)
         {
-            if (user.FriendRewardDay == Program.Now() / DayMs)
+            if (user.FriendRewardDay == (long)(Program.Now() / Day))
                 return 0;
             return user.Friends.Count(id => users.Values.Any(u => ((string)u.U["v"] == id || (string)u.U["s"] == id)
-                && (Program.Now() - (long)u.U["gt"]) / DayMs == 0));
+                && Program.Now() - (long)u.U["gt"] < Day));
         }
 
         private string AddFriends(UserState user, JObject body)
