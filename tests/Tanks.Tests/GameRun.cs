@@ -77,7 +77,7 @@ namespace Tanks.Tests
         public void RunClean(string commands)
         {
             Assert.Equal("", Run(commands));
-            Assert.Empty(Exceptions);
+            Assert.True(Exceptions.Count == 0, string.Join("\n", Exceptions));
         }
 
         public void Dispose()
