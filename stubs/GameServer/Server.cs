@@ -112,6 +112,8 @@ namespace GameServer
                 { "z1", 1 << 1 }, { "z2", 0 }, { "sa", 0 }, { "rs", 0 }, { "sy", 0 }, { "rg", 0 },
                 { "ts", (string)start["ts"] }, { "gt", now }, { "drt", 0 }, { "dri", 0 }
             };
+            if (start["level"] != null)
+                user.U["l"] = (int)start["level"]; // a start at a later level (Start.clan.json)
 
             // The buildings of zone 1: types from zone 1, levels from zone -1. The headquarters start
             // with a full fuel tank, the market and the factory full (collected from the past), the
@@ -187,6 +189,8 @@ namespace GameServer
             };
             foreach (KeyValuePair<string, JToken> mail in MailData(user))
                 reply.Add(mail.Key, mail.Value);
+            if (UserClan(user) != null)
+                reply.Add("clan", UserClan(user));
             return reply.ToString(Formatting.None);
         }
 
