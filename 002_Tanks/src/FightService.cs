@@ -86,6 +86,7 @@ public class FightService : AbstractService
 
             if (receivedData != null)
             {
+                AddCache(typeof(DeathMatchEvent), receivedData);
                 ProcessAction(onGet, receivedData);
             }
         },

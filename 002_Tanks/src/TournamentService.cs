@@ -64,14 +64,14 @@ public class TournamentService : AbstractService
 
 	public void GetTournament(System.Action onComplete = null, System.Action<Tournament> onGet = null, System.Action<RequestResult> onError = null)
 	{
-		// The result is cached in Query.instance.tournament before onGet runs, so handlers see the
-		// new data. No failure handler is passed here.
+		// The result is cached in the service's cache (read back through GetCache<Tournament>)
+		// before onGet runs, so handlers see the new data. No failure handler is passed here.
 		NetworkHelper.SendReceiveData<Tournament>("GetTournament", JsonHelper.EmptyParameters, (Tournament receivedData, string serverTime) =>
 		{
 			ProcessAction(onComplete);
 			if (receivedData != null)
 			{
-				Query.instance.tournament = receivedData;
+				AddCache(typeof(Tournament), receivedData);
 				ProcessAction(onGet, receivedData);
 			}
 		}, onError, null);

@@ -437,11 +437,6 @@ namespace GameServer
             return ClanLevels().FirstOrDefault(l => (int)l["level"] == level);
         }
 
-        private int Def(int index)
-        {
-            return (int)StaticData["def"][index];
-        }
-
         // Gold for the money a player lacks, at the money offer's ratio (BuildingActionForGoldPopup.calculateRatio
         // of "money_offer_01": the offer's gold over its money).
         private double GoldForMoney(double money)

@@ -114,6 +114,8 @@ namespace GameServer
             };
             if (start["level"] != null)
                 user.U["l"] = (int)start["level"]; // a start at a later level (Start.clan.json)
+            if (start["tier"] != null)
+                user.U["tr"] = (int)start["tier"]; // a start at a later tier (Start.pvp.json)
 
             // The buildings of zone 1: types from zone 1, levels from zone -1. The headquarters start
             // with a full fuel tank, the market and the factory full (collected from the past), the
@@ -136,11 +138,14 @@ namespace GameServer
                 });
             }
 
-            // The hangar: one unit of every tank that costs nothing, with full ammunition of its shell and a crew.
+            // The hangar: one unit of every tank that costs nothing (or the start's "units", tank ids: Start.pvp.json),
+            // with full ammunition of its shell and a crew.
             int unitId = id * 100;
-            foreach (JObject du in StaticData["du"])
+            IEnumerable<JObject> hangar = start["units"] == null ? StaticData["du"].Cast<JObject>()
+                : start["units"].Select(t => StaticData["du"].Cast<JObject>().First(du => (int)du["i"] == (int)t));
+            foreach (JObject du in hangar)
             {
-                if ((float)du["m"] != 0 || (float)du["g"] != 0)
+                if (start["units"] == null && ((float)du["m"] != 0 || (float)du["g"] != 0))
                     continue;
                 JObject shell = StaticData["ss"].Cast<JObject>()
                     .FirstOrDefault(s => (int)s["ut"] == (int)du["t"] && (int)s["s"] == (int)du["sz"]);
@@ -207,7 +212,10 @@ namespace GameServer
         // The device check: the state waiting for the user (a clan kick, a tournament invite), none here.
         private string TryDevice(UserState user, JObject body)
         {
-            return new JObject { { "r", true }, { "Data", new JObject() } }.ToString(Formatting.None);
+            JObject data = new JObject();
+            if (WaitingTournamentInvite(user) != null)
+                data.Add("tournamentInvite", WaitingTournamentInvite(user)); // Server.Pvp.cs
+            return new JObject { { "r", true }, { "Data", data } }.ToString(Formatting.None);
         }
 
         // A storage limit as the client's SetLimits counts it: the built storages of that type and the
