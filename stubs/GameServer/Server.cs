@@ -112,10 +112,6 @@ namespace GameServer
                 { "z1", 1 << 1 }, { "z2", 0 }, { "sa", 0 }, { "rs", 0 }, { "sy", 0 }, { "rg", 0 },
                 { "ts", (string)start["ts"] }, { "gt", now }, { "drt", 0 }, { "dri", 0 }
             };
-            if (start["level"] != null)
-                user.U["l"] = (int)start["level"]; // a start at a later level (Start.clan.json)
-            if (start["tier"] != null)
-                user.U["tr"] = (int)start["tier"]; // a start at a later tier (Start.pvp.json)
 
             // The buildings of zone 1: types from zone 1, levels from zone -1. The headquarters start
             // with a full fuel tank, the market and the factory full (collected from the past), the
@@ -138,27 +134,14 @@ namespace GameServer
                 });
             }
 
-            // The hangar: one unit of every tank that costs nothing (or the start's "units", tank ids: Start.pvp.json),
-            // with full ammunition of its shell and a crew.
+            // The hangar: one unit (the start's "copies" units) of every tank that costs nothing, with full ammunition of
+            // its shell and a crew.
             int unitId = id * 100;
-            IEnumerable<JObject> hangar = start["units"] == null ? StaticData["du"].Cast<JObject>()
-                : start["units"].Select(t => StaticData["du"].Cast<JObject>().First(du => (int)du["i"] == (int)t));
-            foreach (JObject du in hangar)
+            foreach (JObject du in StaticData["du"].SelectMany(d => Enumerable.Repeat(d, (int?)start["copies"] ?? 1)))
             {
-                if (start["units"] == null && ((float)du["m"] != 0 || (float)du["g"] != 0))
+                if ((float)du["m"] != 0 || (float)du["g"] != 0)
                     continue;
-                JObject shell = StaticData["ss"].Cast<JObject>()
-                    .FirstOrDefault(s => (int)s["ut"] == (int)du["t"] && (int)s["s"] == (int)du["sz"]);
-                user.Units.Add(new JObject
-                {
-                    { "i", ++unitId }, { "t", du["i"] }, { "h", du["hx"] }, { "td", 0 }, { "sn", du["az"] },
-                    { "st", shell == null ? 0 : (int)shell["i"] }, { "en", 0 }, { "et", 0 }, { "rd", false },
-                    { "rr", false }, { "up", 0 }, { "fa", du["fa"] }, { "ba", du["ba"] }, { "ra", du["ra"] },
-                    { "hx", du["hx"] }, { "s", du["sp"] }, { "ts", du["ts"] }, { "am", du["am"] }, { "ax", du["ax"] },
-                    { "v", du["vr"] }, { "g", du["rg"] }, { "a", du["at"] }, { "rn", du["rd"] }, { "pc", du["pc"] },
-                    { "d", du["dg"] }, { "mask", 0 }, { "name", du["n"] }, { "z", 1 }, { "p", 100 }, { "xc", 0 },
-                    { "xt", 0 }, { "xu", 0 }, { "xd", 0 }, { "u", id }, { "su", 0 }
-                });
+                user.Units.Add(NewUnit(du, ++unitId, id));
                 AddStartCrew(user, (JObject)user.Units.Last);
             }
 
@@ -182,6 +165,23 @@ namespace GameServer
             return StaticData["z"].Cast<JObject>().First(z => (int)z["z"] == number);
         }
 
+        // A unit of the default unit du as the user object carries it (UserUnitConverter), with full ammunition of its shell.
+        private JObject NewUnit(JToken du, int unitId, int userId)
+        {
+            JObject shell = StaticData["ss"].Cast<JObject>()
+                .FirstOrDefault(s => (int)s["ut"] == (int)du["t"] && (int)s["s"] == (int)du["sz"]);
+            return new JObject
+            {
+                { "i", unitId }, { "t", du["i"] }, { "h", du["hx"] }, { "td", 0 }, { "sn", du["az"] },
+                { "st", shell == null ? 0 : (int)shell["i"] }, { "en", 0 }, { "et", 0 }, { "rd", false },
+                { "rr", false }, { "up", 0 }, { "fa", du["fa"] }, { "ba", du["ba"] }, { "ra", du["ra"] },
+                { "hx", du["hx"] }, { "s", du["sp"] }, { "ts", du["ts"] }, { "am", du["am"] }, { "ax", du["ax"] },
+                { "v", du["vr"] }, { "g", du["rg"] }, { "a", du["at"] }, { "rn", du["rd"] }, { "pc", du["pc"] },
+                { "d", du["dg"] }, { "mask", 0 }, { "name", du["n"] }, { "z", 1 }, { "p", 100 }, { "xc", 0 },
+                { "xt", 0 }, { "xu", 0 }, { "xd", 0 }, { "u", userId }, { "su", 0 }
+            };
+        }
+
         // The whole user object that Query.Login parses.
         private string LoginReply(UserState user)
         {
@@ -194,8 +194,6 @@ namespace GameServer
             };
             foreach (KeyValuePair<string, JToken> mail in MailData(user))
                 reply.Add(mail.Key, mail.Value);
-            if (UserClan(user) != null)
-                reply.Add("clan", UserClan(user));
             return reply.ToString(Formatting.None);
         }
 
@@ -212,10 +210,7 @@ namespace GameServer
         // The device check: the state waiting for the user (a clan kick, a tournament invite), none here.
         private string TryDevice(UserState user, JObject body)
         {
-            JObject data = new JObject();
-            if (WaitingTournamentInvite(user) != null)
-                data.Add("tournamentInvite", WaitingTournamentInvite(user)); // Server.Pvp.cs
-            return new JObject { { "r", true }, { "Data", data } }.ToString(Formatting.None);
+            return new JObject { { "r", true }, { "Data", new JObject() } }.ToString(Formatting.None);
         }
 
         // A storage limit as the client's SetLimits counts it: the built storages of that type and the
