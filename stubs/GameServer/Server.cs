@@ -112,6 +112,10 @@ namespace GameServer
                 { "z1", 1 << 1 }, { "z2", 0 }, { "sa", 0 }, { "rs", 0 }, { "sy", 0 }, { "rg", 0 },
                 { "ts", (string)start["ts"] }, { "gt", now }, { "drt", 0 }, { "dri", 0 }
             };
+            if (start["level"] != null)
+                user.U["l"] = (int)start["level"]; // a start at a later level (Start.clan.json)
+            if (start["tier"] != null)
+                user.U["tr"] = (int)start["tier"]; // a start at a later tier (Start.pvp.json)
 
             // The buildings of zone 1: types from zone 1, levels from zone -1. The headquarters start
             // with a full fuel tank, the market and the factory full (collected from the past), the
@@ -157,6 +161,7 @@ namespace GameServer
                 }
                 user.Campaigns.Add(new JObject { { "i", campaign }, { "c", campaign }, { "h", 0 }, { "m", 0 }, { "e", episodes } });
             }
+            GiveStartItems(user);
             return user;
         }
 
@@ -194,6 +199,8 @@ namespace GameServer
             };
             foreach (KeyValuePair<string, JToken> mail in MailData(user))
                 reply.Add(mail.Key, mail.Value);
+            if (UserClan(user) != null)
+                reply.Add("clan", UserClan(user));
             return reply.ToString(Formatting.None);
         }
 
@@ -210,7 +217,10 @@ namespace GameServer
         // The device check: the state waiting for the user (a clan kick, a tournament invite), none here.
         private string TryDevice(UserState user, JObject body)
         {
-            return new JObject { { "r", true }, { "Data", new JObject() } }.ToString(Formatting.None);
+            JObject data = new JObject();
+            if (WaitingTournamentInvite(user) != null)
+                data.Add("tournamentInvite", WaitingTournamentInvite(user)); // Server.Pvp.cs
+            return new JObject { { "r", true }, { "Data", data } }.ToString(Formatting.None);
         }
 
         // A storage limit as the client's SetLimits counts it: the built storages of that type and the
