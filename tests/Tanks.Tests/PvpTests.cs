@@ -1,0 +1,39 @@
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Tanks.Tests
+{
+    public class PvpTests
+    {
+        const string Login = "wait 10; click UI Root/LoginNew/playButton; wait 20";
+        const string Map = "click UI Root/MainMenu(Clone) OnBtnClickMap; wait 5";
+        const string Tournament = "click UI Root/CampaignMapMenu(Clone) OnBtnTournamentClick; wait 3";
+
+        // A clan's owner (the clan made from the lobby) sets his tournament squad, searches for an opponent: nobody
+        // comes, the search ends by its timeout (the room killed); logged in again, his squad is kept.
+        [Fact]
+        public void TournamentSquadSavedAndSearchTimesOut()
+        {
+            string prefs = GameRun.NewPrefs();
+            using (GameRun run = new GameRun("Start.pvp.json", prefs))
+            {
+                const string C = "UI Root/ClanCreateMenu(Clone)", S = "UI Root/SelectionUnits(Clone)/tanksGrid";
+                run.RunClean(Login + "; click UI Root/MainMenu(Clone) OnBtnClickClan; wait 2; type " + C + "/inputClanName Steel; click " + C + " OnBtnClickSelectCountry;"
+                    + "click " + C + "/countryGrid/countryRendererPrefab(Clone) OnBtnClickCountrySelect; click " + C + " OnBtnClickCreate; wait 3;"
+                    + "click UI Root/MainScreen/topMenu OnBtnClickBack; wait 2; " + Map + "; " + Tournament + "; click UI Root/TournamentPopup(Clone) AdjustTanks; wait 2;"
+                    + "click " + S + "/item_0 OnClickTank; click " + S + "/item_1 OnClickTank; click " + S + "/item_2 OnClickTank; wait 1;"
+                    + "click UI Root/SelectionUnits(Clone) OnBattleClick; wait 3; click UI Root/TournamentPopup(Clone) OnBattleClick; wait 5");
+                Assert.Equal(1, NetworkMenu.roomID);
+                Assert.NotNull(PhotonNetwork.room);
+                run.RunClean("wait 65");
+                Assert.Null(PhotonNetwork.room);
+                Assert.Equal("networkAwaiting.upperTextAwaitingConfirm", UnityEngine.GameObject.Find("UI Root/Dialog screen(Clone)/textLabel").GetComponent<UILabel>().text);
+
+                string again = run.RunOther(prefs, Login + "; " + Map + "; " + Tournament + "; tree");
+                string squad = Regex.Match(again, "tankGrid \\[UIGrid\\](.*?)powerLabel \\[UILabel\\] \"(\\d+)/\"", RegexOptions.Singleline).Groups[1].Value;
+                Assert.Equal(3, Regex.Matches(squad, "normalContainer").Count);
+                Assert.Empty(run.Exceptions);
+            }
+        }
+    }
+}
