@@ -9,6 +9,27 @@ namespace Tanks.Tests
         const string Map = "click UI Root/MainMenu(Clone) OnBtnClickMap; wait 5";
         const string Tournament = "click UI Root/CampaignMapMenu(Clone) OnBtnTournamentClick; wait 3";
 
+        // A tier-3 user searches a death match: nobody joins his room (1 of 4); after the wait he ends the search
+        // (CancelWait(true)): the room is left and killed, the death match's state shows again from its cache.
+        // (The other answer, the battle with the bot, stops at the multiplayer spawn of the user's tanks: see the report.)
+        [Fact]
+        public void DeathMatchSearchedUntilTheWaitEnds()
+        {
+            using (GameRun run = new GameRun("Start.pvp.json"))
+            {
+                const string P = "UI Root/DeathMatchPopup(Clone)";
+                run.RunClean(Login + "; " + Map + "; click UI Root/CampaignMapMenu(Clone) OnDeathMatchButtonClick; wait 3; click " + P + " AdjustTanks; wait 2;"
+                    + "click UI Root/SelectionUnits(Clone) OnBattleClick; wait 3; click " + P + " OnBattleClick; wait 5");
+                Assert.Equal(4, NetworkMenu.receivedRoom.maxPlayers);
+                Assert.Single(NetworkMenu.receivedRoom.players);
+                Assert.NotNull(PhotonNetwork.room);
+                run.RunClean("wait 50; click UI Root/Dialog screen(Clone) OnCloseButton; wait 3");
+                Assert.Null(PhotonNetwork.room);
+                Assert.NotNull(UnityEngine.GameObject.Find(P));
+                Assert.Equal(0, FightService.Instance.GetCache<DeathMatchEvent>().battles);
+            }
+        }
+
         // A clan's owner (the clan made from the lobby) sets his tournament squad, searches for an opponent: nobody
         // comes, the search ends by its timeout (the room killed); logged in again, his squad is kept.
         [Fact]
