@@ -115,9 +115,7 @@ namespace GameServer
             if (start["level"] != null)
                 user.U["l"] = (int)start["level"]; // a start at a later level (Start.clan.json)
             if (start["tier"] != null)
-                user.U["tr"] = (int)start["tier"]; // a start at a later tier and with money (Start.pvp.json)
-            if (start["money"] != null)
-                user.U["m"] = (float)start["money"];
+                user.U["tr"] = (int)start["tier"]; // a start at a later tier (Start.pvp.json)
 
             // The buildings of zone 1: types from zone 1, levels from zone -1. The headquarters start
             // with a full fuel tank, the market and the factory full (collected from the past), the

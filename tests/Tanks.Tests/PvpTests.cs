@@ -40,7 +40,8 @@ namespace Tanks.Tests
             {
                 const string C = "UI Root/ClanCreateMenu(Clone)", S = "UI Root/SelectionUnits(Clone)/tanksGrid";
                 run.RunClean(Login + "; click UI Root/MainMenu(Clone) OnBtnClickClan; wait 2; type " + C + "/inputClanName Steel; click " + C + " OnBtnClickSelectCountry;"
-                    + "click " + C + "/countryGrid/countryRendererPrefab(Clone) OnBtnClickCountrySelect; click " + C + " OnBtnClickCreate; wait 3;"
+                    + "click " + C + "/countryGrid/countryRendererPrefab(Clone) OnBtnClickCountrySelect; click " + C + " OnBtnClickCreate; wait 1;"
+                    + "click UI Root/BuildingActionForGoldPopup(Clone) OnBtnClickUpgrade; wait 3;"
                     + "click UI Root/MainScreen/topMenu OnBtnClickBack; wait 2; " + Map + "; " + Tournament + "; click UI Root/TournamentPopup(Clone) AdjustTanks; wait 2;"
                     + "click " + S + "/item_0 OnClickTank; click " + S + "/item_1 OnClickTank; click " + S + "/item_2 OnClickTank; wait 1;"
                     + "click UI Root/SelectionUnits(Clone) OnBattleClick; wait 3; click UI Root/TournamentPopup(Clone) OnBattleClick; wait 5");
