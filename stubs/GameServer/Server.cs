@@ -114,6 +114,8 @@ namespace GameServer
             };
             if (start["level"] != null)
                 user.U["l"] = (int)start["level"]; // a start at a later level (Start.clan.json)
+            if (start["tier"] != null)
+                user.U["tr"] = (int)start["tier"]; // a start at a later tier (Start.pvp.json)
 
             // The buildings of zone 1: types from zone 1, levels from zone -1. The headquarters start
             // with a full fuel tank, the market and the factory full (collected from the past), the
@@ -217,7 +219,10 @@ namespace GameServer
         // The device check: the state waiting for the user (a clan kick, a tournament invite), none here.
         private string TryDevice(UserState user, JObject body)
         {
-            return new JObject { { "r", true }, { "Data", new JObject() } }.ToString(Formatting.None);
+            JObject data = new JObject();
+            if (WaitingTournamentInvite(user) != null)
+                data.Add("tournamentInvite", WaitingTournamentInvite(user)); // Server.Pvp.cs
+            return new JObject { { "r", true }, { "Data", data } }.ToString(Formatting.None);
         }
 
         // A storage limit as the client's SetLimits counts it: the built storages of that type and the
