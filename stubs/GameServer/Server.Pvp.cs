@@ -139,7 +139,7 @@ namespace GameServer
             JToken brs = body["brs"];
             foreach (JToken res in brs == null || brs["us"] == null ? Enumerable.Empty<JToken>() : brs["us"])
             {
-                JObject unit = UserUnit(user, (int)res["hi"]);
+                JObject unit = UnitOf(user, (int)res["hi"]);
                 if (unit == null)
                     continue;
                 unit["h"] = (int)res["hp"] - (int)res["mh"];
@@ -186,7 +186,7 @@ namespace GameServer
         private string SaveTournamentUnitsState(UserState user, JObject body)
         {
             List<int> ids = body["a"].Values<int>().ToList();
-            if (ids.Count > 5 || ids.Any(id => UserUnit(user, id) == null))
+            if (ids.Count > 5 || ids.Any(id => UnitOf(user, id) == null))
                 return Error(100, "ERRSQUADNOTSET");
             user.TournamentSquad = ids;
             return OkKey();
@@ -284,7 +284,7 @@ namespace GameServer
         // The user as UserBattleInfo: side, squad's power, units and their crews, profile.
         private void AddPlayer(JObject room, UserState user, JToken unitIds, int side)
         {
-            List<JObject> units = (unitIds ?? new JArray()).Values<int>().Select(id => UserUnit(user, id)).Where(u => u != null).ToList();
+            List<JObject> units = (unitIds ?? new JArray()).Values<int>().Select(id => UnitOf(user, id)).Where(u => u != null).ToList();
             JArray crews = new JArray(user.Crews.Cast<JObject>().Where(c => units.Any(u => (int)u["td"] == (int)c["id"])));
             JObject clan = UserClan(user);
             JObject profile = new JObject
@@ -324,7 +324,7 @@ namespace GameServer
         // A participant as TournamentParticipantConverter reads it; the squad is the user's saved tournament squad.
         private JObject Participant(UserState user)
         {
-            JArray squad = new JArray(user.TournamentSquad.Select(id => UserUnit(user, id)).Where(u => u != null));
+            JArray squad = new JArray(user.TournamentSquad.Select(id => UnitOf(user, id)).Where(u => u != null));
             return new JObject
             {
                 { "id", user.U["i"] }, { "name", user.U["n"] }, { "level", user.U["l"] }, { "position", user.U["clan_position"] ?? 0 },

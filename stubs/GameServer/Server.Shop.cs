@@ -17,6 +17,7 @@ namespace GameServer
     {
         const int MarketPageSize = 6;
         const double MarketPeriod = 6 * 3600 * 1000.0;
+        const double Day = 86400000.0;
 
         // A new user's start items and offers (the start file's "items" and "offers", the ids of the
         // static "ua" rows), each offer running from now for its "du" seconds.

@@ -112,8 +112,6 @@ namespace GameServer
                 { "z1", 1 << 1 }, { "z2", 0 }, { "sa", 0 }, { "rs", 0 }, { "sy", 0 }, { "rg", 0 },
                 { "ts", (string)start["ts"] }, { "gt", now }, { "drt", 0 }, { "dri", 0 }
             };
-            if (start["level"] != null)
-                user.U["l"] = (int)start["level"]; // a start at a later level (Start.clan.json)
             if (start["tier"] != null)
                 user.U["tr"] = (int)start["tier"]; // a start at a later tier (Start.pvp.json)
 

@@ -28,8 +28,12 @@ namespace Tanks.Tests
             Port = FreePort();
             server = StartServer(Port, start);
             Console.SetError(new ExceptionWriter(this));
-            // the settings asset is read anew, as in a new process (an earlier test may have left SC's copy)
+            // the settings asset is read anew and Query's events start empty, as in a new process (an earlier test
+            // may have left SC's copy, or a menu it left open listening)
             typeof(SC).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            foreach (FieldInfo f in typeof(Query).GetFields(BindingFlags.NonPublic | BindingFlags.Static))
+                if (typeof(Delegate).IsAssignableFrom(f.FieldType))
+                    f.SetValue(null, null);
             Host.Start(Program.FindResources(), prefs ?? NewPrefs(), "http://127.0.0.1:" + Port + "/");
         }
 

@@ -13,14 +13,11 @@ namespace Tanks.Tests
         const string MainMenu = "UI Root/MainMenu(Clone)", Hangar = "UI Root/HangarMenu(Clone)",
             Research = "UI Root/ResearchMenu(Clone)", Academy = "UI Root/AcademyPopup(Clone)";
 
-        // The lobby. A menu of an earlier run in this process (destroyed without closing) must not hear the hangar's
-        // changes, as in a new process. A start that stays on the login screen (a first run in a process now and
-        // then does) is started anew.
+        // The lobby. A start that stays on the login screen (a first run in a process now and then does) is started anew.
         static GameRun Lobby()
         {
             for (int i = 0; ; i++)
             {
-                typeof(Query).GetField("onHangarChanged", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
                 GameRun run = GameRun.Lobby();
                 if (Player.PlayerHost.Find("UI Root/MainScreen") != null || i == 2)
                     return run;
