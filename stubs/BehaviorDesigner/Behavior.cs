@@ -1,6 +1,7 @@
 // Stand-in for Behavior Designer (BehaviorDesigner.Runtime): the behaviour tree component. The tree runs
 // its root task list as a sequence, one tick per frame (Update): each task runs until it returns something
-// other than Running; a Failure ends the tree with Failure, the end of the list ends it with Success.
+// other than Running; a Failure ends the tree with Failure, the end of the list ends it with Success (a tree
+// that restarts when complete begins again instead).
 // The tree holds the shared variables its tasks read and write by name.
 using System;
 using System.Collections.Generic;
@@ -17,6 +18,8 @@ namespace BehaviorDesigner.Runtime
         public string behaviorName = "Behavior";
         public List<Task> rootTasks = new List<Task>();
         public List<SharedVariable> variables = new List<SharedVariable>();
+        // The tree starts again from its first task, at the next tick, once it has ended.
+        public bool restartWhenComplete;
 
         public SharedVariable GetVariable(string name)
         {
@@ -91,6 +94,7 @@ namespace BehaviorDesigner.Runtime
                     BehaviorSource external = value.GetBehaviorSource();
                     behaviorSource = new BehaviorSource();
                     behaviorSource.behaviorName = external.behaviorName;
+                    behaviorSource.restartWhenComplete = external.restartWhenComplete;
                     behaviorSource.rootTasks = new List<Task>(external.rootTasks);
                     behaviorSource.variables = new List<SharedVariable>(external.variables);
                 }
@@ -126,6 +130,7 @@ namespace BehaviorDesigner.Runtime
                 return;
             }
             tasks = new List<Task>(behaviorSource.rootTasks);
+            BindOwnComponents();
             foreach (Task task in tasks)
             {
                 task.Owner = this;
@@ -201,8 +206,35 @@ namespace BehaviorDesigner.Runtime
 
         private void Finish(TaskStatus status)
         {
+            if (behaviorSource.restartWhenComplete)
+            {
+                currentIndex = 0;
+                return;
+            }
             ticking = false;
             ExecutionStatus = status;
+        }
+
+        // A variable left without a value whose value is a component holds the tree's object's own component
+        // (or its parent's), as a prefab's tree refers to its own object.
+        private void BindOwnComponents()
+        {
+            foreach (SharedVariable v in behaviorSource.variables)
+            {
+                Type valueType = v.GetType();
+                while (valueType != null && !(valueType.IsGenericType && valueType.GetGenericTypeDefinition() == typeof(SharedVariable<>)))
+                {
+                    valueType = valueType.BaseType;
+                }
+                valueType = valueType == null ? null : valueType.GetGenericArguments()[0];
+                if (valueType != null && typeof(Component).IsAssignableFrom(valueType) && v.GetValue() == null)
+                {
+                    for (Transform t = transform; t != null && v.GetValue() == null; t = t.parent)
+                    {
+                        v.SetValue(t.GetComponent(valueType));
+                    }
+                }
+            }
         }
 
         // A task's shared-variable field that names a variable of this tree is pointed at that variable,

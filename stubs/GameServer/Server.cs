@@ -134,7 +134,7 @@ namespace GameServer
                 });
             }
 
-            // The hangar: one unit of every tank that costs nothing, with full ammunition of its shell and a crew.
+            // The hangar: one unit of every tank that costs nothing, whole (h: the health lost, as the client reads it), with full ammunition of its shell and a crew.
             int unitId = id * 100;
             foreach (JObject du in StaticData["du"])
             {
@@ -144,7 +144,7 @@ namespace GameServer
                     .FirstOrDefault(s => (int)s["ut"] == (int)du["t"] && (int)s["s"] == (int)du["sz"]);
                 user.Units.Add(new JObject
                 {
-                    { "i", ++unitId }, { "t", du["i"] }, { "h", du["hx"] }, { "td", 0 }, { "sn", du["az"] },
+                    { "i", ++unitId }, { "t", du["i"] }, { "h", 0 }, { "td", 0 }, { "sn", du["az"] },
                     { "st", shell == null ? 0 : (int)shell["i"] }, { "en", 0 }, { "et", 0 }, { "rd", false },
                     { "rr", false }, { "up", 0 }, { "fa", du["fa"] }, { "ba", du["ba"] }, { "ra", du["ra"] },
                     { "hx", du["hx"] }, { "s", du["sp"] }, { "ts", du["ts"] }, { "am", du["am"] }, { "ax", du["ax"] },

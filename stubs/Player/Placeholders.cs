@@ -281,8 +281,15 @@ namespace Player
             return RuntimeHelpers.GetUninitializedObject(type);
         }
 
+        // Resources.Absent: a map's own scenario prefab (ScenesLoader.LoadScenario), which is not there: the code then
+        // takes the map's tree from its bundle (the scenarios every battle loads are in the scene table).
+        public static bool Absent(string path)
+        {
+            return path.StartsWith(ScenesLoader.SCENARIOS_LOCATION);
+        }
+
         // Resources.Provider: a prefab of the scene table, a settings asset from <root>/<path>.asset, or a blank
-        // prefab where no file is there.
+        // prefab where no file is there (none where it is absent).
         public static UnityEngine.Object Provide(string path, Type type)
         {
             GameObject listed = Scenes.Prefab(path);
@@ -291,7 +298,7 @@ namespace Player
             string file = Path.Combine(Resources.Root, path.Replace('\\', '/').TrimStart('/'));
             if (File.Exists(file + ".asset"))
                 return Assets.Load(file + ".asset", type);
-            if (!(type == typeof(UnityEngine.Object) || type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type)))
+            if (!(type == typeof(UnityEngine.Object) || type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type)) || Absent(path))
                 return null;
             string dir = Path.GetDirectoryName(file);
             if (File.Exists(file) || (Directory.Exists(dir) && Directory.GetFiles(dir, Path.GetFileName(file) + ".*").Length > 0))

@@ -33,6 +33,7 @@ namespace Player
                     Assets.Overrides[key] = serverUrl;
             }
             Resources.Provider = Placeholders.Provide;
+            Resources.Absent = Placeholders.Absent;
             Placeholders.Install();
             // the chat client paces its lines by the game's time, as `wait` runs it
             yIRC.IrcClient.Clock = () => DateTime.MinValue.AddSeconds(Time.realtimeSinceStartup);
@@ -53,6 +54,7 @@ namespace Player
             PlayerLoop.SceneLoader = null;
             PlayerLoop.QuitRequested -= OnQuit;
             Resources.Provider = null;
+            Resources.Absent = null;
             Placeholders.Uninstall();
             yIRC.IrcClient.Clock = () => DateTime.UtcNow;
             foreach (GameObject go in PlayerLoop.SceneObjects())

@@ -60,6 +60,11 @@ namespace Player
             // TankBuilder.GetTank: a unit's skeleton, which the tank's view and data complete (UnitTower.Awake finds
             // its vehicle, its network part and path follower; InitTankData sets the collider and the body's mass).
             { "Prefabs/TankSkeleton", new SceneSpec { self = "UnitTower+TankVehicle+PhotonView+VehicleNetwork+AIPath+Seeker+BoxCollider+Rigidbody" } },
+            // ScenesLoader: the scenarios' runner and the two scenarios every battle loads (the start's speech, the
+            // holder of a map's tree from the bundle); a map's own scenario prefab is absent (Placeholders.Provide).
+            { "Scenes/Scenarios/ScenarioManager", new SceneSpec { self = "ScenarioManager" } },
+            { "Scenes/Scenarios/OnMatchStartSpeech", new SceneSpec { self = "BehaviorDesigner.Runtime.BehaviorTree" } },
+            { "Scenes/Scenarios/RunExternalScenario", new SceneSpec { self = "BehaviorDesigner.Runtime.BehaviorTree" } },
         };
 
         public static string FirstScene

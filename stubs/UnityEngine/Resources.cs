@@ -2,7 +2,8 @@
 // The root is Resources.Root ($UNITY_RESOURCES, or "Resources" beside the program). A text asset is a file:
 // Load("Elements/tree5") reads <root>/Elements/tree5.txt (or .json, .bytes, .xml, .csv, or the bare name);
 // a material, texture or sound file (.mat, .png, .wav ...) is a blank asset of its kind.
-// The player may add assets it builds (Resources.Add) or answer loads itself (Resources.Provider).
+// The player may add assets it builds (Resources.Add), answer loads itself (Resources.Provider) or name paths
+// that hold nothing (Resources.Absent).
 // A missing asset of another type is a blank placeholder (a GameObject for an untyped load).
 using System;
 using System.Collections.Generic;
@@ -19,6 +20,9 @@ namespace UnityEngine
 
         /// <summary>Answers a load before the folder is looked at (path, requested type); null to go on.</summary>
         public static Func<string, Type, Object> Provider;
+
+        /// <summary>Whether a path is known to hold nothing (a load finds null there, no blank placeholder).</summary>
+        public static Predicate<string> Absent;
 
         public static string Root
         {
@@ -93,7 +97,7 @@ namespace UnityEngine
                 }
             }
             found = LoadFromFolder(Root, path, type);
-            if (found == null)
+            if (found == null && (Absent == null || !Absent(path)))
                 found = Placeholder(path, type);
             if (found != null)
                 cache[Key(path, type)] = found;

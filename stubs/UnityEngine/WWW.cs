@@ -170,7 +170,8 @@ namespace UnityEngine
 
     // A bundle as the server packs it: a JSON object of the bundle's files, {"path/name.ext": "file text"}. Load(name)
     // finds a file by its name without folder or extension: a text file is a TextAsset, a ".prefab" file a prefab
-    // built from its plain form (see Fill), any other file (art) a blank of the type asked for. The main asset is
+    // built from its plain form (see Fill), a ".asset" file a ScriptableObject in its plain form (see ReadAsset), any
+    // other file (art) a blank of the type asked for. The main asset is
     // the file named "main" (the list of the bundle's assets).
     public class AssetBundle : Object
     {
@@ -229,6 +230,8 @@ namespace UnityEngine
                             Fill(prefab, doc.RootElement);
                         asset = prefab;
                     }
+                    else if (ext == ".asset")
+                        asset = ReadAsset(f.Value);
                     else
                         asset = Resources.Placeholder(name, type);
                     if (asset == null)
@@ -274,17 +277,44 @@ namespace UnityEngine
             }
         }
 
+        // A ScriptableObject's plain form: {"script": "Class", "field": value}; each public (or [SerializeField]) field
+        // takes its JSON value as the field's type reads it.
+        static Object ReadAsset(string text)
+        {
+            using (JsonDocument doc = JsonDocument.Parse(text))
+            {
+                string className = doc.RootElement.GetProperty("script").GetString();
+                Type type = FindType(className, typeof(ScriptableObject));
+                ScriptableObject asset = ScriptableObject.CreateInstance(type);
+                foreach (JsonProperty p in doc.RootElement.EnumerateObject())
+                {
+                    if (p.Name == "script")
+                        continue;
+                    System.Reflection.FieldInfo field = type.GetField(p.Name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
+                    if (field == null || !(field.IsPublic || field.IsDefined(typeof(SerializeField), true)))
+                        throw new ArgumentException(className + " has no serialized field " + p.Name);
+                    field.SetValue(asset, JsonSerializer.Deserialize(p.Value.GetRawText(), field.FieldType, new JsonSerializerOptions { IncludeFields = true }));
+                }
+                return asset;
+            }
+        }
+
         static Type ComponentType(string className)
+        {
+            return FindType(className, typeof(Component));
+        }
+
+        static Type FindType(string className, Type baseType)
         {
             foreach (System.Reflection.Assembly a in AppDomain.CurrentDomain.GetAssemblies())
             {
                 foreach (Type t in a.GetTypes())
                 {
-                    if ((t.FullName == className || t.Name == className) && typeof(Component).IsAssignableFrom(t))
+                    if ((t.FullName == className || t.Name == className) && baseType.IsAssignableFrom(t))
                         return t;
                 }
             }
-            throw new ArgumentException("no component class " + className);
+            throw new ArgumentException("no " + baseType.Name + " class " + className);
         }
 
         public void Unload(bool unloadAllLoadedObjects)

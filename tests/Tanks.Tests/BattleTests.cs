@@ -12,8 +12,8 @@ namespace Tanks.Tests
     {
         readonly List<GameObject> made = new List<GameObject>();
 
-        // A campaign mission from the lobby: the map's trigger spawns the enemy at the battle's start, the squad
-        // destroys it, the won episode goes to the server and its reward shows in the results; back on the map the
+        // A campaign mission from the lobby: the map's trigger spawns the enemy at the battle's start, which its
+        // AI tree drives at the squad; the squad destroys it, the won episode goes to the server and its reward shows in the results; back on the map the
         // episode is done and the next one is offered.
         [Fact]
         public void CampaignMissionIsWonAndItsEpisodeSent()
@@ -25,6 +25,8 @@ namespace Tanks.Tests
                 Assert.Equal(GameEndStatus.Win, RTMModel.gameEndStatus);
                 Assert.Equal(Query.instance.Units.Count, RTMModel.myTanks.Count);
                 Assert.True(RTMModel.enemyTanks.Single().dead);
+                // the enemy, run by its AI tree from the tanks bundle, came at the squad from its trigger (z 30)
+                Assert.True(RTMModel.enemyTanks.Single().tower.transform.position.z < 29f);
                 Assert.Contains("light_t1", run.Host.Tree());
 
                 run.RunClean("click AllManagers(Clone)/UI Root/GameEndMenu(Clone) OnBtnClickClaimRewards; wait 20");

@@ -483,7 +483,8 @@ namespace Tanks
             }
 
             //логика объезда помех
-            foreach (Vector3 wp in path)
+            // the points are moved in place: the loop goes over a copy (changing the list it walks throws)
+            foreach (Vector3 wp in path.ToArray())
             {
                 Vector3 resultForce = Vector3.zero;
                 int index = path.FindIndex(p => p == wp);

@@ -1,10 +1,12 @@
 /*
  * Carries out what the map triggers ask for: spawning units and turret towers, showing a speech
- * dialog or a countdown, and ending a mission won or lost. The unit counters count down the units
- * that still have to be destroyed before a unit trigger of that kind fires.
+ * dialog or a countdown, and ending a mission won or lost. A spawned unit runs the AI tree of its
+ * trigger's initial state. The unit counters count down the units that still have to be destroyed
+ * before a unit trigger of that kind fires.
  */
 using System.Collections.Generic;
 using Assets.Scripts.MapTriggers;
+using BehaviorDesigner.Runtime;
 using MapTriggers = Assets.Scripts.MapTriggers;
 using Tanks;
 using UnityEngine;
@@ -111,6 +113,21 @@ public static class EventExecutor
             }
         }
         AttachTrigger(spawned.gameObject, Get<MapTriggers.TriggerUnit>(parameters, "triggerUnit"));
+        RunAITree(spawned.gameObject, Get<TriggerClass.AIBehavior>(parameters, "initialState"));
+    }
+
+    // The spawned unit's AI: the tree of the trigger's initial state, "<state>_bt" in the downloaded bundles
+    // (its tasks drive the unit through its TankVehicle).
+    private static void RunAITree(GameObject unit, TriggerClass.AIBehavior initialState)
+    {
+        ExternalBehavior tree = DLCManager.GetData<ExternalBehavior>(initialState + ScenesManager.POSTFIX_FOR_BEHAVIOR_TREE);
+        if (tree == null)
+        {
+            return;
+        }
+        BehaviorTree behavior = unit.AddComponent<BehaviorTree>();
+        behavior.ExternalBehavior = tree;
+        behavior.EnableBehavior();
     }
 
     public static void SpawnEventTurretTower(ITriggerObjectTurretTower turretTower, MapTriggers.TriggerUnit triggerUnit)
