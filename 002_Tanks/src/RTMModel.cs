@@ -81,6 +81,8 @@ public static class RTMModel
         {
             onTanksListChanged();
         }
+        // the boosters, listed before the units spawn, can be used once a unit of the player's stands
+        CheckPowerUps();
     }
 
     public static Tank GetTankForTower(UnitTower tower)

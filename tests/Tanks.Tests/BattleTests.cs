@@ -25,8 +25,9 @@ namespace Tanks.Tests
                 Assert.Equal(GameEndStatus.Win, RTMModel.gameEndStatus);
                 Assert.Equal(Query.instance.Units.Count, RTMModel.myTanks.Count);
                 Assert.True(RTMModel.enemyTanks.Single().dead);
-                // the enemy, run by its AI tree from the tanks bundle, came at the squad from its trigger (z 30)
+                // the enemy, run by its AI tree from the tanks bundle, came at the squad from its trigger (z 30) and hit it
                 Assert.True(RTMModel.enemyTanks.Single().tower.transform.position.z < 29f);
+                Assert.Contains(RTMModel.myTanks, t => t.tower.HPAttribute.HP < t.tower.HPAttribute.fullHP);
                 Assert.Contains("light_t1", run.Host.Tree());
 
                 run.RunClean("click AllManagers(Clone)/UI Root/GameEndMenu(Clone) OnBtnClickClaimRewards; wait 20");
@@ -36,6 +37,21 @@ namespace Tanks.Tests
                 run.RunClean("click UI Root/BattleResultMenu(Clone) OnBtnClickNext; wait 5; click UI Root/CampaignMapMenu(Clone) OnBtnClickNextMission; wait 2");
                 Assert.True(Query.instance.IsCampaignEpisodeCompletedByDifficulty(3, 1, ServerDifficulty.Easy));
                 Assert.Equal("c03_m02.objective", Object.FindObjectOfType<CampaignMenu>().labelMissionDescription.text);
+            }
+        }
+
+        // A booster the user holds fills the squad's power slot; clicked in the battle it is used on the squad,
+        // spent and kept in the battle's result.
+        [Fact]
+        public void PowerUpIsUsedInBattle()
+        {
+            using (GameRun run = GameRun.Lobby("Start.battle.json"))
+            {
+                run.RunClean("click UI Root/MainMenu(Clone) OnBtnClickMap; wait 5; click UI Root/CampaignMapMenu(Clone) OnBtnClickNextMission; wait 2;"
+                    + "click UI Root/CampaignMenu(Clone) OnBtnClickBattle; wait 3; click UI Root/SelectionUnits(Clone) OnBattleClick; wait 3;"
+                    + "click AllManagers(Clone)/UI Root/RTMScreen/powerUpGrid/powerup000; wait 2");
+                Assert.Equal(1, RTMModel.powerUps.Single().GetCurrentPowerUp().amount);
+                Assert.Equal(1, Heap.currentResultUser.usedPowerUps.Single().amount);
             }
         }
 
