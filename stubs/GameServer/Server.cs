@@ -169,7 +169,8 @@ namespace GameServer
             return StaticData["z"].Cast<JObject>().First(z => (int)z["z"] == number);
         }
 
-        // A unit of the default unit du as the user object carries it (UserUnitConverter), with full ammunition of its shell
+        // A unit of the default unit du as the user object carries it (UserUnitConverter): whole (h: the health lost, as
+        // the client reads it), with full ammunition of its shell
         // and no upgrade set (fa...d count the upgrade points set in each stat).
         private JObject NewUnit(JToken du, int unitId, int userId)
         {
@@ -177,7 +178,7 @@ namespace GameServer
                 .FirstOrDefault(s => (int)s["ut"] == (int)du["t"] && (int)s["s"] == (int)du["sz"]);
             return new JObject
             {
-                { "i", unitId }, { "t", du["i"] }, { "h", du["hx"] }, { "td", 0 }, { "sn", du["az"] },
+                { "i", unitId }, { "t", du["i"] }, { "h", 0 }, { "td", 0 }, { "sn", du["az"] },
                 { "st", shell == null ? 0 : (int)shell["i"] }, { "en", 0 }, { "et", 0 }, { "rd", false },
                 { "rr", false }, { "up", 0 }, { "fa", 0 }, { "ba", 0 }, { "ra", 0 },
                 { "hx", 0 }, { "s", 0 }, { "ts", 0 }, { "am", 0 }, { "ax", 0 },
