@@ -34,6 +34,7 @@ namespace Tanks.Tests
             foreach (FieldInfo f in typeof(Query).GetFields(BindingFlags.NonPublic | BindingFlags.Static))
                 if (typeof(Delegate).IsAssignableFrom(f.FieldType))
                     f.SetValue(null, null);
+            Host.Dispose(); // the objects earlier tests left (and their frames' code) are gone, as in a new process
             Host.Start(Program.FindResources(), prefs ?? NewPrefs(), "http://127.0.0.1:" + Port + "/");
         }
 
