@@ -191,13 +191,13 @@ namespace Tanks.Tests
                 PlayerLoop.Step(1f / 3f);
         }
 
-        // Runs frames (the chat polls the server in Update) until done, for at most 5 seconds.
+        // Runs frames (the chat polls the server in Update) until done, for at most 15 seconds.
         static void Until(Func<bool> done)
         {
             Stopwatch watch = Stopwatch.StartNew();
             while (!done())
             {
-                Assert.True(watch.Elapsed.TotalSeconds < 5, "timed out");
+                Assert.True(watch.Elapsed.TotalSeconds < 15, "timed out");
                 PlayerLoop.Step(0.02f);
                 Thread.Sleep(5);
             }

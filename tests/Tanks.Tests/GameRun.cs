@@ -35,15 +35,24 @@ namespace Tanks.Tests
                 if (typeof(Delegate).IsAssignableFrom(f.FieldType))
                     f.SetValue(null, null);
             Host.Dispose(); // the objects earlier tests left (and their frames' code) are gone, as in a new process
+            NetworkMenu.BattleResults = new List<UserBattleResult>(); // and the battle results they made
+            Heap.awaitingPlayers = false; // and a PvP search they ended without a battle
             Host.Start(Program.FindResources(), prefs ?? NewPrefs(), "http://127.0.0.1:" + Port + "/");
         }
 
         /// <summary>A new user logged in and shown the lobby, as the README's run does.</summary>
         public static GameRun Lobby(string start = "Start.lobby.json")
         {
-            GameRun run = new GameRun(start);
-            run.Run("wait 5; click UI Root/LoginNew/playButton; wait 15");
-            return run;
+            for (int i = 0; ; i++)
+            {
+                GameRun run = new GameRun(start);
+                run.Run("wait 5; click UI Root/LoginNew/playButton; wait 15");
+                // a start that stays before the lobby (now and then in a test process; not seen in the player's own
+                // runs) is made anew
+                if (PlayerHost.Find("UI Root/MainScreen") != null || i == 2)
+                    return run;
+                run.Dispose();
+            }
         }
 
         public static string NewPrefs()
@@ -131,6 +140,7 @@ namespace Tanks.Tests
         sealed class ExceptionWriter : TextWriter
         {
             readonly GameRun run;
+            bool stackNext;
 
             public ExceptionWriter(GameRun run)
             {
@@ -146,6 +156,9 @@ namespace Tanks.Tests
             {
                 if (value != null && value.StartsWith("EXCEPTION: "))
                     run.Exceptions.Add(value);
+                else if (stackNext && run.Exceptions.Count > 0)
+                    run.Exceptions[run.Exceptions.Count - 1] += "\n" + value; // the stack the engine writes after it
+                stackNext = value != null && value.StartsWith("EXCEPTION: ");
                 run.oldError.WriteLine(value);
             }
         }

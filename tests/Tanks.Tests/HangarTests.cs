@@ -13,18 +13,6 @@ namespace Tanks.Tests
         const string MainMenu = "UI Root/MainMenu(Clone)", Hangar = "UI Root/HangarMenu(Clone)",
             Research = "UI Root/ResearchMenu(Clone)", Academy = "UI Root/AcademyPopup(Clone)";
 
-        // The lobby. A start that stays on the login screen (a first run in a process now and then does) is started anew.
-        static GameRun Lobby()
-        {
-            for (int i = 0; ; i++)
-            {
-                GameRun run = GameRun.Lobby();
-                if (Player.PlayerHost.Find("UI Root/MainScreen") != null || i == 2)
-                    return run;
-                run.Dispose();
-            }
-        }
-
         // Logs in again as the game starts (LogUser, then the static data that turns the user's units into the hangar's).
         static void LogInAgain(GameRun run)
         {
@@ -43,7 +31,7 @@ namespace Tanks.Tests
         [Fact]
         public void TankRenamedAndSoldAmmunitionKeptUpgradeSetAndDropped()
         {
-            using (GameRun run = Lobby())
+            using (GameRun run = GameRun.Lobby())
             {
                 run.RunClean("click " + MainMenu + " OnBtnClickHangar; wait 2; click " + Hangar + " OnTankRenameClick; wait 1;" +
                     "type UI Root/RenameTankPopup(Clone)/inputName Tiger; click UI Root/RenameTankPopup(Clone) OnBtnClickRename; wait 2");
@@ -78,7 +66,7 @@ namespace Tanks.Tests
         [Fact]
         public void TankResearchedSpedUpAndBought()
         {
-            using (GameRun run = Lobby())
+            using (GameRun run = GameRun.Lobby())
             {
                 run.RunClean("click " + MainMenu + " OnResearchClick; wait 2; click " + Research + "/tanksLayer/researchTankRenderer(Clone); wait 1;" +
                     "click " + Research + " OnBuyUpgradeClick; wait 2");
@@ -101,7 +89,7 @@ namespace Tanks.Tests
         [Fact]
         public void CrewSkillUpgradedCrewRenamedAndTrained()
         {
-            using (GameRun run = Lobby())
+            using (GameRun run = GameRun.Lobby())
             {
                 run.RunClean("click " + MainMenu + " OnBtnClickAcademy; wait 2; click " + Academy + " OnUpgradeSkillClick; wait 2;" +
                     "click " + Academy + " OnRenameClick; wait 1; type UI Root/RenameCrewPopup(Clone)/inputName Ivan;" +

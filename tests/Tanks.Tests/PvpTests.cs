@@ -15,10 +15,10 @@ namespace Tanks.Tests
         [Fact]
         public void DeathMatchSearchedUntilTheWaitEnds()
         {
-            using (GameRun run = new GameRun("Start.pvp.json"))
+            using (GameRun run = GameRun.Lobby("Start.pvp.json"))
             {
                 const string P = "UI Root/DeathMatchPopup(Clone)";
-                run.RunClean(Login + "; " + Map + "; click UI Root/CampaignMapMenu(Clone) OnDeathMatchButtonClick; wait 3; click " + P + " AdjustTanks; wait 2;"
+                run.RunClean(Map + "; click UI Root/CampaignMapMenu(Clone) OnDeathMatchButtonClick; wait 3; click " + P + " AdjustTanks; wait 2;"
                     + "click UI Root/SelectionUnits(Clone) OnBattleClick; wait 3; click " + P + " OnBattleClick; wait 5");
                 Assert.Equal(4, NetworkMenu.receivedRoom.maxPlayers);
                 Assert.Single(NetworkMenu.receivedRoom.players);
