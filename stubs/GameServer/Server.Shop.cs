@@ -262,13 +262,14 @@ namespace GameServer
 
         // One item used: its handlers run in turn, as the client's do (ItemService.ProcessOnUseHandlers);
         // a chest's bonuses (its handler's args, a JSON list of bonuses) are granted and sent back under the
-        // handler's number; a chest that lists none gives nothing.
+        // handler's number; a chest that lists none gives nothing. A power-up has no handlers: used in a battle
+        // (RTMPowerUpRenderer.Used), it is only spent.
         private string UseItem(UserState user, JObject body)
         {
             JObject stack = Stack(user, body);
             JObject config = stack == null ? null : ItemConfig((int)stack["itemId"]);
-            JArray handlers = config == null ? null : (JArray)config["onUse"];
-            if (handlers == null || handlers.Count == 0)
+            JArray handlers = config == null ? null : (JArray)config["onUse"] ?? new JArray();
+            if (handlers == null || handlers.Count == 0 && (string)config["type"] != "PowerUp")
                 return Error(100, "ERR");
             Consume(user, stack, 1);
             JObject data = new JObject();

@@ -40,17 +40,21 @@ namespace Tanks.Tests
             }
         }
 
-        // A booster the user holds fills the squad's power slot; clicked in the battle it is used on the squad,
-        // spent and kept in the battle's result.
+        // A booster the user holds fills the squad's power slot; clicked in the battle it repairs the squad, is
+        // spent (on the server too: the bag's stack the slot shows drops) and kept in the battle's result.
         [Fact]
         public void PowerUpIsUsedInBattle()
         {
             using (GameRun run = GameRun.Lobby("Start.battle.json"))
             {
                 run.RunClean("click UI Root/MainMenu(Clone) OnBtnClickMap; wait 5; click UI Root/CampaignMapMenu(Clone) OnBtnClickNextMission; wait 2;"
-                    + "click UI Root/CampaignMenu(Clone) OnBtnClickBattle; wait 3; click UI Root/SelectionUnits(Clone) OnBattleClick; wait 3;"
-                    + "click AllManagers(Clone)/UI Root/RTMScreen/powerUpGrid/powerup000; wait 2");
+                    + "click UI Root/CampaignMenu(Clone) OnBtnClickBattle; wait 3; click UI Root/SelectionUnits(Clone) OnBattleClick; wait 3");
+                UnitAttribute hp = RTMModel.myTanks[0].tower.HPAttribute;
+                hp.HP = 150;
+                run.RunClean("click AllManagers(Clone)/UI Root/RTMScreen/powerUpGrid/powerup000; wait 2");
+                Assert.Equal(250, hp.HP);
                 Assert.Equal(1, RTMModel.powerUps.Single().GetCurrentPowerUp().amount);
+                Assert.Equal(1, Heap.selectedPowerUps.Single().amount);
                 Assert.Equal(1, Heap.currentResultUser.usedPowerUps.Single().amount);
             }
         }
