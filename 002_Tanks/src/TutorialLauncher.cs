@@ -88,6 +88,7 @@ public class TutorialLauncher : MonoBehaviour
 		Dbg.Log("Tutorial launcher started");
 		if (CanStartGoToBaseTutorial_5_0())
 		{
+			StartTutorialById("tutorial_go_to_base_5_0");
 			return true;
 		}
 		if (CanStartUpgradeHq_25_1())

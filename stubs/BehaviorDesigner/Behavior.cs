@@ -2,7 +2,8 @@
 // its root task list as a sequence, one tick per frame (Update): each task runs until it returns something
 // other than Running; a Failure ends the tree with Failure, the end of the list ends it with Success (a tree
 // that restarts when complete begins again instead).
-// The tree holds the shared variables its tasks read and write by name.
+// The tree holds the shared variables its tasks read and write by name. A scene's component may be given a tree
+// asset (its serialized externalBehavior), whose tree it takes when it awakes.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -66,6 +67,8 @@ namespace BehaviorDesigner.Runtime
     public abstract class Behavior : MonoBehaviour
     {
         private BehaviorSource behaviorSource = new BehaviorSource();
+        // The tree asset a scene's component is given (its serialized field); Awake takes its tree.
+        [SerializeField]
         private ExternalBehavior externalBehavior;
 
         private List<Task> tasks;
@@ -98,6 +101,15 @@ namespace BehaviorDesigner.Runtime
                     behaviorSource.rootTasks = new List<Task>(external.rootTasks);
                     behaviorSource.variables = new List<SharedVariable>(external.variables);
                 }
+            }
+        }
+
+        // A component given a tree asset in its scene takes the asset's tree (a blank asset holds none).
+        void Awake()
+        {
+            if (externalBehavior != null && externalBehavior.tasks != null)
+            {
+                ExternalBehavior = externalBehavior;
             }
         }
 

@@ -7,7 +7,11 @@
 //   - a string for a Component or GameObject field: the class the field's child holds (e.g. a subclass);
 //   - an object for a Component or GameObject field: the child's own data: "class" (the class it holds), "children"
 //     (a number N of blank children named "0".."N-1", or {"path/name": "Class" or {child's data}}), and the fields of
-//     its component by name as above.
+//     its component by name as above;
+//   - a string for an asset field (a ScriptableObject, e.g. a behaviour tree's ExternalBehavior): the asset's path
+//     under Resources (<path>.asset in its plain form).
+// "components": {"Class": [{fields}, ...]} adds to the object more components of a class, one per entry with its
+// fields (e.g. the behaviour trees of TutorialService's object).
 // The rest of the fields get the blanks of Placeholders.
 using System;
 using System.Collections;
@@ -47,6 +51,13 @@ namespace Player
             {
                 if (p.Name == "class" || p.Name == "children")
                     continue;
+                if (p.Name == "components")
+                {
+                    foreach (JsonProperty cls in p.Value.EnumerateObject())
+                        foreach (JsonElement entry in cls.Value.EnumerateArray())
+                            SetFields(Placeholders.Add(c.gameObject, GameTypes.Find(cls.Name)), entry, owner);
+                    continue;
+                }
                 FieldInfo f = Assets.Field(c.GetType(), p.Name, typeof(MonoBehaviour));
                 if (f == null)
                 {
@@ -77,6 +88,8 @@ namespace Player
             }
             if (typeof(Component).IsAssignableFrom(type) || type == typeof(GameObject))
                 return Blank(type, name, v, owner);
+            if (typeof(ScriptableObject).IsAssignableFrom(type) && v.ValueKind == JsonValueKind.String)
+                return Resources.Load(v.GetString(), type);
             if (type == typeof(TextAsset))
                 return new TextAsset(v.GetString()) { name = name };
             if (type.IsEnum)

@@ -34,8 +34,9 @@ namespace Player
             // Heap.LoadStartMenu: the lobby (MainScreen.instance; MainScreen.Start reads NetworkMenu.instance and
             // TutorialLauncher.Instance()).
             // World2D holds the base's map (found by MainBase.Init, CampaignMapMenu), ModelPreview the hangar's
-            // tank model (HangarMenu.SetData), TutorialService the tutorials (MainScreen, TutorialLauncher).
-            { "MainScene", new SceneSpec { ui = new[] { "MainScreen" }, roots = new[] { "NetworkMenu+PhotonView", "TutorialLauncher", "World2D", "ModelPreview", "TutorialService" } } },
+            // tank model (HangarMenu.SetData), TutorialService the tutorials (MainScreen, TutorialLauncher) and
+            // TutorScreen their speech (the lobby's tutorial tasks, ShowText, find it hidden).
+            { "MainScene", new SceneSpec { ui = new[] { "MainScreen", "TutorScreen" }, roots = new[] { "NetworkMenu+PhotonView", "TutorialLauncher", "World2D", "ModelPreview", "TutorialService" } } },
             // ProxyScene.TransitionLoadMap: shows a hint, then ScenesLoader loads the map into EmptyScene.
             { "ProxyScene", new SceneSpec { ui = new[] { "ProxyScene" } } },
             // ScenesLoader.EMPTY_SCENE: the map's prefabs are instantiated into it by ScenesLoader.
