@@ -596,8 +596,13 @@ public class NetworkMenu : Photon.MonoBehaviour
       (result) =>
       {
         UnityEngine.Debug.Log(result.Data);
+        // The bot room's reply is taken as OnRNDGameReceive takes a waiting room's: the user's own result anew (joining
+        // the Photon room emptied BattleResults) and the bots made of the listed players with a side.
+        Heap.CreateResultUsers(1);
+        Heap.FillCurrentUserResult(Heap.side, false);
         ReloadUsersResult();
         receivedRoom = JsonHelper.JsonTo<GameRoom>(result.Data);
+        CreateBotNew();
         var me = receivedRoom.players.FirstOrDefault(a => a.userProfile.id == Query.instance.CurrentUser.id);
         UnityEngine.Debug.Log("Real player has left, change to bot");
         me.side = _PlayerSide.SideA;
@@ -1155,7 +1160,8 @@ public class NetworkMenu : Photon.MonoBehaviour
         foreach (var userBattleResult in BattleResults)
         {
           if (!userBattleResult.gameStatus.ForceExit && !userBattleResult.gameStatus.Disconnected &&
-            !userBattleResult.user.IsBot && userBattleResult.user.ID > 0 && PhotonNetwork.room != null)
+            !userBattleResult.user.IsBot && userBattleResult.user.ID > 0 && PhotonNetwork.room != null &&
+            !NetworkInterface.usersSendedConfirmControlPoints.Contains(userBattleResult.user.ID))
             proceed = false;
         }
         if (!proceed)
@@ -1239,6 +1245,10 @@ public class NetworkMenu : Photon.MonoBehaviour
                   // ALL- EXCHANGED - DO CALC
                   RTMModel.CalculateResultExpMoney();
                   StartCoroutine(SendResultsOnDisconnectedUsers(disconnectedUsers));
+                }
+                else
+                {
+                  SwitchToGameEnd();
                 }
               }
             }
@@ -1816,7 +1826,7 @@ public class NetworkMenu : Photon.MonoBehaviour
       UserProfile userInfo = room.userProfile;
       ubr.user.Name = userInfo.name;
       ubr.user.IsBot = true;
-      ubr.user.ID = userInfo.id--;
+      ubr.user.ID = userInfo.id;
       ubr.user.Side = room.side;
       ubr.platformNum = 0;
       ubr.user.Level = userInfo.level;

@@ -127,7 +127,8 @@ public partial class Query : MonoBehaviour
     }
 
     // One fresh hangar unit for every tank of the shop: full ammunition of its first shell, no
-    // damage, no crew and no upgrades. Bot units belong to user -1, like the bots' results.
+    // damage and no upgrades. Bot units belong to user -1, like the bots' results, and have an
+    // opponent's random crew (BuildManager.SpawnNetBotUnits sets its skill level); others no crew.
     public HangarUnit[] GetAllDefaultUnitsToHangar(bool forBots)
     {
         List<HangarUnit> units = new List<HangarUnit>();
@@ -142,6 +143,7 @@ public partial class Query : MonoBehaviour
             unit.shell_num = defaultUnit.ammoSize;
             unit.upgradesSet = new int[Enum.GetNames(typeof(UpgradeType)).Length];
             unit.user = forBots ? -1 : 0;
+            unit.crew = forBots ? FightService.Instance.GetOrGenerateOpponentRandomCrew() : null;
             units.Add(unit);
         }
         return units.ToArray();

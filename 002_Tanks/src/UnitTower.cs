@@ -160,6 +160,17 @@ public class UnitTower : MonoBehaviour
         }
     }
 
+    // In a multiplayer battle a unit this client holds (its view is mine: the user's own units, the master's bots)
+    // runs from its start and fires; another player's runs from VehicleNetwork.Start, without firing.
+    void Start()
+    {
+        if (Heap.GameMode == _GameMode.Multi && vn != null && vn.photonView.isMine && type != _TowerType.Building && type != _TowerType.BaseDestroyer)
+        {
+            isMine = true;
+            Run();
+        }
+    }
+
     public void InitTower(int id)
     {
         towerID = id;
@@ -748,7 +759,16 @@ public class UnitTower : MonoBehaviour
         {
             spline.active = false;
         }
-        thisObj.SetActive(false);
+        // In a multiplayer battle the object stays, a wreck shots pass: its network part still sends the unit's death
+        // and its final result (VehicleNetwork.SendDead, SendResultUnitFinal in NetworkMenu's exchange of the results).
+        if (Heap.GameMode == _GameMode.Multi)
+        {
+            GetComponent<Collider>().enabled = false;
+        }
+        else
+        {
+            thisObj.SetActive(false);
+        }
     }
 
     public void DeactivateAirPlane()

@@ -86,15 +86,34 @@ namespace GameServer
             return OkKey(RoomReply(room));
         }
 
-        // StartGame {id, b: with the bot}: the room's battle starts and the room closes; the room as GameRoom.
+        // StartGame {id, b: with the bot}: the room's battle starts and the room closes; the room as GameRoom. With the
+        // bot (nobody joined in the wait) the room's real players have no side (0) and the bot, with the starter's squad
+        // (the room's power) and an id below zero as the client tells bots (ID <= 0), is on the other side (2):
+        // NetworkMenu.CreateBotUnit makes the enemies (Heap.bots) of the listed players with a side, and
+        // StartDeathmatchWithBot puts the user on SideA.
         private string StartGame(UserState user, JObject body)
         {
             JObject room = Room(body["id"]);
-            if (room == null || Player(room, user) == null)
+            JObject me = room == null ? null : Player(room, user);
+            if (me == null)
                 return Error(100, "ERRBATTLENOROOM");
             room["o"] = false;
             room["started"] = true;
             room["bot"] = string.Equals((string)body["b"], "True", StringComparison.OrdinalIgnoreCase);
+            if ((bool)room["bot"])
+            {
+                JArray players = (JArray)room["pl"];
+                foreach (JObject player in players)
+                    player["s"] = 0;
+                JObject bot = (JObject)me.DeepClone();
+                bot["s"] = 2;
+                bot["up"]["id"] = -1;
+                bot["up"]["name"] = "Bot";
+                bot["up"]["clan"] = null;
+                foreach (JObject unit in bot["uu"])
+                    unit["i"] = -(int)unit["i"];
+                players.Add(bot);
+            }
             return OkKey(RoomReply(room));
         }
 

@@ -54,12 +54,18 @@ namespace Player
                 "AstarPath", "FogOfWar", "Tanks.UI", "TileMap+PanGesture+TapGesture+ScaleGesture" }
         };
 
+        const string Tank = "UnitTower+TankVehicle+PhotonView+VehicleNetwork+AIPath+Seeker+BoxCollider+Rigidbody";
+
         static readonly Dictionary<string, SceneSpec> prefabs = new Dictionary<string, SceneSpec>
         {
             { "Scenes/Managers/AllManagers", mapScene },
             // TankBuilder.GetTank: a unit's skeleton, which the tank's view and data complete (UnitTower.Awake finds
             // its vehicle, its network part and path follower; InitTankData sets the collider and the body's mass).
-            { "Prefabs/TankSkeleton", new SceneSpec { self = "UnitTower+TankVehicle+PhotonView+VehicleNetwork+AIPath+Seeker+BoxCollider+Rigidbody" } },
+            { "Prefabs/TankSkeleton", new SceneSpec { self = Tank } },
+            // PhotonNetwork.Instantiate(the unit's name) (BuildManager.BuildTowerNew, SpawnNetBotUnits: a multiplayer
+            // battle): a tank of the start files' free units, with the skeleton's parts and its network view.
+            { "light_t1", new SceneSpec { self = Tank } },
+            { "medium_t1", new SceneSpec { self = Tank } },
             // ScenesLoader: the scenarios' runner and the two scenarios every battle loads (the start's speech, the
             // holder of a map's tree from the bundle); a map's own scenario prefab is absent (Placeholders.Provide).
             { "Scenes/Scenarios/ScenarioManager", new SceneSpec { self = "ScenarioManager" } },
