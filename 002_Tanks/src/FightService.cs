@@ -570,6 +570,9 @@ public class FightService : AbstractService
                 Query.instance.ApplyCompleteBattleResult(battleResultString, battleResult, true, Convert.ToDouble(serverTime));
 
                 Query.instance.MoneyChanged();
+                // The death match's state changed with the battle: the cached one is dropped, so the next
+                // GetDeathMatchState (MainScreen.ShowDeathMatchMenu) fetches it anew.
+                RemoveCache(typeof(DeathMatchEvent));
                 // After the results are applied, the Photon room is left through NetworkMenu's
                 // delayed leave, if this client is still in one.
                 if (PhotonNetwork.room != null) {

@@ -1605,7 +1605,8 @@ public class NetworkMenu : Photon.MonoBehaviour
         re.user.Side = player.side;
         re.user.Level = player.userProfile.level;
         re.user.Name = player.userProfile.name;
-        re.user.IsBot = Heap.currentBattleType == BattleType.DeathMatch && i > 1;
+        // a player whose id is below zero is a bot, as FillResultUser and VehicleNetwork tell them
+        re.user.IsBot = Heap.currentBattleType == BattleType.DeathMatch && i > 1 || player.userProfile.id < 0;
         re.totalPowerUps.Clear();
         re.user.ClanName = player.userProfile.clan != null ? player.userProfile.clan.name : string.Empty;
         re.user.ClanLvl = player.userProfile.clan != null ? player.userProfile.clan.level : 0;

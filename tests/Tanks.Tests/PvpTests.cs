@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -9,24 +10,48 @@ namespace Tanks.Tests
         const string Map = "click UI Root/MainMenu(Clone) OnBtnClickMap; wait 5";
         const string Tournament = "click UI Root/CampaignMapMenu(Clone) OnBtnTournamentClick; wait 3";
 
+        const string DM = "UI Root/DeathMatchPopup(Clone)";
+        const string Search = Map + "; click UI Root/CampaignMapMenu(Clone) OnDeathMatchButtonClick; wait 3; click " + DM + " AdjustTanks; wait 2;"
+            + "click UI Root/SelectionUnits(Clone) OnBattleClick; wait 3; click " + DM + " OnBattleClick; wait 5";
+
         // A tier-3 user searches a death match: nobody joins his room (1 of 4); after the wait he ends the search
         // (CancelWait(true)): the room is left and killed, the death match's state shows again from its cache.
-        // (The other answer, the battle with the bot, stops at the multiplayer spawn of the user's tanks: see the report.)
         [Fact]
         public void DeathMatchSearchedUntilTheWaitEnds()
         {
             using (GameRun run = GameRun.Lobby("Start.pvp.json"))
             {
-                const string P = "UI Root/DeathMatchPopup(Clone)";
-                run.RunClean(Map + "; click UI Root/CampaignMapMenu(Clone) OnDeathMatchButtonClick; wait 3; click " + P + " AdjustTanks; wait 2;"
-                    + "click UI Root/SelectionUnits(Clone) OnBattleClick; wait 3; click " + P + " OnBattleClick; wait 5");
+                run.RunClean(Search);
                 Assert.Equal(4, NetworkMenu.receivedRoom.maxPlayers);
                 Assert.Single(NetworkMenu.receivedRoom.players);
                 Assert.NotNull(PhotonNetwork.room);
                 run.RunClean("wait 50; click UI Root/Dialog screen(Clone) OnCloseButton; wait 3");
                 Assert.Null(PhotonNetwork.room);
-                Assert.NotNull(UnityEngine.GameObject.Find(P));
+                Assert.NotNull(UnityEngine.GameObject.Find(DM));
                 Assert.Equal(0, FightService.Instance.GetCache<DeathMatchEvent>().battles);
+            }
+        }
+
+        // After the wait the user plays on with the bot (CancelWait(false)): the bot, his squad's twin, fights it on the
+        // death match's map to the end; EndGame gives the map's reward for the win or the loss, and back from the results
+        // the death match's state, fetched anew, counts the battle.
+        [Fact]
+        public void DeathMatchPlayedWithTheBotAfterTheWait()
+        {
+            using (GameRun run = GameRun.Lobby("Start.pvp.json"))
+            {
+                run.RunClean(Search + "; wait 50; click UI Root/Dialog screen(Clone) OnYesButton; wait 70");
+                Assert.True(Heap.bots.Single().user.IsBot);
+                Assert.Equal(RTMModel.myTanks.Count, RTMModel.enemyTanks.Count);
+                bool won = RTMModel.gameEndStatus == GameEndStatus.Win;
+                Assert.True(won || RTMModel.gameEndStatus == GameEndStatus.Lose);
+                Assert.True((won ? RTMModel.enemyTanks : RTMModel.myTanks).All(t => t.dead));
+
+                run.RunClean("click AllManagers(Clone)/UI Root/GameEndMenu(Clone) OnBtnClickClaimRewards; wait 20");
+                Assert.Equal(won ? "Reward: 300 money, 60 experience, 20 parts, 0 gold" : "Reward: 100 money, 20 experience, 0 parts, 0 gold",
+                    UnityEngine.Object.FindObjectOfType<BattleResultMenu>().rewardLabel.text);
+                run.RunClean("click UI Root/BattleResultMenu(Clone) OnBtnClickNext; wait 5");
+                Assert.Equal("1", UnityEngine.GameObject.Find(DM + "/pointsLabel").GetComponent<UILabel>().text);
             }
         }
 
