@@ -763,7 +763,11 @@ public class UnitTower : MonoBehaviour
         // and its final result (VehicleNetwork.SendDead, SendResultUnitFinal in NetworkMenu's exchange of the results).
         if (Heap.GameMode == _GameMode.Multi)
         {
-            GetComponent<Collider>().enabled = false;
+            Collider body = GetComponent<Collider>();
+            if (body != null)
+            {
+                body.enabled = false;
+            }
         }
         else
         {

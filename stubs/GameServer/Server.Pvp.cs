@@ -318,10 +318,11 @@ namespace GameServer
             });
         }
 
+        // A room without users (a bot's id is below zero) is gone.
         private void RemovePlayer(JObject room, UserState user)
         {
             Player(room, user).Remove();
-            if (!room["pl"].Any())
+            if (!room["pl"].Any(p => (int)p["up"]["id"] > 0))
                 rooms.Remove((int)room["id"]);
         }
 
