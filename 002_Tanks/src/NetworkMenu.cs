@@ -200,6 +200,7 @@ public class NetworkMenu : Photon.MonoBehaviour
     );
 
     Heap.bots.Clear();
+    Heap.enemyUnits.Clear();
     pauseOnPlayerConnect = false;
     tryReconnectInBattle = false;
     onLoginReconnect = false;

@@ -28,31 +28,25 @@ namespace Tanks.Tests
             Port = FreePort();
             server = StartServer(Port, start);
             Console.SetError(new ExceptionWriter(this));
-            // the settings asset is read anew and Query's events start empty, as in a new process (an earlier test
-            // may have left SC's copy, or a menu it left open listening)
-            typeof(SC).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            UnityEngine.Resources.Root = Program.FindResources(); // the game's statics, first touched below, read the settings asset
+            // Query's events start empty, as in a new process (a menu an earlier test left open may listen)
             foreach (FieldInfo f in typeof(Query).GetFields(BindingFlags.NonPublic | BindingFlags.Static))
                 if (typeof(Delegate).IsAssignableFrom(f.FieldType))
                     f.SetValue(null, null);
             Host.Dispose(); // the objects earlier tests left (and their frames' code) are gone, as in a new process
             NetworkMenu.BattleResults = new List<UserBattleResult>(); // and the battle results they made
             Heap.awaitingPlayers = false; // and a PvP search they ended without a battle
+            // the settings asset is read anew (with this run's server) as in a new process: an earlier test may have left SC's copy
+            typeof(SC).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             Host.Start(Program.FindResources(), prefs ?? NewPrefs(), "http://127.0.0.1:" + Port + "/");
         }
 
         /// <summary>A new user logged in and shown the lobby, as the README's run does.</summary>
         public static GameRun Lobby(string start = "Start.lobby.json")
         {
-            for (int i = 0; ; i++)
-            {
-                GameRun run = new GameRun(start);
-                run.Run("wait 5; click UI Root/LoginNew/playButton; wait 15");
-                // a start that stays before the lobby (now and then in a test process; not seen in the player's own
-                // runs) is made anew
-                if (PlayerHost.Find("UI Root/MainScreen") != null || i == 2)
-                    return run;
-                run.Dispose();
-            }
+            GameRun run = new GameRun(start);
+            run.Run("wait 5; click UI Root/LoginNew/playButton; wait 15");
+            return run;
         }
 
         public static string NewPrefs()
@@ -113,7 +107,8 @@ namespace Tanks.Tests
             return port;
         }
 
-        // The server's stand-in, built beside the tests, as its own process; returns once it listens.
+        // The server's stand-in, built beside the tests, as its own process; returns once it says it listens (a
+        // connection while HttpListener.Start runs can bring the server down, so the port is not probed).
         static Process StartServer(int port, string start)
         {
             string dll = Path.Combine(AppContext.BaseDirectory, "GameServer.dll");
@@ -121,19 +116,10 @@ namespace Tanks.Tests
             Process p = Process.Start(new ProcessStartInfo("dotnet",
                 "\"" + dll + "\" --port " + port + " --settings \"" + settings + "\" --start \"" + Path.Combine(AppContext.BaseDirectory, start) + "\"")
                 { UseShellExecute = false, RedirectStandardOutput = true });
+            ManualResetEventSlim listening = new ManualResetEventSlim();
+            p.OutputDataReceived += (s, e) => { if (e.Data != null && e.Data.StartsWith("GameServer on ")) listening.Set(); };
             p.BeginOutputReadLine();
-            for (int i = 0; i < 100; i++)
-            {
-                try
-                {
-                    using (new TcpClient("127.0.0.1", port))
-                        return p;
-                }
-                catch (SocketException)
-                {
-                    Thread.Sleep(100);
-                }
-            }
+            listening.Wait(10000);
             return p;
         }
 
