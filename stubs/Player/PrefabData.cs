@@ -4,7 +4,10 @@
 //   - a number, string or bool: the value (an enum by name or number; a TextAsset field's string is its text);
 //   - a number N for an array or list: N entries, each a blank of the entry's type (a Unity object's blank is a
 //     child object named after the field and the index);
-//   - a string for a Component or GameObject field: the class the field's child holds (e.g. a subclass);
+//   - a string for a Component or GameObject field: the class the field's child holds (e.g. a subclass); "." for a
+//     Component field: the component of the field's type on the object, else on its nearest parent (an input's label);
+//   - a list of strings "Class.Method" for a list of EventDelegates (a button's onClick, an input's or a toggle's
+//     onChange): each calls the public method of the component of that class on the object or the nearest parent;
 //   - an object for a Component or GameObject field: the child's own data: "class" (the class it holds), "children"
 //     (a number N of blank children named "0".."N-1", or {"path/name": "Class" or {child's data}}), and the fields of
 //     its component by name as above;
@@ -86,6 +89,18 @@ namespace Player
                 }
                 return list;
             }
+            if (entry == typeof(EventDelegate) && v.ValueKind == JsonValueKind.Array)
+            {
+                IList list = (IList)Activator.CreateInstance(type);
+                foreach (JsonElement d in v.EnumerateArray())
+                {
+                    string[] parts = d.GetString().Split('.');
+                    list.Add(new EventDelegate((MonoBehaviour)Up(owner, GameTypes.Find(parts[0])), parts[1]));
+                }
+                return list;
+            }
+            if (typeof(Component).IsAssignableFrom(type) && v.ValueKind == JsonValueKind.String && v.GetString() == ".")
+                return Up(owner, type);
             if (typeof(Component).IsAssignableFrom(type) || type == typeof(GameObject))
                 return Blank(type, name, v, owner);
             if (typeof(ScriptableObject).IsAssignableFrom(type) && v.ValueKind == JsonValueKind.String)
@@ -95,6 +110,16 @@ namespace Player
             if (type.IsEnum)
                 return v.ValueKind == JsonValueKind.Number ? Enum.ToObject(type, v.GetInt32()) : Enum.Parse(type, v.GetString());
             return JsonSerializer.Deserialize(v.GetRawText(), type, new JsonSerializerOptions { IncludeFields = true });
+        }
+
+        // The component of the type on the object, else on the nearest parent that holds one.
+        static Component Up(Transform at, Type type)
+        {
+            for (; at != null; at = at.parent)
+                foreach (Component c in at.GetComponents<Component>())
+                    if (type.IsInstanceOfType(c))
+                        return c;
+            return null;
         }
 
         // A blank entry: a Unity object is a child of the owner (with the data's class and contents), another type its default.

@@ -121,18 +121,15 @@ namespace Tanks.Tests
                 OtherMember().gameObject.SendMessage("OnClick");
                 int id = OtherMember().GetMember().id;
                 Assert.Equal("", run.Run("click " + Profile + "/membersContainer/hintSpawnPoint/ClanMemberContextMenu(Clone) OnGiftClick; wait 1; click UI Root/SendGiftPopup(Clone) OnButtonClick; wait 2; click UI Root/MainScreen/topMenu OnBtnClickBack; wait 2;"
-                    + "click UI Root/MainMenu(Clone) OnMailClick; wait 2; click UI Root/MailPopup(Clone) ShowNewMail"));
-                MailPopup popup = Object.FindObjectOfType<MailPopup>(); // its inputs' labels, as typed
-                popup.battleTagLabel.text = Tanks.TriHex.GetCode(id);
-                popup.subjectLabel.text = "Hello";
-                popup.contentLabel.text = "See you in battle";
-                Assert.Equal("", run.Run("click UI Root/MailPopup(Clone) SendPrivateMail; wait 2"));
+                    + "click UI Root/MainMenu(Clone) OnMailClick; wait 2; click UI Root/MailPopup(Clone) ShowNewMail; type UI Root/MailPopup(Clone)/battleTagLabel " + Tanks.TriHex.GetCode(id) + ";"
+                    + "type UI Root/MailPopup(Clone)/subjectLabel Hello; type UI Root/MailPopup(Clone)/contentLabel See you in battle; click UI Root/MailPopup(Clone) SendPrivateMail; wait 2"));
 
                 string seen = run.RunOther(b, Login + "; " + Mail + "; tree; click " + MailButton + " OnGreenButtonClick; wait 2; tree;"
                     + "click UI Root/MailPopup(Clone)/mailTable/mailPrefab(Clone); wait 2; click " + MailButton + " OnGoldButtonClick; wait 2; tree")
                     + run.RunOther(b, Login + "; click UI Root/MainMenu(Clone) OnMailClick; wait 2; tree");
                 string[] trees = seen.Split("ApplicationManager [ApplicationManager]");
                 Assert.Contains("text [UILabel] \"See you in battle\"", trees[1]);
+                Assert.Contains("subjectLabel [UILabel] \"Hello\"", trees[1]);
                 string list(string tree) => Regex.Match(tree, "mailTable \\[UITable\\](.*?)selectedMailTable", RegexOptions.Singleline).Groups[1].Value;
                 Assert.Contains("subjectLabel [UILabel] \"mailbox.gift.subject\"", list(trees[2]));
                 Assert.DoesNotContain("Hello", list(trees[2]));

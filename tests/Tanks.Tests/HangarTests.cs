@@ -33,9 +33,14 @@ namespace Tanks.Tests
         {
             using (GameRun run = GameRun.Lobby())
             {
-                run.RunClean("click " + MainMenu + " OnBtnClickHangar; wait 2; click " + Hangar + " OnTankRenameClick; wait 1;" +
-                    "type UI Root/RenameTankPopup(Clone)/inputName Tiger; click UI Root/RenameTankPopup(Clone) OnBtnClickRename; wait 2");
+                // the second tank selected by a click on its slot; an empty name refused by the popup's own check
+                run.RunClean("click " + MainMenu + " OnBtnClickHangar; wait 2");
+                HangarUnit first = SelectedTank();
+                Assert.Contains("disabled", run.Run("click " + Hangar + "/tankGrid/slot001; wait 1; click " + Hangar + " OnTankRenameClick; wait 1;" +
+                    "type UI Root/RenameTankPopup(Clone)/inputName; click UI Root/RenameTankPopup(Clone) OnBtnClickRename"));
+                run.RunClean("type UI Root/RenameTankPopup(Clone)/inputName Tiger; click UI Root/RenameTankPopup(Clone) OnBtnClickRename; wait 2");
                 HangarUnit sold = SelectedTank();
+                Assert.NotEqual(first, sold);
                 Assert.Contains("nameLabel [UILabel] \"Tiger\"", run.Host.Tree());
                 run.RunClean("click " + Hangar + " OnTankSellClick; wait 1; click UI Root/SellTankPopup(Clone) OnSellClick; wait 2");
                 Assert.DoesNotContain(sold, Query.instance.Units);

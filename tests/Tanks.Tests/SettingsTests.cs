@@ -80,13 +80,11 @@ namespace Tanks.Tests
             using (GameRun run = GameRun.Lobby())
             {
                 int tanks = Query.instance.Units.Count;
-                run.RunClean(AdminWindow + "OnBuyTankClick; wait 1");
-                // a tank renderer's prefab toggle, which runs TankSelected when switched on, is not among the player's
-                // prefab data: it is given here as the prefab has it
-                HangarTankRenderer tank = GameObject.Find("UI Root/AdminWindow(Clone)/tankGrid/tank001").GetComponent<HangarTankRenderer>();
-                tank.gameObject.AddComponent<UIToggle>().onChange.Add(new EventDelegate(tank, "TankSelected"));
-                run.RunClean("wait 0.1; click UI Root/AdminWindow(Clone)/tankGrid/tank001; wait 2");
+                run.RunClean(AdminWindow + "OnBuyTankClick; wait 1; click UI Root/AdminWindow(Clone)/tankGrid/tank001; wait 2;" +
+                    "click UI Root/MainMenu(Clone) OnBtnClickHangar; wait 2");
                 Assert.Equal(tanks + 1, Query.instance.Units.Count);
+                HangarUnit bought = Query.instance.Units.Last();
+                Assert.Contains(Object.FindObjectOfType<HangarMenu>().tankGrid.GetComponentsInChildren<HangarTankRenderer>(), r => r.tank == bought);
             }
         }
 
