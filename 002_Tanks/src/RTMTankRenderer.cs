@@ -168,8 +168,9 @@ public partial class RTMTankRenderer : MonoBehaviour
 	{
 		if (tank != null)
 		{
-			tank.onChanged = null;
-			tank.onShowHit = null;
+			// only this panel's handlers: the list's rebuild gives the tank a new panel before this one is destroyed
+			tank.onChanged -= TankChanged;
+			tank.onShowHit -= ShowHit;
 		}
 	}
 

@@ -40,8 +40,8 @@ namespace Tanks.Tests
             }
         }
 
-        // A booster the user holds fills the squad's power slot; clicked in the battle it repairs the squad, is
-        // spent (on the server too: the bag's stack the slot shows drops) and kept in the battle's result.
+        // A booster the user holds fills the squad's power slot; clicked in the battle it repairs the squad (its panels
+        // show the health), is spent (on the server too: the bag's stack the slot shows drops) and kept in the battle's result.
         [Fact]
         public void PowerUpIsUsedInBattle()
         {
@@ -53,6 +53,8 @@ namespace Tanks.Tests
                 hp.HP = 150;
                 run.RunClean("click AllManagers(Clone)/UI Root/RTMScreen/powerUpGrid/powerup000; wait 2");
                 Assert.Equal(250, hp.HP);
+                // the squad's panel of the unit follows its health (the panels rebuilt as each unit spawned)
+                Assert.Equal("250/" + hp.fullHP, GameObject.Find("AllManagers(Clone)/UI Root/RTMScreen/tankGrid/tank000/hp").GetComponent<UILabel>().text);
                 Assert.Equal(1, RTMModel.powerUps.Single().GetCurrentPowerUp().amount);
                 Assert.Equal(1, Heap.selectedPowerUps.Single().amount);
                 Assert.Equal(1, Heap.currentResultUser.usedPowerUps.Single().amount);
