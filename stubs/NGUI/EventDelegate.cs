@@ -1,10 +1,12 @@
 // Stand-in for NGUI's EventDelegate: a callback (a delegate, or a target component and a method name)
-// that widgets keep in lists and run when their event happens.
+// that widgets keep in lists and run when their event happens. A prefab's copy keeps the target and method (the
+// copy's own component), not a plain delegate, as the engine serializes it.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 
+[Serializable]
 public class EventDelegate
 {
     public delegate void Callback();

@@ -18,8 +18,8 @@ public class UIWidget : UIRect
 
     protected Color mColor = Color.white;
     protected Pivot mPivot = Pivot.Center;
-    protected int mWidth = 100;
-    protected int mHeight = 100;
+    [SerializeField] protected int mWidth = 100;
+    [SerializeField] protected int mHeight = 100;
     protected int mDepth = 0;
 
     public Color color

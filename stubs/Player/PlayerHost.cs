@@ -165,7 +165,7 @@ namespace Player
 
         static void Print(GameObject go, int depth, StringBuilder sb)
         {
-            sb.Append(' ', depth * 2).Append(go.name);
+            sb.Append(' ', depth * 2).Append(Step(go));
             string[] comps = go.GetComponents<Component>()
                 .Where(c => !(c is Transform) && !(c is PlaceholderMark))
                 .Select(c => c.GetType().Name).ToArray();
@@ -179,7 +179,16 @@ namespace Player
                 Print(c, depth + 1, sb);
         }
 
-        /// <summary>The active object at the path (names joined by '/', from a root).</summary>
+        // The object's name; where active siblings share it, with its index among them from 0: "name[1]".
+        static string Step(GameObject go)
+        {
+            IEnumerable<GameObject> siblings = go.transform.parent == null ? Roots() : Children(go.transform.parent.gameObject);
+            GameObject[] same = siblings.Where(g => g.name == go.name).ToArray();
+            return same.Length > 1 ? go.name + "[" + Array.IndexOf(same, go) + "]" : go.name;
+        }
+
+        /// <summary>The active object at the path (names joined by '/', from a root; "name[N]" is the Nth of the
+        /// active siblings of that name, as the tree prints it).</summary>
         public static GameObject Find(string path)
         {
             string[] names = path.Trim('/').Split('/');
@@ -194,7 +203,7 @@ namespace Player
 
         static GameObject Find(GameObject go, string[] names, int i)
         {
-            if (go.name != names[i])
+            if (go.name != names[i] && !(names[i].StartsWith(go.name + "[") && Step(go) == names[i]))
                 return null;
             if (i == names.Length - 1)
                 return go;
@@ -219,21 +228,21 @@ namespace Player
         }
 
         // The prefab's button wired to the public method of a component of the object at the path: the button
-        // under the object whose onClick calls it, else (the prefab's wiring not being written) a button made as
-        // the object's child named after the method, its onClick calling the method; then that button is clicked.
+        // under the object whose onClick calls it (none while the game hides every such button), else (the
+        // prefab's wiring not being written) a button made as the object's child named after the method, its
+        // onClick calling the method; then that button is clicked (none while the game disables it).
         public string ClickWired(string path, string method)
         {
             GameObject go = Find(path);
             if (go == null)
                 return "no active object " + path + "\n";
-            foreach (UIButton b in go.GetComponentsInChildren<UIButton>())
-            {
-                foreach (EventDelegate d in b.onClick)
-                {
-                    if (d != null && d.target != null && d.target.gameObject == go && d.methodName == method)
-                        return Click(b.gameObject, path + " " + method);
-                }
-            }
+            UIButton[] buttons = go.GetComponentsInChildren<UIButton>(true).Where(b =>
+                b.onClick.Any(d => d != null && d.target != null && d.target.gameObject == go && d.methodName == method)).ToArray();
+            UIButton shown = buttons.FirstOrDefault(b => b.gameObject.activeInHierarchy);
+            if (shown != null)
+                return Click(shown.gameObject, path + " " + method);
+            if (buttons.Length > 0)
+                return "button " + path + " " + method + " is hidden\n";
             MonoBehaviour target = go.GetComponents<MonoBehaviour>().FirstOrDefault(c =>
                 !(c is PlaceholderMark) && c.GetType().GetMethod(method, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public, null, System.Type.EmptyTypes, null) != null);
             if (target == null)

@@ -9,7 +9,10 @@
 //     (a number N of blank children named "0".."N-1", or {"path/name": "Class" or {child's data}}), and the fields of
 //     its component by name as above;
 //   - a string for an asset field (a ScriptableObject, e.g. a behaviour tree's ExternalBehavior): the asset's path
-//     under Resources (<path>.asset in its plain form).
+//     under Resources (<path>.asset in its plain form);
+//   - a string for a button's onClick: the prefab's wiring to the public method of that name of the nearest
+//     component above the button that has one.
+// An engine component's value that the stand-in keeps as a property (a BoxCollider's size) is set the same way.
 // "components": {"Class": [{fields}, ...]} adds to the object more components of a class, one per entry with its
 // fields (e.g. the behaviour trees of TutorialService's object).
 // The rest of the fields get the blanks of Placeholders.
@@ -59,12 +62,16 @@ namespace Player
                     continue;
                 }
                 FieldInfo f = Assets.Field(c.GetType(), p.Name, typeof(MonoBehaviour));
-                if (f == null)
+                PropertyInfo prop = f == null ? c.GetType().GetProperty(p.Name) : null; // an engine component's (a collider's size)
+                if (f == null && (prop == null || !prop.CanWrite))
                 {
                     Console.WriteLine("[player] " + Folder + "/" + c.GetType().Name + ": no serialized field " + p.Name);
                     continue;
                 }
-                f.SetValue(c, Value(p.Value, f.FieldType, p.Name, owner));
+                if (f != null)
+                    f.SetValue(c, Value(p.Value, f.FieldType, p.Name, owner));
+                else
+                    prop.SetValue(c, Value(p.Value, prop.PropertyType, p.Name, owner));
             }
         }
 
@@ -88,6 +95,14 @@ namespace Player
             }
             if (typeof(Component).IsAssignableFrom(type) || type == typeof(GameObject))
                 return Blank(type, name, v, owner);
+            if (type == typeof(List<EventDelegate>) && v.ValueKind == JsonValueKind.String)
+            {
+                // a button's onClick: the public method of that name of the nearest component above that has it
+                for (Transform t = owner; t != null; t = t.parent)
+                    foreach (MonoBehaviour m in t.GetComponents<MonoBehaviour>())
+                        if (m.GetType().GetMethod(v.GetString(), Type.EmptyTypes) != null)
+                            return new List<EventDelegate> { new EventDelegate(m, v.GetString()) };
+            }
             if (typeof(ScriptableObject).IsAssignableFrom(type) && v.ValueKind == JsonValueKind.String)
                 return Resources.Load(v.GetString(), type);
             if (type == typeof(TextAsset))

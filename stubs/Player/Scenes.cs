@@ -125,7 +125,10 @@ namespace Player
                 // the menus' camera, under UI Root as NGUI makes it (ClanMemberContextMenu.Layout)
                 GameObject camera = new GameObject("Camera");
                 camera.transform.parent = root.transform;
-                camera.AddComponent<Camera>();
+                // pixels as its units (a UI Root of scale 1), its near plane before the menus
+                Camera cam = camera.AddComponent<Camera>();
+                cam.orthographicSize = Screen.height / 2f;
+                cam.nearClipPlane = -10f;
                 foreach (string cls in spec.ui)
                     Create(cls, root.transform, made);
             }

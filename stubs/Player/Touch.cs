@@ -1,6 +1,7 @@
 // Stand-in for the Unity player: a finger on the screen. "touch X Y SECONDS" puts one touch down at the screen's
 // point (X, Y) (from the bottom left, as Input.GetTouch gives it), holds it there for SECONDS (a held finger
-// reports Moved, as a real one trembles) and lifts it; frames run meanwhile as "wait" runs them.
+// reports Moved, as a real one trembles) and lifts it; frames run meanwhile as "wait" runs them (NGUI's camera
+// reads the touch there, as the game's code does).
 using System.Globalization;
 using UnityEngine;
 

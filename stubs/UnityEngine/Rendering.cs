@@ -434,7 +434,7 @@ namespace UnityEngine
     // (half the view's height), onto the screen (Screen.width x Screen.height); z is the distance along the view.
     public class Camera : Behaviour
     {
-        const float nearClipPlane = 0.3f;
+        public float nearClipPlane { get; set; } = 0.3f;
 
         public float orthographicSize { get; set; } = 5f;
 

@@ -76,20 +76,22 @@ namespace Tanks.Tests
         internal const string Mail = "click UI Root/MainMenu(Clone) OnMailClick; wait 2; click UI Root/MailPopup(Clone)/mailTable/mailPrefab(Clone); wait 2";
         internal const string MailButton = "UI Root/MailPopup(Clone)/selectedMailTable/mailContentPrefab(Clone)";
         const string Profile = "UI Root/ClanProfileMenu(Clone)";
+        // the clan's profile from the lobby, its members asked anew
+        const string Clan = "click UI Root/MainScreen/topMenu OnBtnClickBack; wait 2; click UI Root/MainMenu(Clone) OnBtnClickClan; wait 3";
 
         // Two players against one server: A (this process) creates a clan and invites B, who takes the invite from
-        // his mail and shows in the members' list; A makes him a fighter, donates gold and mails the clan; B reads it.
+        // his mail and shows in the members' list (the second row, below the owner's); A makes him a fighter,
+        // donates gold and mails the clan; B reads it and sees his rank in the clan's profile.
         [Fact]
         public void InviteByMailRankDonationAndClanMail()
         {
             using (GameRun run = new GameRun("Start.clan.json"))
             {
                 string b = ClanOfTwo(run);
-                ShowClanAgain(run);
-                OtherMember().gameObject.SendMessage("OnClick");
                 float gold = Query.instance.CurrentUser.gold;
                 string menu = Profile + "/membersContainer/hintSpawnPoint/ClanMemberContextMenu(Clone)";
-                Assert.Equal("", run.Run("click " + menu + " OnRankClick; click " + menu + " OnCorporalClick; wait 1; click UI Root/ClanChangeRankMenu(Clone) OnBtnClickChange; wait 2"));
+                Assert.Equal("", run.Run(Clan + "; click " + Profile + "/membersContainer/gridClanPlayers/clanMemberPrefab(Clone)[1];"
+                    + "click " + menu + " OnRankClick; click " + menu + " OnCorporalClick; wait 1; click UI Root/ClanChangeRankMenu(Clone) OnBtnClickChange; wait 2"));
                 Assert.Equal("clanPosition5", OtherMember().labelRank.text);
                 Assert.Equal("", run.Run("click " + Profile + " OnDonationsTabClick; click " + Profile + "/donateContainer/packsGrid/investPackPrefab(Clone); click " + Profile + "/donateContainer OnBtnClickDonate; wait 2;"
                     + "click " + Profile + " OnBtnClickMail; wait 1; type UI Root/ClanMailMenu(Clone)/labelText Meet at eight; click UI Root/ClanMailMenu(Clone) OnBtnClickSend; wait 2"));
@@ -99,8 +101,8 @@ namespace Tanks.Tests
                 string seen = run.RunOther(b, Login + "; " + Mail + "; tree");
                 Assert.Contains("text [UILabel] \"Meet at eight\"", seen);
                 Assert.Contains("subjectLabel [UILabel] \"Steel\"", seen);
-                ShowClanAgain(run);
-                Assert.Equal("clanPosition5", OtherMember().labelRank.text);
+                seen = run.RunOther(b, Login + "; click UI Root/MainMenu(Clone) OnBtnClickClan; wait 3; tree");
+                Assert.Contains("labelRank [UILabel] \"clanPosition5\"", seen); // his row, the only fighter
                 Assert.Empty(run.Exceptions);
             }
         }

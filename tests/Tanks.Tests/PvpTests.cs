@@ -67,8 +67,10 @@ namespace Tanks.Tests
                 run.RunClean(Login + "; click UI Root/MainMenu(Clone) OnBtnClickClan; wait 2; type " + C + "/inputClanName Steel; click " + C + " OnBtnClickSelectCountry;"
                     + "click " + C + "/countryGrid/countryRendererPrefab(Clone) OnBtnClickCountrySelect; click " + C + " OnBtnClickCreate; wait 1;"
                     + "click UI Root/BuildingActionForGoldPopup(Clone) OnBtnClickUpgrade; wait 3;"
-                    + "click UI Root/MainScreen/topMenu OnBtnClickBack; wait 2; " + Map + "; " + Tournament + "; click UI Root/TournamentPopup(Clone) AdjustTanks; wait 2;"
-                    + "click " + S + "/item_0 OnClickTank; click " + S + "/item_1 OnClickTank; click " + S + "/item_2 OnClickTank; wait 1;"
+                    + "click UI Root/MainScreen/topMenu OnBtnClickBack; wait 2; " + Map + "; " + Tournament + "; click UI Root/TournamentPopup(Clone) AdjustTanks; wait 2");
+                // the squad empty, the battle button is disabled
+                Assert.Equal("button UI Root/SelectionUnits(Clone) OnBattleClick is disabled\n", run.Run("click UI Root/SelectionUnits(Clone) OnBattleClick"));
+                run.RunClean("click " + S + "/item_0 OnClickTank; click " + S + "/item_1 OnClickTank; click " + S + "/item_2 OnClickTank; wait 1;"
                     + "click UI Root/SelectionUnits(Clone) OnBattleClick; wait 3; click UI Root/TournamentPopup(Clone) OnBattleClick; wait 5");
                 Assert.Equal(1, NetworkMenu.roomID);
                 Assert.NotNull(PhotonNetwork.room);

@@ -24,11 +24,8 @@ namespace Tanks.Tests
             string prefs = GameRun.NewPrefs();
             using (GameRun run = new GameRun("Start.lobby.json", prefs))
             {
-                run.RunClean("wait 5; click UI Root/LoginNew/playButton; wait 15;" + Settings + "OnBtnClickLanguage; wait 1");
-                // the player's paths do not tell the list's same-named rows apart: Russian's row is clicked as a click sends it
-                GameObject.Find("UI Root/LanguageSettingsPopup(Clone)/grid").GetComponentsInChildren<LanguageSettingsRenderer>()
-                    .First(r => r.labelTitle.text == "RU").gameObject.SendMessage("OnClick");
-                run.RunClean("wait 2");
+                run.RunClean("wait 5; click UI Root/LoginNew/playButton; wait 15;" + Settings + "OnBtnClickLanguage; wait 1;"
+                    + "click UI Root/LanguageSettingsPopup(Clone)/grid/languagePrefab(Clone)[1]; wait 2"); // the second row, RU
                 Assert.Equal("RU", Localization.language);
                 Assert.Equal("RU", Query.instance.CurrentUser.locale);
             }
