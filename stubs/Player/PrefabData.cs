@@ -13,6 +13,7 @@
 //     its component by name as above;
 //   - a string for an asset field (a ScriptableObject, e.g. a behaviour tree's ExternalBehavior): the asset's path
 //     under Resources (<path>.asset in its plain form).
+// An engine component's value that the stand-in keeps as a property (a BoxCollider's size) is set the same way.
 // "components": {"Class": [{fields}, ...]} adds to the object more components of a class, one per entry with its
 // fields (e.g. the behaviour trees of TutorialService's object).
 // The rest of the fields get the blanks of Placeholders.
@@ -62,12 +63,16 @@ namespace Player
                     continue;
                 }
                 FieldInfo f = Assets.Field(c.GetType(), p.Name, typeof(MonoBehaviour));
-                if (f == null)
+                PropertyInfo prop = f == null ? c.GetType().GetProperty(p.Name) : null; // an engine component's (a collider's size)
+                if (f == null && (prop == null || !prop.CanWrite))
                 {
                     Console.WriteLine("[player] " + Folder + "/" + c.GetType().Name + ": no serialized field " + p.Name);
                     continue;
                 }
-                f.SetValue(c, Value(p.Value, f.FieldType, p.Name, owner));
+                if (f != null)
+                    f.SetValue(c, Value(p.Value, f.FieldType, p.Name, owner));
+                else
+                    prop.SetValue(c, Value(p.Value, prop.PropertyType, p.Name, owner));
             }
         }
 
