@@ -255,13 +255,13 @@ namespace GameServer
             return Ok(reply.ToString(Formatting.None));
         }
 
-        // Gold for a watched ad, three a day: AdManager adds 5 gold and counts the ad in "ea".
+        // Gold for a watched ad (def GoldPerAd), three a day: AdManager counts the ad in "ea".
         private string GetFreeGold(UserState user, JObject body)
         {
             int attempts = (int?)user.U["ea"] ?? 0;
             if (attempts / FreeGoldCount >= 3)
                 return Error(100, "ERRFREEGOLDAMOUNT");
-            user.U["g"] = Gold(user) + 5;
+            user.U["g"] = Gold(user) + Def(5);
             user.U["ea"] = attempts + FreeGoldCount;
             return Ok();
         }
