@@ -276,7 +276,7 @@ public partial class Query : MonoBehaviour
             if (TimeUtility.IsNewDay(CurrentUser.gameTime))
             {
                 CurrentUser.gameTime = LocalTimeToServer(TimeUtility.GetMs());
-                UserService.Instance.NewDayStart(null, a => TodoService.Instance.ResetTodoList(),
+                UserService.Instance.NewDayStart(null, a => { TodoService.Instance.ResetTodoList(); CurrentUser.EventFuelRestoreAttempt %= 10000000; },
                     a => { CurrentUser.gameTime = 0; });
             }
         }

@@ -5,7 +5,8 @@
  * version come from the client's settings asset (--settings PATH, by default
  * 002_Tanks/Resources/Elements/tree5.asset found upwards), so both sides sign alike. A new user's start
  * (name, tutorials done, campaigns finished) is read from Start.json beside the program (--start PATH;
- * Start.lobby.json is a start whose first tutorial mission and first two campaigns are done).
+ * Start.lobby.json is a start whose first tutorial mission and first two campaigns are done). --clock HH:MM:SS
+ * sets the server's clock to that time of day (UTC) at its start, from where it runs on (a day's end within a run).
  */
 using System;
 using System.IO;
@@ -28,6 +29,7 @@ namespace GameServer
         public static string Environment = "dev";
         public static string BaseUrl;
         public static string StaticFolder;
+        public static long ClockOffset;
 
         private static Server server;
 
@@ -47,6 +49,8 @@ namespace GameServer
                     settingsPath = args[i + 1];
                 if (args[i] == "--start")
                     startPath = args[i + 1];
+                if (args[i] == "--clock")
+                    ClockOffset = (long)(DateTime.UtcNow.Date + TimeSpan.Parse(args[i + 1]) - DateTime.UtcNow).TotalMilliseconds;
             }
 
             LoadSettings(settingsPath ?? FindSettings());
@@ -226,7 +230,7 @@ namespace GameServer
         // Server time in milliseconds since the Unix epoch, as the client's GetTimeNow.
         public static long Now()
         {
-            return DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+            return DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() + ClockOffset;
         }
     }
 

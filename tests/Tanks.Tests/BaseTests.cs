@@ -134,16 +134,24 @@ namespace Tanks.Tests
             }
         }
 
-        // Gold for ads, three a day: the fourth ad is refused by the count AdManager keeps and the popup reads.
+        // Gold for ads, three a day, as much as the popup shows: the fourth ad is refused by the count AdManager keeps
+        // and the popup reads, until the server's clock, started before midnight, passes into the next day in the session.
         [Fact]
-        public void FreeGoldThreeADay()
+        public void FreeGoldThreeADayAndAgainAfterMidnight()
         {
-            using (GameRun run = GameRun.Lobby())
+            using (GameRun run = GameRun.Lobby(clock: "23:59:30"))
             {
                 const string ad = "; click UI Root/CommercialPopup(Clone) OnButtonClick; wait 2";
                 run.RunClean("click UI Root/MainMenu(Clone) OnCommercialClick; wait 1" + ad + ad + ad + ad);
+                Assert.Equal("5", Label("UI Root/CommercialPopup(Clone)/rewardContainer/rewardPrefab(Clone)/labelCount"));
                 Assert.Equal(2015, Me.gold);
                 Assert.Equal("ERRFREEGOLDAMOUNT", Label("UI Root/Dialog screen(Clone)/textLabel"));
+
+                // the client's reading of the server's clock passes midnight; the next frames start the new day
+                double now = Query.LocalTimeToServer(Query.GetTimeNow());
+                System.Threading.Thread.Sleep((int)(Utility.TimeUtility.MillisecondsInDay - now % Utility.TimeUtility.MillisecondsInDay) + 1000);
+                run.RunClean("wait 2" + ad);
+                Assert.Equal(2020, Me.gold);
             }
         }
     }

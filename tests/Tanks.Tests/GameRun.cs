@@ -23,10 +23,10 @@ namespace Tanks.Tests
         readonly Process server;
         readonly TextWriter oldError = Console.Error;
 
-        public GameRun(string start = "Start.lobby.json", string prefs = null)
+        public GameRun(string start = "Start.lobby.json", string prefs = null, string clock = null)
         {
             Port = FreePort();
-            server = StartServer(Port, start);
+            server = StartServer(Port, start, clock);
             Console.SetError(new ExceptionWriter(this));
             UnityEngine.Resources.Root = Program.FindResources(); // the game's statics, first touched below, read the settings asset
             // Query's events start empty, as in a new process (a menu an earlier test left open may listen)
@@ -41,10 +41,10 @@ namespace Tanks.Tests
             Host.Start(Program.FindResources(), prefs ?? NewPrefs(), "http://127.0.0.1:" + Port + "/");
         }
 
-        /// <summary>A new user logged in and shown the lobby, as the README's run does.</summary>
-        public static GameRun Lobby(string start = "Start.lobby.json")
+        /// <summary>A new user logged in and shown the lobby, as the README's run does (clock: the server's --clock).</summary>
+        public static GameRun Lobby(string start = "Start.lobby.json", string clock = null)
         {
-            GameRun run = new GameRun(start);
+            GameRun run = new GameRun(start, null, clock);
             run.Run("wait 5; click UI Root/LoginNew/playButton; wait 15");
             return run;
         }
@@ -109,12 +109,12 @@ namespace Tanks.Tests
 
         // The server's stand-in, built beside the tests, as its own process; returns once it says it listens (a
         // connection while HttpListener.Start runs can bring the server down, so the port is not probed).
-        static Process StartServer(int port, string start)
+        static Process StartServer(int port, string start, string clock)
         {
             string dll = Path.Combine(AppContext.BaseDirectory, "GameServer.dll");
             string settings = Path.Combine(Program.FindResources(), "Elements", "tree5.asset");
             Process p = Process.Start(new ProcessStartInfo("dotnet",
-                "\"" + dll + "\" --port " + port + " --settings \"" + settings + "\" --start \"" + Path.Combine(AppContext.BaseDirectory, start) + "\"")
+                "\"" + dll + "\" --port " + port + " --settings \"" + settings + "\" --start \"" + Path.Combine(AppContext.BaseDirectory, start) + "\"" + (clock == null ? "" : " --clock " + clock))
                 { UseShellExecute = false, RedirectStandardOutput = true });
             ManualResetEventSlim listening = new ManualResetEventSlim();
             p.OutputDataReceived += (s, e) => { if (e.Data != null && e.Data.StartsWith("GameServer on ")) listening.Set(); };
