@@ -26,6 +26,7 @@ public class BattleResultMenu : UIMenu
         GameObject menuObject = Create<UIRoot, BattleResultMenu>("GUI/popups/battleResult/BattleResultMenu", Vector4.zero, false);
         BattleResultMenu menu = menuObject.GetComponent<BattleResultMenu>();
         menu.onNext = onNext;
+        Heap.showBattleResult = false; // shown once: MainScreen.ShowMain opens the base from now on
         menu.Init(menu.SetData);
         return menu;
     }

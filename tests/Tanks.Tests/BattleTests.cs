@@ -14,7 +14,7 @@ namespace Tanks.Tests
 
         // A campaign mission from the lobby: the map's trigger spawns the enemy at the battle's start, which its
         // AI tree drives at the squad; the squad destroys it, the won episode goes to the server and its reward shows in the results; back on the map the
-        // episode is done and the next one is offered.
+        // episode is done and the next one is offered, and the base opens (the results are not shown again).
         [Fact]
         public void CampaignMissionIsWonAndItsEpisodeSent()
         {
@@ -37,6 +37,8 @@ namespace Tanks.Tests
                 run.RunClean("click UI Root/BattleResultMenu(Clone) OnBtnClickNext; wait 5; click UI Root/CampaignMapMenu(Clone) OnBtnClickNextMission; wait 2");
                 Assert.True(Query.instance.IsCampaignEpisodeCompletedByDifficulty(3, 1, ServerDifficulty.Easy));
                 Assert.Equal("c03_m02.objective", Object.FindObjectOfType<CampaignMenu>().labelMissionDescription.text);
+                run.RunClean("click UI Root/CampaignMapMenu(Clone) OnBtnClickShowBase; wait 5");
+                Assert.Equal(_Menu.MainMenu, Heap.menu);
             }
         }
 
