@@ -362,7 +362,7 @@ namespace GameServer
             if (user.Units.Count <= 1)
                 return Error(100, "ERRLASTTANK");
             JObject du = DefaultUnit((int)unit["t"]);
-            double share = Def(DefSellTankPrice);
+            double share = (double)StaticData["def"][DefSellTankPrice];
             AddMoney(user, Math.Ceiling((double)du["m"] * share));
             AddParts(user, (int)Math.Ceiling((int)du["prs"] * share));
             AddGold(user, Math.Ceiling((double)du["g"] * share));

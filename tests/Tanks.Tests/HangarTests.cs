@@ -81,6 +81,10 @@ namespace Tanks.Tests
                 run.RunClean("click " + Research + " OnBuyClick; wait 1; click UI Root/Dialog screen(Clone) OnYesButton; wait 2;" +
                     "click UI Root/MainScreen/topMenu ShowNavigation; wait 1; click UI Root/NavigationMenu(Clone) OnBtnClickShowHangar; wait 2");
                 Assert.Contains("nameLabel [UILabel] \"light_t1_a\"", run.Host.Tree());
+                // the two free tanks sold, the hangar selects the bought one and shows its model from the tanks bundle
+                const string sell = "click " + Hangar + " OnTankSellClick; wait 1; click UI Root/SellTankPopup(Clone) OnSellClick; wait 2;";
+                run.RunClean(sell + sell);
+                Assert.NotNull(GameObject.Find("ModelPreview/modelPlaceholder/light_t1_a(Clone)"));
                 LogInAgain(run);
                 Assert.Contains(Query.instance.Units, u => u.unit.id == 200);
             }
