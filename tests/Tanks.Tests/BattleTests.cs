@@ -14,7 +14,7 @@ namespace Tanks.Tests
 
         // A campaign mission from the lobby: the map's trigger spawns the enemy at the battle's start, which its
         // AI tree drives at the squad; the squad destroys it, the won episode goes to the server and its reward shows in the results; back on the map the
-        // episode is done and the next one is offered, and the base opens (the results are not shown again).
+        // episode is done and the next one is offered, and the base opens (the results are not shown again). Analytics ran (its mission counter).
         [Fact]
         public void CampaignMissionIsWonAndItsEpisodeSent()
         {
@@ -39,6 +39,7 @@ namespace Tanks.Tests
                 Assert.Equal("c03_m02.objective", Object.FindObjectOfType<CampaignMenu>().labelMissionDescription.text);
                 run.RunClean("click UI Root/CampaignMapMenu(Clone) OnBtnClickShowBase; wait 5");
                 Assert.Equal(_Menu.MainMenu, Heap.menu);
+                Assert.Equal(1, PlayerPrefs.GetInt("missionCounter-Campaign"));
             }
         }
 
