@@ -83,15 +83,23 @@ namespace Tanks.Tests
                 Assert.Equal(ResearchState.Researched, ResearchService.Instance.GetState(research));
                 Assert.Equal(gold - 10, Query.instance.CurrentUser.gold);
 
+                gold = Query.instance.CurrentUser.gold;
                 run.RunClean("click " + Research + " OnBuyClick; wait 1; click UI Root/Dialog screen(Clone) OnYesButton; wait 2;" +
                     "click UI Root/MainScreen/topMenu ShowNavigation; wait 1; click UI Root/NavigationMenu(Clone) OnBtnClickShowHangar; wait 2");
+                float price = gold - Query.instance.CurrentUser.gold;
                 Assert.Contains("nameLabel [UILabel] \"light_t1_a\"", run.Host.Tree());
-                // the two free tanks sold, the hangar selects the bought one and shows its model from the tanks bundle
-                const string sell = "click " + Hangar + " OnTankSellClick; wait 1; click UI Root/SellTankPopup(Clone) OnSellClick; wait 2;";
-                run.RunClean(sell + sell);
+                // the bought tank selected by a click on its slot shows its model from the tanks bundle, then sells for a share of its price
+                run.RunClean("click " + Hangar + "/tankGrid/slot002; wait 1");
                 Assert.NotNull(GameObject.Find("ModelPreview/modelPlaceholder/light_t1_a(Clone)"));
                 LogInAgain(run);
                 Assert.Contains(Query.instance.Units, u => u.unit.id == 200);
+                gold = Query.instance.CurrentUser.gold;
+                run.RunClean("click UI Root/MainScreen/topMenu OnBtnClickBack; wait 2; click " + MainMenu + " OnBtnClickHangar; wait 2; click " + Hangar + "/tankGrid/slot002; wait 1;"
+                    + "click " + Hangar + " OnTankSellClick; wait 1; click UI Root/SellTankPopup(Clone) OnSellClick; wait 2");
+                Assert.InRange(Query.instance.CurrentUser.gold - gold, 1, price - 1);
+                gold = Query.instance.CurrentUser.gold;
+                LogInAgain(run);
+                Assert.Equal(gold, Query.instance.CurrentUser.gold);
             }
         }
 
