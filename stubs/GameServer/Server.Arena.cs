@@ -150,8 +150,7 @@ namespace GameServer
             if (squad.Count == 0 || squad.Any(id => UnitOf(user, id) == null))
                 return Error(100, "ERR");
             int rating = (int)user.U["r"];
-            UserState defender = users.Values.Where(u => u != user && DefenceSquad(u).Any(id => id != 0))
-                .OrderBy(u => Math.Abs((int)u.U["r"] - rating)).FirstOrDefault();
+            UserState defender = Defender(user);
             JArray units, crews = new JArray();
             JObject profile;
             bool attackBonus = false, defenceBonus = false;
@@ -200,6 +199,23 @@ namespace GameServer
                 { "mt", ArenaMissionType }, { "mi", 0 }, { "t", user.U["tr"] }, { "pl", new JArray(me, opponent) }
             };
             return new JObject { { "r", true }, { "d", "OK" }, { "o", room.ToString(Formatting.None) } }.ToString(Formatting.None);
+        }
+
+        // The opponent a scan finds: the other user with a defence squad whose rating is the nearest the user's.
+        UserState Defender(UserState user)
+        {
+            return users.Values.Where(u => u != user && DefenceSquad(u).Any(id => id != 0))
+                .OrderBy(u => Math.Abs((int)u.U["r"] - (int)user.U["r"])).FirstOrDefault();
+        }
+
+        // GetRecommendedPower {t: mission type, none from the arena's squad screen; r: the squad's power}: the power of
+        // the opponent an arena scan would find, its defence squad's; with none (or not the arena), the bot's: a new unit
+        // for each of the squad's, so the squad's power, as every unit has a new unit's power.
+        private string GetRecommendedPower(UserState user, JObject body)
+        {
+            UserState defender = (int)body["t"] == 0 ? Defender(user) : null;
+            int power = defender == null ? (int)body["r"] : DefenceSquad(defender).Where(id => id != 0).Sum(id => (int)UnitOf(defender, id)["p"]);
+            return Ok(power.ToString());
         }
 
         JObject Profile(JObject u)

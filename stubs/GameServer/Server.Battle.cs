@@ -59,21 +59,22 @@ namespace GameServer
             JObject reply = new JObject { { "o", new JObject { { "repair", 0 } } }, { "uw", new JArray() } };
             bool wasComplete = CampaignComplete(user, campaign, difficulty);
             progress[flagsKey] = (int)progress[flagsKey] | (1 << episode);
-            Reward(user, row, reply, "e");
+            Reward(user, row, reply, "e", true);
             if (!wasComplete && CampaignComplete(user, campaign, difficulty))
             {
                 JObject whole = CampaignRow(campaign, 0, difficulty);
                 if (whole != null)
-                    Reward(user, whole, reply, "c");
+                    Reward(user, whole, reply, "c", true);
             }
             ApplyResult(user, (string)body["s"]);
             return Ok(reply.ToString(Formatting.None));
         }
 
         // GetRadarMissions {u: squad power, b: scan for an ad}: a scan finds as many missions as the radar's level plus
-        // one (BuildingHelper.GetRadarMissionsCount), from the static rows "rmt", in the zones the user has opened; they
-        // replace the user's missions. A scan not paid by an ad counts, and past the first costs the scan's gold
-        // (Def.ScanRadarCost), as CampaignMapMenu.OnScan takes them.
+        // one (BuildingHelper.GetRadarMissionsCount), from the static rows "rmt" whose power ("up") is the nearest to the
+        // squad's, in the zones the user has opened; they replace the user's missions. A scan not paid by an ad counts,
+        // and past the first costs the scan's gold (Def.ScanRadarCost), as CampaignMapMenu.OnScan takes them; once the
+        // delay (Def.RadarScanDelay, ms) from the last scan has run out the count starts again, as RadarScanPopup resets it.
         private string GetRadarMissions(UserState user, JObject body)
         {
             JObject radar = user.Buildings.Cast<JObject>().Where(b => (int)b["e"] == 9 && (int)b["l"] > 0).OrderByDescending(b => (int)b["l"]).FirstOrDefault();
@@ -81,6 +82,8 @@ namespace GameServer
                 return Error(100, "ERR");
             bool forAd = string.Equals((string)body["b"], "True", StringComparison.OrdinalIgnoreCase);
             int cost = (int)StaticData["def"][6];
+            if (Program.Now() > (long)user.U["rs"] + (int)StaticData["def"][7])
+                user.U["sa"] = 0;
             if (!forAd)
             {
                 if ((int)user.U["sa"] >= 1 && (float)user.U["g"] < cost)
@@ -91,7 +94,9 @@ namespace GameServer
             }
             user.U["rs"] = Program.Now();
             List<int> zones = StaticData["z"].Select(z => (int)z["z"]).Where(z => z > 0 && ((int)user.U["z1"] & (1 << z)) != 0).ToList();
-            JArray templates = (JArray)StaticData["rmt"];
+            int power = (int)body["u"];
+            int nearest = StaticData["rmt"].Select(r => (int)r["up"]).OrderBy(p => Math.Abs(p - power)).First();
+            List<JToken> templates = StaticData["rmt"].Where(r => (int)r["up"] == nearest).ToList();
             user.RadarMissions.Clear();
             for (int i = 0; i < (int)radar["l"] + 1; i++)
             {
@@ -123,13 +128,16 @@ namespace GameServer
         }
 
         // The row's three rewards as the client adds them (money and parts up to the storage), and the zone it
-        // opens (the new buildings' ids in "b").
-        private void Reward(UserState user, JObject row, JObject reply, string itemKey)
+        // opens (the new buildings' ids in "b"). An episode's money, experience and parts get the VIP level's bonus
+        // (Query.SetEpisodeRewards: User.GetVIPSubscribtionBonus, VIPdata.SubscriptionBonus, whatever the subscription).
+        private void Reward(UserState user, JObject row, JObject reply, string itemKey, bool vip = false)
         {
             OpenZone(user, (int)row["z"], reply);
             for (int i = 1; i <= 3; i++)
             {
                 int type = (int)row["r" + i], value = (int)row["n" + i];
+                if (vip && type != BonusGold)
+                    value += (int)Math.Ceiling(value * VipRow(user)[5] / 100.0);
                 switch (type)
                 {
                     case BonusMoney:

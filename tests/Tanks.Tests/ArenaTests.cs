@@ -13,7 +13,8 @@ namespace Tanks.Tests
             return GameObject.Find(path).GetComponent<UILabel>().text;
         }
 
-        // The arena building's daily reward, then the arena (rating 0); the squad set (it also defends); an opponent
+        // The arena building's daily reward (its gold), then the arena (rating 0); the squad filled and set (it also defends),
+        // the recommended power for it shown (the screen asks every 10 s; the bot's, no other user defending); an opponent
         // found and fought on the arena's map until the day's attempts are spent: the first win moves the rating and
         // the log lists that battle, its opponent's details shown; the attempts are bought back and a bonus bought.
         [Fact]
@@ -24,10 +25,14 @@ namespace Tanks.Tests
                 const string popup = "UI Root/ArenaPopup(Clone)";
                 Transform building = Object.FindObjectsOfType<BattleArenaBuildingRenderer>().First(r => r.userBuilding != null).transform;
                 string arena = "UI Root/MainScreen/mainBase/" + building.parent.name + "/" + building.name;
+                float gold = Query.instance.CurrentUser.gold;
                 run.RunClean("click " + arena + "; wait 3; click UI Root/ShopPurchaseComplete(Clone) OnBtnClickClose; wait 2; click " + arena + "; wait 3");
                 Assert.Equal("0", Label(popup + "/placeLabel"));
+                Assert.Equal(gold + 10, Query.instance.CurrentUser.gold);
 
-                run.RunClean("click " + popup + " AdjustTanks; wait 3; click UI Root/SelectionUnits(Clone) OnBattleClick; wait 3");
+                run.RunClean("click " + popup + " AdjustTanks; wait 11");
+                Assert.Equal("400", Object.FindObjectOfType<SelectionUnits>().recommSquadPower.text);
+                run.RunClean("click UI Root/SelectionUnits(Clone) OnBattleClick; wait 3");
                 for (int battle = 1; battle <= 10; battle++)
                 {
                     run.RunClean("click " + popup + " OnBattleClick; wait 5; click UI Root/ArenaSearchOpponentPopup(Clone) OnBtnFightClick; wait 60");
@@ -49,7 +54,7 @@ namespace Tanks.Tests
                     run.RunClean("click UI Root/LogMenu(Clone) OnBtnClickClose; wait 1");
                 }
 
-                float gold = Query.instance.CurrentUser.gold;
+                gold = Query.instance.CurrentUser.gold;
                 run.RunClean("click " + popup + " OnBattleClick; wait 2; click UI Root/ArenaRestoreBattlesPopup(Clone) OnButtonClick; wait 2");
                 Assert.Equal("10/10", Label(popup + "/buttonValueLabel"));
                 Assert.Equal(gold - 5, Query.instance.CurrentUser.gold);

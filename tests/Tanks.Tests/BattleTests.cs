@@ -59,8 +59,9 @@ namespace Tanks.Tests
             }
         }
 
-        // A radar scan from the campaign map finds missions (the radar's level plus one); the first is played in the
-        // same battle and, won, completed on the server, which drops it and gives its reward, shown in the results.
+        // A radar scan from the campaign map finds missions (the radar's level plus one, of the rows for the squad's
+        // power); the first is played in the same battle and, won, completed on the server, which drops it and gives its
+        // reward, shown in the results.
         [Fact]
         public void RadarMissionIsScannedPlayedAndCompleted()
         {
@@ -69,6 +70,7 @@ namespace Tanks.Tests
                 run.RunClean("click UI Root/MainMenu(Clone) OnBtnClickMap; wait 5; click UI Root/CampaignMapMenu(Clone) OnRadarButtonClick; wait 2;"
                     + "click UI Root/RadarScanPopup(Clone) OnBtnClickScan; wait 3");
                 Assert.Equal(BuildingHelper.GetRadarMissionsCount(), Query.instance.userNewMissions.Count);
+                Assert.All(Query.instance.userNewMissions, m => Assert.Equal("radar_01", m.name)); // the rows for the squad's power (two tanks)
 
                 run.RunClean("click UI Root/CampaignMapMenu(Clone) OnRadarButtonClick; wait 2; click UI Root/CampaignMenu(Clone) OnBtnClickBattle; wait 3;"
                     + "click UI Root/SelectionUnits(Clone) OnBattleClick; wait 60");
@@ -79,6 +81,60 @@ namespace Tanks.Tests
                 Assert.Equal("Reward: 150 money, 30 experience, 20 parts, 0 gold", Object.FindObjectOfType<BattleResultMenu>().rewardLabel.text);
                 Assert.Equal(BuildingHelper.GetRadarMissionsCount() - 1, Query.instance.userNewMissions.Count);
             }
+        }
+
+        // Radar scans from the map: the first is free, a second within the delay (Def.RadarScanDelay, which runs on the
+        // clocks of the client and the server) costs the scan's gold on both sides, and once the delay has run out a scan
+        // is free again; the next login shows the client's gold.
+        [Fact]
+        public void RadarRescanCostsGoldOnlyWithinTheDelay()
+        {
+            string prefs = GameRun.NewPrefs();
+            using (GameRun run = new GameRun("Start.lobby.json", prefs))
+            {
+                const string Rescan = "click UI Root/CampaignMapMenu(Clone) OnRadarButtonClick; wait 2; click UI Root/CampaignMenu(Clone) OnBtnClickRescan; wait 2;"
+                    + "click UI Root/RadarScanPopup(Clone) OnBtnClickScan; wait 3";
+                run.RunClean(Login + "; click UI Root/MainMenu(Clone) OnBtnClickMap; wait 5; click UI Root/CampaignMapMenu(Clone) OnRadarButtonClick; wait 2;"
+                    + "click UI Root/RadarScanPopup(Clone) OnBtnClickScan; wait 3");
+                float gold = Query.instance.CurrentUser.gold;
+                run.RunClean(Rescan);
+                Assert.Equal(gold - CampaignMapMenu.GetScanCost(), Query.instance.CurrentUser.gold);
+
+                System.Threading.Thread.Sleep((int)Settings.Get<JSONObject>(Def.RadarScanDelay).n);
+                run.RunClean(Rescan);
+                Assert.Equal(gold - CampaignMapMenu.GetScanCost(), Query.instance.CurrentUser.gold);
+                LoginAgain(run, prefs);
+                Assert.Equal(gold - CampaignMapMenu.GetScanCost(), Query.instance.CurrentUser.gold);
+            }
+        }
+
+        // A campaign episode's reward with the bonus of the user's VIP level (level 1 has one, VIP bought or not): the
+        // experience and money the client adds are the server's, as the next login shows.
+        [Fact]
+        public void EpisodeRewardWithTheVipBonusIsTheServers()
+        {
+            string prefs = GameRun.NewPrefs();
+            using (GameRun run = new GameRun("Start.lobby.json", prefs))
+            {
+                run.RunClean(Login + "; click UI Root/MainMenu(Clone) OnBtnClickMap; wait 5; click UI Root/CampaignMapMenu(Clone) OnBtnClickNextMission; wait 2;"
+                    + "click UI Root/CampaignMenu(Clone) OnBtnClickBattle; wait 3; click UI Root/SelectionUnits(Clone) OnBattleClick; wait 60;"
+                    + "click AllManagers(Clone)/UI Root/GameEndMenu(Clone) OnBtnClickClaimRewards; wait 20; click UI Root/BattleResultMenu(Clone) OnBtnClickNext; wait 5");
+                Assert.Equal(20, Heap.currentResultUser.reward.VIPexp);
+                int experience = Query.instance.CurrentUser.experience, money = Query.instance.CurrentUser.GetMoney();
+                LoginAgain(run, prefs);
+                Assert.Equal(experience, Query.instance.CurrentUser.experience);
+                Assert.Equal(money, Query.instance.CurrentUser.GetMoney());
+            }
+        }
+
+        const string Login = "wait 5; click UI Root/LoginNew/playButton; wait 15";
+
+        // The same user logs in again, as the player started anew.
+        static void LoginAgain(GameRun run, string prefs)
+        {
+            run.Host.Dispose();
+            run.Host.Start(Player.Program.FindResources(), prefs, "http://127.0.0.1:" + run.Port + "/");
+            run.RunClean(Login);
         }
 
         // A new user with the server's default start goes from the login into the tutorial's first mission with the
@@ -95,7 +151,7 @@ namespace Tanks.Tests
                 run.RunClean("click AllManagers(Clone)/UI Root/GameEndMenu(Clone) OnBtnClickClaimRewards; wait 20");
                 Assert.True(TutorialManager.IsTutorialFinished("tutorial_first_mission"));
                 Assert.Equal("MainScene", Application.loadedLevelName);
-                Assert.NotNull(Object.FindObjectOfType<BattleResultMenu>());
+                Assert.Contains("Reward: 100 money", Object.FindObjectOfType<BattleResultMenu>().rewardLabel.text);
             }
         }
 
@@ -111,6 +167,7 @@ namespace Tanks.Tests
             bool won = false;
             try
             {
+                CleanUp(); // a battle an earlier test played may have ended
                 Heap.GameMode = _GameMode.Single;
                 Heap.currentBattleType = BattleType.SingleTutorial;
                 Heap.currentResultUser = new UserBattleResult();
