@@ -55,9 +55,9 @@ namespace Tanks.Tests
                 UnitAttribute hp = RTMModel.myTanks[0].tower.HPAttribute;
                 hp.HP = 150;
                 run.RunClean("click AllManagers(Clone)/UI Root/RTMScreen/powerUpGrid/powerup000; wait 2");
-                Assert.Equal(250, hp.HP);
+                Assert.InRange(hp.HP, 151, 250); // healed by 100 (an enemy's shot in the wait may take some)
                 // the squad's panel of the unit follows its health (the panels rebuilt as each unit spawned)
-                Assert.Equal("250/" + hp.fullHP, GameObject.Find("AllManagers(Clone)/UI Root/RTMScreen/tankGrid/tank000/hp").GetComponent<UILabel>().text);
+                Assert.Equal(hp.HP + "/" + hp.fullHP, GameObject.Find("AllManagers(Clone)/UI Root/RTMScreen/tankGrid/tank000/hp").GetComponent<UILabel>().text);
                 Assert.Equal(1, RTMModel.powerUps.Single().GetCurrentPowerUp().amount);
                 Assert.Equal(1, Heap.selectedPowerUps.Single().amount);
                 Assert.Equal(1, Heap.currentResultUser.usedPowerUps.Single().amount);
