@@ -85,7 +85,8 @@ namespace GameServer
             return Ok(ActiveFriends(user).ToString());
         }
 
-        // The friends' reward: the settings' gold for each friend in the game today, once a day.
+        // The friends' reward: the settings' gold for each friend in the game today, once a day; the reply's
+        // "OK" is the ErrorKey SocialManager.ClaimReward checks.
         private string ClaimReward(UserState user, JObject body)
         {
             int count = ActiveFriends(user);
@@ -93,7 +94,7 @@ namespace GameServer
                 return Error(100, "ERR");
             user.FriendRewardDay = (long)(Program.Now() / Day);
             AddGold(user, count * Def(DefUserFriendReward));
-            return Ok("OK");
+            return OkKey();
         }
 
         private const int DefUserFriendReward = 20;
@@ -123,7 +124,8 @@ namespace GameServer
             return Ok("OK");
         }
 
-        // Another player's public profile by id (the battle tag's number).
+        // Another player's public profile by id (the battle tag's number); his clan is null without one (RemoteUserProfileMenu
+        // shows no division), his VIP level the one his chat nick carries (ChatManager.PrivateMessage writes to that nick).
         private string GetProfile(UserState user, JObject body)
         {
             UserState other = UserById((int)body["id"]);
@@ -139,7 +141,7 @@ namespace GameServer
             {
                 { "id", user.U["i"] }, { "name", user.U["n"] }, { "level", user.U["l"] },
                 { "clan_position", user.U["clan_position"] ?? 0 }, { "rating", user.U["r"] }, { "clan", UserClan(user) },
-                { "stats", new JArray(user.U["r2"], user.U["r3"], user.U["r4"]) }, { "bestTanks", best }
+                { "stats", new JArray(user.U["r2"], user.U["r3"], user.U["r4"]) }, { "bestTanks", best }, { "vip", VipRow(user)[0] }
             };
         }
 
@@ -168,8 +170,8 @@ namespace GameServer
         private const int FlagChangeName = 1;
 
         // The top lists: the server's players ranked by rating, its clans by level, then experience (each list
-        // with the user's own row and its place); tournament divisions and death matches, of which this server
-        // keeps no results, are empty.
+        // with the user's own row and its place), the tournament's division and the death match's top as their
+        // own menus list them (Server.Pvp.cs).
         private string GetBattleTops(UserState user, JObject body)
         {
             List<UserState> ranked = users.Values.OrderByDescending(u => (int)u.U["r"]).ThenBy(u => (int)u.U["i"]).ToList();
@@ -198,8 +200,8 @@ namespace GameServer
             }
             JObject top = new JObject
             {
-                { "clans", clanRows }, { "battles", battles }, { "tournaments", new JArray() },
-                { "deathmatches", new JArray() }, { "clan", ownClan }, { "battle", own }
+                { "clans", clanRows }, { "battles", battles }, { "tournaments", DivisionTop(Division(), Division().Take(10)) },
+                { "deathmatches", DeathMatchTop(DeathMatchRanked()) }, { "clan", ownClan }, { "battle", own }
             };
             return new JObject { { "r", true }, { "o", top } }.ToString(Formatting.None);
         }

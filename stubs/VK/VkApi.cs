@@ -2,7 +2,8 @@
 // ErrorInfo). Sign-in is not rebuilt: Login signs in the user that the settings file names, and Call
 // answers the API methods the game uses from that user and the friends the file lists. The file is
 // vk-signin.json next to this assembly, or the path in the environment variable VK_SIGNIN_FILE.
-// No file or no user: Login raises AccessDenied.
+// No file or no user: Login raises AccessDenied. As the SDK keeps its sign-in on the device, the token is kept
+// in vk-token.txt beside PlayerPrefs (Application.persistentDataPath) until Logout, so a later start is signed in.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -81,6 +82,13 @@ namespace com.playGenesis.VkUnityPlugin
             get { return instance ?? (instance = new VkApi()); }
         }
 
+        // The token a sign-in on this device left: "user_id expiry ticks".
+        private VkApi()
+        {
+            string[] kept = File.Exists(TokenFile()) ? File.ReadAllText(TokenFile()).Split(' ') : null;
+            currentToken = kept == null ? null : new VKToken { user_id = kept[0], expiresAt = new DateTime(long.Parse(kept[1]), DateTimeKind.Utc) };
+        }
+
         public static VKToken currentToken;
 
         public string user_id_manual = string.Empty;
@@ -105,6 +113,7 @@ namespace com.playGenesis.VkUnityPlugin
                 return;
             }
             currentToken = new VKToken { user_id = Str(user, "id"), expiresAt = DateTime.UtcNow.AddSeconds(TokenLifetimeSeconds) };
+            File.WriteAllText(TokenFile(), currentToken.user_id + " " + currentToken.expiresAt.Ticks);
             if (LoggedIn != null)
                 LoggedIn();
         }
@@ -112,6 +121,12 @@ namespace com.playGenesis.VkUnityPlugin
         public void Logout()
         {
             currentToken = null;
+            File.Delete(TokenFile());
+        }
+
+        private static string TokenFile()
+        {
+            return Path.Combine(UnityEngine.Application.persistentDataPath, "vk-token.txt");
         }
 
         public bool isValidToken(VKToken token)

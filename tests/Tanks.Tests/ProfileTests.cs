@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using Xunit;
 
 namespace Tanks.Tests
@@ -33,6 +35,36 @@ namespace Tanks.Tests
             }
         }
 
+        // A friend in the game today (another device signed in to VK as Anna) gives the friends' reward: claimed, it shows
+        // and the gold rises by the settings' reward; in a later start of the same user VK is still signed in (the SDK keeps
+        // its sign-in on the device) and the friends list opens.
+        [Fact]
+        public void FriendsRewardClaimedAndFriendsOpenInALaterStart()
+        {
+            string prefs = GameRun.NewPrefs(), anna = Path.Combine(prefs, "vk-anna.json");
+            using (GameRun run = new GameRun("Start.lobby.json", prefs))
+            {
+                File.WriteAllText(anna, "{\"user\": {\"id\": 200002, \"first_name\": \"Anna\", \"last_name\": \"Friend\"}}");
+                Environment.SetEnvironmentVariable("VK_SIGNIN_FILE", anna); // the other device's sign-in
+                run.RunOther(GameRun.NewPrefs(), "wait 5; click UI Root/LoginNew/playButton; wait 15; " + LinkVk);
+                Environment.SetEnvironmentVariable("VK_SIGNIN_FILE", null);
+                run.RunClean("wait 5; click UI Root/LoginNew/playButton; wait 15; " + LinkVk + "; click UI Root/MainMenu(Clone) OnFriendsClick; wait 3;" +
+                    "click " + Friends + " InviteFriendsClick; wait 2; type " + Friends + "/input Ann; click " + Friends + " OnSearchClick;" +
+                    "click " + Friends + "/searchGrid/searchRenderer(Clone); click " + Friends + " OnSendInviteClick; wait 2;" +
+                    "click " + Friends + " Close; wait 1; click UI Root/MainMenu(Clone) OnFriendsClick; wait 3");
+                float gold = Query.instance.CurrentUser.gold;
+                run.RunClean("click " + Friends + " OnClaimButtonClick; wait 2");
+                Assert.Equal(gold + 10, Query.instance.CurrentUser.gold);
+                Assert.NotNull(UnityEngine.GameObject.Find("UI Root/ShopPurchaseComplete(Clone)"));
+
+                string again = run.RunOther(prefs, "wait 5; click UI Root/LoginNew/playButton; wait 15; click UI Root/MainMenu(Clone) OnFriendsClick; wait 3; tree");
+                Assert.Contains("friendsCount [UILabel] \"1/20\"", again);
+                Assert.Empty(run.Exceptions);
+            }
+        }
+
+        const string LinkVk = "click UI Root/MainScreen/topMenu ShowProfile; wait 1; click UI Root/ProfilePopup(Clone) OnBtnClickVkLink; wait 5";
+
         // The first player renamed; another, new on this device, finds him by his tag and sees the new name.
         [Fact]
         public void RenamedPlayerIsSeenByAnother()
@@ -48,8 +80,8 @@ namespace Tanks.Tests
             }
         }
 
-        // The first player's clan on the clans' tab; two players on the server, listed on the players' tab by rating,
-        // then by who came first.
+        // The first player's clan on the clans' tab, its power that of its member's tanks; two players on the server, listed
+        // on the players' tab by rating, then by who came first.
         [Fact]
         public void TopsListClansAndPlayersInOrder()
         {
@@ -61,7 +93,7 @@ namespace Tanks.Tests
                     "click UI Root/BuildingActionForGoldPopup(Clone) OnBtnClickUpgrade; wait 3");
                 NextPlayer(run);
                 run.RunClean("click UI Root/MainMenu(Clone) OnBtnClickTop; wait 2");
-                Assert.Matches("clanNameLabel \\[UILabel\\] \"Steel\"\\s+powerLabel \\[UILabel\\] \"0\"\\s+placeLabel \\[UILabel\\] \"1\"", run.Host.Tree());
+                Assert.Matches("clanNameLabel \\[UILabel\\] \"Steel\"\\s+powerLabel \\[UILabel\\] \"[1-9]\\d*\"\\s+placeLabel \\[UILabel\\] \"1\"", run.Host.Tree());
                 run.RunClean("click UI Root/TopPopup(Clone) OnPlayersTabClick; wait 1");
                 string tree = run.Host.Tree();
                 int first = tree.IndexOf("nameLabel [UILabel] \"Guest1\""), second = tree.IndexOf("nameLabel [UILabel] \"Guest2\"");
