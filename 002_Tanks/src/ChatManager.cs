@@ -422,8 +422,8 @@ public class ChatManager : MonoBehaviour, IrcClient.IListConsumer<ChannelInfo>
             NickNameSeparator, 
             Tanks.TriHex.GetCode(user.id),
             user.level, 
-            user.clan.name, 
-            user.clan.id, 
+            user.clan != null ? user.clan.name : "0", 
+            user.clan != null ? user.clan.id : 0, 
             user.vip);
 
         ircClient.Privmsg(privateName, message);

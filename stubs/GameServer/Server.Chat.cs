@@ -24,7 +24,7 @@ namespace GameServer
         }
 
         // [channel, login name, user name, text]: the message is kept with the sender's id, level,
-        // clan and the server time; the last 50 of a channel are kept.
+        // clan, the server time and his VIP level (User.GetUserVIP); the last 50 of a channel are kept.
         private string AddMessageToHistory(UserState user, JObject body)
         {
             JArray message = (JArray)body["sl"];
@@ -33,7 +33,7 @@ namespace GameServer
             {
                 { "userId", user.U["i"] }, { "userName", (string)message[2] }, { "message", (string)message[3] },
                 { "clanId", user.U["clan_id"] ?? 0 }, { "clanName", (string)UserClan(user)?["name"] ?? string.Empty }, { "level", user.U["l"] },
-                { "stamp", Program.Now() }, { "vip", 0 }
+                { "stamp", Program.Now() }, { "vip", VipRow(user)[0] }
             });
             while (history.Count > 50)
                 history.RemoveAt(0);

@@ -347,9 +347,11 @@ namespace GameServer
             return clan == null ? null : JObject.Parse(ClanReply(clan));
         }
 
+        // The clan with its members' count and power.
         private string ClanReply(JObject clan)
         {
             clan["players"] = Members((int)clan["id"]).Count();
+            clan["power"] = Members((int)clan["id"]).Sum(Power);
             return clan.ToString(Formatting.None);
         }
 
@@ -400,14 +402,21 @@ namespace GameServer
             user.U["clan_position"] = 0;
         }
 
-        // A member as ClanMemberConverter reads it.
+        // A member as ClanMemberConverter reads it: his power, online when his last request is within two of the
+        // client's minute-long device checks (Query's ServerNotifyFrequency), his victories.
         private static JObject Member(UserState user)
         {
             return new JObject
             {
                 { "i", user.U["i"] }, { "n", user.U["n"] }, { "l", user.U["l"] }, { "p", user.U["clan_position"] ?? 0 },
-                { "pr", 0 }, { "o", false }, { "lg", user.U["gt"] }, { "v", 0 }
+                { "pr", Power(user) }, { "o", Program.Now() - user.LastRequest < 120000 }, { "lg", user.U["gt"] }, { "v", user.U["r2"] }
             };
+        }
+
+        // The power of the user's tanks, as Query.TotalPower sums it.
+        private static int Power(UserState user)
+        {
+            return user.Units.Sum(u => (int?)u["p"] ?? 0);
         }
 
         private UserState UserById(int id)
@@ -446,5 +455,10 @@ namespace GameServer
         }
 
         #endregion
+    }
+
+    public partial class UserState
+    {
+        public long LastRequest;
     }
 }

@@ -25,21 +25,11 @@ namespace GameServer
         // top, the top (users with battles, most first) and the event's end (the end of the server's day).
         private string GetDeathMatchState(UserState user, JObject body)
         {
-            List<UserState> top = users.Values.Where(u => u.DeathMatchBattles > 0).OrderByDescending(u => u.DeathMatchBattles).ToList();
-            JArray rows = new JArray();
-            for (int i = 0; i < top.Count && i < 10; i++)
-            {
-                JObject clan = UserClan(top[i]);
-                rows.Add(new JObject
-                {
-                    { "userId", top[i].U["i"] }, { "playerName", top[i].U["n"] }, { "place", i + 1 }, { "battles", top[i].DeathMatchBattles },
-                    { "lvl", top[i].U["l"] }, { "clanLogo", clan == null ? null : clan["logo"] }, { "clanName", clan == null ? null : clan["name"] }
-                });
-            }
+            List<UserState> top = DeathMatchRanked();
             long now = Program.Now();
             JObject state = new JObject
             {
-                { "battles", user.DeathMatchBattles }, { "place", top.IndexOf(user) + 1 }, { "top", rows },
+                { "battles", user.DeathMatchBattles }, { "place", top.IndexOf(user) + 1 }, { "top", DeathMatchTop(top) },
                 { "endTime", now - now % 86400000 + 86400000 }
             };
             return Ok(state.ToString(Formatting.None));
@@ -182,17 +172,8 @@ namespace GameServer
             JObject clan = OwnClan(user);
             if (clan == null)
                 return Error(100, "ERRNOCLAN");
-            List<JObject> division = clans.Values.OrderByDescending(c => (int?)c["tournamentPoints"] ?? 0).ToList();
-            JArray top = new JArray();
-            foreach (JObject c in division.Take(10).Concat(new[] { clan }))
-            {
-                UserState owner = Members((int)c["id"]).FirstOrDefault(m => (int)m.U["clan_position"] == Owner);
-                top.Add(new JObject
-                {
-                    { "clanId", c["id"] }, { "clanLeaderName", owner == null ? null : owner.U["n"] }, { "clanLogo", c["logo"] },
-                    { "clanName", c["name"] }, { "place", division.IndexOf(c) + 1 }, { "points", (int?)c["tournamentPoints"] ?? 0 }
-                });
-            }
+            List<JObject> division = Division();
+            JArray top = DivisionTop(division, division.Take(10).Concat(new[] { clan }));
             JObject tournament = new JObject
             {
                 { "points", (int?)clan["tournamentPoints"] ?? 0 }, { "place", division.IndexOf(clan) + 1 },
@@ -255,6 +236,50 @@ namespace GameServer
         #endregion
 
         #region helpers
+
+        // The users with death-match battles, most first.
+        private List<UserState> DeathMatchRanked()
+        {
+            return users.Values.Where(u => u.DeathMatchBattles > 0).OrderByDescending(u => u.DeathMatchBattles).ToList();
+        }
+
+        // The first ten of them as DeathMatchTop reads them.
+        private JArray DeathMatchTop(List<UserState> top)
+        {
+            JArray rows = new JArray();
+            for (int i = 0; i < top.Count && i < 10; i++)
+            {
+                JObject clan = UserClan(top[i]);
+                rows.Add(new JObject
+                {
+                    { "userId", top[i].U["i"] }, { "playerName", top[i].U["n"] }, { "place", i + 1 }, { "battles", top[i].DeathMatchBattles },
+                    { "lvl", top[i].U["l"] }, { "clanLogo", clan == null ? null : clan["logo"] }, { "clanName", clan == null ? null : clan["name"] }
+                });
+            }
+            return rows;
+        }
+
+        // The tournament's division: the clans by their tournament points.
+        private List<JObject> Division()
+        {
+            return clans.Values.OrderByDescending(c => (int?)c["tournamentPoints"] ?? 0).ToList();
+        }
+
+        // Clans of the division as TournamentDivisionTop reads them, with their places in it.
+        private JArray DivisionTop(List<JObject> division, IEnumerable<JObject> listed)
+        {
+            JArray top = new JArray();
+            foreach (JObject c in listed)
+            {
+                UserState owner = Members((int)c["id"]).FirstOrDefault(m => (int)m.U["clan_position"] == Owner);
+                top.Add(new JObject
+                {
+                    { "clanId", c["id"] }, { "clanLeaderName", owner == null ? null : owner.U["n"] }, { "clanLogo", c["logo"] },
+                    { "clanName", c["name"] }, { "place", division.IndexOf(c) + 1 }, { "points", (int?)c["tournamentPoints"] ?? 0 }
+                });
+            }
+            return top;
+        }
 
         // {"r":true,"d":"OK","o":data}: a RequestResult whose ErrorKey the client checks.
         private static string OkKey(string data = null)

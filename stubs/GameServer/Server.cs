@@ -56,6 +56,7 @@ namespace GameServer
                 return Error(108, "NOUSER");
             if (user.Device != request.Device)
                 return Error(174, "ERRDEVICE");
+            user.LastRequest = Program.Now();
 
             MethodInfo method = GetType().GetMethod(request.Method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic,
                 null, new[] { typeof(UserState), typeof(JObject) }, null);

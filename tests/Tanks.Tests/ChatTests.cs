@@ -19,7 +19,7 @@ namespace Tanks.Tests
         ChatManager chat;
 
         // The lobby's chat: connects with the player's nick, joins the global and clan channels, posts to the
-        // shown channel, shows what another player posts there, and answers him in private (duel invite).
+        // shown channel, shows what another player posts there, and answers him, clanless, in private (duel invite).
         [Fact]
         public void LobbyChatJoinsPostsReceivesAndAnswersInPrivate()
         {
@@ -44,7 +44,7 @@ namespace Tanks.Tests
                 ChatMessage r = shown.Find(m => m.message == "hi");
                 Assert.Equal((otherId, "Bob", 5, "0", 0, 2), (r.userId, r.userName, r.level, r.clanName, r.clanId, r.vip));
 
-                chat.PrivateMessage(new UserProfile { id = r.userId, level = r.level, vip = r.vip, clan = new Clan { id = r.clanId, name = r.clanName } }, "duel|invite|Tanker|100");
+                chat.PrivateMessage(new UserProfile { id = r.userId, level = r.level, vip = r.vip }, "duel|invite|Tanker|100"); // no clan, as GetProfile gives
                 peer.Next(l => l.StartsWith(":" + nick + "!") && l.EndsWith(" PRIVMSG " + peer.Nick + " :duel|invite|Tanker|100"));
             }
         }

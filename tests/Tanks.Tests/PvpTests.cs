@@ -34,7 +34,7 @@ namespace Tanks.Tests
 
         // After the wait the user plays on with the bot (CancelWait(false)): the bot, his squad's twin, fights it on the
         // death match's map to the end; EndGame gives the map's reward for the win or the loss, and back from the results
-        // the death match's state, fetched anew, counts the battle.
+        // the death match's state, fetched anew, counts the battle, and its top list names the user.
         [Fact]
         public void DeathMatchPlayedWithTheBotAfterTheWait()
         {
@@ -52,6 +52,8 @@ namespace Tanks.Tests
                     UnityEngine.Object.FindObjectOfType<BattleResultMenu>().rewardLabel.text);
                 run.RunClean("click UI Root/BattleResultMenu(Clone) OnBtnClickNext; wait 5");
                 Assert.Equal("1", UnityEngine.GameObject.Find(DM + "/pointsLabel").GetComponent<UILabel>().text);
+                run.RunClean("click " + DM + " OnTopClick; wait 2");
+                Assert.Equal(Query.instance.CurrentUser.name, UnityEngine.GameObject.Find("UI Root/TopPopup(Clone)/deathMatchTable/playerItemPrefab(Clone)/nameLabel").GetComponent<UILabel>().text);
             }
         }
 
