@@ -208,7 +208,7 @@ namespace GameServer
             bool forGold = (string)body["g"] == "1";
             if (userEvent == null || type <= 0 || type >= BonusKinds || EventBonuses(userEvent)[type] >= Def(38))
                 return Error(100, "ERR");
-            string day = "evad" + type + "_" + DateTime.UtcNow.ToString("yyyyMMdd");
+            string day = "evad" + type + "_" + DateTimeOffset.FromUnixTimeMilliseconds(Program.Now()).ToString("yyyyMMdd");
             if (forGold && Gold(user) < Def(39))
                 return Error(103, "ERRINSUFFICIENTRESOURCES");
             if (!forGold && ((int?)user.U[day] ?? 0) >= 1)
