@@ -62,7 +62,7 @@ namespace GameServer
             user.Event = new JArray(userEvent);
             user.EventState = (JObject)StaticData["evs"].DeepClone();
             user.U["er"] = 0;
-            user.U["evr"] = new JArray();
+            user.U["evr"] = string.Empty;
         }
 
         #region methods
@@ -72,7 +72,7 @@ namespace GameServer
         {
             if (!user.Event.Any())
                 return Error(100, "ERR");
-            user.U["evr"] = new JArray();
+            user.U["evr"] = string.Empty;
             user.U["er"] = 0;
             return Ok();
         }
@@ -82,11 +82,12 @@ namespace GameServer
         {
             int index = (int)body["i"];
             JArray rewards = (JArray)user.EventState["rewards"];
-            JArray claimed = (JArray)user.U["evr"];
-            if (rewards == null || index < 0 || index >= rewards.Count || claimed.Any(c => (int)c == index)
+            List<string> claimed = ((string)user.U["evr"] ?? string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
+            if (rewards == null || index < 0 || index >= rewards.Count || claimed.Contains(index.ToString())
                 || (int)rewards[index]["points"] > (int)user.U["er"])
                 return Error(100, "ERR");
-            claimed.Add(index);
+            claimed.Add(index.ToString());
+            user.U["evr"] = string.Join(",", claimed);
             foreach (JObject bonus in rewards[index]["rewards"])
                 AddBonus(user, (int)bonus["t"], (int)bonus["n"]);
             return Ok();
