@@ -1,5 +1,5 @@
 /*
- * The screen after a battle: whether the battle was won, lost or tied, the player's reward, both
+ * The screen after a battle: whether the battle was won, lost or tied, the player's reward (its VIP part apart), both
  * teams' players with their results, and the best vehicles of the battle (the five that destroyed
  * most, then dealt most damage). The players come from NetworkMenu.BattleResults and are split into teams by the side of
  * the current player (Heap.currentResultUser). Next closes the screen and goes on.
@@ -53,7 +53,8 @@ public class BattleResultMenu : UIMenu
             .ToList();
 
         titleLabel.text = Localization.Get("battleResultMenu.status." + own.gameStatus.VictoryStatus);
-        rewardLabel.text = string.Format(Localization.Get("battleResultMenu.reward"), (int)own.reward.Money, own.reward.Exp, own.reward.Parts, (int)own.reward.Gold);
+        rewardLabel.text = string.Format(Localization.Get("battleResultMenu.reward"), (int)own.reward.Money, own.reward.Exp, own.reward.Parts, (int)own.reward.Gold,
+            own.reward.VIPmoney, own.reward.VIPexp, own.reward.VIPparts);
         teamResults.SetData(allies, enemies, bestTanks);
         if (bestTankWindow != null)
         {

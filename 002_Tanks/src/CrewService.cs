@@ -336,12 +336,12 @@ public class CrewService : AbstractService
 
                 if (receivedData != null)
                 {
-                    userCrew.name = name;
                     if (userCrew.IsRenamed())
                     {
                         Query.instance.CurrentUser.gold -= (int)Settings.Get<JSONObject>(Def.TankRenameCost).n;
                         Query.instance.MoneyChanged();
                     }
+                    userCrew.name = name;
                     // Runs whether or not gold was charged.
                     userCrew.Changed();
                     ProcessAction<RequestResult>(onGet, receivedData);

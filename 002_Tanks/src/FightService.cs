@@ -795,9 +795,9 @@ public class FightService : AbstractService
             // then 50, only the first unit is repaired, since 40 is less than 50.
             if (user.GetMoney() >= hangarUnit.GetRepairPrice())
             {
-                hangarUnit.HP = 0;
                 // The price is compared uncast but spent as an int.
                 user.SpendMoney((int)hangarUnit.GetRepairPrice());
+                hangarUnit.HP = 0;
                 isChanged = true;
             }
         }

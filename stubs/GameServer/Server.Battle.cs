@@ -109,7 +109,8 @@ namespace GameServer
         }
 
         // CompleteRadarMission {d: the user's mission, b: won, s: "[result]", ...}: the mission leaves the user's list, a
-        // win brings its reward (money and parts up to the storage, experience), the result is carried into the hangar.
+        // win brings its reward with the VIP level's bonus (money and parts up to the storage, experience), the result is
+        // carried into the hangar.
         // The reply is the reward as FightService.ProcessBattleResult reads it, with the "OK" the client checks.
         private string CompleteRadarMission(UserState user, JObject body)
         {
@@ -119,12 +120,28 @@ namespace GameServer
             user.RadarMissions.Remove(mission);
             bool won = string.Equals((string)body["b"], "True", StringComparison.OrdinalIgnoreCase);
             int money = won ? (int)mission["m"] : 0, parts = won ? (int)mission["pp"] : 0, exp = won ? (int)mission["exp"] : 0;
-            user.U["m"] = Math.Min((float)user.U["m"] + money, Math.Max((float)user.U["m"], Limit(user, 5, 13)));
-            user.U["pp"] = Math.Min((int)user.U["pp"] + parts, Math.Max((int)user.U["pp"], Limit(user, 6, 14)));
-            user.U["r1"] = (int)user.U["r1"] + exp;
+            user.U["m"] = Math.Min((float)user.U["m"] + money + VipBonus(user, money), Math.Max((float)user.U["m"], Limit(user, 5, 13)));
+            user.U["pp"] = Math.Min((int)user.U["pp"] + parts + VipBonus(user, parts), Math.Max((int)user.U["pp"], Limit(user, 6, 14)));
+            user.U["r1"] = (int)user.U["r1"] + exp + VipBonus(user, exp);
             ApplyResult(user, (string)body["s"]);
-            JObject reward = new JObject { { "money", money }, { "parts", parts }, { "exp", exp }, { "rating", user.U["r"] } };
-            return new JObject { { "r", true }, { "d", "OK" }, { "o", reward.ToString(Formatting.None) } }.ToString(Formatting.None);
+            return new JObject { { "r", true }, { "d", "OK" }, { "o", MissionReward(user, money, parts, exp) } }.ToString(Formatting.None);
+        }
+
+        // A mission's reward as FightService.ProcessBattleResult reads it, with the VIP level's bonus on its money, parts
+        // and experience apart ("vipMoney", "vipParts", "vipExp"), which the client credits too.
+        private string MissionReward(UserState user, int money, int parts, int exp)
+        {
+            return new JObject
+            {
+                { "money", money }, { "parts", parts }, { "exp", exp }, { "rating", user.U["r"] },
+                { "vipMoney", VipBonus(user, money) }, { "vipParts", VipBonus(user, parts) }, { "vipExp", VipBonus(user, exp) }
+            }.ToString(Formatting.None);
+        }
+
+        // The VIP level's bonus on a reward (VIPdata.SubscriptionBonus, percent, rounded up).
+        private int VipBonus(UserState user, int value)
+        {
+            return (int)Math.Ceiling(value * VipRow(user)[5] / 100.0);
         }
 
         // The row's three rewards as the client adds them (money and parts up to the storage), and the zone it
@@ -137,7 +154,7 @@ namespace GameServer
             {
                 int type = (int)row["r" + i], value = (int)row["n" + i];
                 if (vip && type != BonusGold)
-                    value += (int)Math.Ceiling(value * VipRow(user)[5] / 100.0);
+                    value += VipBonus(user, value);
                 switch (type)
                 {
                     case BonusMoney:

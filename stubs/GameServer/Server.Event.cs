@@ -253,8 +253,8 @@ namespace GameServer
 
         // The end of an event's fight mission, sent as a radar mission's (RadarService.CompleteMission, d: the mission):
         // null when d is no fight mission of the user's event. A win opens the fight's cell (the map's fight cells
-        // take the fight missions in turn, as EventMapMenu lays them) and brings the mission's money and experience;
-        // the result is carried into the hangar. The reply is CompleteRadarMission's.
+        // take the fight missions in turn, as EventMapMenu lays them) and brings the mission's money and experience with
+        // the VIP bonus; the result is carried into the hangar. The reply is CompleteRadarMission's.
         private string CompleteEventMission(UserState user, JObject body)
         {
             JObject userEvent = user.Event.Cast<JObject>().FirstOrDefault(e => e["fightMissionsData"].Any(m => (int)m["id"] == (int)body["d"]));
@@ -270,12 +270,11 @@ namespace GameServer
             int money = won ? (int)mission["money"] : 0, exp = won ? (int)mission["exp"] : 0;
             if (won)
                 OpenEventCell(userEvent, index);
-            AddBonus(user, 0, money);
-            AddBonus(user, 3, exp);
+            AddBonus(user, 0, money + VipBonus(user, money));
+            AddBonus(user, 3, exp + VipBonus(user, exp));
             ApplyResult(user, (string)body["s"]);
             KeepSquad(user, userEvent, index, (string)body["s"]);
-            JObject reward = new JObject { { "money", money }, { "parts", 0 }, { "exp", exp }, { "rating", user.U["r"] } };
-            return new JObject { { "r", true }, { "d", "OK" }, { "o", reward.ToString(Formatting.None) } }.ToString(Formatting.None);
+            return new JObject { { "r", true }, { "d", "OK" }, { "o", MissionReward(user, money, 0, exp) } }.ToString(Formatting.None);
         }
 
         // The squad's units as the fight left them (the result's "unitId:lost hp:..." lines): their hit points on the map,

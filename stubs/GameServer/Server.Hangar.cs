@@ -632,7 +632,8 @@ namespace GameServer
             return Ok();
         }
 
-        // A name other than the template's costs the rename price in gold (CrewService.RenameCrew).
+        // A crew already renamed (its name before this one other than the template's) pays the rename price in gold
+        // (CrewService.RenameCrew asks before it sets the name).
         private string RenameCrew(UserState user, JObject body)
         {
             JObject crew = CrewOf(user, body["id"]);
@@ -640,7 +641,7 @@ namespace GameServer
             if (crew == null || string.IsNullOrEmpty(name))
                 return Error(100, "ERR");
             JToken template = StaticData["cs"].FirstOrDefault(c => (int)c["i"] == (int)crew["crewId"]);
-            int price = template == null || (string)template["n"] != name ? (int)Def(DefTankRenameCost) : 0;
+            int price = template == null || (string)template["n"] != (string)crew["name"] ? (int)Def(DefTankRenameCost) : 0;
             if (Gold(user) < price)
                 return Error(103, "ERRGOLD");
             AddGold(user, -price);

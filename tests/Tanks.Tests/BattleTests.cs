@@ -66,13 +66,14 @@ namespace Tanks.Tests
 
         // A radar scan from the campaign map finds missions (the radar's level plus one, of the rows for the squad's
         // power); the first is played in the same battle and, won, completed on the server, which drops it and gives its
-        // reward, shown in the results.
+        // reward with the VIP level's bonus, shown in the results and kept alike on both sides.
         [Fact]
         public void RadarMissionIsScannedPlayedAndCompleted()
         {
-            using (GameRun run = GameRun.Lobby())
+            string prefs = GameRun.NewPrefs();
+            using (GameRun run = new GameRun("Start.lobby.json", prefs))
             {
-                run.RunClean("click UI Root/MainMenu(Clone) OnBtnClickMap; wait 5; click UI Root/CampaignMapMenu(Clone) OnRadarButtonClick; wait 2;"
+                run.RunClean(Login + "; click UI Root/MainMenu(Clone) OnBtnClickMap; wait 5; click UI Root/CampaignMapMenu(Clone) OnRadarButtonClick; wait 2;"
                     + "click UI Root/RadarScanPopup(Clone) OnBtnClickScan; wait 3");
                 Assert.Equal(BuildingHelper.GetRadarMissionsCount(), Query.instance.userNewMissions.Count);
                 Assert.All(Query.instance.userNewMissions, m => Assert.Equal("radar_01", m.name)); // the rows for the squad's power (two tanks)
@@ -83,8 +84,12 @@ namespace Tanks.Tests
                 Assert.True(RTMModel.enemyTanks.Single().dead);
 
                 run.RunClean("click AllManagers(Clone)/UI Root/GameEndMenu(Clone) OnBtnClickClaimRewards; wait 20");
-                Assert.Equal("Reward: 150 money, 30 experience, 20 parts, 0 gold", Object.FindObjectOfType<BattleResultMenu>().rewardLabel.text);
+                Assert.Equal("Reward: 150 money, 30 experience, 20 parts, 0 gold; VIP: 30 money, 6 experience, 4 parts", Object.FindObjectOfType<BattleResultMenu>().rewardLabel.text);
                 Assert.Equal(BuildingHelper.GetRadarMissionsCount() - 1, Query.instance.userNewMissions.Count);
+                int money = Query.instance.CurrentUser.GetMoney(), experience = Query.instance.CurrentUser.experience;
+                LoginAgain(run, prefs);
+                Assert.Equal(money, Query.instance.CurrentUser.GetMoney());
+                Assert.Equal(experience, Query.instance.CurrentUser.experience);
             }
         }
 
@@ -114,7 +119,8 @@ namespace Tanks.Tests
         }
 
         // A campaign episode's reward with the bonus of the user's VIP level (level 1 has one, VIP bought or not): the
-        // experience and money the client adds are the server's, as the next login shows.
+        // experience and money the client adds are the server's, as the next login shows; so is the money after the
+        // next battle's start has repaired the damaged squad.
         [Fact]
         public void EpisodeRewardWithTheVipBonusIsTheServers()
         {
@@ -128,6 +134,12 @@ namespace Tanks.Tests
                 int experience = Query.instance.CurrentUser.experience, money = Query.instance.CurrentUser.GetMoney();
                 LoginAgain(run, prefs);
                 Assert.Equal(experience, Query.instance.CurrentUser.experience);
+                Assert.Equal(money, Query.instance.CurrentUser.GetMoney());
+                run.RunClean("click UI Root/MainMenu(Clone) OnBtnClickMap; wait 5; click UI Root/CampaignMapMenu(Clone) OnBtnClickNextMission; wait 2;"
+                    + "click UI Root/CampaignMenu(Clone) OnBtnClickBattle; wait 3; click UI Root/SelectionUnits(Clone) OnBattleClick; wait 3");
+                Assert.True(Query.instance.CurrentUser.GetMoney() < money); // repaired for its price
+                money = Query.instance.CurrentUser.GetMoney();
+                LoginAgain(run, prefs);
                 Assert.Equal(money, Query.instance.CurrentUser.GetMoney());
             }
         }
@@ -157,6 +169,7 @@ namespace Tanks.Tests
                 Assert.True(TutorialManager.IsTutorialFinished("tutorial_first_mission"));
                 Assert.Equal("MainScene", Application.loadedLevelName);
                 Assert.Contains("Reward: 100 money", Object.FindObjectOfType<BattleResultMenu>().rewardLabel.text);
+                Assert.Contains("VIP: 20 money", Object.FindObjectOfType<BattleResultMenu>().rewardLabel.text);
             }
         }
 

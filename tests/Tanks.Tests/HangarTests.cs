@@ -108,12 +108,19 @@ namespace Tanks.Tests
         {
             using (GameRun run = GameRun.Lobby())
             {
-                run.RunClean("click " + MainMenu + " OnBtnClickAcademy; wait 2; click " + Academy + " OnUpgradeSkillClick; wait 2;" +
-                    "click " + Academy + " OnRenameClick; wait 1; type UI Root/RenameCrewPopup(Clone)/inputName Ivan;" +
-                    "click UI Root/RenameCrewPopup(Clone) OnBtnClickRename; wait 2; click " + Academy + " OnTrainingTabClick; wait 1;" +
+                const string Rename = "click " + Academy + " OnRenameClick; wait 1; type UI Root/RenameCrewPopup(Clone)/inputName ";
+                run.RunClean("click " + MainMenu + " OnBtnClickAcademy; wait 2; click " + Academy + " OnUpgradeSkillClick; wait 2");
+                float gold = Query.instance.CurrentUser.gold;
+                run.RunClean(Rename + "Ivan; click UI Root/RenameCrewPopup(Clone) OnBtnClickRename; wait 2");
+                Assert.Equal(gold, Query.instance.CurrentUser.gold); // the first rename free, the second for the price
+                run.RunClean(Rename + "Petr; click UI Root/RenameCrewPopup(Clone) OnBtnClickRename; wait 2");
+                Assert.Equal(gold - 20, Query.instance.CurrentUser.gold);
+                run.RunClean("click " + Academy + " OnTrainingTabClick; wait 1;" +
                     "click " + Academy + " OnPlusBtnClick; click " + Academy + " OnPlusBtnClick; click " + Academy + " OnTrainClick; wait 2");
+                gold = Query.instance.CurrentUser.gold;
                 LogInAgain(run);
-                UserCrew crew = Query.instance.userCrews.Single(c => c.name == "Ivan");
+                Assert.Equal(gold, Query.instance.CurrentUser.gold);
+                UserCrew crew = Query.instance.userCrews.Single(c => c.name == "Petr");
                 Assert.Equal(1, crew.skilllvl2);
                 Assert.Equal(2, crew.level);
                 Assert.Equal(3, ItemService.Instance.GetUserItemByItemId(90).amount);
