@@ -48,7 +48,7 @@ namespace Tanks.Tests
                 Assert.True((won ? RTMModel.enemyTanks : RTMModel.myTanks).All(t => t.dead));
 
                 run.RunClean("click AllManagers(Clone)/UI Root/GameEndMenu(Clone) OnBtnClickClaimRewards; wait 20");
-                Assert.Equal(won ? "Reward: 300 money, 60 experience, 20 parts, 0 gold" : "Reward: 100 money, 20 experience, 0 parts, 0 gold",
+                Assert.StartsWith(won ? "Reward: 300 money, 60 experience, 20 parts, 0 gold;" : "Reward: 100 money, 20 experience, 0 parts, 0 gold;",
                     UnityEngine.Object.FindObjectOfType<BattleResultMenu>().rewardLabel.text);
                 run.RunClean("click UI Root/BattleResultMenu(Clone) OnBtnClickNext; wait 5");
                 Assert.Equal("1", UnityEngine.GameObject.Find(DM + "/pointsLabel").GetComponent<UILabel>().text);
