@@ -324,9 +324,10 @@ namespace GameServer
             return string.IsNullOrEmpty(text) ? new JObject() : JObject.Parse(text);
         }
 
-        private static List<int> Claimed(UserState user)
+        // The indexes of the rewards claimed, kept as the login reply's text "n,n,..." (tor, evr).
+        private static List<int> Claimed(UserState user, string key = "tor")
         {
-            return ((string)user.U["tor"] ?? string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(int.Parse).ToList();
+            return ((string)user.U[key] ?? string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(int.Parse).ToList();
         }
 
         #endregion

@@ -82,11 +82,11 @@ namespace GameServer
         {
             int index = (int)body["i"];
             JArray rewards = (JArray)user.EventState["rewards"];
-            List<string> claimed = ((string)user.U["evr"] ?? string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
-            if (rewards == null || index < 0 || index >= rewards.Count || claimed.Contains(index.ToString())
+            List<int> claimed = Claimed(user, "evr");
+            if (rewards == null || index < 0 || index >= rewards.Count || claimed.Contains(index)
                 || (int)rewards[index]["points"] > (int)user.U["er"])
                 return Error(100, "ERR");
-            claimed.Add(index.ToString());
+            claimed.Add(index);
             user.U["evr"] = string.Join(",", claimed);
             foreach (JObject bonus in rewards[index]["rewards"])
                 AddBonus(user, (int)bonus["t"], (int)bonus["n"]);
