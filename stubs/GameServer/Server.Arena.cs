@@ -248,7 +248,7 @@ namespace GameServer
 
         // EndBattle {id: opponent, d: mission, t: 1 won, q: power, brs: the result (BattleResultStat, its units in "us")}: the rating moves by
         // the deltas the scan told, the defender's the other way; the units' health, shells and crews' experience and the
-        // money and experience they earned are the user's; each side gets a log entry. The reply is UserBattleReward's.
+        // money and experience they earned, with the VIP bonus, are the user's; each side gets a log entry. The reply is UserBattleReward's.
         private string EndBattle(UserState user, JObject body)
         {
             JObject battle = user.ArenaBattle;
@@ -274,8 +274,7 @@ namespace GameServer
                 if (crew != null)
                     crew["experience"] = (int)crew["experience"] + (int)res["exp"];
             }
-            JObject row = new JObject { { "z", 0 }, { "r1", BonusMoney }, { "n1", money }, { "r2", BonusExperience }, { "n2", exp }, { "r3", -1 }, { "n3", 0 } };
-            Reward(user, row, new JObject(), "e");
+            JObject reward = BattleReward(user, money, 0, exp);
 
             JObject entry = (JObject)battle["entry"];
             JArray squad = (JArray)battle["squad"];
@@ -291,10 +290,8 @@ namespace GameServer
                     (int)defender.U["r"] - defenderBefore, now));
                 defender.NewLogs++;
             }
-            JObject reward = new JObject
-            {
-                { "money", money }, { "parts", 0 }, { "exp", exp }, { "repair", 0 }, { "rating", user.U["r"] }, { "rewards", new JArray() }
-            };
+            reward.Add("repair", 0);
+            reward.Add("rewards", new JArray());
             return Ok(reward.ToString(Formatting.None));
         }
 

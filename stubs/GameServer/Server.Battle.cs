@@ -120,26 +120,42 @@ namespace GameServer
             user.RadarMissions.Remove(mission);
             bool won = string.Equals((string)body["b"], "True", StringComparison.OrdinalIgnoreCase);
             int money = won ? (int)mission["m"] : 0, parts = won ? (int)mission["pp"] : 0, exp = won ? (int)mission["exp"] : 0;
+            JObject reward = BattleReward(user, money, parts, exp);
+            ApplyResult(user, (string)body["s"]);
+            return new JObject { { "r", true }, { "d", "OK" }, { "o", reward.ToString(Formatting.None) } }.ToString(Formatting.None);
+        }
+
+        // A battle's reward (a radar mission, a death match or tournament battle, an arena battle) with its VIP bonus is
+        // the user's (money and parts up to the storage, experience); the reply's reward as FightService.ProcessBattleResult
+        // reads it.
+        private JObject BattleReward(UserState user, int money, int parts, int exp)
+        {
             user.U["m"] = Math.Min((float)user.U["m"] + money + VipBonus(user, money), Math.Max((float)user.U["m"], Limit(user, 5, 13)));
             user.U["pp"] = Math.Min((int)user.U["pp"] + parts + VipBonus(user, parts), Math.Max((int)user.U["pp"], Limit(user, 6, 14)));
             user.U["r1"] = (int)user.U["r1"] + exp + VipBonus(user, exp);
-            ApplyResult(user, (string)body["s"]);
-            return new JObject { { "r", true }, { "d", "OK" }, { "o", MissionReward(user, money, parts, exp) } }.ToString(Formatting.None);
+            return MissionReward(user, money, parts, exp);
         }
 
-        // A mission's reward as FightService.ProcessBattleResult reads it, with the VIP level's bonus on its money, parts
+        // A mission's reward as FightService.ProcessBattleResult reads it, with the VIP bonus on its money, parts
         // and experience apart ("vipMoney", "vipParts", "vipExp"), which the client credits too.
-        private string MissionReward(UserState user, int money, int parts, int exp)
+        private JObject MissionReward(UserState user, int money, int parts, int exp)
         {
             return new JObject
             {
                 { "money", money }, { "parts", parts }, { "exp", exp }, { "rating", user.U["r"] },
                 { "vipMoney", VipBonus(user, money) }, { "vipParts", VipBonus(user, parts) }, { "vipExp", VipBonus(user, exp) }
-            }.ToString(Formatting.None);
+            };
         }
 
-        // The VIP level's bonus on a reward (VIPdata.SubscriptionBonus, percent, rounded up).
+        // The VIP bonus a battle's reply carries: the VIP level's (VIPdata.SubscriptionBonus, percent, rounded up) while the
+        // user's VIP subscription runs (VIPService.HasActiveSubscription), none without it.
         private int VipBonus(UserState user, int value)
+        {
+            return ((double?)user.U["vs"] ?? 0) >= Program.Now() ? LevelBonus(user, value) : 0;
+        }
+
+        // The VIP level's bonus on a reward, whatever the subscription.
+        private int LevelBonus(UserState user, int value)
         {
             return (int)Math.Ceiling(value * VipRow(user)[5] / 100.0);
         }
@@ -154,7 +170,7 @@ namespace GameServer
             {
                 int type = (int)row["r" + i], value = (int)row["n" + i];
                 if (vip && type != BonusGold)
-                    value += VipBonus(user, value);
+                    value += LevelBonus(user, value);
                 switch (type)
                 {
                     case BonusMoney:

@@ -274,7 +274,7 @@ namespace GameServer
             AddBonus(user, 3, exp + VipBonus(user, exp));
             ApplyResult(user, (string)body["s"]);
             KeepSquad(user, userEvent, index, (string)body["s"]);
-            return new JObject { { "r", true }, { "d", "OK" }, { "o", MissionReward(user, money, 0, exp) } }.ToString(Formatting.None);
+            return new JObject { { "r", true }, { "d", "OK" }, { "o", MissionReward(user, money, 0, exp).ToString(Formatting.None) } }.ToString(Formatting.None);
         }
 
         // The squad's units as the fight left them (the result's "unitId:lost hp:..." lines): their hit points on the map,

@@ -131,7 +131,7 @@ namespace GameServer
 
         // EndGame {id, t: 0 lost / 1 won / 2 tie, n: points, brs: the user's result (BattleResultStat)}: the user's battle
         // in the room ends. The reward is the map's for a win or for a loss ("pvm": wm/wp/we, lm/lp/le: money, parts,
-        // experience), money and parts up to the storages; a death match counts one battle more. The units' state
+        // experience) with its VIP bonus, money and parts up to the storages; a death match counts one battle more. The units' state
         // ("us": hi the hangar unit, hp/mh its HP, sn its shells) is carried into the hangar, as the client's
         // ApplyCompleteBattleResult does. The reply is the reward as FightService.ProcessBattleResult reads it.
         private string EndGame(UserState user, JObject body)
@@ -142,9 +142,7 @@ namespace GameServer
             JObject map = PvpMap((int)room["mt"]);
             string k = (string)body["t"] == "1" ? "w" : "l";
             int money = (int)map[k + "m"], parts = (int)map[k + "p"], exp = (int)map[k + "e"];
-            user.U["m"] = Math.Min((float)user.U["m"] + money, Math.Max((float)user.U["m"], Limit(user, 5, 13)));
-            user.U["pp"] = Math.Min((int)user.U["pp"] + parts, Math.Max((int)user.U["pp"], Limit(user, 6, 14)));
-            user.U["r1"] = (int)user.U["r1"] + exp;
+            JObject reward = BattleReward(user, money, parts, exp);
             JToken brs = body["brs"];
             foreach (JToken res in brs == null || brs["us"] == null ? Enumerable.Empty<JToken>() : brs["us"])
             {
@@ -157,7 +155,6 @@ namespace GameServer
             if ((int)room["mt"] == DeathMatch2x2)
                 user.DeathMatchBattles++;
             RemovePlayer(room, user);
-            JObject reward = new JObject { { "money", money }, { "parts", parts }, { "exp", exp }, { "rating", user.U["r"] } };
             return OkKey(reward.ToString(Formatting.None));
         }
 

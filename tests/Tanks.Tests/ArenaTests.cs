@@ -41,6 +41,8 @@ namespace Tanks.Tests
                     run.RunClean("click AllManagers(Clone)/UI Root/GameEndMenu(Clone) " + (won ? "OnBtnClickClaimRewards" : "OnBtnClickBack") + "; wait 20");
                     if (Object.FindObjectOfType<LevelUpMenu>() != null) // the battles' experience raises the level
                         run.RunClean("click UI Root/LevelUpMenu(Clone) OnBtnClickLevelUp; wait 2");
+                    if (battle == 1) // no VIP bought: the reward's VIP part is none
+                        Assert.EndsWith("VIP: 0 money, 0 experience, 0 parts", Object.FindObjectOfType<BattleResultMenu>().rewardLabel.text);
                     run.RunClean("click UI Root/BattleResultMenu(Clone) OnBtnClickNext; wait 5");
                     if (battle > 1)
                         continue;

@@ -66,14 +66,14 @@ namespace Tanks.Tests
 
         // A radar scan from the campaign map finds missions (the radar's level plus one, of the rows for the squad's
         // power); the first is played in the same battle and, won, completed on the server, which drops it and gives its
-        // reward with the VIP level's bonus, shown in the results and kept alike on both sides.
+        // reward with the VIP bonus of the user who bought VIP, shown in the results and kept alike on both sides.
         [Fact]
         public void RadarMissionIsScannedPlayedAndCompleted()
         {
             string prefs = GameRun.NewPrefs();
             using (GameRun run = new GameRun("Start.lobby.json", prefs))
             {
-                run.RunClean(Login + "; click UI Root/MainMenu(Clone) OnBtnClickMap; wait 5; click UI Root/CampaignMapMenu(Clone) OnRadarButtonClick; wait 2;"
+                run.RunClean(Login + "; " + BuyVip + "; click UI Root/MainMenu(Clone) OnBtnClickMap; wait 5; click UI Root/CampaignMapMenu(Clone) OnRadarButtonClick; wait 2;"
                     + "click UI Root/RadarScanPopup(Clone) OnBtnClickScan; wait 3");
                 Assert.Equal(BuildingHelper.GetRadarMissionsCount(), Query.instance.userNewMissions.Count);
                 Assert.All(Query.instance.userNewMissions, m => Assert.Equal("radar_01", m.name)); // the rows for the squad's power (two tanks)
@@ -145,9 +145,11 @@ namespace Tanks.Tests
         }
 
         const string Login = "wait 5; click UI Root/LoginNew/playButton; wait 15";
+        internal const string BuyVip = "click UI Root/MainMenu(Clone) OnVipBtnClick; wait 1; click UI Root/VipPopup(Clone) OnSubscribe7DaysClick; wait 1;"
+            + "click UI Root/VipSubscriptionInfoPopup(Clone) OnBuyClick; wait 2; click UI Root/ActiveSubscriptionPopup(Clone) Close; click UI Root/VipPopup(Clone) Close";
 
         // The same user logs in again, as the player started anew.
-        static void LoginAgain(GameRun run, string prefs)
+        internal static void LoginAgain(GameRun run, string prefs)
         {
             run.Host.Dispose();
             run.Host.Start(Player.Program.FindResources(), prefs, "http://127.0.0.1:" + run.Port + "/");

@@ -32,15 +32,17 @@ namespace Tanks.Tests
             }
         }
 
-        // After the wait the user plays on with the bot (CancelWait(false)): the bot, his squad's twin, fights it on the
-        // death match's map to the end; EndGame gives the map's reward for the win or the loss, and back from the results
-        // the death match's state, fetched anew, counts the battle, and its top list names the user.
+        // After the wait the user, who bought VIP, plays on with the bot (CancelWait(false)): the bot, his squad's twin, fights
+        // it on the death match's map to the end; EndGame gives the map's reward for the win or the loss with the VIP bonus,
+        // kept alike on both sides, and back from the results the death match's state, fetched anew, counts the battle, and
+        // its top list names the user.
         [Fact]
         public void DeathMatchPlayedWithTheBotAfterTheWait()
         {
-            using (GameRun run = GameRun.Lobby("Start.pvp.json"))
+            string prefs = GameRun.NewPrefs();
+            using (GameRun run = new GameRun("Start.pvp.json", prefs))
             {
-                run.RunClean(Search + "; wait 50; click UI Root/Dialog screen(Clone) OnYesButton; wait 70");
+                run.RunClean(Login + "; " + BattleTests.BuyVip + "; " + Search + "; wait 50; click UI Root/Dialog screen(Clone) OnYesButton; wait 70");
                 Assert.True(Heap.bots.Single().user.IsBot);
                 Assert.Equal(RTMModel.myTanks.Count, RTMModel.enemyTanks.Count);
                 bool won = RTMModel.gameEndStatus == GameEndStatus.Win;
@@ -48,12 +50,17 @@ namespace Tanks.Tests
                 Assert.True((won ? RTMModel.enemyTanks : RTMModel.myTanks).All(t => t.dead));
 
                 run.RunClean("click AllManagers(Clone)/UI Root/GameEndMenu(Clone) OnBtnClickClaimRewards; wait 20");
-                Assert.StartsWith(won ? "Reward: 300 money, 60 experience, 20 parts, 0 gold;" : "Reward: 100 money, 20 experience, 0 parts, 0 gold;",
-                    UnityEngine.Object.FindObjectOfType<BattleResultMenu>().rewardLabel.text);
+                Assert.Equal(won ? "Reward: 300 money, 60 experience, 20 parts, 0 gold; VIP: 60 money, 12 experience, 4 parts"
+                    : "Reward: 100 money, 20 experience, 0 parts, 0 gold; VIP: 20 money, 4 experience, 0 parts", UnityEngine.Object.FindObjectOfType<BattleResultMenu>().rewardLabel.text);
+                User user = Query.instance.CurrentUser;
+                int[] kept = { user.GetMoney(), user.GetDetails(), user.experience };
                 run.RunClean("click UI Root/BattleResultMenu(Clone) OnBtnClickNext; wait 5");
                 Assert.Equal("1", UnityEngine.GameObject.Find(DM + "/pointsLabel").GetComponent<UILabel>().text);
                 run.RunClean("click " + DM + " OnTopClick; wait 2");
                 Assert.Equal(Query.instance.CurrentUser.name, UnityEngine.GameObject.Find("UI Root/TopPopup(Clone)/deathMatchTable/playerItemPrefab(Clone)/nameLabel").GetComponent<UILabel>().text);
+                BattleTests.LoginAgain(run, prefs);
+                user = Query.instance.CurrentUser;
+                Assert.Equal(kept, new[] { user.GetMoney(), user.GetDetails(), user.experience });
             }
         }
 
