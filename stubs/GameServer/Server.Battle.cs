@@ -125,21 +125,15 @@ namespace GameServer
             return new JObject { { "r", true }, { "d", "OK" }, { "o", reward.ToString(Formatting.None) } }.ToString(Formatting.None);
         }
 
-        // A battle's reward (a radar mission, a death match or tournament battle, an arena battle) with its VIP bonus is
-        // the user's (money and parts up to the storage, experience); the reply's reward as FightService.ProcessBattleResult
-        // reads it.
+        // A battle's reward (a radar or event mission, a death match or tournament battle, an arena battle) with its VIP
+        // bonus is the user's (money and parts up to the storage, experience); the reply's reward as
+        // FightService.ProcessBattleResult reads it, the VIP bonus on its money, parts and experience apart ("vipMoney",
+        // "vipParts", "vipExp"), which the client credits too.
         private JObject BattleReward(UserState user, int money, int parts, int exp)
         {
             user.U["m"] = Math.Min((float)user.U["m"] + money + VipBonus(user, money), Math.Max((float)user.U["m"], Limit(user, 5, 13)));
             user.U["pp"] = Math.Min((int)user.U["pp"] + parts + VipBonus(user, parts), Math.Max((int)user.U["pp"], Limit(user, 6, 14)));
             user.U["r1"] = (int)user.U["r1"] + exp + VipBonus(user, exp);
-            return MissionReward(user, money, parts, exp);
-        }
-
-        // A mission's reward as FightService.ProcessBattleResult reads it, with the VIP bonus on its money, parts
-        // and experience apart ("vipMoney", "vipParts", "vipExp"), which the client credits too.
-        private JObject MissionReward(UserState user, int money, int parts, int exp)
-        {
             return new JObject
             {
                 { "money", money }, { "parts", parts }, { "exp", exp }, { "rating", user.U["r"] },

@@ -270,11 +270,10 @@ namespace GameServer
             int money = won ? (int)mission["money"] : 0, exp = won ? (int)mission["exp"] : 0;
             if (won)
                 OpenEventCell(userEvent, index);
-            AddBonus(user, 0, money + VipBonus(user, money));
-            AddBonus(user, 3, exp + VipBonus(user, exp));
+            JObject reward = BattleReward(user, money, 0, exp);
             ApplyResult(user, (string)body["s"]);
             KeepSquad(user, userEvent, index, (string)body["s"]);
-            return new JObject { { "r", true }, { "d", "OK" }, { "o", MissionReward(user, money, 0, exp).ToString(Formatting.None) } }.ToString(Formatting.None);
+            return new JObject { { "r", true }, { "d", "OK" }, { "o", reward.ToString(Formatting.None) } }.ToString(Formatting.None);
         }
 
         // The squad's units as the fight left them (the result's "unitId:lost hp:..." lines): their hit points on the map,
