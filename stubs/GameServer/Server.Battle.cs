@@ -131,9 +131,9 @@ namespace GameServer
         // "vipParts", "vipExp"), which the client credits too.
         private JObject BattleReward(UserState user, int money, int parts, int exp)
         {
-            user.U["m"] = Math.Min((float)user.U["m"] + money + VipBonus(user, money), Math.Max((float)user.U["m"], Limit(user, 5, 13)));
-            user.U["pp"] = Math.Min((int)user.U["pp"] + parts + VipBonus(user, parts), Math.Max((int)user.U["pp"], Limit(user, 6, 14)));
-            user.U["r1"] = (int)user.U["r1"] + exp + VipBonus(user, exp);
+            AddBonus(user, BonusMoney, money + VipBonus(user, money));
+            AddBonus(user, BonusParts, parts + VipBonus(user, parts));
+            AddBonus(user, BonusExperience, exp + VipBonus(user, exp));
             return new JObject
             {
                 { "money", money }, { "parts", parts }, { "exp", exp }, { "rating", user.U["r"] },
