@@ -198,7 +198,7 @@ namespace GameServer
                 { "id", ++lastRoom }, { "p", (int)body["r"] }, { "o", false }, { "n", ArenaMap }, { "mp", 2 },
                 { "mt", ArenaMissionType }, { "mi", 0 }, { "t", user.U["tr"] }, { "pl", new JArray(me, opponent) }
             };
-            return new JObject { { "r", true }, { "d", "OK" }, { "o", room.ToString(Formatting.None) } }.ToString(Formatting.None);
+            return OkKey(room.ToString(Formatting.None));
         }
 
         // The opponent a scan finds: the other user with a defence squad whose rating is the nearest the user's.

@@ -122,7 +122,7 @@ namespace GameServer
             int money = won ? (int)mission["m"] : 0, parts = won ? (int)mission["pp"] : 0, exp = won ? (int)mission["exp"] : 0;
             JObject reward = BattleReward(user, money, parts, exp);
             ApplyResult(user, (string)body["s"]);
-            return new JObject { { "r", true }, { "d", "OK" }, { "o", reward.ToString(Formatting.None) } }.ToString(Formatting.None);
+            return OkKey(reward.ToString(Formatting.None));
         }
 
         // A battle's reward (a radar or event mission, a death match or tournament battle, an arena battle) with its VIP

@@ -273,7 +273,7 @@ namespace GameServer
             JObject reward = BattleReward(user, money, 0, exp);
             ApplyResult(user, (string)body["s"]);
             KeepSquad(user, userEvent, index, (string)body["s"]);
-            return new JObject { { "r", true }, { "d", "OK" }, { "o", reward.ToString(Formatting.None) } }.ToString(Formatting.None);
+            return OkKey(reward.ToString(Formatting.None));
         }
 
         // The squad's units as the fight left them (the result's "unitId:lost hp:..." lines): their hit points on the map,
