@@ -60,7 +60,10 @@ namespace Bravadex
             // waits.
             this.loading = true;
             yield return www;
-            this.photo = www.texture;
+            if (string.IsNullOrEmpty(www.error)) {
+                this.photo = www.texture;
+            }
+            www.Dispose();
             this.loading = false;
             image.sprite = GetPhoto();
         }       
