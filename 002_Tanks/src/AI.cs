@@ -184,7 +184,7 @@ public class AI : MonoBehaviour
 
         foreach (HangarUnit hu in Heap.enemyUnits) {
 
-            if (hu == null || pos > maxUnits) continue;
+            if (hu == null || pos >= maxUnits) continue;
 
             Vector3 p = new Vector3(basePos.x + 4f - pos * 2, 0.15f, basePos.z);
 
@@ -411,7 +411,7 @@ public class AI : MonoBehaviour
         float thisChance = 0f;
         float lastChance = 0f;
         if (RTMModel.enemyTanks.Count == 0) return;
-        Tank scoutBot = RTMModel.enemyTanks[0];
+        Tank scoutBot = RTMModel.enemyTanks.FirstOrDefault(t => !t.tower.IsDead());
 
         foreach (Tank scout in RTMModel.enemyTanks)
         {
@@ -425,7 +425,7 @@ public class AI : MonoBehaviour
             }
         }
 
-        scoutBot.vehicle.mem.isScout = true;
+        if (scoutBot != null) scoutBot.vehicle.mem.isScout = true;
     }
 
 
@@ -446,7 +446,7 @@ public class AI : MonoBehaviour
                     {
                         if (val == 0) { Gizmos.color = Color.gray; }
 
-                        if (val < 0) { Gizmos.color = Color.Lerp(Color.red, Color.green, (val + 150) / 150.0f); }
+                        else if (val < 0) { Gizmos.color = Color.Lerp(Color.red, Color.green, (val + 150) / 150.0f); }
                         else { Gizmos.color = Color.Lerp(Color.green, Color.blue, val / 100.0f); }
                     }
 
@@ -487,8 +487,10 @@ public class AI : MonoBehaviour
             foreach (Tank tank in enemyAndAllyBotTanks)
 			{
                 bool isAllyBot = tank.side == Side.Ally;
-                targets.Clear();
+                chanceToBeat = float.PositiveInfinity;
                 if (tank.tower != null && tank.tower.tv.isBot) {
+
+                    targets = ScanEnemy(tank);
 
 					tank.tower.targets.Clear();
 					Debug.Log("test");
@@ -496,7 +498,7 @@ public class AI : MonoBehaviour
                     foreach (Transform tr in targets) {
 
                         
-                        UnitTower trTower = tr.gameObject.GetComponent<UnitTower>();
+                        UnitTower trTower = tr != null ? tr.gameObject.GetComponent<UnitTower>() : null;
 
                         if (tr != null) {
 
@@ -577,7 +579,7 @@ public class AI : MonoBehaviour
 
         foreach (Tank tank in RTMModel.enemyTanks)
         {
-            if (Vector3.Distance(pos, tank.vehicle.mem.target) > 0.7f)
+            if (Vector3.Distance(pos, tank.vehicle.mem.target) < 0.7f)
             {
 
                 Vector2 randomPlace = UnityEngine.Random.insideUnitCircle * 1.5f;
