@@ -608,6 +608,7 @@ public class AcademyPopup : UIMenu
 		ActionScreen.Hide();
 		FastPopup.Show(Localization.Get("SUCCESS"), string.Empty);
 		UpdateSelectedCrewSkills();
+		SelectSkill(selectedSkillIndex);
 		}, OnError, OnFail);
 	}
 

@@ -110,6 +110,7 @@ namespace Tanks.Tests
             {
                 const string Rename = "click " + Academy + " OnRenameClick; wait 1; type UI Root/RenameCrewPopup(Clone)/inputName ";
                 run.RunClean("click " + MainMenu + " OnBtnClickAcademy; wait 2; click " + Academy + " OnUpgradeSkillClick; wait 2");
+                Assert.True(Object.FindObjectOfType<AcademyPopup>().nextLevelArrow.gameObject.activeSelf); // the upgraded skill's panel shows its next level
                 float gold = Query.instance.CurrentUser.gold;
                 run.RunClean(Rename + "Ivan; click UI Root/RenameCrewPopup(Clone) OnBtnClickRename; wait 2");
                 Assert.Equal(gold, Query.instance.CurrentUser.gold); // the first rename free, the second for the price
