@@ -45,8 +45,15 @@ public class AcademySkillRenderer : MonoBehaviour
 	
 	public void SetData(Skills skill, int index, Action<int> onClick)
 	{
+		this.index = index;
 		this.onClick = onClick;
 		this.maxLevel = skill == null ? 0 : Query.instance.GetMaxSkillLevel(skill.skillId);
+		
+		if (skill == null)
+		{
+			ShowDisabled();
+			return;
+		}
 		
 		levelLabel.text = skill.lvl + "/" + maxLevel;
 		skillIcon.spriteName = skill.name;
@@ -163,7 +170,7 @@ public class AcademySkillRenderer : MonoBehaviour
 	
 	public void TryShowUnlocked( int newLevel )
 	{
-		if(newLevel > crew.level && newLevel >= levelReq)
+		if(skill != null && crew.level < levelReq && newLevel > crew.level && newLevel >= levelReq)
 		{
 			ShowUnlocked();
 		}
