@@ -93,7 +93,10 @@ public class ActionScreen : UIMenu
 		{
 			yield return new WaitForSeconds(0.1f);
 		}
-		callBack.Invoke();
+		if (ActionScreen.instance == this)
+		{
+			callBack.Invoke();
+		}
 		yield break;
 	}
 	
