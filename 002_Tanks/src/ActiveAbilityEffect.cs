@@ -72,6 +72,7 @@ public class ActiveAbilityEffect : MonoBehaviour {
 			float endTime = Time.time + duration;
 			while (Time.time < endTime && ut != null && !ut.IsDead()) {
 				SetAlpha(Mathf.Max(endTime-Time.time, 0)/(float)duration);
+				if (removeIfNull && removeGO == null) break;
 				yield return null;
 			}
 		} else {
