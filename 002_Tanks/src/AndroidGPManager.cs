@@ -123,7 +123,7 @@ public class AndroidGPManager : MonoBehaviour {
         GPLeaderBoard bareLeader = GooglePlayManager.Instance.GetLeaderBoard(GP_LEADERBOARD_ID_ARENA);//arena_boss
         if (bareLeader != null)
         {
-            long correction = bareLeader.GetCurrentPlayerScore(GPBoardTimeSpan.ALL_TIME, GPCollectionType.FRIENDS).score - score;
+            long correction = bareLeader.GetCurrentPlayerScore(GPBoardTimeSpan.ALL_TIME, GPCollectionType.FRIENDS).score + score;
             GooglePlayManager.Instance.SubmitScoreById(GP_LEADERBOARD_ID_ARENA, correction);
         }
     }
