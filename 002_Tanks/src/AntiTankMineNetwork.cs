@@ -10,6 +10,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using Tanks;
 
@@ -165,7 +166,7 @@ public class AntiTankMineNetwork : Photon.MonoBehaviour
  					// The position is sent as "x:y:z" and split back into its parts by
  					// _SendPackMine.
  					Dictionary<string, string> data = new Dictionary<string, string>();
- 					data.Add("pos", explodePos.x + ":" + explodePos.y + ":" + explodePos.z);
+ 					data.Add("pos", explodePos.x.ToString(CultureInfo.InvariantCulture) + ":" + explodePos.y.ToString(CultureInfo.InvariantCulture) + ":" + explodePos.z.ToString(CultureInfo.InvariantCulture));
 
  					//master-client-only action
  					if(PhotonHelper.IsMultiAndNeedSend())
@@ -295,9 +296,9 @@ public class AntiTankMineNetwork : Photon.MonoBehaviour
 				{
 					Dictionary<string, string> data = JsonHelper.JsonTo<Dictionary<string, string>>(jsonParams);
 					string[] pos = data["pos"].Split(':');
-					explodePos.x = (float)Convert.ToDouble(pos[0]);
-					explodePos.y = (float)Convert.ToDouble(pos[1]);
-					explodePos.z = (float)Convert.ToDouble(pos[2]);
+					explodePos.x = (float)Convert.ToDouble(pos[0], CultureInfo.InvariantCulture);
+					explodePos.y = (float)Convert.ToDouble(pos[1], CultureInfo.InvariantCulture);
+					explodePos.z = (float)Convert.ToDouble(pos[2], CultureInfo.InvariantCulture);
 				}
 				Explode(explodePos);
 			}
