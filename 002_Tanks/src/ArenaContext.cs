@@ -18,7 +18,7 @@ public class ArenaContext : SelectionContext {
                 minTier = minTier <= tier ? minTier : tier;
                 maxTier = maxTier >= tier ? maxTier : tier;
             }
-            if (maxTier - minTier > 2) {
+            if (maxTier - minTier > 1) {
                 FastPopup.Show(string.Format(Localization.Get("MAX_TIER_DIFF"), 1), string.Empty);
                 return false;
             }
