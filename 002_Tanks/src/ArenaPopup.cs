@@ -25,6 +25,7 @@ public class ArenaPopup : UIMenu
     private double endTime;
     private int maxBattles;
     private float timeRefresh;
+    private int lastBattlesDay = -1;
 
     private const float refreshInterval = 1; // Интервал обновлялки кулдовна
 
@@ -157,10 +158,11 @@ public class ArenaPopup : UIMenu
 
         // Сбрасываем бои
         TimeSpan ts = TimeSpan.FromMilliseconds(Query.LocalTimeToServer(Query.GetTimeNow()));
-        if (ts.Hours == 0 && ts.Minutes == 0 && ts.Seconds == 0)
+        if (lastBattlesDay >= 0 && ts.Days != lastBattlesDay)
         {
             Query.instance.CurrentUser.battlesCount = 0;
         }
+        lastBattlesDay = ts.Days;
     }
 
     public static string FormatTime(double milliseconds)
@@ -252,9 +254,8 @@ public class ArenaPopup : UIMenu
             LogMenu.Show(userBattleLogsCache);
         }, a =>
         {
-            userBattleLogsCache = new List<UserBattleLog>();
             ActionScreen.Hide();
-            LogMenu.Show(userBattleLogsCache);
+            OnError(a);
         }, null);
     }
 
