@@ -66,7 +66,7 @@ public class ArenaSearchOpponentPopup : UIMenu
 
     private void OnTimeout()
     {
-        ArenaService.Instance.ScanForBattleOpponents(Heap.selectedSquadTotalPower, selectedSquad, null, SetOpponent, null);
+        ArenaService.Instance.ScanForBattleOpponents(Heap.selectedSquadTotalPower, selectedSquad, null, SetOpponent, error => scanButton.isEnabled = true);
     }
 
     private void SetData(int[] selectedUnits)
