@@ -129,7 +129,7 @@ namespace Assets.Scripts.MapTriggers
 				}
 				else
 				{
-					if (onContact == TriggerClass.Side.Player && ut.side == Tanks._PlayerSide.SideA)
+					if (onContact == TriggerClass.Side.Player && (ut == null || ut.side == Tanks._PlayerSide.SideA))
 					{
 						Debug.Log("OnContact!");
 						if (eventType == TriggerClass.EventType.Spawn)
@@ -191,7 +191,7 @@ namespace Assets.Scripts.MapTriggers
 					}
 
 
-					if (onContact == TriggerClass.Side.Ally && ut.side == Tanks._PlayerSide.SideA)
+					if (onContact == TriggerClass.Side.Ally && (ut == null || ut.side == Tanks._PlayerSide.SideA))
 					{
 						if (eventType == TriggerClass.EventType.Spawn)
 						{
@@ -235,14 +235,22 @@ namespace Assets.Scripts.MapTriggers
 
 						if (eventType == TriggerClass.EventType.ResumeScenario)
 						{
-							TriggerTutor.instance.NextTask(taskID);
+							if (TriggerTutor.instance != null)
+							{
+								TriggerTutor.instance.NextTask(taskID);
+							}
+
+							if (TriggerScenario.instance != null)
+							{
+								TriggerScenario.instance.NextTask(taskID);
+							}
 							runned = true;
 
 							IsTriggered.triggered = true;
 						}
 					}
 
-					if (onContact == TriggerClass.Side.Enemy && ut.side == Tanks._PlayerSide.SideB)
+					if (onContact == TriggerClass.Side.Enemy && (ut == null || ut.side == Tanks._PlayerSide.SideB))
 					{
 						if (eventType == TriggerClass.EventType.Spawn)
 						{
@@ -286,7 +294,15 @@ namespace Assets.Scripts.MapTriggers
 
 						if (eventType == TriggerClass.EventType.ResumeScenario)
 						{
-							TriggerTutor.instance.NextTask(taskID);
+							if (TriggerTutor.instance != null)
+							{
+								TriggerTutor.instance.NextTask(taskID);
+							}
+
+							if (TriggerScenario.instance != null)
+							{
+								TriggerScenario.instance.NextTask(taskID);
+							}
 							runned = true;
 
 							IsTriggered.triggered = true;
@@ -298,10 +314,12 @@ namespace Assets.Scripts.MapTriggers
 
         IEnumerator EventTimer()
         {
+            int delay = time;
             yield return new WaitForSeconds(time);
             time = 0;
 
 			Execute(cachedTower);
+            time = delay;
         }
 
         public void ExecuteScenario(int tID)
