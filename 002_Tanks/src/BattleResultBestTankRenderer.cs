@@ -83,10 +83,17 @@ public class BattleResultBestTankRenderer : MonoBehaviour
         }
 
         var user = unit.currUser;
-        ownerName.text = user.user.Name;
-        ownerLevel.text = user.user.Level.ToString();
-        ownerClan.text = user.user.ClanName;
-        ownerBattleTag.text = user.user.IsBot ? string.Empty : string.Format("#{0}", Tanks.TriHex.GetCode(user.user.ID));
+        if (user != null)
+        {
+            ownerName.text = user.user.Name;
+            ownerLevel.text = user.user.Level.ToString();
+            ownerClan.text = user.user.ClanName;
+            ownerBattleTag.text = user.user.IsBot ? string.Empty : string.Format("#{0}", Tanks.TriHex.GetCode(user.user.ID));
+        }
+        else
+        {
+            ownerName.text = ownerLevel.text = ownerClan.text = ownerBattleTag.text = string.Empty;
+        }
 
         // Рисуем медали
         UIUtility.ClearUIGridOrTable(medalGrid.transform);
