@@ -157,7 +157,7 @@ public class BattleResultBestTankWindow : MonoBehaviour
 		{
 			foreach (UpgradeType item2 in HangarUnit.upgradeListByClass[HangarUnit.UpgradeClass.All])
 			{
-				if (hangarUnit == null && num < array.Length)
+				if (num < array.Length)
 				{
 					array[num] = item2;
 					num++;
@@ -174,7 +174,7 @@ public class BattleResultBestTankWindow : MonoBehaviour
 		container.height = ((!expanded) ? CLOSED_HEIGHT : OPEN_HEIGHT);
 		container.width = ((!expanded) ? CLOSED_WIDTH : OPEN_WIDTH);
 		expandedContainer.gameObject.SetActive(expanded);
-		tankRenderer.SwitchView();
+		tankRenderer.StartCoroutine(tankRenderer.SwitchView());
 	}
 
 	private void OnIndexUpdateInItemTable(int index, int size)
@@ -192,11 +192,11 @@ public class BattleResultBestTankWindow : MonoBehaviour
 
 	public void OnBtnClickShowProfile()
 	{
-		if (Heap.GameMode != _GameMode.Single && !bestTanks[index].currUser.user.IsBot)
+		if (Heap.GameMode != _GameMode.Single && bestTanks[index].currUser != null && !bestTanks[index].currUser.user.IsBot)
 		{
 			RemoteUserProfileMenu.Show(bestTanks[index].currUser.user.ID);
 		}
-		else if (Heap.GameMode == _GameMode.Single && bestTanks[index].currUser.user.ID == Query.instance.CurrentUser.id)
+		else if (Heap.GameMode == _GameMode.Single && bestTanks[index].currUser != null && bestTanks[index].currUser.user.ID == Query.instance.CurrentUser.id)
 		{
 			RemoteUserProfileMenu.Show(bestTanks[index].currUser.user.ID);
 		}
