@@ -123,24 +123,26 @@ public class BehaviorAI {
 
     public void NextTargetState()
     {
+        TargetState[] rows = (TargetState[])tState.Clone();
         for (int i = 1; i < 4; i++)
         {
             tState[i].NoDamage =
-                tState[i - 1].NoDamage * tState[0].NoDamage +
-                tState[i - 1].SmallDamage * tState[1].NoDamage +
-                tState[i - 1].SeriousDamage * tState[2].NoDamage;
+                tState[i - 1].NoDamage * rows[0].NoDamage +
+                tState[i - 1].SmallDamage * rows[1].NoDamage +
+                tState[i - 1].SeriousDamage * rows[2].NoDamage;
             tState[i].SmallDamage =
-                tState[i - 1].NoDamage * tState[0].SmallDamage +
-                tState[i - 1].SmallDamage * tState[1].SmallDamage +
-                tState[i - 1].SeriousDamage * tState[2].SmallDamage;
+                tState[i - 1].NoDamage * rows[0].SmallDamage +
+                tState[i - 1].SmallDamage * rows[1].SmallDamage +
+                tState[i - 1].SeriousDamage * rows[2].SmallDamage;
             tState[i].SeriousDamage =
-                tState[i - 1].NoDamage * tState[0].SeriousDamage +
-                tState[i - 1].SmallDamage * tState[1].SeriousDamage +
-                tState[i - 1].SeriousDamage * tState[2].SeriousDamage;
+                tState[i - 1].NoDamage * rows[0].SeriousDamage +
+                tState[i - 1].SmallDamage * rows[1].SeriousDamage +
+                tState[i - 1].SeriousDamage * rows[2].SeriousDamage;
             tState[i].Dead =
-                tState[i - 1].NoDamage * tState[0].Dead +
-                tState[i - 1].SmallDamage * tState[1].Dead +
-                tState[i - 1].SeriousDamage * tState[2].Dead;
+                tState[i - 1].NoDamage * rows[0].Dead +
+                tState[i - 1].SmallDamage * rows[1].Dead +
+                tState[i - 1].SeriousDamage * rows[2].Dead +
+                tState[i - 1].Dead;
         }
     }
 
