@@ -16,6 +16,7 @@ public class BuffGrid : MonoBehaviour {
     private Vector3 topPos = Vector3.zero;
     private UnitTower ut;
     private float buffsAlpha;
+    private bool buffsAlphaSet;
 
     void Awake() {
         this.thisT = transform;
@@ -68,6 +69,10 @@ public class BuffGrid : MonoBehaviour {
             activeAbility.SetColor(Color.red);
         }
 
+        if (this.buffsAlphaSet) {
+            activeAbility.ApplyAlpha(this.buffsAlpha);
+        }
+
         this.Reposition();
     }
 
@@ -103,6 +108,7 @@ public class BuffGrid : MonoBehaviour {
 
     public void ApplyAlpha(float buffsAlpha) {
         this.buffsAlpha = buffsAlpha;
+        this.buffsAlphaSet = true;
         foreach (ActiveAbilityEffect activeEff in effects) {
             if (activeEff == null) {
                 continue;
