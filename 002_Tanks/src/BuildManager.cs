@@ -48,6 +48,7 @@ public class BuildManager : MonoBehaviour
 
     public Transform selectObject;
     public static Dictionary<TankType, List<Vector3>> botCheckpoints = new Dictionary<TankType, List<Vector3>>();
+    private static Dictionary<string, Dictionary<TankType, List<Vector3>>> botCheckpointsByTeam = new Dictionary<string, Dictionary<TankType, List<Vector3>>>();
 
     /// <summary>
     /// Клановая конфигурация юнитов. Массив HangarUnit с полями unit,crew,shell_type,shell_num,extra_shell_type,extra_shell_num
@@ -228,6 +229,7 @@ public class BuildManager : MonoBehaviour
         }
 
         botCheckpoints.Clear();
+        botCheckpointsByTeam.Clear();
         InitPlatform();
 
         // init pool Effects
@@ -438,6 +440,9 @@ public class BuildManager : MonoBehaviour
             return false;
         }
 
+        if (info.platform == null)
+            return false;
+
         currentBuildInfo = info;
 
         if (buildManager.enableTileIndicator)
@@ -642,8 +647,15 @@ public class BuildManager : MonoBehaviour
 
     public static Dictionary<TankType, List<Vector3>> GetCheckpointsFor(_PlayerSide side, int teamNumber, bool useNeutral = false)
     {
-        if (botCheckpoints.Count > 0)
-            return botCheckpoints;
+        string key = side + "_" + teamNumber + "_" + useNeutral;
+        Dictionary<TankType, List<Vector3>> cached;
+        if (botCheckpointsByTeam.TryGetValue(key, out cached))
+        {
+            botCheckpoints = cached;
+            return cached;
+        }
+        botCheckpoints = new Dictionary<TankType, List<Vector3>>();
+        botCheckpointsByTeam.Add(key, botCheckpoints);
 
         GameObject[] all = GameObject.FindGameObjectsWithTag("checkpoint");
         
@@ -1233,7 +1245,7 @@ public class BuildManager : MonoBehaviour
     {
         if (currentSampleID == ID || currentBuildInfo == null)
             return;
-        else if (currentSampleID > 0)
+        else if (currentSampleID >= 0)
             ClearSampleTower();
 
         bool flag = false;
@@ -1332,7 +1344,7 @@ public class BuildManager : MonoBehaviour
                 }
                 int tier = FightService.Instance.CalculateTierByUnits(hus);
 
-                if (tier == 3)
+                if (tier == 3 && powerUp.bombIdShell != null)
                 {
                     powerUp.bombIdShell.id = 596;
                 }
