@@ -19,6 +19,7 @@ public class BuildingActionForGoldPopup : UIMenu
         float ratio = calculateRatio(baseShopOffer);
         if (ratio == 0f)
         {
+            component.Close();
             DialogScreen.ShowInfo(Localization.Get("ERROFFER"), null, null, null, null);
             return;
         }
