@@ -147,7 +147,7 @@ public class BuildingHelper {
 	public static bool hasEnoughMoneyToBuild(BuildingType buildingType, int level = 1) {
 		var building = Query.instance.GetBuildingByLevel(level, buildingType);
 
-		return Query.instance.CurrentUser.GetMoney() > building.buildingPrice;
+		return Query.instance.CurrentUser.GetMoney() >= building.buildingPrice;
 	}
 
 	public static bool HasAnyManuallyBuiltBuilding() {
