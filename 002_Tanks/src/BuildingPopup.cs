@@ -339,6 +339,7 @@ public class BuildingPopup : UIMenu
 		if (building.GetBuildingNextLevel().HQLevelReq > GetHqLevel())
 		{
 			FastPopup.Show(Localization.Get("ERRHQLEVEL"), string.Empty);
+			return;
 		}
 		if (building.GetBuildingNextLevel().buildingPrice > Query.instance.LimitMoney)
 		{
