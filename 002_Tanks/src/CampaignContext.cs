@@ -3,7 +3,7 @@ using UnityEngine;
 
 public class CampaignContext : SelectionContext {
     public CampaignContext() {
-        maxTanksAllowed = Heap.currentCampaign.maxUnits;
+        if (Heap.currentCampaign != null) maxTanksAllowed = Heap.currentCampaign.maxUnits;
         powerUpsAvailable = Heap.currentCampaign != null
             && !(Heap.currentCampaign.campaign == 1 && Heap.currentCampaign.episode == 2 && Heap.currentCampaign.difficulty == ServerDifficulty.Easy);
         fuelCost = Heap.currentNewMission == null ? 0 : Heap.currentNewMission.cost;
