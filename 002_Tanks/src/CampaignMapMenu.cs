@@ -208,9 +208,10 @@ public class CampaignMapMenu : UIMenu
         todoButton.gameObject.SetActive(CampaignUtils.IsZoneCampaignFinished(4));
         todoButton.SetHighlight(HasUnclaimedTodoReward());
 
-        radarMissionsCountLabel.text = Query.instance.userNewMissions.Count.ToString();
-        radarMissionsCountContainer.gameObject.SetActive(Query.instance.userNewMissions.Count > 0);
-        radarButtonImage.spriteName = 0 >= Query.instance.userNewMissions.Count ? "scan_icon_01" : "radar_icon_02";
+        int radarMissionsCount = Query.instance.userNewMissions != null ? Query.instance.userNewMissions.Count : 0;
+        radarMissionsCountLabel.text = radarMissionsCount.ToString();
+        radarMissionsCountContainer.gameObject.SetActive(radarMissionsCount > 0);
+        radarButtonImage.spriteName = 0 >= radarMissionsCount ? "scan_icon_01" : "radar_icon_02";
         radarButtonLeft.SetActive(BuildingHelper.HasRadar());
 
         deathMatchButton.SetActive(Query.instance.CurrentUser.Tier >= 3);
@@ -325,7 +326,7 @@ public class CampaignMapMenu : UIMenu
 
                 if (maxSingleCampaignPower == null)
                 {
-                    maxSingleCampaignPower = mission.unitPower;
+                    maxSingleCampaignPower = easyEpisodes[0].unitPower;
                     bestCampaigns = missions;
                 }
                 else if (maxSingleCampaignPower != null && easyEpisodes[0].unitPower < maxSingleCampaignPower)
@@ -348,7 +349,7 @@ public class CampaignMapMenu : UIMenu
 
     public void OnRadarButtonClick()
     {
-        if (Query.instance.userNewMissions.Count > 0)
+        if (zonesRadarInfo.Count > 0)
         {
             OnRadarMissionSelect(0);
         }
@@ -472,7 +473,7 @@ public class CampaignMapMenu : UIMenu
                 }, result =>
                 {
                     ActionScreen.Hide();
-                    DialogScreen.ShowInfo(result.ErrorKey);
+                    DialogScreen.ShowInfo(Localization.Get(result.ErrorKey));
                 });
             }
             else
