@@ -106,7 +106,10 @@ public class CampaignMenu : UIMenu
         NewMission mission = zonesRadarInfo[index].newMission;
 
 		if (mission == null)
+		{
+			selectedMission = null;
 			return;
+		}
         
         selectedMission = mission;
         fuelRequired = mission.cost;
@@ -390,6 +393,8 @@ public class CampaignMenu : UIMenu
                 return IsLimitExceeded((Campaign) mission);
             return IsCampaignTotalLimitExceeded();
         }
+        if (mission is NewMission)
+            return IsLimitExceeded((NewMission) mission);
         return false;
     }
 
