@@ -11,7 +11,7 @@ public class CampaignUtils : MonoBehaviour
 		int[][]	campaignGraph = Query.instance.campaignGraph;
 
 		bool isLocked = true;
-		for (int i = 0; i < campaignGraph.GetUpperBound(0) - 1; i++)
+		for (int i = 0; i <= campaignGraph.GetUpperBound(0); i++)
 		{
 			if (campaignGraph[zoneId][i] == 0)
 			{
@@ -58,7 +58,7 @@ public class CampaignUtils : MonoBehaviour
 	{
 		int[][] campaignGraph = Query.instance.campaignGraph;
 		bool isAvailableNext = false;
-		for (int i = 0; i < campaignGraph.GetUpperBound(0); i++)
+		for (int i = 0; i <= campaignGraph.GetUpperBound(0); i++)
 		{
 			if (campaignGraph[zoneId][i] == 0)
 			{
@@ -76,7 +76,7 @@ public class CampaignUtils : MonoBehaviour
 	public static int GetPreviousZone(int zoneId)
 	{
 		int[][] campaignGraph = Query.instance.campaignGraph;
-		for (int i = 0; i < campaignGraph.GetUpperBound(0); i++)
+		for (int i = 0; i <= campaignGraph.GetUpperBound(0); i++)
 		{
 			if (campaignGraph[zoneId][i] == 1)
 			{
@@ -89,8 +89,8 @@ public class CampaignUtils : MonoBehaviour
 	public static int GetUnlockPrice(int zoneId)
 	{
 		Tanks.Zone zone = Query.instance.GetZone(zoneId);
-		int gold = zone.forGold;
-		while (!Query.instance.CurrentUser.IsZoneOpened(Query.instance.GetCampaignIdByZoneId(zoneId)))
+		int gold = 0;
+		while (!Query.instance.CurrentUser.IsZoneOpened(zoneId))
 		{
 			zone = Query.instance.GetZone(zoneId);
 			gold += zone.forGold;
