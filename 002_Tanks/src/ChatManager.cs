@@ -65,6 +65,8 @@ public class ChatManager : MonoBehaviour, IrcClient.IListConsumer<ChannelInfo>
 
     private bool isRunning;
 
+    private Coroutine autoReconnectRoutine;
+
     #endregion Свойства и поля
 
     #region Публичные методы
@@ -150,7 +152,7 @@ public class ChatManager : MonoBehaviour, IrcClient.IListConsumer<ChannelInfo>
             return;
 
         isRunning = true;
-        StartCoroutine(this.AutoReconnect());
+        this.autoReconnectRoutine = StartCoroutine(this.AutoReconnect());
 
         GetChatHistory(new string[] {
             GetGlobalChannel().Remove(0, 1),
@@ -779,7 +781,8 @@ public class ChatManager : MonoBehaviour, IrcClient.IListConsumer<ChannelInfo>
         try
         {
             this.isRunning = false;
-            StopCoroutine(AutoReconnect());
+            if (this.autoReconnectRoutine != null)
+                StopCoroutine(this.autoReconnectRoutine);
             this.ircClient.Disconnect();
         }
         catch (Exception) {}
