@@ -81,8 +81,9 @@ public class ClanCreateMenu : UIMenu
 
     private void CheckArrows()
     {
-        arrowRight.gameObject.SetActive(currentJoinType < (Clan.JoinType) Enum.GetValues(typeof (Clan.JoinType)).Length - 1);
-        arrowLeft.gameObject.SetActive(currentJoinType > Clan.JoinType.Open);
+        var joinTypes = Enum.GetValues(typeof (Clan.JoinType));
+        arrowRight.gameObject.SetActive(currentJoinType < (Clan.JoinType) joinTypes.GetValue(joinTypes.Length - 1));
+        arrowLeft.gameObject.SetActive(currentJoinType > (Clan.JoinType) joinTypes.GetValue(0));
     }
 
     public void OnBtnClickCreate()
