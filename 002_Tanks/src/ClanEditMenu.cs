@@ -339,7 +339,7 @@ public class ClanEditMenu : UIMenu
 
     private void CheckJoinPriceArrows()
     {
-        joinPriceArrowRight.gameObject.SetActive(currentJoinPrice < JoinPriceMax && currentJoinType == Clan.JoinType.Open);
-        joinPriceArrowLeft.gameObject.SetActive(currentJoinPrice > 0 && currentJoinType == Clan.JoinType.Open);
+        joinPriceArrowRight.gameObject.SetActive(currentJoinPrice < JoinPriceMax && currentJoinType == Clan.JoinType.Invite);
+        joinPriceArrowLeft.gameObject.SetActive(currentJoinPrice > 0 && currentJoinType == Clan.JoinType.Invite);
     }
 }
