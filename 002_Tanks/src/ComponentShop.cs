@@ -167,7 +167,11 @@ public class ComponentShop : UIMenu
         {
             ComponentShopRefreshPopup.Show(curAttempts, marketAttempts, () =>
             {
-                MarketService.Instance.GetMarket(startingIndex + 1, null, OnRefreshSuccess, OnRefreshError);
+                MarketService.Instance.GetMarket(startingIndex + 1, null, result =>
+                {
+                    Query.instance.CurrentUser.gold -= (int)Settings.Get<JSONObject>(Def.RefreshMarketPrice).n;
+                    OnRefreshSuccess(result);
+                }, OnRefreshError);
             });
         }
         else
@@ -179,7 +183,6 @@ public class ComponentShop : UIMenu
     private void OnRefreshSuccess(MarketService.Result result)
     {
         timeToUpdate = double.MaxValue;
-        Query.instance.CurrentUser.gold -= (int)Settings.Get<JSONObject>(Def.RefreshMarketPrice).n;
         Query.instance.MoneyChanged();
         marketLevels = result.reqMarket;
         Query.instance.CurrentUser.marketBuyAttempts = result.marketAttempts;
