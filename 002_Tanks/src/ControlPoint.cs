@@ -81,6 +81,7 @@ public class ControlPoint : MonoBehaviour
 
 		GetComponent<SphereCollider>().radius = radius;
 		
+		CAPTURE_DURATION = Heap.currentBattleType != BattleType.Tournament ? 45.0f : 17.0f;
 		captureDuration = CAPTURE_DURATION;
 	}
 	
@@ -412,7 +413,7 @@ public class ControlPoint : MonoBehaviour
 	{
 		foreach(TriggerMilitaryBase militaryBase in RTMModel.militaryBases)
 		{
-			if(militaryBase.side != turretSide)
+			if(militaryBase.side != turretSide && baseDestroyer != null)
 				baseDestroyer.target = militaryBase.baseObject;
 		}
 	}
