@@ -335,11 +335,14 @@ public class DLCManager : MonoBehaviour, IDisposable {
 	{
         Debug.Log("test");
 		AssetBundleRef assetBundleRef;
-		data.TryGetValue ( "http://tanks.tallaria.com/dev_assets/assetbundle_atlas.web.eot", out assetBundleRef );
+		string keyName = string.IsNullOrEmpty ( name ) ? "http://tanks.tallaria.com/dev_assets/assetbundle_atlas.web.eot" : FormatUrl ( name );
+		data.TryGetValue ( keyName, out assetBundleRef );
 		if (assetBundleRef == null)
 			return;
 
 		assetBundleRef.AssetBundleData.Unload(false);
+		assetBundleRef.AssetBundleData = null;
+		data.Remove( keyName );
 	}
 
 	public static void UnloadAll ()
@@ -377,7 +380,7 @@ public class DLCManager : MonoBehaviour, IDisposable {
 
 	public void AddSingle ( Request req )
     {
-        if (!requests.Contains ( req ))
+        if (!requests.Any ( r => r.Url == req.Url ) && !(isDownloading && request != null && request.Url == req.Url))
         {
             Add(req);
         }     
