@@ -19,6 +19,8 @@ public class DeathMatchContext : SelectionContext {
                 FastPopup.Show(Localization.Get("multiPlayerMenu.notEnoughMoney2"), Localization.Get("multiplayerMenu.storageWarningTitle"));
                 return false;
             }
+        } else {
+            return false;
         }
 
         return true;
