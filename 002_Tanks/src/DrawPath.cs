@@ -84,8 +84,10 @@ public class DrawPath : Action {
 	public void StopDrawPath(){
 			pathDrawComplete = true;	
 			TutorElements.instance.HideHand();
-			spline.ZeroPoints();
-			spline.active = false; 
+			if(spline != null){
+				spline.ZeroPoints();
+				spline.active = false; 
+			}
 			isRunning = false;
 	}
 	
