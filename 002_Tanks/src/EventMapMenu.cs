@@ -339,6 +339,8 @@ public class EventMapMenu : UIMenu {
 				if (EventService.Instance.HasAllyPower())
 				{
 					FastPopup.Show("eventMapMenu.lblBonusAlreadyUsed", string.Empty);
+					bonusGrid.transform.GetChild((int)selectedBonus).GetComponent<EventMapBonusRenderer>().SetSelected(false);
+					selectedBonus = Cell.BonusType.None;
 					return;
 				}
 				UseBonus(0);
