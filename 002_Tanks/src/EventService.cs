@@ -500,8 +500,8 @@ public class ResourcesEncounterHandler : AbstractEncounterHandler<List<int>>
         int itemId = data[4];
         int itemAmount = data[5];
         UserItem userItem = ItemService.Instance.GetUserItemByItemId(itemId);
-        // The item check fails only when the user owns the item but has too few of it.
-        if (itemAmount < 0 && (userItem != null && userItem.amount < Math.Abs(itemAmount)))
+        // The item check fails when the user does not own the item or has too few of it.
+        if (itemAmount < 0 && (userItem == null || userItem.amount < Math.Abs(itemAmount)))
         {
             return false;
         }
