@@ -666,7 +666,7 @@ public class FightService : AbstractService
 
         // Single quotes in the data are replaced with '#' before the data is embedded as the
         // string value of "o".
-        var fixedData = "{\"o\":\"" + data.Replace("'", "#") + "\"}";
+        var fixedData = "{\"o\":\"" + data.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("'", "#") + "\"}";
 
         var battleResultJson = new JSONObject(fixedData);
 
