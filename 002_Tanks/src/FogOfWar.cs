@@ -21,6 +21,7 @@ public class FogOfWar : MonoBehaviour
 
 	private float oldMapWidth;
 	private float oldMapHeight;
+	private float oldDensity;
 
 	/// <summary>
 	/// Size in world units on x and z. density is texture pixels per unit, so 50×60 at density 2
@@ -67,6 +68,8 @@ public class FogOfWar : MonoBehaviour
 
 	void Init()
 	{
+		if (texture != null)
+			Destroy(texture);
 		texture = new Texture2D((int)(mapWidth * density), (int)(mapHeight * density), TextureFormat.ARGB32, true);
 		texture.wrapMode = TextureWrapMode.Clamp;
 		texture.filterMode = FilterMode.Trilinear;
@@ -118,13 +121,14 @@ public class FogOfWar : MonoBehaviour
 
 	private bool IsNewSize()
 	{
-		return Math.Abs(oldMapHeight - mapHeight) > TOLERANCE || Math.Abs(oldMapWidth - mapWidth) > TOLERANCE;
+		return Math.Abs(oldMapHeight - mapHeight) > TOLERANCE || Math.Abs(oldMapWidth - mapWidth) > TOLERANCE || Math.Abs(oldDensity - density) > TOLERANCE;
 	}
 
 	private void SaveWidthAndHeight()
 	{
 		oldMapHeight = mapHeight;
 		oldMapWidth = mapWidth;
+		oldDensity = density;
 	}
 
 	void CreateObstacleMap()
@@ -137,11 +141,11 @@ public class FogOfWar : MonoBehaviour
 		for (int y = 0; y < height; y++)
 		{
 			// w -> z
-			float wPos = ((float)y / density) + 0.5f;
+			float wPos = ((float)y + 0.5f) / density;
 			for (int x = 0; x < width; x++)
 			{
 				// h -> x
-				float hPos = ((float)x / density) + 0.5f;
+				float hPos = ((float)x + 0.5f) / density;
 				RaycastHit hit;
 				if (Physics.Raycast(new Vector3(hPos, 5, wPos), Vector3.down, out hit, 10.0f))
 				{
