@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text;
 using UnityEngine;
 
@@ -30,7 +31,7 @@ public class FormatToStringUtils
 	
 	public static string Vector3ToString(Vector3 v3)
 	{
-		return string.Format("[{0:0.###},{1:0.###},{2:0.###}]", v3.x, v3.y, v3.z);
+		return string.Format(CultureInfo.InvariantCulture, "[{0:0.###},{1:0.###},{2:0.###}]", v3.x, v3.y, v3.z);
 	}
 	
 	public static Vector3 Vector3FromString(string data)
@@ -43,7 +44,7 @@ public class FormatToStringUtils
 			return Vector3.zero;
 		}
 
-		return new Vector3(float.Parse(parts[0]), float.Parse(parts[1]), float.Parse(parts[2]));
+		return new Vector3(float.Parse(parts[0], CultureInfo.InvariantCulture), float.Parse(parts[1], CultureInfo.InvariantCulture), float.Parse(parts[2], CultureInfo.InvariantCulture));
 	}
 	
 	public static string TransformToString(Transform tr)
