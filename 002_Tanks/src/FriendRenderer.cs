@@ -60,6 +60,10 @@ public class FriendRenderer : MonoBehaviour
 	
 	private void OnLoad(Texture texture)
 	{
+		if (this == null || icon == null)
+		{
+			return;
+		}
 		icon.mainTexture = texture;
 	}
 
@@ -94,6 +98,7 @@ public class FriendRenderer : MonoBehaviour
         {
 			callback(www.texture);
         }
+		www.Dispose();
     }
 	
 	public void LoadPictureURL(string url, Action<Texture> callback)
