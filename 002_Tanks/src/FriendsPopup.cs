@@ -143,8 +143,15 @@ public class FriendsPopup : UIMenu
 	    activeFriendsCount.text = string.Format("{0}/{1}", friendsOnline, friendsCount);
 	    descLabel.text = string.Format(Localization.Get("friendsPopup.activeFriendBonusDesc"),
 	        Settings.Get<JSONObject>(Def.UserFriendReward).n);
-	    scrollView.onDragStarted += delegate { FriendsPopupContextMenu.CloseInstance(); };
-	    scrollView.onDragFinished += delegate { FriendsPopupContextMenu.CloseInstance(); };
+	    scrollView.onDragStarted -= CloseContextMenu;
+	    scrollView.onDragStarted += CloseContextMenu;
+	    scrollView.onDragFinished -= CloseContextMenu;
+	    scrollView.onDragFinished += CloseContextMenu;
+	}
+
+	private void CloseContextMenu()
+	{
+	    FriendsPopupContextMenu.CloseInstance();
 	}
 
 	private IEnumerator LayoutLabels()
@@ -294,7 +301,7 @@ public class FriendsPopup : UIMenu
         UIUtility.ClearUIGridOrTable(searchGrid.transform);
         foreach (var friend in friends)
         {
-            if ( friendList.Exists(f => (f.socialId == SocialManager.socialType.ToString().ToLower() + friend.socialId)))
+            if (friendList != null && friendList.Exists(f => (f.socialId == SocialManager.socialType.ToString().ToLower() + friend.socialId)))
             {
                 continue;
             }
@@ -363,11 +370,15 @@ public class FriendsPopup : UIMenu
 	                                });
 	                        }, null);
 	                    }
-	                    else
+	                    else if (errcode > 0)
 	                    {
 	                        DialogScreen.ShowInfo(Localization.Get("SUCCESS"), null, null, null, null);
 	                        SocialManager.socialFriendList.Remove(renderer.GetFriend());
 	                        FillSocialFriends(SocialManager.socialFriendList);
+	                    }
+	                    else
+	                    {
+	                        DialogScreen.ShowInfo(Localization.Get("ERROR"), null, null, null, null);
 	                    }
 	                    
 	                });
