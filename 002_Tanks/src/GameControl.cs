@@ -824,6 +824,8 @@ public class GameControl : MonoBehaviour
 
 		Debug.Log("test!");
 		Vector3 cPoint = getCoord (position);
+		if (cPoint == Vector3.zero)
+			return;
 		
 		RTMModel.SelectedTanks.Clear();
 		
@@ -946,7 +948,8 @@ public class GameControl : MonoBehaviour
 						}
 					}
 				}
-				MoveTanks (RTMModel.SelectedTanks, cPoint);
+				if (cPoint != Vector3.zero)
+					MoveTanks (RTMModel.SelectedTanks, cPoint);
 			}
 		}
 		gameControl.evMapScroll = false;
@@ -1009,7 +1012,7 @@ public class GameControl : MonoBehaviour
 				idx++;
 			}
 			
-			if (tanks[0].vehicle.MaxSpeed != speed) {
+			if (tanks.Any(t => t.vehicle.MaxSpeed != speed)) {
 				foreach(var tank in tanks) {
 					tank.vehicle.MaxSpeed = speed;
 				}
@@ -1609,7 +1612,7 @@ public class GameControl : MonoBehaviour
 			this.currentTarget = tank.target;
 
 			if (tank.selectedMark != null) {
-				tank.targetMark.Rotate(selectedMarkRotation);	// selected unit target mark					
+				tank.selectedMark.Rotate(selectedMarkRotation);	// selected unit mark					
 			}
 			if (currentTarget != null)
 			{
