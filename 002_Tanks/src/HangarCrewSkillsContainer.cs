@@ -67,8 +67,8 @@ public class HangarCrewSkillsContainer : MonoBehaviour
 		passiveSkillName3Label.text = Localization.Get("skill_" + skill4.name);
 		passiveSkillName4Label.text = Localization.Get("skill_" + skill5.name);
 		activeSkillNameLabel.text = Localization.Get("skill_" + skill.name);
-		fractionSkillNameLabel.text = Localization.Get("skill_" + skill6.name);
-		fractionSkillIcon.spriteName = skill6.name;
+		fractionSkillNameLabel.text = ((skill6 == null) ? string.Empty : Localization.Get("skill_" + skill6.name));
+		fractionSkillIcon.spriteName = ((skill6 == null) ? string.Empty : skill6.name);
 		fractionActivationIndicator.color = ((!isSameFraction) ? Color.red : Color.white);
 		activeSkillIcon.spriteName = skill.name;
 		activeSkillLevelLabel.text = string.Empty + crew.skilllvl2;
