@@ -136,6 +136,8 @@ public class HangarMenu : UIMenu
     private RightPanelMode rightPanelMode;
 
     private ResearchUpgradeRenderer[] upgradeRenderers = new ResearchUpgradeRenderer[upgradesCountInGrid];
+    private Texture2D linksTexture;
+    private UserCrew subscribedCrew;
 
     private Action<HangarUnit> showResearch;
 
@@ -219,6 +221,7 @@ public class HangarMenu : UIMenu
     {
         Query.onHangarChanged -= HangarChanged;
         TankSelected(null);
+        CrewSelected(null);
         base.Close();
     }
 
@@ -493,6 +496,8 @@ public class HangarMenu : UIMenu
 
     private void DrawConnections(List<int> nextTanks)
     {
+        if (linksTexture != null)
+            Destroy(linksTexture);
         Texture2D line = new Texture2D(828, 540);
         line.DrawFilledRectangle(new Rect(0, 0, 828, 540), new Color32(0, 0, 0, 0));
         if (nextTanks.Count > 0)
@@ -506,6 +511,7 @@ public class HangarMenu : UIMenu
         line.Apply();
 
         linksLayer.mainTexture = line;
+        linksTexture = line;
     }
 
     private void DrawLine(int line, Texture2D texture)
@@ -780,7 +786,7 @@ public class HangarMenu : UIMenu
 
         List<UserCrew> crews = SortCrews(userCrews);
 
-        if (selectedCrew == null && !crews.Contains(selectedCrew))
+        if (selectedCrew == null || !crews.Contains(selectedCrew))
         {
             selectedCrew = crews.Count > 0 ? crews[0] : null;
         }
@@ -831,12 +837,12 @@ public class HangarMenu : UIMenu
 
     private void CrewSelected(UserCrew crew)
     {
-        if (selectedCrew != null)
+        if (subscribedCrew != null)
         {
-            selectedCrew.onChanged -= SelectedCrewChanged;
+            subscribedCrew.onChanged -= SelectedCrewChanged;
         }
 
-        selectedCrew = crew;
+        selectedCrew = subscribedCrew = crew;
 
         if (selectedCrew != null)
         {
@@ -892,10 +898,10 @@ public class HangarMenu : UIMenu
     {
         var tank1 = Query.instance.GetCrewTank(uc1);
         var tank2 = Query.instance.GetCrewTank(uc2);
-        if (tank1 == selectedTank)
+        if (tank1 == selectedTank && tank2 != selectedTank)
             return -1;
 
-        if (tank2 == selectedTank)
+        if (tank2 == selectedTank && tank1 != selectedTank)
             return 1;
 
         if (tank1 != null && tank2 == null)
@@ -942,7 +948,9 @@ public class HangarMenu : UIMenu
 
     public void ShowTankStats(bool clearUndoAction = false)
     {
-        selectedCrew = null;
+        if (subscribedCrew != null)
+            subscribedCrew.onChanged -= SelectedCrewChanged;
+        subscribedCrew = selectedCrew = null;
         SwitchMiddlePanel(MiddlePanelMode.Tank);
         SwitchRightPanel(RightPanelMode.Tank);
         rightStatsContainer.SetTank(selectedTank, selectedTank);
@@ -1190,5 +1198,7 @@ public class HangarMenu : UIMenu
     public void OnDestroy()
     {
         background.mainTexture = null;
+        if (linksTexture != null)
+            Destroy(linksTexture);
     }
 }
