@@ -11,8 +11,8 @@ public class HasWindow : Conditional {
 		if(!string.IsNullOrEmpty(tutorialElelmentId)) {
 			var element = TutorialUtils.getTutorialElementById(tutorialElelmentId);
 			if(element != null)
-				return TaskStatus.SUCCESS;
+				return TaskStatus.Success;
 		}
-		return TaskStatus.FAILURE;
+		return TaskStatus.Failure;
 	}
 }
