@@ -53,7 +53,7 @@ public class HintService : AbstractService
 
 		public string GetKeyByIndex(string id, int index)
 		{
-			if (Data == null || index > Data.Count)
+			if (Data == null)
 			{
 				return null;
 			}
@@ -152,12 +152,12 @@ public class HintService : AbstractService
 			return text;
 		}
 		// The id has no hints at all, so its counter is reset and a general hint is used instead.
-		// The time is set before the recursive call, so if an older fallback key is still stored,
-		// that call returns the older key again.
+		// The time is set after the recursive call, so that call picks a new general key rather
+		// than returning an older stored one.
 		PlayerPrefs.SetInt($"{hintType}_{id}_hint_last", 0);
 		PlayerPrefs.Save();
-		lastActiveGeneralHintTime = DateTime.Now.AddMinutes(1.0);
 		lastActiveGeneralHintKey = GetHint(HintType.General);
+		lastActiveGeneralHintTime = DateTime.Now.AddMinutes(1.0);
 		return lastActiveGeneralHintKey;
 	}
 
