@@ -16,7 +16,9 @@ public class IntStringKeyDictionaryConverter : AbstractJsonConverter
 
     public override Object ReadJson(Type type, Dictionary<string, Object> values)
     {
-        var result = new Dictionary<int, string>();
+        IDictionary<int, string> result = type == typeof(SortedDictionary<int, string>)
+            ? (IDictionary<int, string>)new SortedDictionary<int, string>()
+            : new Dictionary<int, string>();
         foreach (var kp in values)
             result.Add(Convert.ToInt32(kp.Key), Convert.ToString(kp.Value));
         return result;
