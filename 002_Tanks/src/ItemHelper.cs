@@ -108,6 +108,10 @@ public class ItemHelper
 			// so money 0 with parts 5 shows "parts_01". With no handlers the result is empty.
 			foreach (IOnUseItemHandler handler in itemParameters.ListOnUseHandlers())
 			{
+				if (!handler.ListBonus().Any((Bonus item) => item.num > 0))
+				{
+					return string.Empty;
+				}
 				Bonus bonus = handler.ListBonus().First((Bonus item) => item.num > 0);
 				return GetBonusImage(bonus.type);
 			}
