@@ -32,6 +32,7 @@ public class ItemRenderer : MonoBehaviour
     public void SetData(Tanks.BonusType type, int itemId, int amount, Action onSelect = null)
     {
         ShowLackItems(false);
+        crewIcon.enabled = false;
 
         this.onSelect = onSelect;
         switch (type)
@@ -75,7 +76,7 @@ public class ItemRenderer : MonoBehaviour
                                     Tanks.PowerUp powerUp = Query.instance.GetPowerUp(powerUpId);
                                     icon.atlas = powerUpAtlas;
                                     name = powerUp != null ? powerUp.GetIcon() : string.Empty;
-                                    overlay.color = ItemHelper.GetItemColorByTier(powerUp.tier);
+                                    overlay.color = ItemHelper.GetItemColorByTier(powerUp != null ? powerUp.tier : 1);
                                     break;
                                 default:
                                     overlay.color = ItemHelper.GetItemColorByTier(shopItemParameters.itemConfig.tier);
@@ -98,8 +99,8 @@ public class ItemRenderer : MonoBehaviour
                         int powerUpCustoimId = ItemService.Instance.GetItemCustomIdByItemId(itemId);
                         Tanks.PowerUp tempPowerUp = Query.instance.GetPowerUp(powerUpCustoimId);
                         icon.atlas = powerUpAtlas;
-                        icon.spriteName = tempPowerUp != null ? tempPowerUp.GetIcon() : string.Empty;
-                        overlay.color = ItemHelper.GetItemColorByTier(tempPowerUp.tier);
+                        name = tempPowerUp != null ? tempPowerUp.GetIcon() : string.Empty;
+                        overlay.color = ItemHelper.GetItemColorByTier(tempPowerUp != null ? tempPowerUp.tier : 1);
                         break;
                     default:
                         int profit = ItemHelper.GetValue(itemParameters);
