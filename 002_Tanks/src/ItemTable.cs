@@ -88,10 +88,6 @@ public class ItemTable : MonoBehaviour
 		if (currentIndex != indexIfOnDrag && currentIndex >= 0 && currentIndex <= items.Length - 1 - rightConstraint)
 		{
 			SetIndex(shift.x > 0f);
-			if (onIndexUpdate != null)
-			{
-				onIndexUpdate(currentIndex);
-			}
 		}
 	}
 
@@ -140,9 +136,9 @@ public class ItemTable : MonoBehaviour
 		{
 			currentIndex = cellTotal - 1;
 		}
-		if (currentIndex <= 0)
+		if (currentIndex <= leftConstraint)
 		{
-			currentIndex = 0;
+			currentIndex = leftConstraint;
 		}
 		if (isRight)
 		{
