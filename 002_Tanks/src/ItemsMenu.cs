@@ -92,7 +92,7 @@ public class ItemsMenu : UIMenu
 
         int placeholdersCount = userItems.Count <= ItemsCountPerPage
             ? ItemsCountPerPage - userItems.Count
-            : ItemsPerLine - (userItems.Count % ItemsPerLine);
+            : (ItemsPerLine - (userItems.Count % ItemsPerLine)) % ItemsPerLine;
         for (int i = 0; i < placeholdersCount; i++)
         {
             GameObject goItem = NGUITools.AddChild(itemsGrid.gameObject, itemPrefab);
