@@ -25,7 +25,7 @@ public class LogMenu : UIMenu
         instance.data = data == null ? new List<UserBattleLog>() : data;
         instance.Init(delegate
         {
-            instance.SetData(data);
+            instance.SetData(instance.data);
         });
 
         return instance;
