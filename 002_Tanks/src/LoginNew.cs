@@ -41,6 +41,7 @@ public class LoginNew : MonoBehaviour
 	public UIScrollView newsScrollView;
 
 	private bool buttonsInited;
+	private object vkHandlersOwner;
 
 	private void Awake()
 	{
@@ -100,6 +101,12 @@ public class LoginNew : MonoBehaviour
 		{
 			ApplicationManager.instance.OnAwakingDevice();
 		}
+	}
+
+	private void OnDestroy()
+	{
+		if (ApplicationManager.instance != null)
+			ApplicationManager.instance.OnDeviceAwake -= HandleApplicationManagerOnDeviceAwake;
 	}
 
 	void Start()
@@ -178,8 +185,12 @@ public class LoginNew : MonoBehaviour
 		PopupManager.CloseAll();
 		playButton.isEnabled = false;
 		ActionScreen.Show(Localization.Get("WAIT"), Localization.Get("LOAD"));
-		SocialManager.Instance.vkapi.LoggedIn += VKLoggedIn;
-		SocialManager.Instance.vkapi.AccessDenied += (errorcode, error_description) => ButtonsOnErrorLogin();
+		if (!object.ReferenceEquals(vkHandlersOwner, SocialManager.Instance.vkapi))
+		{
+			vkHandlersOwner = SocialManager.Instance.vkapi;
+			SocialManager.Instance.vkapi.LoggedIn += VKLoggedIn;
+			SocialManager.Instance.vkapi.AccessDenied += (errorcode, error_description) => ButtonsOnErrorLogin();
+		}
 		SocialManager.Instance.VKLogin();
 	}
 
@@ -204,7 +215,7 @@ public class LoginNew : MonoBehaviour
 		    {
 				ActionScreen.Hide();
                 string loggedWith = "ok" + okUser.uid;
-		        if (loggedWith=="ok") return;
+		        if (loggedWith=="ok") { ButtonsOnErrorLogin(); return; }
 
                 ActionScreen.Show(Localization.Get("WAIT"), Localization.Get("LOAD"));
 
@@ -339,11 +350,15 @@ public class LoginNew : MonoBehaviour
 		if (SocialManager.Instance.vkapi.isUserLoggedIn)
 		{
 			string loggedWith = "vk" + SocialManager.Instance.GetMyVKid();
-			if (loggedWith=="vk") return;
+			if (loggedWith=="vk") { ButtonsOnErrorLogin(); return; }
 
 			ActionScreen.Show(Localization.Get("WAIT"), Localization.Get("LOAD"));
 
 			Query.instance.Bundle(() => { OnLoadBundleInfo(loggedWith, 1); });
+		}
+		else
+		{
+			ButtonsOnErrorLogin();
 		}
 
 	}
