@@ -42,7 +42,7 @@ public class MailPopup : UIMenu
 		NGUIToolsExt.BringForwardInParent(this.selectedMailTable.gameObject, this.selectedMailRenderer.gameObject);
 		gameObject = NGUITools.AddChild(this.selectedMailTable.gameObject, this.mailContentPrefab);
 		this.selectedMailBodyRenderer = gameObject.GetComponent<MailContentRenderer>();
-		NGUIToolsExt.BringForwardInParent(base.gameObject, this.selectedMailBodyRenderer.gameObject);
+		NGUIToolsExt.BringForwardInParent(this.selectedMailTable.gameObject, this.selectedMailBodyRenderer.gameObject);
 	}
 
 	public static MailPopup Show()
@@ -106,7 +106,7 @@ public class MailPopup : UIMenu
 	{
 		List<MailboxItem> mailboxItems = Query.instance.mailboxItems;
 		UIUtility.ClearUIGridOrTable(this.mailTable.transform);
-		for (int i = mailboxItems.Count - 1; i >= 0; i--)
+		for (int i = (mailboxItems != null) ? (mailboxItems.Count - 1) : -1; i >= 0; i--)
 		{
 			GameObject gameObject = NGUITools.AddChild(this.mailTable.gameObject, this.mailPrefab);
 			gameObject.GetComponent<MailRenderer>().SetData(mailboxItems[i], false, new Action<MailboxItem>(this.OnMailSelect));
