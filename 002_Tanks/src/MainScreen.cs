@@ -23,6 +23,8 @@ public class MainScreen : MonoBehaviour
 
     private readonly Dictionary<Type, Action<object, Action>> itemAfterUserHandlers = new Dictionary<Type, Action<object, Action>>();
 
+    private Action afterCampaignMapShown;
+
     void Awake()
     {
         itemAfterUserHandlers.Add(typeof (OrderItemOnUseItemHandler), OnUseOrder);
@@ -463,6 +465,13 @@ public class MainScreen : MonoBehaviour
             {
                 (currentMenu as CampaignMapMenu).SelectZoneById2(zoneId);
             }
+
+            var afterShown = afterCampaignMapShown;
+            afterCampaignMapShown = null;
+            if (afterShown != null)
+            {
+                afterShown();
+            }
         };
 
         if (DateTime.Now > mapStateLastRequest)
@@ -487,6 +496,7 @@ public class MainScreen : MonoBehaviour
                 },
                 err =>
                 {
+                    afterCampaignMapShown = null;
                     ActionScreen.Hide();
                     DialogScreen.ShowInfo(Localization.Get(err.ErrorKey));
                 });
@@ -1018,13 +1028,13 @@ public class MainScreen : MonoBehaviour
                     break;
                 case BattleType.AsynchronousPvP:
                     // Арена
+                    afterCampaignMapShown = ShowRatingMenu;
                     ShowCampaignMap();
-                    ShowRatingMenu();
                     break;
                 case BattleType.DeathMatch:
                     // ДМ
+                    afterCampaignMapShown = () => ShowDeathMatchMenu();
                     ShowCampaignMap();
-                    ShowDeathMatchMenu();
                     break;
                 default:
                     ShowMain();
@@ -1062,6 +1072,12 @@ public class MainScreen : MonoBehaviour
 
                var nextMission = misions.FirstOrDefault(mission => mission.episode != 0 && mission.difficulty == ServerDifficulty.Easy
                     && !Query.instance.IsCampaignEpisodeCompletedByDifficulty(mission.campaign, mission.episode, ServerDifficulty.Easy));
+
+               if (nextMission == null)
+               {
+                   ShowCampaignMap();
+                   return;
+               }
 
                Query.instance.FillFreePowerUpSlots();
 
@@ -1148,11 +1164,16 @@ public class MainScreen : MonoBehaviour
                     {
                         ProcessItemAfterUserHandlers(handlersResult, actionDo);
                     }
+                    else
+                    {
+                        actionDo();
+                    }
                 },
                 errorResult =>
                 {
                     Debug.Log(errorResult.ErrorKey);
                     ActionScreen.Hide();
+                    actionDo();
                 });
         }
     }
