@@ -9,8 +9,8 @@ public class MoveCameraTo : Action
 	{
 		if(target != null) {
 			GameControl.gameControl.camTarget = target.transform.position;
-			return TaskStatus.SUCCESS;
+			return TaskStatus.Success;
 		}
-		return TaskStatus.FAILURE;
+		return TaskStatus.Failure;
 	}
 }
