@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Tanks;
 
 public class NetworkInterface : Photon.PunBehaviour
@@ -77,7 +78,7 @@ public class NetworkInterface : Photon.PunBehaviour
 	public void ApplySingleResultToCurrentUserAndShowEndGame()
 	{
 		Debug.Log("ApplySingleResultToCurrentUserAndShowEndGame");
-		if (receivedSelfSingleResultStr != string.Empty)
+		if (!string.IsNullOrEmpty(receivedSelfSingleResultStr))
 		{
 			receivedSelfSingleResultStr = receivedSelfSingleResultStr.Replace("\\", string.Empty);
 			Debug.Log(receivedSelfSingleResultStr);
@@ -266,7 +267,7 @@ public class NetworkInterface : Photon.PunBehaviour
 			int userID = Convert.ToInt32(data.GetField("i").n);
 			UserBattleResult userRes = Query.instance.GetUserResultByID(userID);
 			if (userRes == null)
-				return;
+				continue;
 
 			userRes.totalPowerUps.Clear();
 			userRes.usedPowerUps.Clear();
@@ -384,7 +385,7 @@ public class NetworkInterface : Photon.PunBehaviour
 		foreach (var puPair in user.powerUpsExpireTime)
 		{
 			strData += counter++ == 0 ? string.Empty : ",";
-			strData += "{" + puPair.id + "," + puPair.time + "}";
+			strData += "{" + puPair.id + "," + puPair.time.ToString(CultureInfo.InvariantCulture) + "}";
 		}
 		strData += "]";
 		strData += ",\"dam\":[" + TotalDamageResultsToString(user) + "]";
@@ -680,6 +681,8 @@ public class NetworkInterface : Photon.PunBehaviour
 		List<int> toPlayer = new List<int>();
 		foreach (var player in PhotonNetwork.playerList)
 		{
+			if (!player.customProperties.ContainsKey("#PID"))
+				continue;
 			int playerID = (int) player.customProperties["#PID"];
 			if (userID == playerID)
 			{
@@ -824,6 +827,8 @@ public class NetworkInterface : Photon.PunBehaviour
 
 		foreach (var player in PhotonNetwork.playerList)
 		{
+			if (!player.customProperties.ContainsKey("#PID"))
+				continue;
 			int playerID = (int)player.customProperties["#PID"];
 			if (receivers.Contains(playerID))
 				deliveredPlayers++;
