@@ -374,7 +374,7 @@ public class NetworkMenu : Photon.MonoBehaviour
            Heap.GameMode = _GameMode.none;
            Heap.LoadLoginMenu();
          }
-         else callbackExt();
+         else if (callbackExt != null) callbackExt();
        },
        null
     );
@@ -1415,8 +1415,8 @@ public class NetworkMenu : Photon.MonoBehaviour
     UnityEngine.Debug.Log("BATTLE RECONNECT: connect to photon");
     ActionScreen.Show(Localization.Get("reconnect.TRY_RECONNECT_TO_BATTLE"), string.Empty, string.Empty);
 
-    roomName = UnityEngine.PlayerPrefs.GetString(PREFS_LAST_ROOM + Query.instance.CurrentUser.id, "Battle #" + roomID);
     roomID = UnityEngine.PlayerPrefs.GetInt(PREFS_LAST_ROOM_ID + Query.instance.CurrentUser.id, 0);
+    roomName = UnityEngine.PlayerPrefs.GetString(PREFS_LAST_ROOM + Query.instance.CurrentUser.id, "Battle#" + roomID);
 
     ConnectToPhoton();
     tryReconnectInBattle = true;
@@ -1541,7 +1541,7 @@ public class NetworkMenu : Photon.MonoBehaviour
       Heap.playerCount = playerCount;
       Heap.side = side;
       Heap.currentMapName = sceneName;
-      onLoginReconnect = false;
+      onLoginReconnect = true;
       Heap.CreateResultUsers(Heap.playerCount);
       Heap.FillCurrentUserResult(Heap.side, true);
       reconnect();
@@ -1629,7 +1629,7 @@ public class NetworkMenu : Photon.MonoBehaviour
     {
       foreach (var player in PhotonNetwork.playerList)
       {
-        if (!player.customProperties.ContainsKey("PID")) continue;
+        if (!player.customProperties.ContainsKey("#PID")) continue;
         if (!(player.customProperties["#PID"] is int)) continue;
 
         int id = (int)player.customProperties["#PID"];
