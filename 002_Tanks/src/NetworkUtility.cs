@@ -54,10 +54,7 @@ public class NetworkUtility
 
     private static void OnLoginUser()
     {
-        if (!Query.instance.StaticLoaded)
-        {
-            Query.instance.LoadStatic(onGetStatic, getStaticError);
-        }
+        Query.instance.LoadStatic(onGetStatic, getStaticError);
     }
 
     private static void LoginUserError(string s)

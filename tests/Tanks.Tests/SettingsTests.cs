@@ -39,7 +39,7 @@ namespace Tanks.Tests
         }
 
         // Sound toggles off and on again; the notifications' settings, changed and closed, come back with the next
-        // login (the admin window's restart).
+        // login (the admin window's restart), which reaches the lobby.
         [Fact]
         public void SoundTogglesAndNotificationSettingsAreKept()
         {
@@ -52,6 +52,7 @@ namespace Tanks.Tests
                     "click UI Root/NotificationSettingsPopup(Clone)/grid/notificationPrefab(Clone); click UI Root/NotificationSettingsPopup(Clone) OnBtnClickClose; wait 2;" +
                     AdminWindow + "RestartClick; wait 5; click UI Root/LoginNew/playButton; wait 15");
                 Assert.NotSame(before, Query.instance.CurrentUser);
+                Assert.NotNull(Object.FindObjectOfType<MainMenu>());
                 Assert.True(SoundManager.SoundsEnabled);
                 Assert.Equal(new[] { 1, 0, 0, 0, 0 }, Heap.pushSettings);
             }
