@@ -17,7 +17,7 @@ public class OnCountdownRuinDestroy : MonoBehaviour {
 	// Update is called once per frame
 	void Update () 
 	{
-		if(RuinFire.startLifetime != 0)
+		if(RuinFire.startLifetime > 0)
 		{
             // The step is taken per frame, not per second, so the fade speed depends on the frame
             // rate.
