@@ -6,7 +6,7 @@ using UnityEngine;
 using Tanks;
 
 [TaskCategory("AI")]
-public class OneWayMode : Action {
+public class OneWayMode : BehaviorDesigner.Runtime.Tasks.Action {
 	public SharedTankVehicle currentTank;
 	Tanks.TankVehicle tank;
 
@@ -20,6 +20,7 @@ public class OneWayMode : Action {
 	}
 	
 	public override TaskStatus OnUpdate(){
+		if(tank == null) return TaskStatus.Failure;
 		if(tank.ut.towerBehavior == _BehaviorType.Attack  && tank.ut.currentTargetDist > 0 && tank.ut.currentTargetDist < tank.ut.GetActualStat().range){
 			tank.mem.mode = AI.AIBehavior.Wander;
 			return TaskStatus.Success;	
