@@ -6,7 +6,7 @@ using UnityEngine;
 using Tanks;
 
 [TaskCategory("AI")]
-public class PatrolMode : Action {
+public class PatrolMode : BehaviorDesigner.Runtime.Tasks.Action {
     private _PlayerSide side;
 	public SharedTankVehicle currentTank;
 	Tanks.TankVehicle tank;
@@ -19,6 +19,7 @@ public class PatrolMode : Action {
 	// Use this for initialization
 	public override void OnStart () {
 		tank = currentTank.Value;
+		if(tank == null) return;
 		side = tank.ut.side;
 		ally.Value = tank.mem.alliance;
 		if(tank == null || tank.wRoute == null){
@@ -54,6 +55,7 @@ public class PatrolMode : Action {
 	
 	
 	public override TaskStatus OnUpdate(){	
+		if(tank == null) return TaskStatus.Failure;
 		if(tank.ut.towerBehavior == _BehaviorType.Attack && foundTargets.Value.Count > 0){
 				tank.mem.mode = AI.AIBehavior.Seek;		
 		}
