@@ -53,6 +53,13 @@ public class ProfileMenu : UIMenu
         Query.onProfileNameChanged -= OnProfileUpdated;
     }
 
+    private void VKAccessDenied(object errorcode, ErrorInfo error_description)
+    {
+        SocialManager.Instance.vkapi.LoggedIn -= VKLoggedIn;
+        SocialManager.Instance.vkapi.AccessDenied -= VKAccessDenied;
+        ActionScreen.Hide();
+    }
+
     public static ProfileMenu Show()
     {
         GameObject go = Create<UIRoot, ProfileMenu>("GUI/popups/profile/ProfileMenu");
@@ -207,11 +214,10 @@ public class ProfileMenu : UIMenu
             PopupManager.CloseAll();
             ActionScreen.Show(Localization.Get("WAIT"), Localization.Get("LOAD"), string.Empty);
             SocialManager.Instance.Init(SocialManager.SocialType.VK);
+            SocialManager.Instance.vkapi.LoggedIn -= VKLoggedIn;
             SocialManager.Instance.vkapi.LoggedIn += VKLoggedIn;
-            SocialManager.Instance.vkapi.AccessDenied += delegate(object errorcode, ErrorInfo error_description)
-            {
-                ActionScreen.Hide();
-            };
+            SocialManager.Instance.vkapi.AccessDenied -= VKAccessDenied;
+            SocialManager.Instance.vkapi.AccessDenied += VKAccessDenied;
             SocialManager.Instance.VKLogin();
         }
     }
@@ -278,6 +284,8 @@ public class ProfileMenu : UIMenu
 
     private void VKLoggedIn()
     {
+        SocialManager.Instance.vkapi.LoggedIn -= VKLoggedIn;
+        SocialManager.Instance.vkapi.AccessDenied -= VKAccessDenied;
         ActionScreen.Hide();
 
         if (SocialManager.Instance.vkapi.isUserLoggedIn)
@@ -344,7 +352,7 @@ public class ProfileMenu : UIMenu
             if (name.Length > 15)
             {
                 name = name.Substring(0, 15);
-                int whitespaceInstex = name.LastIndexOf('.');
+                int whitespaceInstex = name.LastIndexOf(' ');
                 if (whitespaceInstex > 3 && whitespaceInstex <= 15)
                 {
                     name = name.Substring(0, whitespaceInstex);
