@@ -238,12 +238,18 @@ public class ProfilePopup : UIMenu
         ActionScreen.Show(Localization.Get("WAIT"), Localization.Get("LOAD"), string.Empty);
 
         SocialManager.Instance.Init(SocialManager.SocialType.VK, null);
+        SocialManager.Instance.vkapi.LoggedIn -= VKLoggedIn;
         SocialManager.Instance.vkapi.LoggedIn += VKLoggedIn;
-        SocialManager.Instance.vkapi.AccessDenied += delegate(object errorcode, ErrorInfo error_description)
-        {
-            ActionScreen.Hide();
-        };
+        SocialManager.Instance.vkapi.AccessDenied -= VKAccessDenied;
+        SocialManager.Instance.vkapi.AccessDenied += VKAccessDenied;
         SocialManager.Instance.VKLogin();
+    }
+
+    private void VKAccessDenied(object errorcode, ErrorInfo error_description)
+    {
+        SocialManager.Instance.vkapi.LoggedIn -= VKLoggedIn;
+        SocialManager.Instance.vkapi.AccessDenied -= VKAccessDenied;
+        ActionScreen.Hide();
     }
 
     public void OnBtnClickOkLink()
@@ -314,6 +320,8 @@ public class ProfilePopup : UIMenu
 
     private void VKLoggedIn()
     {
+        SocialManager.Instance.vkapi.LoggedIn -= VKLoggedIn;
+        SocialManager.Instance.vkapi.AccessDenied -= VKAccessDenied;
         ActionScreen.Hide();
 
         if (SocialManager.Instance.vkapi.isUserLoggedIn)
