@@ -223,11 +223,18 @@ public partial class Query : MonoBehaviour
 
     public void GetUser(string nick, System.Action onSuccess, System.Action<string> onFail)
     {
-        SendPost("GetUser", "{\"nm\":\"" + nick + "\",\"sn\":\"" + "" + "\",\"p\":\"" + "" + "\",\"lc\":\"" + "EN" + "\",\"v\":\"" + PlayerPrefs.GetString("PlayerFBID", string.Empty) + "\",\"w\":\"" + PlayerPrefs.GetString("PlayerTWID", string.Empty) + "\"}",
+        SendPost("GetUser", "{\"nm\":\"" + EscapeJsonText(nick) + "\",\"sn\":\"" + "" + "\",\"p\":\"" + "" + "\",\"lc\":\"" + "EN" + "\",\"v\":\"" + PlayerPrefs.GetString("PlayerFBID", string.Empty) + "\",\"w\":\"" + PlayerPrefs.GetString("PlayerTWID", string.Empty) + "\"}",
             (JSONObject j, string s) =>
             {
                 onSuccess();
             }, onFail);
+    }
+
+    private static string EscapeJsonText(string value)
+    {
+        if (value == null)
+            return null;
+        return value.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\n", "\\n").Replace("\r", "\\r").Replace("\t", "\\t");
     }
 
     public void LogUser(System.Action onSuccess, System.Action<string> onFail, string data)
