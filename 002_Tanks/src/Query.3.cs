@@ -202,7 +202,7 @@ public partial class Query : MonoBehaviour
                     if (current.GetBuilding() != null && current.GetOldBuilding() != null)
                     {
                         if (current.GetOldBuilding().productionInSeconds == 0.0)
-                            return;
+                            continue;
                         if (current.zone == 1)
                         {
                             if (current.type != Tanks.BuildingType.HeadQuarters && current.type != Tanks.BuildingType.EventTower)
@@ -274,7 +274,7 @@ public partial class Query : MonoBehaviour
         }
         else
         {
-            if (this.GetConstructingUserBuildings().Count<Tanks.UserBuilding>() >= this.BuildingQueue && building.GetLevel() > -1)
+            if (this.GetConstructingUserBuildings().Count<Tanks.UserBuilding>() >= this.GetBuildingQueueLimit() && building.GetLevel() > -1)
                 return;
             if (building.type != Tanks.BuildingType.Ground)
             {
@@ -494,7 +494,7 @@ public partial class Query : MonoBehaviour
         {
             if (onComplete != null)
                 onComplete();
-            if (requestResult == null || onAccelerate == null)
+            if (requestResult == null)
                 return;
             JSONObject j1 = new JSONObject(requestResult.Data.Replace("'", "\""));
             this.userActions = this.GetUA(new JSONObject("{\"ua\":" + j1.GetField("a").str.Replace("#", "\"") + "}"));
@@ -509,7 +509,8 @@ public partial class Query : MonoBehaviour
             if (minutes < 100000)
                 AnaliticsManager.SpeedUpBuildingForItem(building.zone, (int) building.GetBuilding().type, building.GetLevel(), minutes);
             this.TierChange();
-            onAccelerate(requestResult);
+            if (onAccelerate != null)
+                onAccelerate(requestResult);
         }), onError, (Action<string>) null);
     }
 
@@ -638,7 +639,7 @@ public partial class Query : MonoBehaviour
         string str2 = type == 1 ? id : PlayerPrefs.GetString("PlayerFBID", string.Empty);
         string str3 = str1 + str2 + "\",\"w\":\"";
         string str4 = type == 2 ? id : PlayerPrefs.GetString("PlayerTWID", string.Empty);
-        string postData = str3 + str4 + "\",\"nm\":\"" + name + "\"}";
+        string postData = str3 + str4 + "\",\"nm\":\"" + EscapeJsonText(name) + "\"}";
         this.SendPost("LinkAccount", postData, (Action<JSONObject, string>) ((j, s) =>
         {
             ActionScreen.Hide();
