@@ -255,7 +255,7 @@ public partial class Query : MonoBehaviour
             {
                 if (fromStorage)
                 {
-                    shell_num = RemShell(userShell.shell, shell_num);
+                    shell_num = shell_num > 0 ? RemShell(userShell.shell, shell_num) : shell_num;
                 }
                 else
                 {
@@ -282,7 +282,7 @@ public partial class Query : MonoBehaviour
             {
                 if (fromStorage)
                 {
-                    extra_shell_num = RemShell(userShell2.shell, extra_shell_num);
+                    extra_shell_num = extra_shell_num > 0 ? RemShell(userShell2.shell, extra_shell_num) : extra_shell_num;
                 }
                 else
                 {
@@ -365,14 +365,22 @@ public partial class Query : MonoBehaviour
                 SendPost("AddShell", "{\"t\":" + tankId + ",\"j\":" + shellId + ",\"n\":" + count + ",\"d\":" + slotNumber + "}", delegate(JSONObject j, string s)
                 {
                     onAssignAmmo(tankId, shellId, count, slotNumber, callback);
-                }, ErrorAssignAmmo);
+                }, delegate(string s)
+                {
+                    ErrorAssignAmmo(s);
+                    callbackWrap(s);
+                });
             }
             else
             {
                 SendPost("RemShell", "{\"t\":" + tankId + ",\"j\":" + shellId + ",\"n\":" + -count + ",\"d\":" + slotNumber + "}", delegate(JSONObject j, string s)
                 {
                     onAssignAmmo(tankId, shellId, count, slotNumber, callback);
-                }, ErrorAssignAmmo);
+                }, delegate(string s)
+                {
+                    ErrorAssignAmmo(s);
+                    callbackWrap(s);
+                });
             }
         }
     }
@@ -587,7 +595,10 @@ public partial class Query : MonoBehaviour
             {
                 if (userCrews[j].id == userWounds[i].crew)
                 {
-                    userCrews[j].wounds = new List<BattleWound>();
+                    if (userCrews[j].wounds == null || userWounds.FindIndex(w => w.crew == userWounds[i].crew) == i)
+                    {
+                        userCrews[j].wounds = new List<BattleWound>();
+                    }
                     userCrews[j].wounds.Add(WoundConvert(userWounds[i]));
                 }
             }
