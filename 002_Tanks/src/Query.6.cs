@@ -284,7 +284,7 @@ public partial class Query : MonoBehaviour
 			foreach(var h in ic.ListOnUseHandlers())
 			{
 				var handlerType = Type.GetType(h.name);
-				if (handlerType != null && !typeof(IOnUseItemHandler).IsAssignableFrom(handlerType))
+				if (handlerType == null || !typeof(IOnUseItemHandler).IsAssignableFrom(handlerType))
 					throw new InvalidCastException("Type " + h.name + " does not implement IOnUseItemHandler");
 				itemP.AddOnUseHandler(
 					(IOnUseItemHandler) Activator.CreateInstance(handlerType, new object[]{h.args}));
