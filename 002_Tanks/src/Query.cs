@@ -392,7 +392,8 @@ public partial class Query : MonoBehaviour
                 onFail("EMPTYLOGIN");
             return null;
         }
-        string timestamp = Convert.ToString(GetTimeNow());
+        TimeReq = GetTimeNow();
+        string timestamp = Convert.ToString(TimeReq);
 
         Dictionary<string, string> headers = new Dictionary<string, string>();
         headers.Add("Method", method);

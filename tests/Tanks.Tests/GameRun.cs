@@ -54,12 +54,15 @@ namespace Tanks.Tests
             return Path.Combine(Path.GetTempPath(), "player-test-" + Guid.NewGuid().ToString("N"));
         }
 
-        /// <summary>Runs the commands ("cmd; cmd", as the player's --run); returns what they print.</summary>
+        /// <summary>Runs the commands ("cmd; cmd", as the player's --run); returns what they print. Then waits out in
+        /// real time the 100 ms the client adds to a reply's time as its latency (Query.ReqLatency): on this machine its
+        /// reckoning of the server's time runs that much behind, so a timer that a reply ended reads as ended after it.</summary>
         public string Run(string commands)
         {
             StringBuilder printed = new StringBuilder();
             foreach (string cmd in commands.Split(';'))
                 printed.Append(Host.Execute(cmd));
+            Thread.Sleep(100);
             return printed.ToString();
         }
 
