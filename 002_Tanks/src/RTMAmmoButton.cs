@@ -69,5 +69,9 @@ public class RTMAmmoButton : MonoBehaviour
         {
             gameObject.SetActive(false);
         }
+        else
+        {
+            gameObject.SetActive(true);
+        }
     }
 }
