@@ -176,6 +176,8 @@ public class RTMCrewAbilityRenderer : MonoBehaviour {
     }
 
     public void OnLongTap() {
+        if (IsEmpty())
+            return;
         SkillTooltip.Show(currTower.activeAbilityNew.skillId, currTower.activeAbilityNew.lvl, abilityHintSpawnPoint);
     }
 }
