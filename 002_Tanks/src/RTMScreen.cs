@@ -551,6 +551,7 @@ public class RTMScreen : MonoBehaviour {
 		if (selectedTower == ut) {
 			return;
 		}
+		selectedTower = ut;
 
 		btnSelectAllState.Select (false);
 	}
