@@ -80,12 +80,12 @@ public class RadarService : AbstractService
         NetworkHelper.SendReceiveData<RequestResult>("SpendFuel", JsonHelper.ToJson(data), delegate(RequestResult receivedData, string str)
 		{
 			if (onComplete != null) { onComplete(); }
-			if (receivedData != null && onGet != null) 
+			if (receivedData != null) 
 			{
-				onGet(receivedData);
+				if (onGet != null) { onGet(receivedData); }
 				SpendFuel(BuildingType.HeadQuarters, count, str);
 			}
-		}, onError, null);
+		}, onError, onFail);
 	}
 
 	public void CompleteMission(int id, int missionId, int pos, bool win, int zoneId, int victimId, int userPower,
@@ -132,11 +132,12 @@ public class RadarService : AbstractService
 
             NetworkHelper.SendReceiveData<RequestResult>("CompleteRadarMission", jsonData, delegate(RequestResult receivedData, string str)
             {
-                if (receivedData != null && onGet != null)
+                if (receivedData != null)
                 {
                     // onGet runs for every non-null reply, including error replies; the steps
                     // below run only when the server answered OK.
-                    onGet(receivedData);
+                    if (onGet != null)
+                        onGet(receivedData);
 			
 					if (receivedData.ErrorKey != "OK")
 						return;
@@ -170,6 +171,8 @@ public class RadarService : AbstractService
             }, onError, delegate(string s) {
                 // On failure the game status is switched back whatever switchGame says.
                 RTMModel.switchGameStatus(true);
+                if (onFail != null)
+                    onFail(s);
             });
         }
     }
