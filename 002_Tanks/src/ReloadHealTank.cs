@@ -223,7 +223,7 @@ public class ReloadHealTank : UIMenu
 		Tanks.ShellShop shell = tank.shell_type == null || tank.shell_type.id == 0 ? Query.instance.GetDefaultShell(tank.unit) : tank.shell_type;
 		int ammoCount = tank.unit.ammoSize - tank.shell_num - tank.extra_shell_num;
 		Tanks.UserShell userShell = Query.instance.GetUserShell(shell.id);
-		int ammoToIncrease = ammoCount - (userShell == null ? 0 : userShell.num);
+		int ammoToIncrease = Math.Max(0, ammoCount - (userShell == null ? 0 : userShell.num));
 		int ammoInClip = ammoToIncrease % tank.unit.clipsize;
 		int expectedSize = (ammoInClip <= 0) ? 0 : (tank.unit.clipsize - ammoInClip);
 		int moneyCount = (int)((ammoToIncrease + expectedSize) * shell.money);
