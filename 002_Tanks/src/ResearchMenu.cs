@@ -106,6 +106,8 @@ public class ResearchMenu : UIMenu
 
 	private const float fxUpdateFrequency = 0.5f;
 
+	private Texture2D linksTexture;
+
 	public UILabel allyLabel;
 
 	public UILabel ussrLabel;
@@ -293,7 +295,7 @@ public class ResearchMenu : UIMenu
 			Texture2D texture2D = new Texture2D(828, 540);
 			texture2D.DrawFilledRectangle(new Rect(0f, 0f, 828f, 540f), new Color32(0, 0, 0, 0));
 			texture2D.Apply();
-			upgradeLinksLayer.mainTexture = texture2D;
+			SetLinksTexture(texture2D);
 		}
 		else
 		{
@@ -367,7 +369,7 @@ public class ResearchMenu : UIMenu
 			DrawLine(0, texture2D, flag, nextTanks[1]);
 		}
 		texture2D.Apply();
-		upgradeLinksLayer.mainTexture = texture2D;
+		SetLinksTexture(texture2D);
 	}
 
 	private void DrawLine(int line, Texture2D texture, bool isFirstUnlocked, int tankId)
@@ -644,9 +646,20 @@ public class ResearchMenu : UIMenu
 		}, OnError);
 	}
 
+	private void SetLinksTexture(Texture2D texture)
+	{
+		if (linksTexture != null)
+		{
+			UnityEngine.Object.Destroy(linksTexture);
+		}
+		linksTexture = texture;
+		upgradeLinksLayer.mainTexture = texture;
+	}
+
 	public void OnDestroy()
 	{
 		upgradeLinksLayer.mainTexture = null;
+		SetLinksTexture(null);
 	}
 
 	public void SelectTank(UserResearch research)
