@@ -26,7 +26,11 @@ public class ScenarioManager : MonoBehaviour
         }
 
         // If the selected scenario doesn't have a BehaviorTree component on it ignore it and select another scenario
-        var behavior = scenario.GetComponent<BehaviorTree>() ?? scenario.GetComponentInChildren<BehaviorTree>();
+        var behavior = scenario.GetComponent<BehaviorTree>();
+        if (behavior == null)
+        {
+            behavior = scenario.GetComponentInChildren<BehaviorTree>();
+        }
         if (behavior == null)
         {
             Dbg.LogWarningEditor(string.Format("No behavior tree on {0}.\n Starting next scenario", scenario.name));
