@@ -12,21 +12,21 @@ public class ScenarioStep : Action
 	public override TaskStatus OnUpdate()
 	{
 		if(string.IsNullOrEmpty(elementId)) {
-			return TaskStatus.FAILURE;
+			return TaskStatus.Failure;
 		}
 
 		var go = ScenarioUtils.GetElementById(elementId);
 		
 		if(go == null) {
-			return TaskStatus.RUNNING;
+			return TaskStatus.Running;
 		}
 
 		var tObj = go.GetComponent<Assets.Scripts.MapTriggers.TriggerObject>();
 		if(tObj == null) {
 			Debug.LogError("Not found TriggerObject script on gameObject");
-			return TaskStatus.FAILURE;
+			return TaskStatus.Failure;
 		}
 		tObj.Execute(Event);
-		return TaskStatus.SUCCESS;
+		return TaskStatus.Success;
 	}
 }
