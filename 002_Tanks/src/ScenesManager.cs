@@ -52,6 +52,7 @@ public class ScenesManager: ScriptableObject
     public void AddMapInfo(string mapName, MapInfo mapInfo){
         if(string.IsNullOrEmpty(mapName) || mapInfo == null){
             Debug.LogError("Cannot save mapInfo");
+            return;
         }
         if(!mapsInfos.ContainsKey(mapName)){
             mapsInfos.Add(mapName, mapInfo);
