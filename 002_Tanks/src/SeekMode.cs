@@ -34,8 +34,16 @@ public class SeekMode : Action {
 		
 	}
 
+	bool HasActiveTarget(){
+		foreach (Transform t in targets.Value){
+			if(t != null && t.gameObject.activeSelf)
+				return true;
+		}
+		return false;
+	}
+
 	public override TaskStatus OnUpdate(){		
-		if(targets.Value.Count == 0){
+		if(targets.Value.Count == 0 || !HasActiveTarget()){
 			tank.mem.mode = AI.AIBehavior.Wander;
 			return TaskStatus.Success;
 		}
