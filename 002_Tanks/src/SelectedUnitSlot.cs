@@ -24,8 +24,9 @@ public class SelectedUnitSlot : MonoBehaviour
 	{
 		if (tank != null)
 		{			
+			HangarUnit deselected = tank;
 			UnsetTank();
-			su.DeselectTank(tank);
+			su.DeselectTank(deselected);
 		}
 	}
 	
