@@ -75,7 +75,7 @@ public class SelectionUnitSlot : MonoBehaviour
 		
 		hpBar.gameObject.SetActive(isEvent);
 		
-		if (slotIndex > 0 || !tank.AvailableForSelection || (isEvent && currentHP <= 0))
+		if (slotIndex > -1 || !tank.AvailableForSelection || (isEvent && currentHP <= 0))
 		{
 			isActive = false;
 		}
