@@ -412,6 +412,7 @@ public class SelectionUnits : UIMenu {
     public void AutoAssignClick() {
         FillFreeTankSlots();
         Query.instance.FillFreePowerUpSlots();
+        FillPowerUps();
     }
 
     private void FillFreeTankSlots() {
@@ -544,6 +545,7 @@ public class SelectionUnits : UIMenu {
             if (!HiredUnitsActive()) {
                 DialogScreen.ShowInfo(Localization.Get("selectionUnits.tankExpired"));
                 ReloadMercenaries();
+                FilterIncorrectTanks();
                 FillSelectedTanks();
                 CheckReadyButton();
                 return;
