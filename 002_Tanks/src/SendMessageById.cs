@@ -39,7 +39,7 @@ public class SendMessageById : Action
 	
 	private void Validate()
 	{
-		if(string.IsNullOrEmpty(tutorialElementId) && string.IsNullOrEmpty(message)) {
+		if(string.IsNullOrEmpty(tutorialElementId) || string.IsNullOrEmpty(message)) {
 			Debug.LogError("Fields not set");
 		}
 	}
