@@ -86,9 +86,9 @@ public class ShowText : BehaviorDesigner.Runtime.Tasks.Action
         messageBox.GetComponent<TutorScreen>().avatar.collider.enabled = true;
         
         timeStart = getTime();
-        timeEnd = timeStart + (messageOut.Length / SymbolsPerSecond);
         
         messageToShow = Localization.Get(messageOut);
+        timeEnd = timeStart + (messageToShow.Length / SymbolsPerSecond);
         
         ts.reanchorText(messageToShow, string.Empty);
         state = MessageState.Printing;
