@@ -10,15 +10,15 @@ public class SimulateAction : Action
 	public override TaskStatus OnUpdate()
 	{
 		if(string.IsNullOrEmpty(tutorialElementId) || string.IsNullOrEmpty(action)) {
-			return TaskStatus.FAILURE;
+			return TaskStatus.Failure;
 		}
 
 		var go = TutorialUtils.getTutorialElementById(tutorialElementId);
 		if(go == null) {
-			return TaskStatus.FAILURE;
+			return TaskStatus.Failure;
 		}
 
 		go.SendMessage(action);
-		return TaskStatus.SUCCESS;
+		return TaskStatus.Success;
 	}
 }
