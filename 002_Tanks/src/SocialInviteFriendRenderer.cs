@@ -17,6 +17,7 @@ public class SocialInviteFriendRenderer : MonoBehaviour
 	private SocialFriend 		friend 				= null;
 	private Action				onClick 			= null;
 	private bool 				selected 			= false;
+	private Texture				loadedTexture		= null;
 	
     public void SetData(SocialFriend friend, int index, Action onClick)
 	{
@@ -70,14 +71,22 @@ public class SocialInviteFriendRenderer : MonoBehaviour
 		{
 			Debug.Log("WWW error: "+www.error + ":"+url);	
 		}
-		else
+		else if (this != null)
 		{
 			callback(www.texture);
 		}
+		www.Dispose();
 	}
 	
 	private void OnLoad(Texture texture)
 	{
+		if (loadedTexture != null) Destroy(loadedTexture);
+		loadedTexture = texture;
 		icon.mainTexture = texture;
+	}
+	
+	private void OnDestroy()
+	{
+		if (loadedTexture != null) Destroy(loadedTexture);
 	}
 }
