@@ -200,6 +200,7 @@ public class SocialManager : ScriptableObject
         friendList = null;
         socialFriendList = null;
         Tanks.Heap.GPNeedLink = true;
+        GooglePlayConnection.ActionConnectionResultReceived -= ActionConnectionResultReceived;
         instance = null;
     }
     
@@ -278,6 +279,7 @@ public class SocialManager : ScriptableObject
         Debug.Log("SM init!");
         // The Google Play subscription and connect attempt come before the inited guard, so they
         // run on every Init call, while the network setup below runs only once.
+        GooglePlayConnection.ActionConnectionResultReceived -= ActionConnectionResultReceived;
         GooglePlayConnection.ActionConnectionResultReceived += ActionConnectionResultReceived;
         if (Singleton<GooglePlayConnection>.Instance.IsInitialized && GooglePlayConnection.State != GPConnectionState.STATE_CONNECTED)
         {
@@ -889,14 +891,14 @@ public class SocialManager : ScriptableObject
 
     /// <summary>
     /// VK sends an apps.sendRequest invite whose key is the current game user id, and the text goes
-    /// into the query unescaped. Bravadex opens its invite dialog. Facebook is not handled
+    /// into the query URL-escaped. Bravadex opens its invite dialog. Facebook is not handled
     /// here.
     /// </summary>
     public void SendInvite(string uId, string text, Action<int> result)
     {
         if (socialType == SocialType.VK)
         {
-            string method = "apps.sendRequest?user_id=" + uId + "&text=" + text + "&type=invite&name=friendInvite&key=" + Query.instance.CurrentUser.id;
+            string method = "apps.sendRequest?user_id=" + uId + "&text=" + WWW.EscapeURL(text) + "&type=invite&name=friendInvite&key=" + Query.instance.CurrentUser.id;
             vkapi.Call(method, delegate(VkResponseRaw arg1, object[] arg2)
             {
                 OnSendRequestCompleted(arg1, arg2, result);
@@ -1024,8 +1026,8 @@ public class SocialManager : ScriptableObject
     }
 
     /// <summary>
-    /// Retries like the other VK calls. The answer is true only when the response value is the
-    /// string "1".
+    /// Retries like the other VK calls. The answer is true only when the response value reads as
+    /// "1" (the string or the number).
     /// </summary>
     public void OnIsGroupMemberCompleted(VkResponseRaw arg1, object[] arg2, Action<bool> exist)
     {
@@ -1042,7 +1044,7 @@ public class SocialManager : ScriptableObject
 
         if (responseObject.TryGetValue("response", out obj))
         {
-            var isMember = (String)obj;
+            var isMember = obj != null ? obj.ToString() : null;
             if (isMember == "1")
             {
                 Debug.Log("user exist in group");
@@ -1558,7 +1560,7 @@ public class SocialManager : ScriptableObject
                     onComplete();
                 if (receivedData != null && onGet != null)
                     onGet(receivedData);
-                Debug.Log(receivedData.ErrorKey);
+                Debug.Log(receivedData != null ? receivedData.ErrorKey : null);
             }, onError, onFail);
         }
 
@@ -1579,7 +1581,7 @@ public class SocialManager : ScriptableObject
                     onComplete();
                 if (receivedData != null && onGet != null)
                     onGet(receivedData);
-                Debug.Log(receivedData.ErrorKey);
+                Debug.Log(receivedData != null ? receivedData.ErrorKey : null);
             }, onError, onFail);
         }
 
@@ -1655,7 +1657,8 @@ public class SocialManager : ScriptableObject
         {
             if (SocialManager.friendList == null || SocialManager.friendList.Count == 0)
             {
-                callback();
+                if (callback != null)
+                    callback();
                 return;
             }
             var vkIds = new List<string>();
@@ -1676,7 +1679,8 @@ public class SocialManager : ScriptableObject
                         friend.name = user.first_name + " " + user.last_name;
                     friend.pic = user.photo_200;
                 }
-                callback();
+                if (callback != null)
+                    callback();
             }, 0);
         }
 
