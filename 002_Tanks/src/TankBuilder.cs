@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using System.Globalization;
 using Tanks;
 
 public class TankBuilder : ScriptableObject {
@@ -36,6 +37,9 @@ public class TankBuilder : ScriptableObject {
 
     private static void InitTankView(GameObject tank, string name) {
         GameObject tankView = GetTankView(name);
+        if (tankView == null) {
+            return;
+        }
 
         while (tankView.transform.childCount > 0) {
             Transform child = tankView.transform.GetChild(0);
@@ -267,6 +271,9 @@ public class TankBuilder : ScriptableObject {
 
         private void ReadAndSaveProperties(string data) {
             string[] properties = new string[0];
+            if (data == null) {
+                return;
+            }
             if (data.Contains(RN)) {
                 properties = data.Split(new string[] { RN }, StringSplitOptions.RemoveEmptyEntries);
             } else {
@@ -290,7 +297,7 @@ public class TankBuilder : ScriptableObject {
                 } else if (strProp.StartsWith(BOX_COLLIDER_SIZE)) {
                     boxColliderSize = GetV3From(strProp);
                 } else if (strProp.StartsWith(MASS)) {
-                    mass = Single.Parse(GetValueFrom(strProp));
+                    mass = Single.Parse(GetValueFrom(strProp), CultureInfo.InvariantCulture);
                 } else if (strProp.StartsWith(RUIN_OBJECT)) {
                     ruinObjectName = GetValueFrom(strProp);
                 }
@@ -299,7 +306,7 @@ public class TankBuilder : ScriptableObject {
                 } else if (strProp.StartsWith(TOWER_POINTS_GUN_TYPE)) {
                     gunType = (_GunType)Enum.Parse(typeof(_GunType),GetValueFrom(strProp));
                 } else if (strProp.StartsWith(TOWER_POINTS_ROTATION_ANGLE)) {
-                    maxRotationAngle = Single.Parse(GetValueFrom(strProp));
+                    maxRotationAngle = Single.Parse(GetValueFrom(strProp), CultureInfo.InvariantCulture);
                 } else if (strProp.StartsWith(FULL_TURRET)) {
                     fullTurret = Boolean.Parse(GetValueFrom(strProp));
                 } else if (strProp.StartsWith(SHOOT_OBJECT)) {
@@ -322,7 +329,7 @@ public class TankBuilder : ScriptableObject {
                 return Vector3.zero;
             }
 
-            return new Vector3(Single.Parse(coords[0]), Single.Parse(coords[1]), Single.Parse(coords[2]));
+            return new Vector3(Single.Parse(coords[0], CultureInfo.InvariantCulture), Single.Parse(coords[1], CultureInfo.InvariantCulture), Single.Parse(coords[2], CultureInfo.InvariantCulture));
         }
     }
 
