@@ -114,7 +114,7 @@ public class TankStats : MonoBehaviour
         aimingTimeValue.text = selectedTank.GetAimingTime() + "";
 
         health.color = healthValue.color = GetStatColor(selectedTank.GetMaxHP(), tankToCompare.GetMaxHP());
-        turnSpeed.color = turnSpeedValue.color = GetStatColor(selectedTank.GetCaliber(), tankToCompare.GetCaliber());
+        turnSpeed.color = turnSpeedValue.color = GetStatColor(selectedTank.GetTurnSpeed(), tankToCompare.GetTurnSpeed());
         rate.color = rateValue.color = GetStatColor(selectedTank.GetRate(0), tankToCompare.GetRate(0));
         accuracy.color = accuracyValue.color = GetStatColor(GetAccuracy(selectedTank.GetMinAccuracy(), selectedTank.GetMaxAccuracy()), GetAccuracy(tankToCompare.GetMinAccuracy(), tankToCompare.GetMaxAccuracy()));
         view.color = viewValue.color = GetStatColor(selectedTank.GetVisibilityRadius(), tankToCompare.GetVisibilityRadius());
