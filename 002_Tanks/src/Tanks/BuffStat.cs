@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Pathfinding.Serialization.JsonFx;
 using System;
+using System.Globalization;
 
 namespace Tanks {
 	[Serializable]
@@ -101,7 +102,7 @@ namespace Tanks {
 			int tmp = 0;
 			foreach ( var item in stats ) {
 				json += (tmp++ <= 0? string.Empty : ",")
-					+ "\"" + (int)item.Key + "\":" + item.Value;
+					+ "\"" + (int)item.Key + "\":" + item.Value.ToString(CultureInfo.InvariantCulture);
 			}
 			json += "}";
 			return json;
@@ -116,7 +117,7 @@ namespace Tanks {
 			JSONObject jo = new JSONObject(buffStr, false);
 			Dictionary<string, string> jsonMap = jo.ToDictionary();
 			foreach (var item in jsonMap) {
-				stats.Add((Skills.ParamType)Convert.ToInt32(item.Key), Convert.ToDouble(item.Value));
+				stats.Add((Skills.ParamType)Convert.ToInt32(item.Key), Convert.ToDouble(item.Value, CultureInfo.InvariantCulture));
 			}
 			return stats;
 		}
