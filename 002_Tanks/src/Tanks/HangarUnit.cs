@@ -169,6 +169,8 @@ namespace Tanks
 
 		public void ReSortUpgrades()
 		{
+			if (upgradeListByClass[UpgradeClass.All].Count == 0)
+				return;
 			upgradeListByClass.Remove(UpgradeClass.Attack);
 			upgradeListByClass.Remove(UpgradeClass.Defence);
 			upgradeListByClass.Remove(UpgradeClass.Electroparts);
@@ -319,8 +321,11 @@ namespace Tanks
 			string result = "{";
 			result += "\"upgr\":[" + GetUpgradesByClass (HangarUnit.UpgradeClass.Attack) + "," + GetUpgradesByClass (HangarUnit.UpgradeClass.Defence) + "," + GetUpgradesByClass (HangarUnit.UpgradeClass.Electroparts) + "," + GetUpgradesByClass (HangarUnit.UpgradeClass.Movement) + "]";
 			
-			if (crew != null)
-				return GetJSONStatsFromCrew (c);
+			if (c != null) {
+				string crewJson = GetJSONStatsFromCrew (c);
+				string emptyPrefix = "{\"upgr\":[]";
+				result += crewJson.Substring (emptyPrefix.Length, crewJson.Length - emptyPrefix.Length - 1);
+			}
 		
 			result += "}";
 			return result;
