@@ -533,7 +533,7 @@ namespace Tanks
             resultUser.units.Clear();
             resultUser.user.ClanName = clanName;
             resultUser.user.ClanLvl = clanLVL;
-            resultUser.user.SyncPVPBattles = 0;
+            resultUser.user.SyncPVPBattles = synPVP;
             if (userID < 0)
             {
                 resultUser.user.IsBot = true;
@@ -681,14 +681,14 @@ namespace Tanks
                 }
             }
 
-            PlayerPrefs.SetString(GAME_NAME + "_mode_" + currentBattleType.ToString() + "_selected_units", a);
+            PlayerPrefs.SetString(GAME_NAME + "_mode_" + battleType.ToString() + "_selected_units", a);
         }
         public static int[] GetTankSelectionFromDevice(BattleType battleType)
         {
             Debug.Log("Getting tanks from device for mode: " + battleType);
 
             int[] savedUnits = new int[5];
-            string str = PlayerPrefs.GetString(GAME_NAME + "_mode_" + currentBattleType.ToString() + "_selected_units");
+            string str = PlayerPrefs.GetString(GAME_NAME + "_mode_" + battleType.ToString() + "_selected_units");
 
             if (!string.IsNullOrEmpty(str))
             {
