@@ -53,7 +53,7 @@ namespace Tanks
 						if(ub.SecondsLeftToNextLevel() <= SECONDS_TO_NOTIFY)
 						{
 							string message;
-							DateTime time = DateTime.Now.AddSeconds(SECONDS_TO_NOTIFY);
+							DateTime time = DateTime.Now.AddSeconds(ub.SecondsLeftToNextLevel());
 							if(time.Hour >= 22)
 							{
 								DateTime dateAdd = time.AddDays(1);
@@ -127,7 +127,7 @@ namespace Tanks
 					if(secondsLeft > seconds && seconds != 0) secondsLeft = seconds;
 				}
 			}
-			if((secondsLeft > 0) || (secondsLeft != 15000))
+			if((secondsLeft > 0) && (secondsLeft != 15000))
 			{
 				DateTime time = DateTime.Now.AddSeconds(secondsLeft);
 				if(CanShowNotification(time))
