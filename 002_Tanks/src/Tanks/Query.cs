@@ -379,7 +379,7 @@ public partial class Query : MonoBehaviour {
             if (receivedData != null && onGet != null) {
                 onGet(receivedData);
             }
-        }, onError, null);
+        }, onError, onFail);
     }
 
     public void RunCoroutine(IEnumerator coroutine) {
