@@ -209,7 +209,7 @@ namespace Tanks
         {
             int[] vip = GetVIPData();
             if (VIPgold - goldPurchased < vip[(int)VIPdata.GoldStart]) 
-                return Math.Min(vip[(int)VIPdata.LevelVIP] - 1, 0);
+                return Math.Max(vip[(int)VIPdata.LevelVIP] - 1, 0);
             return -1;
 		}
 
