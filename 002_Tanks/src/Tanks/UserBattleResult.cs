@@ -313,6 +313,11 @@ namespace Tanks
                 _VIPexp = 0;
                 _VIPparts = 0;
                 _VIPmoney = 0;
+                _VIPitem = 0;
+                _parts = 0;
+                _itemConfigId = 0;
+                _amount = 0;
+                _itemId = 0;
                 _repair = 0;
             }
 
