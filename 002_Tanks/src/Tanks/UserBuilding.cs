@@ -320,7 +320,7 @@ namespace Tanks
             if(this.accPrice == 0)
                 this.accPrice = (int)Math.Ceiling(GetBuildingNextLevel().accelerationPrice * (this.time - serverTime) / (GetBuildingNextLevel().buildingTime * 60000));
 
-            if (serverTime - Query.ServerTimeToLocal(this.time) >= 0)
+            if (serverTime - this.time >= 0)
             {
                 return GetBuildingNextLevel().accelerationPrice;
             }
