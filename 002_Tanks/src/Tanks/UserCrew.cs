@@ -527,7 +527,7 @@ namespace Tanks
         /// raised on each step.
         /// </summary>
         public void RecalculateLevelBasedOnExp() {
-            if (level == LvlCap) {
+            if (level == LvlCap || level >= Query.instance.CrewLevels.Length) {
                 return;
             }
             LevelExp needExp = Query.instance.CrewLevels[level];
@@ -536,6 +536,7 @@ namespace Tanks
                 experience -= needExp.experience;
                 levelProgress = Query.instance.GetCrewLevelProgress (this);
                 Changed();
+                if (level == LvlCap || level >= Query.instance.CrewLevels.Length) break;
                 needExp = Query.instance.CrewLevels[level];
             }
         }
