@@ -33,7 +33,7 @@ public class Tile : MonoBehaviour {
       for (x = 0; x < size_x + 1; x++) {
         vertices[z * (size_x + 1) + x] = new Vector3(x * tileSize + tileSize / 2, 0, z * tileSize + tileSize / 2);
         normals[z * (size_x + 1) + x] = Vector3.up;
-        uv[z * (size_x + 1) + x] = new Vector2((float)x / (size_x + 1), (float)z / (size_z + 1));
+        uv[z * (size_x + 1) + x] = new Vector2((float)x / size_x, (float)z / size_z);
       }
     }
 
