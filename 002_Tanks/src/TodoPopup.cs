@@ -127,7 +127,7 @@ public class TodoPopup : UIMenu
 		float num2 = 0.25f;
 		float num3 = (float)(index + 1) * num2;
 		int num4 = num - settings.rewards[index].points;
-		float num5 = ((index + 1 < 4) ? ((float)num4 / (float)(settings.rewards[index + 1].points - settings.rewards[index].points) * num2) : 0f);
+		float num5 = ((index + 1 < 4 && index + 1 < settings.rewards.Count) ? ((float)num4 / (float)(settings.rewards[index + 1].points - settings.rewards[index].points) * num2) : 0f);
 		progress.transform.localScale = new Vector3(Mathf.Clamp01(num3 + num5), 1f, 1f);
 		progress2.transform.localScale = new Vector3(((num > 100) ? ((float)(num - 100) / (float)(todoMaxDailyPoints - 100)) : 0f), 1f, 1f);
 		Dictionary<int, TodoObjective> todoObjectiveSettings = TodoService.Instance.GetTodoObjectiveSettings();
