@@ -95,7 +95,7 @@ public class TodoService : AbstractService {
 	public void ProcessTodoStep(TodoStepType todoType) {
 		int todoId = (int)todoType;
 		TodoObjective todoObjectiveSettings = GetTodoObjectiveSettingsByTodoId(todoId);
-		if(IsUserTodoObjectiveCompleted(todoObjectiveSettings, Query.instance.CurrentUser.todoState)){
+		if(todoObjectiveSettings == null || IsUserTodoObjectiveCompleted(todoObjectiveSettings, Query.instance.CurrentUser.todoState)){
 			return;
 		}
 		Query.instance.CurrentUser.UpdateTodoState(todoId);
@@ -104,7 +104,7 @@ public class TodoService : AbstractService {
 	public void ProcessTodoStepAndSend(TodoStepType todoType) {
 		int todoId = (int)todoType;
 		TodoObjective todoObjectiveSettings = GetTodoObjectiveSettingsByTodoId(todoId);
-		if(IsUserTodoObjectiveCompleted(todoObjectiveSettings, Query.instance.CurrentUser.todoState)){
+		if(todoObjectiveSettings == null || IsUserTodoObjectiveCompleted(todoObjectiveSettings, Query.instance.CurrentUser.todoState)){
 			return;
 		}
 
