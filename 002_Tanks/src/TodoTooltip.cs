@@ -46,9 +46,9 @@ public class TodoTooltip : UIMenu
 	private IEnumerator Process(float? seconds)
 	{
 		yield return new WaitForSeconds(seconds.GetValueOrDefault());
-		if (instance != null)
+		if (this != null)
 		{
-			instance.Close();
+			Close();
 		}
 	}
 
