@@ -58,7 +58,14 @@ public class Toggle : MonoBehaviour
             ApplySelection();
             if (group != null)
             {
-                group.SelectedChild = this;
+                if (value)
+                {
+                    group.SelectedChild = this;
+                }
+                else if (group.SelectedChild == this)
+                {
+                    group.SelectedChild = null;
+                }
             }
         }
     }
