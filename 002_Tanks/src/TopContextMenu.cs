@@ -41,7 +41,7 @@ public class TopContextMenu : UIMenu
     {
         this.user = userBattle;
         int totalHeight = 2;
-        if ((userBattle.userProfile.clan != null) || ((Query.instance.CurrentUser.clan_position == 3) && (Query.instance.CurrentUser.clan_position == 1)))
+        if ((userBattle.userProfile.clan != null) || ((Query.instance.CurrentUser.clan_position < 1) || (Query.instance.CurrentUser.clan_position > 3)))
         {
             totalHeight = 1;
             this.inviteButton.gameObject.SetActive(false);
