@@ -161,7 +161,7 @@ public class TopMenu : MonoBehaviour
 		miniChatTextLabel.text = string.Format(Localization.Get("miniChat.msg"), message.level, message.userName, message.message);
 		miniChatContainer.gameObject.SetActive(true);
 
-		StartCoroutine(DelayedMiniChatDisappear());
+		StartCoroutine("DelayedMiniChatDisappear");
 	}
 
 	private IEnumerator DelayedMiniChatDisappear()
