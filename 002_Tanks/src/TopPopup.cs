@@ -108,7 +108,7 @@ public class TopPopup : UIMenu
             GameObject go = NGUITools.AddChild(this.playersTable.gameObject, this.playerItemPrefab);
             go.GetComponent<TopPlayerRenderer>().SetData(i + 1, this.playersList[i], new Action<TopPlayerRenderer>(this.OnPlayerClick));
         }
-        if (this.currentBattle != null)
+        if ((this.currentBattle != null) && (this.currentBattle.place != 0))
         {
             if (this.currentBattle.place <= this.playersList.Count)
             {
