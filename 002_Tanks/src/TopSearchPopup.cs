@@ -34,7 +34,7 @@ public class TopSearchPopup : UIMenu
     {
         if (this.onClick != null)
         {
-            this.onClick(this.input.label.text);
+            this.onClick(this.input.value);
         }
     }
 }
