@@ -26,6 +26,7 @@ public class TournamentParticipant
         name = participant.name;
         level = participant.level;
         position = participant.position;
+        power = participant.power;
         // The squad list is assigned by reference, so both participants share the same list.
         squad = participant.squad;
         Update();
