@@ -23,7 +23,7 @@ public class TransformEffect : MonoBehaviour
 			float num = base.transform.localScale.x;
 			if (!forward)
 			{
-				num = Mathf.Lerp(num, scaleTo, Time.fixedDeltaTime);
+				num = Mathf.Lerp(num, scaleTo, Time.deltaTime);
 				if (num >= scaleTo - 0.5f)
 				{
 					forward = !forward;
@@ -31,7 +31,7 @@ public class TransformEffect : MonoBehaviour
 			}
 			else
 			{
-				num = Mathf.Lerp(num, scaleFrom, Time.fixedDeltaTime);
+				num = Mathf.Lerp(num, scaleFrom, Time.deltaTime);
 				if (num <= scaleFrom + 0.5f)
 				{
 					forward = !forward;
@@ -41,7 +41,7 @@ public class TransformEffect : MonoBehaviour
 		}
 		if (rotate)
 		{
-			base.transform.Rotate(new Vector3(0f, 20f * Time.fixedDeltaTime, 0f));
+			base.transform.Rotate(new Vector3(0f, 20f * Time.deltaTime, 0f));
 		}
 	}
 }
