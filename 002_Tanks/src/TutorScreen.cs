@@ -206,8 +206,8 @@ public class TutorScreen : MonoBehaviour
 			textWindow.SetActive(true);
 			avatar.collider.enabled = true;
 			timeStart = getTime();
-			timeEnd = timeStart + messageOut.Length / 50.0;
 			messageToShow = Localization.Get(messageOut);
+			timeEnd = timeStart + messageToShow.Length / 50.0;
 			reanchorText(messageToShow);
 			state = TutorMessageState.Printing;
 			avatarAnimator.SetBool("talking", true);
