@@ -238,7 +238,7 @@ public class TutorialLauncher : MonoBehaviour
 
 					break;
 				case BonusType.Money:
-					hasRequirements = Query.instance.CurrentUser.GetMoney() > requirement.num;
+					hasRequirements = Query.instance.CurrentUser.GetMoney() >= requirement.num;
 					break;
 			}
 			if (!hasRequirements)
