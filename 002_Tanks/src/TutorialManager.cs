@@ -212,7 +212,7 @@ public class TutorialManager {
 				var key = GetTutorialIdByName(prefKey);
 
 				var id = PlayerPrefs.GetInt(PlayerStateId() + TUTORIAL_STATUS_PREFIX + prefKey, -1);
-				ids.Add(key, (TutorialStatus)id);
+				ids[key] = (TutorialStatus)id;
 			}
 		}
 		if (ids.Count > 0) {
