@@ -61,8 +61,9 @@ public class TutorialService : MonoBehaviour {
 
 		CurrentTutorialTree.EnableBehavior();
 		Tanks.Heap.TutorialToPlay = CurrentTutorialTree.GetBehaviorSource().behaviorName;
-		processes.Add(new TutorialBDTProcess(CurrentTutorialTree, () => 
-				{	AnaliticsManager.TutorialStopStep(CurrentTutorialTree.BehaviorName);
+		var startedTree = CurrentTutorialTree;
+		processes.Add(new TutorialBDTProcess(startedTree, () => 
+				{	AnaliticsManager.TutorialStopStep(startedTree.BehaviorName);
 				}
 		));
 	}
