@@ -27,6 +27,10 @@ public class TutorialUI : MonoBehaviour
 
 	private void OnDestroy()
 	{
+		if (pathMaterial != null)
+		{
+			UnityEngine.Object.Destroy(pathMaterial);
+		}
 		pathMaterial = null;
 	}
 }
