@@ -26,7 +26,7 @@ public class UITimeControl : MonoBehaviour
 
     public static string FormatTime(double milliseconds)
     {
-		TimeSpan span = TimeSpan.FromMilliseconds(milliseconds);
+		TimeSpan span = TimeSpan.FromMilliseconds(Math.Max(0.0, milliseconds));
 		// Example: 3,725,000 ms formats as 1h 02:05, and 90,061,000 ms as 1d 1h.
 		if (span.Days > 0)
 		{
