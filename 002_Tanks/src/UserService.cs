@@ -111,7 +111,8 @@ public class UserService : AbstractService
                     ProcessAction(onGet, receivedData);
                 }
             },
-            onError);
+            onError,
+            onFail);
     }
 
     public void SaveSettings(int[] settings, Action<RequestResult> onGet = null, Action<RequestResult> onError = null)
@@ -129,7 +130,8 @@ public class UserService : AbstractService
                 {
                     ProcessAction(onGet, receivedData);
                 }
-            });
+            },
+            onError);
     }
 
     public void ChangeName(string name, Action onComplete = null, Action<RequestResult> onGet = null, Action<RequestResult> onError = null, Action<string> onFail = null)
@@ -168,7 +170,8 @@ public class UserService : AbstractService
                     ProcessAction(onGet, receivedData);
                 }
             },
-            onError);
+            onError,
+            onFail);
     }
 
     /// <summary>
