@@ -642,9 +642,9 @@ public class VehicleNetwork : Photon.MonoBehaviour
                     }
                     else
                     {
-                        t = unit;
+                        res.units[res.units.IndexOf(t)] = unit;
                     }
-                    ut.currentResultUnit = res.units[res.units.Count-1];
+                    ut.currentResultUnit = unit;
                 }
                 if (res.user.IsBot)
                 {
