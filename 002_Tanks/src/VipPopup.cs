@@ -66,7 +66,7 @@ public class VipPopup : UIMenu
 
 		var user = Query.instance.CurrentUser;
 		var selectedConfig = Query.instance.GetVipConfigByLevel(selectedLevel);
-		var nextConfig = Query.instance.GetVipConfigByLevel(selectedLevel + 1);
+		var nextConfig = Query.instance.GetVipConfigByLevel(currentLevel + 1);
 		day1Button.isEnabled = currentLevel == selectedLevel;
 		day7Button.isEnabled = currentLevel == selectedLevel;
 		day30Button.isEnabled = currentLevel == selectedLevel;
@@ -77,7 +77,7 @@ public class VipPopup : UIMenu
 		subscriptionBonusesLabel.text = string.Format(Localization.Get("vipPopup.subscriptionBonuses"), Heap.romanTierSymbols[selectedLevel]);
 
 		UpdateBonuses(selectedConfig);
-		UpdateProgress(user.VIPgold, selectedConfig, nextConfig);
+		UpdateProgress(user.VIPgold, Query.instance.GetVipConfigByLevel(currentLevel), nextConfig);
 	}
 
 	private void UpdateBonuses(int[] selectedConfig)
