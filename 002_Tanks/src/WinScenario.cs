@@ -3,7 +3,7 @@ using BehaviorDesigner.Runtime.Tasks;
 using Action = BehaviorDesigner.Runtime.Tasks.Action;
 using BehaviorDesigner.Runtime;
 
-public class WinScenario:Action{ 
+public class WinScenario:BehaviorDesigner.Runtime.Tasks.Action{ 
 
 
 	// Use this for initialization
