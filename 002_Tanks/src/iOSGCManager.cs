@@ -124,7 +124,11 @@ public class iOSGCManager : MonoBehaviour
 
 	public static void submitAchievement(Achievements achievementId, float progress)
 	{
-		AndroidGPManager.instance.IncrementAchievement (achievementId, (int)progress);
+		string remainderKey = "GCProgressRemainder_" + (int)achievementId;
+		decimal total = (decimal)PlayerPrefs.GetFloat(remainderKey, 0f) + (decimal)progress;
+		int steps = (int)total;
+		PlayerPrefs.SetFloat(remainderKey, (float)(total - steps));
+		AndroidGPManager.instance.IncrementAchievement (achievementId, steps);
 	}
 
 	public static float getAchievementProgress(Achievements id)
