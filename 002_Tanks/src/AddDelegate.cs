@@ -13,24 +13,24 @@ public class AddDelegate : BehaviorDesigner.Runtime.Tasks.Action
 	public override TaskStatus OnUpdate()
 	{
 		if(sharedObjectName == null) {
-			return TaskStatus.FAILURE;
+			return TaskStatus.Failure;
 		}
 		var variable = Owner.GetVariable(sharedObjectName);
 		if(variable ==  null) {
-			return TaskStatus.FAILURE;
+			return TaskStatus.Failure;
 		}
 		if(variable.GetValue() == null) {
-			return TaskStatus.FAILURE;
+			return TaskStatus.Failure;
 		}
 		var go = variable.GetValue() as GameObject;
 		if(go == null) {
-			return TaskStatus.FAILURE;
+			return TaskStatus.Failure;
 		}
 		
 		UIEventListener.Get(go).onClick += delegate (GameObject goo) {
 			translator.SendMessage(methodName);
 		};
 		
-		return TaskStatus.SUCCESS;
+		return TaskStatus.Success;
 	}
 }

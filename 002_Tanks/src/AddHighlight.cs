@@ -15,19 +15,19 @@ public class AddHighlight : BehaviorDesigner.Runtime.Tasks.Action
 	{
 		if(target != null) {
 			TutorialUtils.AddHighlight(target);
-			return TaskStatus.SUCCESS;
+			return TaskStatus.Success;
 		}
 
 		if(sharedTarget != null && sharedTarget.GetValue() != null
 		   && TryAddHighlightForSharedObject(sharedTarget)) {
-			return TaskStatus.SUCCESS;
+			return TaskStatus.Success;
 		}
 
 		if(!string.IsNullOrEmpty(tutorialElementId)) {
 			var goById = TutorialUtils.getTutorialElementById(tutorialElementId);
 			if(goById != null) {
 				TutorialUtils.AddHighlight(goById);
-				return TaskStatus.SUCCESS;
+				return TaskStatus.Success;
 			}
 		}
 
@@ -35,10 +35,10 @@ public class AddHighlight : BehaviorDesigner.Runtime.Tasks.Action
 		if(variable != null && variable.GetValue() != null) {
 			var so = variable as SharedGameObject;
 			if(so != null && TryAddHighlightForSharedObject(so)) {
-				return TaskStatus.SUCCESS;
+				return TaskStatus.Success;
 			}
 		}
-		return TaskStatus.FAILURE;
+		return TaskStatus.Failure;
 	}
 
 	private bool TryAddHighlightForSharedObject(SharedGameObject sgo)

@@ -12,36 +12,36 @@ public class ComparePowerUpsCount : Conditional
 	public override TaskStatus OnUpdate()
 	{
 		if(string.IsNullOrEmpty(sharedObjectName) || string.IsNullOrEmpty(countFromSharedObject)) {
-			return TaskStatus.FAILURE;
+			return TaskStatus.Failure;
 		}
 		var variable = Owner.GetVariable(sharedObjectName);
 		if(variable == null || variable.GetValue() == null) {
-			return TaskStatus.FAILURE;
+			return TaskStatus.Failure;
 		}
 		var go = variable.GetValue() as GameObject;
 		if(go == null) {
-			return TaskStatus.FAILURE;
+			return TaskStatus.Failure;
 		}
 		var powerUpRenderer = go.GetComponent<RTMPowerUpRenderer>();
 		if(powerUpRenderer == null) {
 			powerUpRenderer = go.GetComponentInChildren<RTMPowerUpRenderer>();
 		}
 		if(powerUpRenderer == null) {
-			return TaskStatus.FAILURE;
+			return TaskStatus.Failure;
 		}
 		var currentPowerUp = powerUpRenderer.GetCurrentPowerUp();
 		if(currentPowerUp == null) {
-			return TaskStatus.FAILURE;
+			return TaskStatus.Failure;
 		}
 		var count = Owner.GetVariable(countFromSharedObject);
 		if(count == null || count.GetValue() == null) {
-			return TaskStatus.FAILURE;
+			return TaskStatus.Failure;
 		}
 		var countValue = (int)count.GetValue();
 		var customId = ItemService.Instance.GetItemCustomIdByItemId(currentPowerUp.itemId);
 		if(powerUpId == customId && countValue != currentPowerUp.amount) {
-			return TaskStatus.SUCCESS;
+			return TaskStatus.Success;
 		}
-		return TaskStatus.FAILURE;
+		return TaskStatus.Failure;
 	}
 }

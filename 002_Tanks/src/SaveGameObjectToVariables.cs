@@ -11,21 +11,21 @@ using BehaviorDesigner.Runtime.Tasks;
 		public override TaskStatus OnUpdate()
 		{
 			if(string.IsNullOrEmpty(saveAs)) {
-				return TaskStatus.FAILURE;
+				return TaskStatus.Failure;
 			}
 			if(go != null) {
 				Save(go);
-				return TaskStatus.SUCCESS;
+				return TaskStatus.Success;
 			}
 			if(tutorialElementId != null) {
 				var goById = TutorialUtils.getTutorialElementById(tutorialElementId);
 				if(goById != null) {
 					Save(goById);
-					return TaskStatus.SUCCESS;
+					return TaskStatus.Success;
 				}
 			}
 			
-			return TaskStatus.FAILURE;
+			return TaskStatus.Failure;
 		}
 		
 		private void Save(GameObject go)

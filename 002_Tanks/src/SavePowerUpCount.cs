@@ -11,17 +11,17 @@ public class SavePowerUpCount : Action
 	public override TaskStatus OnUpdate()
 	{
 		if(string.IsNullOrEmpty(saveAs)) {
-			return TaskStatus.FAILURE;
+			return TaskStatus.Failure;
 		}
 
 		if(tutorialElementId == null) {
-			return TaskStatus.FAILURE;
+			return TaskStatus.Failure;
 		}
 
 		var go = TutorialUtils.getTutorialElementById(tutorialElementId);
 		
 		if(go == null) {
-			return TaskStatus.FAILURE;
+			return TaskStatus.Failure;
 		}
 
 		var powerUpRenderer = go.GetComponent<RTMPowerUpRenderer>();
@@ -29,16 +29,16 @@ public class SavePowerUpCount : Action
 			powerUpRenderer = go.GetComponentInChildren<RTMPowerUpRenderer>();
 		}
 		if(powerUpRenderer == null) {
-			return TaskStatus.FAILURE;
+			return TaskStatus.Failure;
 		}
 		var currentPowerUp = powerUpRenderer.GetCurrentPowerUp();
 		if(currentPowerUp == null) {
-			return TaskStatus.FAILURE;
+			return TaskStatus.Failure;
 		}
 
 		SharedInt value = new SharedInt();
 		value.Value = currentPowerUp.amount;
 		Owner.SetVariable(saveAs, value);
-		return TaskStatus.SUCCESS;
+		return TaskStatus.Success;
 	}
 }

@@ -10,10 +10,10 @@ public class SaveTmpData : Action
 	{
 		if(string.IsNullOrEmpty(data)) {
 			Debug.LogError("data not set");
-			return TaskStatus.FAILURE;
+			return TaskStatus.Failure;
 		}
 		
 		TutorialManager.SaveTmpDataFor(Owner.GetBehaviorSource().behaviorName, data);
-		return TaskStatus.SUCCESS;
+		return TaskStatus.Success;
 	}
 }

@@ -20,7 +20,7 @@ public class SendMessageById : Action
 	{
 		if(_target == null) {
 			_target = TutorialUtils.getTutorialElementById(tutorialElementId);
-			return TaskStatus.RUNNING;
+			return TaskStatus.Running;
 		}
 		
 		if(!string.IsNullOrEmpty(parameters)) {
@@ -28,7 +28,7 @@ public class SendMessageById : Action
 		} else {
 			_target.SendMessage(message);
 		}
-		return TaskStatus.SUCCESS;
+		return TaskStatus.Success;
 	}
 	
 	public override void OnReset()

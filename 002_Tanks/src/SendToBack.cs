@@ -10,7 +10,7 @@ public class SendToBack : Action
 		var tutorialElement = TutorialService.Instance.CurrentTutorialTree.GetVariable("TutorialElement");
 		var sgo = tutorialElement as SharedGameObject;
 		if(sgo == null || sgo.Value == null) {
-			return TaskStatus.SUCCESS;
+			return TaskStatus.Success;
 		}
 		
 		// depth skip
@@ -23,9 +23,9 @@ public class SendToBack : Action
 		var panel = sgo.Value.gameObject.GetComponent<UIPanel>();
 		if(panel != null) {
 			NGUITools.DestroyImmediate(panel);
-			return TaskStatus.SUCCESS;
+			return TaskStatus.Success;
 		}
 		
-		return TaskStatus.FAILURE;
+		return TaskStatus.Failure;
 	}
 }

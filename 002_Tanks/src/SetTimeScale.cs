@@ -9,6 +9,6 @@ public class SetTimeScale : Action
 	public override TaskStatus OnUpdate()
 	{
 		Time.timeScale = timeScale;
-		return TaskStatus.SUCCESS;
+		return TaskStatus.Success;
 	}
 }

@@ -13,6 +13,6 @@ using System;
 		{
 			TutorialManager.SaveTutorialStatus(tutorialName, TutorialManager.TutorialStatus.DONE);
 			
-			return TaskStatus.SUCCESS;
+			return TaskStatus.Success;
 		}
 	}

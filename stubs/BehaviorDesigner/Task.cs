@@ -12,10 +12,7 @@ namespace BehaviorDesigner.Runtime.Tasks
         Inactive = 0,
         Failure = 1,
         Success = 2,
-        Running = 3,
-        FAILURE = Failure,
-        SUCCESS = Success,
-        RUNNING = Running
+        Running = 3
     }
 
     // One node of a behaviour tree. The tree calls OnAwake once when it is enabled, OnStart when the task
