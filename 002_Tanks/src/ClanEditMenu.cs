@@ -157,9 +157,9 @@ public class ClanEditMenu : UIMenu
 
     public void OnInputChange()
     {
-        if (inputClanName.label.text != currentClan.name)
+        if (inputClanName.value != currentClan.name)
         {
-            UpdateSendParameters("name", 0, inputClanName.label.text);
+            UpdateSendParameters("name", 0, inputClanName.value);
         }
         else
         {
@@ -328,7 +328,7 @@ public class ClanEditMenu : UIMenu
     private void CheckJoinTypeArrows()
     {
         joinTypeArrowRight.gameObject.SetActive(currentJoinType < (Clan.JoinType) Enum.GetValues(typeof (Clan.JoinType)).Length - 1);
-        joinTypeArrowLeft.gameObject.SetActive(currentJoinType > Clan.JoinType.Open);
+        joinTypeArrowLeft.gameObject.SetActive(currentJoinType > Clan.JoinType.Invite);
     }
 
     private void CheckTaxArrows()

@@ -42,7 +42,7 @@ public class FriendsPopupContextMenu : UIMenu
 			inviteButton.gameObject.SetActive(false);
 			profileButton.gameObject.SetActive(false);
 		}
-		else if (friend.clan_id != 0 || (Query.instance.CurrentUser.clan_position != 2 && Query.instance.CurrentUser.clan_position != 1))
+		else if (friend.clan_id != 0 || (Query.instance.CurrentUser.clan_position < 1 || Query.instance.CurrentUser.clan_position > 3))
 		{
 			buttonsCount = 2;
 			inviteButton.gameObject.SetActive(false);
