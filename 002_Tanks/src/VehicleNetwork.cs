@@ -1484,7 +1484,7 @@ public class VehicleNetwork : Photon.MonoBehaviour
         int i = 0;
         foreach (UnitAttribute param in ut.additionalBars)
         {
-            result += (i++ <= 0 ? string.Empty : ",") + "\"" + param.id + "," + param.endTime + "," + param.fullHP + "," + param.HP + "\"";
+            result += (i++ <= 0 ? string.Empty : ",") + "\"" + param.id + "," + param.endTime.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + param.fullHP + "," + param.HP + "\"";
         }
         result += "]}";
         return result;
@@ -1503,7 +1503,7 @@ public class VehicleNetwork : Photon.MonoBehaviour
                 string[] items = objectBarsList.list[i].str.Split(',');
                 UnitAttribute param = new UnitAttribute();
                 param.id = Convert.ToInt32(items[0]);
-                param.endTime = Convert.ToDouble(items[1]);
+                param.endTime = Convert.ToDouble(items[1], System.Globalization.CultureInfo.InvariantCulture);
                 param.fullHP = Convert.ToInt32(items[2]);
                 param.HP = Convert.ToInt32(items[3]);
                 additionalBars.Add(param);
