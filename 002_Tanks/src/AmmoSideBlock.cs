@@ -113,7 +113,7 @@ public class AmmoSideBlock : MonoBehaviour
 			gold = (selectedShellConfig.gold > 0);
 			float costPerShell = !gold ? selectedShellConfig.money : selectedShellConfig.gold;
 			costPerPack = costPerShell * clipSize;
-			int num = currentShellCount - shellsAvailable;
+			int num = Math.Max(0, currentShellCount - shellsAvailable);
 
 			int packsToBuy = (num % clipSize) > 0 ? (clipSize - num % clipSize) : 0; 
 			fullCost = (num + packsToBuy) * costPerShell;
