@@ -400,7 +400,7 @@ public class LoginNew : MonoBehaviour
             if (uname.Length > 15)
             {
                 uname = uname.Substring(0, 15);
-                int num2 = uname.LastIndexOf('.');
+                int num2 = uname.LastIndexOf(' ');
                 if (num2 > 3 && num2 <= 15) uname = uname.Substring(0, num2);
                 PlayerPrefs.SetString("FBName1", uname);
             }

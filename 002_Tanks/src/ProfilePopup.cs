@@ -394,7 +394,7 @@ public class ProfilePopup : UIMenu
             if (name.Length > 15)
             {
                 name = name.Substring(0, 15);
-                int index = name.LastIndexOf('.');
+                int index = name.LastIndexOf(' ');
                 if (index > 3 && index <= 15)
                     name = name.Substring(0, index);
 
