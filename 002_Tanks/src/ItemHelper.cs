@@ -93,14 +93,14 @@ public class ItemHelper
 			// For shop items, param holds another item's id, and the icon is that item's name plus
 			// "_01".
 			ItemService.Instance.GetItemParametersByItemId(itemParameters.itemConfig.param, out result2);
-			return result2.itemConfig.name + "_01";
+			return result2 != null ? result2.itemConfig.name + "_01" : string.Empty;
 		}
 		case UserItem.Type.ResurrectTank:
 			return "restore_kit_01";
 		case UserItem.Type.PowerUp:
 		{
 			PowerUp powerUp = Query.instance.GetPowerUp(itemParameters.itemConfig.customId);
-			return powerUp.GetIcon();
+			return powerUp != null ? powerUp.GetIcon() : string.Empty;
 		}
 		default:
 		{
