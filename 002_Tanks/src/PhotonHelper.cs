@@ -32,6 +32,8 @@ public class PhotonHelper
                 int playerCount = 0;
                 for (int idx = 0; idx < playerList.Length; ++idx)
                 {
+                    if (!playerList[idx].customProperties.ContainsKey("#PID"))
+                        continue;
                     int id = (int)playerList[idx].customProperties["#PID"];
                     if (usersID.Contains(id))
                     {
@@ -82,6 +84,8 @@ public class PhotonHelper
         PhotonPlayer[] playerList = PhotonNetwork.playerList;
         foreach (PhotonPlayer player in playerList)
         {
+            if (!player.customProperties.ContainsKey("#PID"))
+                continue;
             int photonPlayerID = (int)player.customProperties["#PID"];
             if (userID == photonPlayerID)
             {
