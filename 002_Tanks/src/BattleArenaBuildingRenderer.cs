@@ -44,7 +44,7 @@ public class BattleArenaBuildingRenderer : BaseBuildingRenderer {
 		            }, result => {
 		                ActionScreen.Hide();
 
-		                DialogScreen.ShowInfo(result.ErrorKey);
+		                DialogScreen.ShowInfo(Localization.Get(result.ErrorKey));
 		            });
                 }
 		        else {

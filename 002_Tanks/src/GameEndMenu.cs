@@ -84,12 +84,12 @@ public class GameEndMenu : UIMenu
                 {
                     case BattleType.SingleCampaign:
                         RadarService.Instance.SpendFuel(Heap.currentCampaign.fuelCost, null, (requestResult) => { Debug.Log(requestResult.ErrorKey); }, (error) =>
-                        { DialogScreen.ShowInfo(error.ErrorKey, null, null, null, null); }, null);
+                        { DialogScreen.ShowInfo(Localization.Get(error.ErrorKey), null, null, null, null); }, null);
                         break;
                     case BattleType.RadarMissions:
                     case BattleType.AsynchronousPvP:
                         RadarService.Instance.SpendFuel(Heap.currentNewMission.cost, null, (requestResult) => { Debug.Log(requestResult.ErrorKey); }, (error) =>
-                        { DialogScreen.ShowInfo(error.ErrorKey, null, null, null, null); }, null);
+                        { DialogScreen.ShowInfo(Localization.Get(error.ErrorKey), null, null, null, null); }, null);
                         break;
                 }
             }
