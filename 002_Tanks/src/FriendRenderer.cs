@@ -29,6 +29,7 @@ public class FriendRenderer : MonoBehaviour
 	private Friend 		friend 				= null;
 	private Action		onClick 			= null;
 	private bool 		selected 			= false;
+	private Texture		loadedTexture		= null;
 	
     public void SetData(Friend friend, int index, Action onClick)
 	{
@@ -64,7 +65,14 @@ public class FriendRenderer : MonoBehaviour
 		{
 			return;
 		}
+		if (loadedTexture != null) Destroy(loadedTexture);
+		loadedTexture = texture;
 		icon.mainTexture = texture;
+	}
+	
+	private void OnDestroy()
+	{
+		if (loadedTexture != null) Destroy(loadedTexture);
 	}
 
 	public void OnClick()

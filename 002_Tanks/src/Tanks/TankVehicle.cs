@@ -1419,6 +1419,7 @@ namespace Tanks
 
         private void OnDestroy()
         {
+            if (pathMaterial != null) Destroy(pathMaterial);
             pathMaterial = null;
             if (spline != null) spline.material = null;
             if (followSpline != null) followSpline.material = null;
