@@ -29,6 +29,7 @@ public class FriendRenderer : MonoBehaviour
 	private Friend 		friend 				= null;
 	private Action		onClick 			= null;
 	private bool 		selected 			= false;
+	private Texture		loadedTexture		= null;
 	
     public void SetData(Friend friend, int index, Action onClick)
 	{
@@ -60,7 +61,18 @@ public class FriendRenderer : MonoBehaviour
 	
 	private void OnLoad(Texture texture)
 	{
+		if (this == null || icon == null)
+		{
+			return;
+		}
+		if (loadedTexture != null) Destroy(loadedTexture);
+		loadedTexture = texture;
 		icon.mainTexture = texture;
+	}
+	
+	private void OnDestroy()
+	{
+		if (loadedTexture != null) Destroy(loadedTexture);
 	}
 
 	public void OnClick()
@@ -94,6 +106,7 @@ public class FriendRenderer : MonoBehaviour
         {
 			callback(www.texture);
         }
+		www.Dispose();
     }
 	
 	public void LoadPictureURL(string url, Action<Texture> callback)

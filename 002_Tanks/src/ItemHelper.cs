@@ -93,14 +93,14 @@ public class ItemHelper
 			// For shop items, param holds another item's id, and the icon is that item's name plus
 			// "_01".
 			ItemService.Instance.GetItemParametersByItemId(itemParameters.itemConfig.param, out result2);
-			return result2.itemConfig.name + "_01";
+			return result2 != null ? result2.itemConfig.name + "_01" : string.Empty;
 		}
 		case UserItem.Type.ResurrectTank:
 			return "restore_kit_01";
 		case UserItem.Type.PowerUp:
 		{
 			PowerUp powerUp = Query.instance.GetPowerUp(itemParameters.itemConfig.customId);
-			return powerUp.GetIcon();
+			return powerUp != null ? powerUp.GetIcon() : string.Empty;
 		}
 		default:
 		{
@@ -108,6 +108,10 @@ public class ItemHelper
 			// so money 0 with parts 5 shows "parts_01". With no handlers the result is empty.
 			foreach (IOnUseItemHandler handler in itemParameters.ListOnUseHandlers())
 			{
+				if (!handler.ListBonus().Any((Bonus item) => item.num > 0))
+				{
+					return string.Empty;
+				}
 				Bonus bonus = handler.ListBonus().First((Bonus item) => item.num > 0);
 				return GetBonusImage(bonus.type);
 			}
