@@ -1,11 +1,12 @@
 /*
- * Defines the event map's settings and state types and the handlers that carry out encounter
- * actions. The map and encounter settings build their lookup dictionaries on the first query,
- * keyed by cell index or by encounter id. An EncounterAction creates its handlers by reflection
- * from configured type names and argument strings, then caches them, and each handler parses its
- * arguments once in its constructor. When run, a handler changes the user, the squad or the
- * mission event and records its outcome in a shared dictionary keyed by its own type, so each
- * handler type can add only one entry per dictionary.
+ * The event map service. The user's events (Query.userMissionEvents) hold the state of every cell
+ * (UserMissionEvent.map, indexed by cell) and the event bonuses owned; the map's layout and its
+ * encounters are client settings (EventMapSettings, EncounterSettings), loaded from Resources
+ * ("Events/EventMap" + the event's map index, "Events/Encounters") as JSON. Requests go to the server
+ * and, on success, the local state follows: opening a cell costs event fuel (the map's fuelCost),
+ * makes its closed neighbours available for opening and collects a bonus lying on it; a blocking
+ * encounter blocks the cell until it is unblocked. Event bonuses bought for ads, and free event fuel
+ * restores, are counted per day in PlayerPrefs.
  */
 using System;
 using System.Collections.Generic;
@@ -13,667 +14,688 @@ using System.Linq;
 using UnityEngine;
 using Tanks;
 
-using Event = Tanks.Event;
-
-public class UnitState
+public class EventService : AbstractService
 {
-	public int cellIndex;
+    private const string EventMapSettingsPath = "Events/EventMap";
+    private const string EncounterSettingsPath = "Events/Encounters";
+    private const string AdsAttemptsPrefix = "EventBonusAds_";
+    private const double DayMs = 24 * 60 * 60 * 1000.0;
 
-	public bool isBot;
+    private static EventService instance;
 
-	public int unitId;
+    public static EventService Instance
+    {
+        get { return instance ?? (instance = new EventService()); }
+    }
 
-	public int defaultUnitId;
+    protected EventService()
+    {
+    }
 
-	public int hp;
-}
-public class EncounterSettings
-{
-    public List<int> encounterMissions;
+    // Cross and around neighbours of every cell; the event map screen fills it when it lays out the map.
+    public EventMapTileData[] calculatedVisualMapData;
 
-    public List<Encounter> encounters;
+    private EventMapSettings eventMapSettings;
+    private EncounterSettings encounterSettings;
+    private readonly HashSet<int> allyPowerEvents = new HashSet<int>();
 
-    private Dictionary<int, Encounter> encountersMap;
+    public EventMapSettings EventMapSettings
+    {
+        get
+        {
+            if (eventMapSettings == null)
+            {
+                int mapIndex = Query.instance.eventSettings != null ? Query.instance.eventSettings.mapIndex : 0;
+                eventMapSettings = LoadSettings<EventMapSettings>(EventMapSettingsPath + mapIndex);
+            }
+            return eventMapSettings;
+        }
+    }
+
+    public EncounterSettings EncounterSettings
+    {
+        get
+        {
+            if (encounterSettings == null)
+            {
+                encounterSettings = LoadSettings<EncounterSettings>(EncounterSettingsPath);
+            }
+            return encounterSettings;
+        }
+    }
+
+    private static T LoadSettings<T>(string path)
+    {
+        TextAsset asset = Resources.Load(path) as TextAsset;
+        return asset != null ? JsonHelper.JsonTo<T>(asset.text) : default(T);
+    }
+
+    public Dictionary<int, UserMissionEvent> ListUserMissionEvents()
+    {
+        return Query.instance.userMissionEvents ?? new Dictionary<int, UserMissionEvent>();
+    }
+
+    public bool GetUserMissionEventById(int eventId, out UserMissionEvent result)
+    {
+        return ListUserMissionEvents().TryGetValue(eventId, out result);
+    }
 
     /// <summary>
-    /// The map is filled on the first call and kept, so encounters added to the list later are
-    /// never found. A duplicate id makes Dictionary.Add throw during that first build.
+    /// The first event that has not ended, or null.
     /// </summary>
-    public bool GetEncounterSettings(int index, out Encounter result)
+    public UserMissionEvent GetFirstAvailableEvent()
     {
-        if (encountersMap == null)
+        foreach (UserMissionEvent userEvent in ListUserMissionEvents().Values)
         {
-            encountersMap = new Dictionary<int, Encounter>();
-
-            foreach (Encounter item in encounters)
+            if (GetMsLeft(userEvent) > 0)
             {
-                encountersMap.Add(item.id, item);
+                return userEvent;
             }
         }
-
-        return encountersMap.TryGetValue(index, out result);
-    }
-}
-public class EventSettings
-{
-	public List<EventReward> rewards = new List<EventReward>();
-
-	public int[] resourceRewards;
-    public int[] fightBonusReputation;
-
-
-    public int resetAfterDays;
-
-	public int mapIndex;
-}
-public class EventReward
-{
-	public int points;
-
-	public List<Bonus> rewards;
-}
-public class EventMapSettings
-{
-	public int mapParts;
-
-	public int mapPartsPerX;
-
-	public int cellsPerX;
-
-	public int cellsPerY;
-
-
-    // стоимость проезда через пустую клетку
-    public int fuelCost;
-
-	public int dangerZoneY;
-
-	public Vector3 startPosition;
-
-	public List<Cell> cells;
-
-	public Dictionary<int, Cell> cellsMap;
-
-	/// <summary>
-	/// The index is row-major: y * cellsPerX + x. With cellsPerX = 10, the cell at x = 3, y = 2
-	/// gets key 23. The map is built once, so later edits to cells are not seen. Two cells with the
-	/// same key make Add throw.
-	/// </summary>
-	public bool GetCellSettings(int index, out Cell result)
-	{
-		if (cellsMap == null)
-		{
-			cellsMap = new Dictionary<int, Cell>();
-			foreach (Cell cell in cells)
-			{
-				cellsMap.Add(cell.y * cellsPerX + cell.x, cell);
-			}
-		}
-		return cellsMap.TryGetValue(index, out result);
-	}
-}
-public class Cell
-{
-	[Serializable]
-	public enum Type
-	{
-		None,
-		Fight,
-		Target,
-		Encounter,
-		EncounterBlocking,
-		Resources,
-		Bonus
-	}
-
-	[Serializable]
-	public enum StateType
-	{
-		None,
-		Closed,
-		AvailableForOpen,
-		Open,
-		Blocked // открыта, но недоступна для проезда
-    }
-
-    [Serializable]
-    public enum BonusType
-    {
-        None,   // нет
-        ScoutingBonus,  // разведка клеток
-        ScoutingEnemy,  // разведка типа клеток - моба (Fight, Encounter, EncounterBlocking)
-        AllyPower,      // +stats для отряда игрока
-        Artillery,      // снижение stats мобов
-        RepairAll,      // восстановления здоровья отряда игрока
-        Restore,        // возвращения убитого юнита в отряд (кроме тех что выбрал пользователь)
-        FreeGold,       // закрыть бесплатно закрытую клетку
-        Gift            // дает бонусное здание или юнита
-    }
-
-    public int x;
-
-	public int y;
-
-	public Type type;
-
-	public StateType state;
-
-    public BonusType bonusType;
-
-    public int tierRange;
-
-	public bool isObjectVisible;
-
-	public int encounterId;
-
-	/// <summary>
-	/// Maps the sign of tierRange to a difficulty: 0 gives Vet, a negative value gives Nui and a
-	/// positive value gives Old.
-	/// </summary>
-	public Tanks.ServerDifficulty GetDifficulty()
-	{
-		if (tierRange == 0)
-			return Tanks.ServerDifficulty.Vet;
-
-		return tierRange < 0 ? Tanks.ServerDifficulty.Nui : Tanks.ServerDifficulty.Old;
-	}
-}
-public class Encounter
-{
-	public int id;
-
-	public string imageKey;
-
-	public string objectiveKey;
-
-	public List<EncounterAction> actions;
-}
-public class EncounterAction
-{
-	public class HandlerParameters
-	{
-		public string name;
-
-		public string args;
-	}
-
-	public string actionKey;
-
-	/// <summary>
-	/// The id of the encounter that follows this action.
-	/// </summary>
-	public int nextEncounterId;
-
-	public List<HandlerParameters> actionHandlers;
-
-	private List<IEncounterHandler> actionHandlerCache;
-
-	/// <summary>
-	/// Each name must resolve through Type.GetType to a class with a public constructor that takes
-	/// one string, which receives args. The instances are created once and reused on every later
-	/// call, so any state a handler keeps lasts between uses.
-	/// </summary>
-	public List<IEncounterHandler> ListActionHandlers()
-	{
-		if (actionHandlerCache != null)
-		{
-			return actionHandlerCache;
-		}
-		actionHandlerCache = new List<IEncounterHandler>();
-		foreach (HandlerParameters actionHandler in actionHandlers)
-		{
-			// If the name does not resolve, Type.GetType returns null and Activator.CreateInstance
-			// throws.
-			actionHandlerCache.Add((IEncounterHandler)Activator.CreateInstance(Type.GetType(actionHandler.name), new object[1]
-			{
-				actionHandler.args
-			}));
-		}
-		return actionHandlerCache;
-	}
-}
-public class UserEventMapState
-{
-	public int id;
-
-	public int userId;
-
-	public int eventId;
-
-	public int state;
-
-	public int bonus;
-
-	public int index;
-}
-public class EventMapTileData
-{
-	public readonly List<int> crossIndices = new List<int>();
-
-	public readonly List<int> aroundIndices = new List<int>();
-
-	public int index;
-}
-public class OpenCellRequestResult
-{
-	public ItemUseRequestResult itemUseRequestResult;
-}
-public class EncounterActionRequestResult
-{
-	public Dictionary<int, string> data;
-}
-public class AddBonusEncounterHandler : AbstractEncounterHandler<DataHolder<Cell.BonusType, int>>
-{
-    public AddBonusEncounterHandler(string parametrs)
-    {
-        data = ParseParameters(parametrs);
-    }
-
-
-    /// <summary>
-    /// The result entry is keyed by this handler's type, so running it twice into the same
-    /// dictionary throws.
-    /// </summary>
-    public override void Do(Tanks.User user, EventParameters eventParameters, Dictionary<int, string> responseBuffer, Dictionary<System.Type, object> handlersResult)
-	{
-        eventParameters.userMissionEvent.AddBonus(data.Value1, data.Value2);
-        handlersResult.Add(GetType(), data);
+        return null;
     }
 
     /// <summary>
-    /// Expects "BonusType, amount", for example "ScoutingBonus, 2". Enum.Parse throws on an unknown
-    /// name, and a missing second part throws an index error.
+    /// Milliseconds until the event resets (resetAfterDays after its start), at least 0.
     /// </summary>
-    private DataHolder<Cell.BonusType, int> ParseParameters(string parametrs)
+    public int GetMsLeft(UserMissionEvent userEvent)
     {
-        string[] parts = parametrs.Split(new char[] { ',' });
-        Cell.BonusType bonusType = (Cell.BonusType)Enum.Parse(typeof(Cell.BonusType), parts[0].Trim());
-
-        int value = Int32.Parse(parts[1].Trim());
-
-        return new DataHolder<Cell.BonusType, int>(bonusType, value);
+        int days = Query.instance.eventSettings != null ? Query.instance.eventSettings.resetAfterDays : 0;
+        double end = userEvent.startTime + days * DayMs;
+        double left = end - Query.LocalTimeToServer(Query.GetTimeNow());
+        return (int)Math.Max(0.0, Math.Min(left, int.MaxValue));
     }
-}
-
-public class DamageRandomSquadEncounterHandler : AbstractEncounterHandler<int>
-{
-    public DamageRandomSquadEncounterHandler(string parametrs)
-    {
-        data = ParseParameters(parametrs);
-    }
-
 
     /// <summary>
-    /// Returns without adding a result entry when the squad is empty. Otherwise it adds the damaged
-    /// unit, or null when every unit is a bot or already has no hp.
+    /// Called when the user's event started anew: the state kept for the former one is dropped.
     /// </summary>
-    public override void Do(Tanks.User user, EventParameters eventParameters, Dictionary<int, string> responseBuffer, Dictionary<System.Type, object> handlersResult)
+    public void ResetEvent()
     {
-        if (eventParameters.userMissionEvent.squadData == null || eventParameters.userMissionEvent.squadData.Count <= 0)
+        allyPowerEvents.Clear();
+        eventMapSettings = null;
+        encounterSettings = null;
+    }
+
+    public Cell.StateType GetCellState(int eventId, int cellIndex)
+    {
+        UserEventMapState state = GetMapState(eventId, cellIndex);
+        return state != null ? (Cell.StateType)state.state : Cell.StateType.None;
+    }
+
+    public Cell.BonusType GetCellBonus(int eventId, int cellIndex)
+    {
+        UserEventMapState state = GetMapState(eventId, cellIndex);
+        return state != null ? (Cell.BonusType)state.bonus : Cell.BonusType.None;
+    }
+
+    /// <summary>
+    /// A cell not yet open that borders (across a side) an open cell can be reached and opened.
+    /// </summary>
+    public bool IsCellAvailableForOpenByCrossCells(int eventId, int cellIndex)
+    {
+        Cell.StateType state = GetCellState(eventId, cellIndex);
+        if (state == Cell.StateType.Open || state == Cell.StateType.Blocked || state == Cell.StateType.None)
         {
-            return;
+            return false;
         }
-
-        // чтобы сделать рандо, создаем список юнитов, перемешиваем
-        // проходим по списку и первый неботский присоединяем к параметрам
-
-        List<UnitState> units = new List<UnitState>(eventParameters.userMissionEvent.squadData);
-
-        units.Shuffle(new System.Random());
-
-        UnitState damagedUnit = null;
-
-        foreach (UnitState unit in units)
+        foreach (int index in CrossIndices(cellIndex))
         {
-            if (unit.isBot || unit.hp <= 0)
+            if (GetCellState(eventId, index) == Cell.StateType.Open)
             {
-                continue;
+                return true;
             }
-
-            // Removes data percent of the current hp, cut down to an int. With hp 250 and data 20
-            // this gives 250 - 2.5 * 20 = 200. With hp 7 and data 50 it gives 3.5, which becomes
-            // 3.
-            unit.hp = (int) (unit.hp - (unit.hp/100.0f) * data);
-
-            damagedUnit = unit;
-
-            break;
         }
-
-        handlersResult.Add(GetType(), damagedUnit);
-    }
-
-    private int ParseParameters(string parametrs)
-    {
-        return Int32.Parse(parametrs.Trim());
-    }
-}
-
-public class HealRandomSquadEncounterHandler : AbstractEncounterHandler<object>
-{
-    public HealRandomSquadEncounterHandler(string parametrs)
-    {
-    }
-
-
-    /// <summary>
-    /// Uses the same selection as the damage handler but ignores its argument string. It sets one
-    /// living, non-bot unit to the maxHP of its current config, and units at 0 hp are never picked.
-    /// </summary>
-    public override void Do(Tanks.User user, EventParameters eventParameters, Dictionary<int, string> responseBuffer, Dictionary<System.Type, object> handlersResult)
-    {
-        if (eventParameters.userMissionEvent.squadData == null || eventParameters.userMissionEvent.squadData.Count <= 0)
-        {
-            return;
-        }
-
-        // чтобы сделать рандо, создаем список юнитов, перемешиваем
-        // проходим по списку и первый неботский присоединяем к параметрам
-
-        List<UnitState> units = new List<UnitState>(eventParameters.userMissionEvent.squadData);
-
-        units.Shuffle(new System.Random());
-
-        UnitState damagedUnit = null;
-
-        foreach (UnitState unit in units)
-        {
-            if (unit.isBot || unit.hp <= 0)
-            {
-                continue;
-            }
-            
-            DefaultUnit config = EvolveService.Instance.GetCurrentConfig(unit.defaultUnitId);
-            unit.hp = config.maxHP;
-
-            damagedUnit = unit;
-
-            break;
-        }
-
-        handlersResult.Add(GetType(), damagedUnit);
-    }
-}
-
-/// <summary>
-/// The arguments are six signed ints in a fixed order: fuel, reputation, gold, metal, item id and
-/// item amount. A positive value grants, a negative value takes away, and zero skips. For example,
-/// "-5, 10, 0, 0, 42, -1" spends 5 fuel, adds 10 reputation and uses one item 42.
-/// </summary>
-public class ResourcesEncounterHandler : AbstractEncounterHandler<List<int>>
-{
-    public ResourcesEncounterHandler(string parametrs)
-    {
-        data = ParseParameters(parametrs);
-    }
-
-
-    public override void Do(Tanks.User user, EventParameters eventParameters, Dictionary<int, string> responseBuffer, Dictionary<System.Type, object> handlersResult)
-    {
-        int res = data[0];
-
-        if (res > 0)
-        {
-            Query.instance.userBuildings.Find(ub => ub.type == Tanks.BuildingType.EventTower).SetFuel(Convert.ToDouble(eventParameters.timeNow), 1);
-        }
-        else if (res < 0)
-        {
-            RadarService.Instance.SpendFuel(Tanks.BuildingType.EventTower, Math.Abs(res), eventParameters.timeNow);
-        }
-        
-        res = data[1];
-        if (res > 0)
-        {
-            user.eventReputation += res;
-        }
-        else if (res < 0)
-        {
-            // Reputation is clamped at zero, so spending 15 from 10 leaves 0.
-            user.eventReputation = Math.Max(user.eventReputation - Math.Abs(res), 0);
-        }
-
-        res = data[2];
-        if (res > 0)
-        {
-            user.AddMoney(res);
-        }
-        else if (res < 0)
-        {
-            user.SpendMoney(Math.Abs(res));
-        }
-
-        res = data[3];
-        if (res > 0)
-        {
-            user.AddDetails(res);
-        }
-        else if (res < 0)
-        {
-            user.SpendDetails(Math.Abs(res));
-        }
-
-        int itemId = data[4];
-        int itemAmount = data[5];
-        if (itemAmount > 0)
-        {
-            // The second argument is an integer parsed from the text in responseBuffer. Trim and
-            // Int32.Parse throw if that text is not a number.
-            ItemService.Instance.AddItem(user.id, Int32.Parse(GeResponseData(responseBuffer).Trim()), itemId, itemAmount);
-        }
-        else if (itemAmount < 0)
-        {
-            ItemService.Instance.UseItemByItemId(user, itemId, Math.Abs(itemAmount));
-        }
-    }
-
-
-    /// <summary>
-    /// Checks only the negative amounts against the current balances, using the same slot order as
-    /// Do. Grants never block the action.
-    /// </summary>
-    public override bool CanUse(Tanks.User user)
-    {
-        int res = data[0];
-        if (res < 0 && Query.instance.GetFuel(Tanks.BuildingType.EventTower) < Math.Abs(res))
-        {
-            return false;
-        }
-
-        res = data[1];
-        if (res < 0 && user.eventReputation < Math.Abs(res))
-        {
-            return false;
-        }
-
-        res = data[2];
-        if (res < 0 && user.GetMoney() < Math.Abs(res))
-        {
-            return false;
-        }
-
-        res = data[3];
-        if (res < 0 && user.GetDetails() < Math.Abs(res))
-        {
-            return false;
-        }
-
-        int itemId = data[4];
-        int itemAmount = data[5];
-        UserItem userItem = ItemService.Instance.GetUserItemByItemId(itemId);
-        // The item check fails when the user does not own the item or has too few of it.
-        if (itemAmount < 0 && (userItem == null || userItem.amount < Math.Abs(itemAmount)))
-        {
-            return false;
-        }
-
-        return true;
-    }
-
-    /// <summary>
-    /// Emits the raw signed amounts, one Bonus per slot. The item entry carries the amount in the
-    /// third argument and the item id in the last.
-    /// </summary>
-    public override List<Bonus> GetRequirements()
-    {
-        List<Bonus> requirements = new List<Bonus>();
-
-        requirements.Add(new Bonus(0, (int) Event.EventFuelResource, data[0], false, 0));
-        requirements.Add(new Bonus(0, (int) Event.EventReputationResource, data[1], false, 0));
-        requirements.Add(new Bonus(0, (int) Resource.Gold, data[2], false, 0));
-        requirements.Add(new Bonus(0, (int) Resource.Metal, data[3], false, 0));
-        requirements.Add(new Bonus(0, (int) Resource.ItemByItemID, data[5], false, data[4]));
-
-        return requirements;
-    }
-
-    /// <summary>
-    /// Parses every comma-separated part with Int32.Parse. Fewer than six values make Do, CanUse
-    /// and GetRequirements throw an index error.
-    /// </summary>
-    private List<int> ParseParameters(string parametrs)
-    {
-        string[] parts = parametrs.Split(new char[] { ',' });
-
-        List<int> result = new List<int>();
-
-        foreach (string part in parts)
-        {
-            result.Add(Int32.Parse(part.Trim()));
-        }
-
-        return result;
-    }
-}
-
-// реакция на бонус при разведке попутно с атакой на моба 
-public class ScoutEnemyBonusEncounterHandler : AbstractEncounterHandler<object>
-{
-	public ScoutEnemyBonusEncounterHandler(string parametrs)
-	{
-	}
-
-	public override void Do(Tanks.User user, EventParameters eventParameters, Dictionary<int, string> responseBuffer, Dictionary<System.Type, object> handlersResult)
-	{
-	    var scouted = new HashSet<int>();
-
-		EventService.Instance.ProcessScoutBonus(
-            Cell.BonusType.ScoutingEnemy, 
-            eventParameters,
-            new List<Cell.Type>() {
-                Cell.Type.Fight,
-                Cell.Type.Encounter,
-                Cell.Type.EncounterBlocking
-            },
-            scouted
-		);
-		
-        // Records the source cell, the bonus type and the set of cell indices that
-        // ProcessScoutBonus put into scouted.
-        handlersResult.Add(GetType(), new DataHolder<int, Cell.BonusType, HashSet<int>>(eventParameters.cellIndex, Cell.BonusType.ScoutingEnemy, scouted));
-	}
-}
-
-public class StartBattleEncounterHandler : AbstractEncounterHandler<List<int>>
-{
-    public StartBattleEncounterHandler(string parametrs)
-    {
-        data = ParseParameters(parametrs);
-    }
-
-
-    /// <summary>
-    /// Shuffles the cached mission id list in place and picks its first id, so the new order stays
-    /// with this handler instance for later calls. The result entry is added at once, before the
-    /// map has loaded. The mission itself starts only in the completion callback.
-    /// </summary>
-    public override void Do(Tanks.User user, EventParameters eventParameters, Dictionary<int, string> responseBuffer, Dictionary<System.Type, object> handlersResult)
-    {
-        data.Shuffle(new System.Random());
-        
-        NewMission mission = eventParameters.userMissionEvent.encounterMissions.Find(m => m.id == data[0]);
-
-        ActionScreen.Show(Localization.Get("WAIT"), string.Empty, string.Empty);
-
-        DLCManager.instance.LoadForMap(mission.map, 
-            ActionScreen.ShowDownload(), 
-            () => {
-                ActionScreen.Hide();
-                // The difficulty tier comes from the cell index and the user's tier in the mission
-                // event.
-                MainScreen.instance.PlayEventMission(
-                    eventParameters.userMissionEvent,
-                    mission,
-                    eventParameters.cellIndex,
-                    EventService.Instance.CalculateDifficultyTier(eventParameters.cellIndex, eventParameters.userMissionEvent.userTier));
-            })
-        ;
-        
-        handlersResult.Add(GetType(), mission);
-    }
-
-
-    /// <summary>
-    /// Returning false marks a battle action as not unblockable.
-    /// </summary>
-    public override bool IsUnblockable()
-    {
         return false;
     }
 
+    /// <summary>
+    /// The reputation multiplier of the event tower at that level (Query.EventBuildingRepM); 1 when
+    /// the table has no entry for it.
+    /// </summary>
+    public double GetReputationMultiplier(int level)
+    {
+        double[] multipliers = Query.instance.EventBuildingRepM;
+        if (multipliers == null || level < 0 || level >= multipliers.Length)
+        {
+            return 1.0;
+        }
+        return multipliers[level];
+    }
 
     /// <summary>
-    /// Expects one or more comma-separated mission ids that must match entries in the mission
-    /// event's encounterMissions.
+    /// The tier of the enemies on a cell: the user's tier moved by the cell's tier range, at least 1.
     /// </summary>
-    private List<int> ParseParameters(string parametrs)
+    public int CalculateDifficultyTier(int cellIndex, int userTier)
     {
-        string[] parts = parametrs.Split(new char[] { ',' });
-
-        var missionIds = new List<int>();
-
-        foreach (string part in parts)
-        {
-            missionIds.Add(Int32.Parse(part.Trim()));
-        }
-
-        return missionIds;
+        Cell cell;
+        int range = EventMapSettings != null && EventMapSettings.GetCellSettings(cellIndex, out cell) ? cell.tierRange : 0;
+        return Math.Max(1, userTier + range);
     }
-}
-public class MissionEvent
-{
-	public int id;
 
-	public int eventId;
+    public bool HasAllyPower()
+    {
+        UserMissionEvent userEvent = GetFirstAvailableEvent();
+        return userEvent != null && allyPowerEvents.Contains(userEvent.id);
+    }
 
-	public int minPower;
+    /// <summary>
+    /// Whether the squad's vehicle has no hit points left on the event map.
+    /// </summary>
+    public bool IsDead(UserMissionEvent userEvent, int unitId, int cellIndex)
+    {
+        UnitState state = FindUnitState(userEvent, unitId);
+        return state != null && state.hp <= 0;
+    }
 
-	public int maxPower;
+    /// <summary>
+    /// Gives the user's vehicle the hit points it has on the event map.
+    /// </summary>
+    public void SetUnitStateFromUserMissionEvent(UserMissionEvent userEvent, int cellIndex, int unitId)
+    {
+        UnitState state = FindUnitState(userEvent, unitId);
+        HangarUnit unit = Query.instance.GetHangarUnitByID(unitId);
+        if (state == null || unit == null)
+        {
+            return;
+        }
+        unit.HP = Mathf.Clamp(state.hp, 0, unit.GetBaseMaxHp()) - unit.GetBaseMaxHp();
+    }
 
-	public int startMoney;
+    public int GetBonusAdsAttempt(Cell.BonusType type)
+    {
+        // Free gold for ads is counted where AdManager.GetFreeGold counts it: 10^7 a watch in the user's EventFuelRestoreAttempt.
+        if (type == Cell.BonusType.FreeGold)
+            return Query.instance.CurrentUser.EventFuelRestoreAttempt / 10000000;
+        return PlayerPrefs.GetInt(AdsAttemptsKey(type), 0);
+    }
 
-	public double incMoney;
+    /// <summary>
+    /// Puts into scouted the cells around the action's cell whose type is one of those given.
+    /// </summary>
+    public void ProcessScoutBonus(Cell.BonusType type, EventParameters eventParameters, List<Cell.Type> types, HashSet<int> scouted)
+    {
+        if (EventMapSettings == null)
+        {
+            return;
+        }
+        foreach (int index in AroundIndices(eventParameters.cellIndex))
+        {
+            Cell cell;
+            if (EventMapSettings.GetCellSettings(index, out cell) && types.Contains(cell.type))
+            {
+                scouted.Add(index);
+            }
+        }
+    }
 
-	public int startParts;
+    public void OpenCell(int eventId, int cellIndex, Action<int> onOpenCell, Action onBlockCells, Action<List<int>> onUnblockCells, Action<bool> onCollectBonus,
+        Action onComplete = null, Action<OpenCellRequestResult, Dictionary<Type, object>> onGet = null, Action<RequestResult> onError = null, Action<string> onFail = null)
+    {
+        NetworkHelper.SendReceiveData<OpenCellRequestResult>("OpenEventCell", CellParameters(eventId, cellIndex),
+            delegate(OpenCellRequestResult receivedData, string serverTime)
+            {
+                ProcessAction(onComplete);
+                if (receivedData == null)
+                {
+                    return;
+                }
+                UserMissionEvent userEvent;
+                if (!GetUserMissionEventById(eventId, out userEvent))
+                {
+                    return;
+                }
 
-	public double incParts;
+                if (EventMapSettings != null)
+                {
+                    RadarService.Instance.SpendFuel(BuildingType.EventTower, EventMapSettings.fuelCost, serverTime);
+                }
 
-	public List<Bonus> rewards;
+                var handlersResult = new Dictionary<Type, object>();
+                OpenCellLocally(userEvent, cellIndex, onOpenCell, onBlockCells);
+                CollectBonus(userEvent, cellIndex, onCollectBonus);
 
-	public int tier;
+                if (receivedData.itemUseRequestResult != null && receivedData.itemUseRequestResult.data != null)
+                {
+                    foreach (KeyValuePair<int, string> item in receivedData.itemUseRequestResult.data)
+                    {
+                        ItemService.Instance.ProcessOnUseHandlers(Query.instance.CurrentUser, item.Key, receivedData.itemUseRequestResult.data, handlersResult);
+                    }
+                }
+                ProcessAction(onGet, receivedData, handlersResult);
+            }, onError, onFail);
+    }
 
-	/// <summary>
-	/// Returns the rewards whose lvl equals missionIndex, or an empty list when none match.
-	/// </summary>
-	public List<Bonus> ListRewardsByMissionIndex(int missionIndex)
-	{
-		return rewards.FindAll((Bonus bonus) => bonus.lvl == missionIndex);
-	}
-}
-public class Evolve
-{
-	public int id;
+    public void UnblockAndOpenCell(int eventId, int cellIndex, Action<int> onOpenCell, Action onBlockCells, Action<List<int>> onUnblockCells,
+        Action onComplete = null, Action<RequestResult> onGet = null, Action<RequestResult> onError = null, Action<string> onFail = null)
+    {
+        NetworkHelper.SendReceiveData<RequestResult>("UnblockEventCell", CellParameters(eventId, cellIndex),
+            delegate(RequestResult receivedData, string serverTime)
+            {
+                ProcessAction(onComplete);
+                UserMissionEvent userEvent;
+                if (receivedData == null || !GetUserMissionEventById(eventId, out userEvent))
+                {
+                    return;
+                }
+                UnblockCell(userEvent, cellIndex, onOpenCell, onUnblockCells);
+                ProcessAction(onGet, receivedData);
+            }, onError, onFail);
+    }
 
-	public int defaultUnitId;
+    /// <summary>
+    /// Uses one event bonus on a cell (or on the squad): scouting shows what lies around the cell,
+    /// repair heals the squad, ally power strengthens the squad for the rest of the event, free gold
+    /// opens the cell, and artillery weakens the enemies on it.
+    /// </summary>
+    public void UseBonus(int eventId, int cellIndex, Cell.BonusType type, Action<int> onOpenCell, Action onBlockCells, Action<List<int>> onUnblockCells,
+        Action onComplete = null, Action<RequestResult, HashSet<int>> onGet = null, Action<RequestResult> onError = null, Action<string> onFail = null)
+    {
+        var parameters = new Dictionary<string, string>();
+        parameters.Add("e", string.Empty + eventId);
+        parameters.Add("c", string.Empty + cellIndex);
+        parameters.Add("b", string.Empty + (int)type);
 
-	public List<Bonus> requirements;
+        NetworkHelper.SendReceiveData<RequestResult>("UseEventBonus", JsonHelper.ToJson(parameters),
+            delegate(RequestResult receivedData, string serverTime)
+            {
+                ProcessAction(onComplete);
+                UserMissionEvent userEvent;
+                if (receivedData == null || !GetUserMissionEventById(eventId, out userEvent))
+                {
+                    return;
+                }
+                userEvent.AddBonus(type, -1);
+
+                var processed = new HashSet<int>();
+                var eventParameters = new EventParameters { cellIndex = cellIndex, userMissionEvent = userEvent, timeNow = serverTime };
+                switch (type)
+                {
+                    case Cell.BonusType.ScoutingBonus:
+                        ProcessScoutBonus(type, eventParameters, Enum.GetValues(typeof(Cell.Type)).Cast<Cell.Type>().Where(t => t != Cell.Type.None).ToList(), processed);
+                        break;
+                    case Cell.BonusType.ScoutingEnemy:
+                        ProcessScoutBonus(type, eventParameters, new List<Cell.Type> { Cell.Type.Fight, Cell.Type.Encounter, Cell.Type.EncounterBlocking }, processed);
+                        break;
+                    case Cell.BonusType.AllyPower:
+                        allyPowerEvents.Add(eventId);
+                        break;
+                    case Cell.BonusType.RepairAll:
+                        HealSquad(userEvent);
+                        break;
+                    case Cell.BonusType.FreeGold:
+                        OpenCellLocally(userEvent, cellIndex, onOpenCell, onBlockCells);
+                        processed.Add(cellIndex);
+                        break;
+                    default:
+                        processed.Add(cellIndex);
+                        break;
+                }
+                ProcessAction(onGet, receivedData, processed);
+            }, onError, onFail);
+    }
+
+    /// <summary>
+    /// Buys one event bonus, for its gold price or for watching an ad (counted for the day).
+    /// </summary>
+    public void BuyBonus(int eventId, Cell.BonusType type, bool forGold, Action onComplete = null, Action<RequestResult> onGet = null, Action<RequestResult> onError = null, Action<string> onFail = null)
+    {
+        var parameters = new Dictionary<string, string>();
+        parameters.Add("e", string.Empty + eventId);
+        parameters.Add("b", string.Empty + (int)type);
+        parameters.Add("g", forGold ? "1" : "0");
+
+        NetworkHelper.SendReceiveData<RequestResult>("BuyEventBonus", JsonHelper.ToJson(parameters),
+            delegate(RequestResult receivedData, string serverTime)
+            {
+                ProcessAction(onComplete);
+                UserMissionEvent userEvent;
+                if (receivedData == null || !GetUserMissionEventById(eventId, out userEvent))
+                {
+                    return;
+                }
+                if (forGold)
+                {
+                    Query.instance.CurrentUser.gold -= (float)Settings.Get<JSONObject>(Def.EventMapBonusPriceGold).n;
+                    Query.instance.MoneyChanged();
+                }
+                else
+                {
+                    CountAdsAttempt(type);
+                }
+                userEvent.AddBonus(type, 1);
+                ProcessAction(onGet, receivedData);
+            }, onError, onFail);
+    }
+
+    /// <summary>
+    /// Restores the event fuel: in full for gold or for a VIP restore, by half for an ad. Restores
+    /// that are not paid in gold are counted for the day.
+    /// </summary>
+    public void BuyFuel(bool forGold, bool forAds, Action onComplete = null, Action<RequestResult> onGet = null, Action<RequestResult> onError = null, Action<string> onFail = null)
+    {
+        var parameters = new Dictionary<string, string>();
+        parameters.Add("g", forGold ? "1" : "0");
+        parameters.Add("a", forAds ? "1" : "0");
+
+        NetworkHelper.SendReceiveData<RequestResult>("BuyEventFuel", JsonHelper.ToJson(parameters),
+            delegate(RequestResult receivedData, string serverTime)
+            {
+                ProcessAction(onComplete);
+                if (receivedData == null)
+                {
+                    return;
+                }
+                if (forGold)
+                {
+                    Query.instance.CurrentUser.gold -= (float)Settings.Get<JSONObject>(Def.EventFuelPrice).n;
+                }
+                else
+                {
+                    CountAdsAttempt(Cell.BonusType.None);
+                }
+                UserBuilding tower = Query.instance.userBuildings.Find(b => b.type == BuildingType.EventTower);
+                if (tower != null)
+                {
+                    tower.SetFuel(Convert.ToDouble(serverTime), forAds ? 0.5f : 1f);
+                }
+                Query.instance.MoneyChanged();
+                ProcessAction(onGet, receivedData);
+            }, onError, onFail);
+    }
+
+    /// <summary>
+    /// Brings a destroyed vehicle back into the event squad with full hit points, for one restore bonus.
+    /// </summary>
+    public void ResurrectEventTank(int eventId, HangarUnit tank, Action onComplete = null, Action<RequestResult> onGet = null, Action<RequestResult> onError = null, Action<string> onFail = null)
+    {
+        var parameters = new Dictionary<string, string>();
+        parameters.Add("e", string.Empty + eventId);
+        parameters.Add("id", string.Empty + tank.id);
+
+        NetworkHelper.SendReceiveData<RequestResult>("ResurrectEventTank", JsonHelper.ToJson(parameters),
+            delegate(RequestResult receivedData, string serverTime)
+            {
+                ProcessAction(onComplete);
+                UserMissionEvent userEvent;
+                if (receivedData == null || !GetUserMissionEventById(eventId, out userEvent))
+                {
+                    return;
+                }
+                userEvent.AddBonus(Cell.BonusType.Restore, -1);
+                UnitState state = FindUnitState(userEvent, tank.id);
+                if (state != null)
+                {
+                    state.hp = tank.GetBaseMaxHp();
+                }
+                ProcessAction(onGet, receivedData);
+            }, onError, onFail);
+    }
+
+    /// <summary>
+    /// Claims the event reward of that index (Query.eventSettings.rewards) and grants its bonuses.
+    /// </summary>
+    public void ClaimEventReward(int index, Action onComplete = null, Action<RequestResult> onGet = null, Action<RequestResult> onError = null, Action<string> onFail = null)
+    {
+        var parameters = new Dictionary<string, string>();
+        parameters.Add("i", string.Empty + index);
+
+        NetworkHelper.SendReceiveData<RequestResult>("ClaimEventReward", JsonHelper.ToJson(parameters),
+            delegate(RequestResult receivedData, string serverTime)
+            {
+                ProcessAction(onComplete);
+                if (receivedData == null)
+                {
+                    return;
+                }
+                User user = Query.instance.CurrentUser;
+                user.eventRewards.Add(index);
+                foreach (Bonus bonus in Query.instance.eventSettings.rewards[index].rewards)
+                {
+                    user.AddNowBonus(bonus);
+                }
+                Query.instance.MoneyChanged();
+                ProcessAction(onGet, receivedData);
+            }, onError, onFail);
+    }
+
+    /// <summary>
+    /// Starts the event over: the claimed rewards and the reputation gathered are reset.
+    /// </summary>
+    public void ResetEventRewards(Action onComplete = null, Action<RequestResult> onGet = null, Action<RequestResult> onError = null, Action<string> onFail = null)
+    {
+        NetworkHelper.SendReceiveData<RequestResult>("ResetEventRewards", JsonHelper.EmptyParameters,
+            delegate(RequestResult receivedData, string serverTime)
+            {
+                ProcessAction(onComplete);
+                if (receivedData == null)
+                {
+                    return;
+                }
+                User user = Query.instance.CurrentUser;
+                user.eventRewards.Clear();
+                user.eventReputation = 0;
+                ResetEvent();
+                ProcessAction(onGet, receivedData);
+            }, onError, onFail);
+    }
+
+    /// <summary>
+    /// Takes an action of an encounter: its handlers run in order on the server's reply (each reading
+    /// its entry, keyed by its position) and report into one result dictionary. When every handler
+    /// may be taken on a blocked cell, the encounter's cell opens.
+    /// </summary>
+    public void EncounterAction(EventParameters eventParameters, int encounterId, int actionIndex, EncounterAction action,
+        Action onComplete = null, Action<EncounterActionRequestResult, Dictionary<Type, object>> onGet = null, Action<RequestResult> onError = null, Action<string> onFail = null)
+    {
+        var parameters = new Dictionary<string, string>();
+        parameters.Add("e", string.Empty + eventParameters.userMissionEvent.id);
+        parameters.Add("c", string.Empty + eventParameters.cellIndex);
+        parameters.Add("n", string.Empty + encounterId);
+        parameters.Add("a", string.Empty + actionIndex);
+
+        NetworkHelper.SendReceiveData<EncounterActionRequestResult>("EventEncounterAction", JsonHelper.ToJson(parameters),
+            delegate(EncounterActionRequestResult receivedData, string serverTime)
+            {
+                ProcessAction(onComplete);
+                if (receivedData == null)
+                {
+                    return;
+                }
+                eventParameters.timeNow = serverTime;
+                var handlersResult = new Dictionary<Type, object>();
+                List<IEncounterHandler> handlers = action.ListActionHandlers();
+                bool unblockable = true;
+                for (int i = 0; i < handlers.Count; i++)
+                {
+                    handlers[i].SetId(i);
+                    handlers[i].Do(Query.instance.CurrentUser, eventParameters, receivedData.data, handlersResult);
+                    unblockable &= handlers[i].IsUnblockable();
+                }
+                if (unblockable)
+                {
+                    UnblockCell(eventParameters.userMissionEvent, eventParameters.cellIndex, eventParameters.onOpenCell, eventParameters.onUnblockCells);
+                }
+                Query.instance.MoneyChanged();
+                ProcessAction(onGet, receivedData, handlersResult);
+            }, onError, onFail);
+    }
+
+    private static string CellParameters(int eventId, int cellIndex)
+    {
+        var parameters = new Dictionary<string, string>();
+        parameters.Add("e", string.Empty + eventId);
+        parameters.Add("c", string.Empty + cellIndex);
+        return JsonHelper.ToJson(parameters);
+    }
+
+    private static string AdsAttemptsKey(Cell.BonusType type)
+    {
+        return AdsAttemptsPrefix + type + "_" + DateTime.Now.ToString("yyyyMMdd");
+    }
+
+    private static void CountAdsAttempt(Cell.BonusType type)
+    {
+        PlayerPrefs.SetInt(AdsAttemptsKey(type), PlayerPrefs.GetInt(AdsAttemptsKey(type), 0) + 1);
+    }
+
+    private UserEventMapState GetMapState(int eventId, int cellIndex)
+    {
+        UserMissionEvent userEvent;
+        if (!GetUserMissionEventById(eventId, out userEvent) || userEvent.map == null || cellIndex < 0 || cellIndex >= userEvent.map.Length)
+        {
+            return null;
+        }
+        return userEvent.map[cellIndex];
+    }
+
+    private static UnitState FindUnitState(UserMissionEvent userEvent, int unitId)
+    {
+        if (userEvent == null || userEvent.squadData == null)
+        {
+            return null;
+        }
+        return userEvent.squadData.Find(unit => unit.unitId == unitId);
+    }
+
+    private static void HealSquad(UserMissionEvent userEvent)
+    {
+        if (userEvent.squadData == null)
+        {
+            return;
+        }
+        foreach (UnitState unit in userEvent.squadData)
+        {
+            if (unit.isBot || unit.hp <= 0)
+            {
+                continue;
+            }
+            unit.hp = EvolveService.Instance.GetCurrentConfig(unit.defaultUnitId).maxHP;
+        }
+    }
+
+    /// <summary>
+    /// Opens the cell (or blocks it, for a blocking encounter), makes its closed neighbours
+    /// available and remembers it as the squad's cell.
+    /// </summary>
+    private void OpenCellLocally(UserMissionEvent userEvent, int cellIndex, Action<int> onOpenCell, Action onBlockCells)
+    {
+        if (userEvent.map == null || cellIndex < 0 || cellIndex >= userEvent.map.Length)
+        {
+            return;
+        }
+        Cell cell;
+        bool blocking = EventMapSettings != null && EventMapSettings.GetCellSettings(cellIndex, out cell) && cell.type == Cell.Type.EncounterBlocking;
+        userEvent.map[cellIndex].state = (int)(blocking ? Cell.StateType.Blocked : Cell.StateType.Open);
+        userEvent.lastCellIndex = cellIndex;
+        if (blocking)
+        {
+            if (onBlockCells != null)
+            {
+                onBlockCells();
+            }
+            return;
+        }
+        OpenNeighbours(userEvent, cellIndex);
+        if (onOpenCell != null)
+        {
+            onOpenCell(cellIndex);
+        }
+    }
+
+    private void UnblockCell(UserMissionEvent userEvent, int cellIndex, Action<int> onOpenCell, Action<List<int>> onUnblockCells)
+    {
+        if (userEvent.map == null || cellIndex < 0 || cellIndex >= userEvent.map.Length)
+        {
+            return;
+        }
+        bool wasBlocked = userEvent.map[cellIndex].state == (int)Cell.StateType.Blocked;
+        userEvent.map[cellIndex].state = (int)Cell.StateType.Open;
+        OpenNeighbours(userEvent, cellIndex);
+        if (wasBlocked && onUnblockCells != null)
+        {
+            onUnblockCells(new List<int> { cellIndex });
+        }
+        if (onOpenCell != null)
+        {
+            onOpenCell(cellIndex);
+        }
+    }
+
+    private void CollectBonus(UserMissionEvent userEvent, int cellIndex, Action<bool> onCollectBonus)
+    {
+        UserEventMapState state = userEvent.map[cellIndex];
+        bool collected = state.bonus > 0;
+        if (collected)
+        {
+            userEvent.AddBonus((Cell.BonusType)state.bonus, 1);
+            state.bonus = 0;
+        }
+        if (onCollectBonus != null)
+        {
+            onCollectBonus(collected);
+        }
+    }
+
+    private void OpenNeighbours(UserMissionEvent userEvent, int cellIndex)
+    {
+        foreach (int index in CrossIndices(cellIndex))
+        {
+            if (index >= 0 && index < userEvent.map.Length && userEvent.map[index].state == (int)Cell.StateType.Closed)
+            {
+                userEvent.map[index].state = (int)Cell.StateType.AvailableForOpen;
+            }
+        }
+    }
+
+    private IEnumerable<int> CrossIndices(int cellIndex)
+    {
+        if (calculatedVisualMapData != null && cellIndex >= 0 && cellIndex < calculatedVisualMapData.Length && calculatedVisualMapData[cellIndex] != null)
+        {
+            return calculatedVisualMapData[cellIndex].crossIndices;
+        }
+        return Neighbours(cellIndex, false);
+    }
+
+    private IEnumerable<int> AroundIndices(int cellIndex)
+    {
+        if (calculatedVisualMapData != null && cellIndex >= 0 && cellIndex < calculatedVisualMapData.Length && calculatedVisualMapData[cellIndex] != null)
+        {
+            return calculatedVisualMapData[cellIndex].aroundIndices;
+        }
+        return Neighbours(cellIndex, true);
+    }
+
+    /// <summary>
+    /// The cells next to a cell in the map's row-major grid: across its sides, and with diagonal the
+    /// corners as well.
+    /// </summary>
+    private List<int> Neighbours(int cellIndex, bool diagonal)
+    {
+        var result = new List<int>();
+        if (EventMapSettings == null || EventMapSettings.cellsPerX <= 0)
+        {
+            return result;
+        }
+        int perX = EventMapSettings.cellsPerX;
+        int perY = EventMapSettings.cellsPerY;
+        int x = cellIndex % perX;
+        int y = cellIndex / perX;
+        for (int dy = -1; dy <= 1; dy++)
+        {
+            for (int dx = -1; dx <= 1; dx++)
+            {
+                if ((dx == 0 && dy == 0) || (!diagonal && dx != 0 && dy != 0))
+                {
+                    continue;
+                }
+                int nx = x + dx;
+                int ny = y + dy;
+                if (nx >= 0 && nx < perX && ny >= 0 && ny < perY)
+                {
+                    result.Add(ny * perX + nx);
+                }
+            }
+        }
+        return result;
+    }
 }
