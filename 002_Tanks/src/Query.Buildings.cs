@@ -7,8 +7,8 @@ public partial class Query : MonoBehaviour
 {
     public int LimitCrew()
     {
-        int num1 = 0;
-        int num2 = 0;
+        int hqLimit = 0;
+        int schoolLimit = 0;
         using (List<Tanks.UserBuilding>.Enumerator enumerator = this.userBuildings.GetEnumerator())
         {
             while (enumerator.MoveNext())
@@ -18,17 +18,17 @@ public partial class Query : MonoBehaviour
                 {
                     Tanks.Building building = current.GetBuilding();
                     if (building != null)
-                        num2 = building.storageSize;
+                        schoolLimit = building.storageSize;
                 }
                 if (current.type == Tanks.BuildingType.HeadQuarters)
                 {
-                    Tanks.Building byLevel = this.GetBuildingByLevel(1, Tanks.BuildingType.HQCrews);
-                    if (byLevel != null)
-                        num1 = byLevel.storageSize;
+                    Tanks.Building hqCrews = this.GetBuildingByLevel(1, Tanks.BuildingType.HQCrews);
+                    if (hqCrews != null)
+                        hqLimit = hqCrews.storageSize;
                 }
             }
         }
-        return num1 + num2;
+        return hqLimit + schoolLimit;
     }
 
     private void CheckLimits()
@@ -36,7 +36,7 @@ public partial class Query : MonoBehaviour
         if (!this.LimitTriggers.Any<double>())
             return;
         double timeNow = GetTimeNow();
-        List<double> doubleList = new List<double>();
+        List<double> pending = new List<double>();
         bool setNew = false;
         using (List<double>.Enumerator enumerator = this.LimitTriggers.GetEnumerator())
         {
@@ -44,7 +44,7 @@ public partial class Query : MonoBehaviour
             {
                 double current = enumerator.Current;
                 if (ServerTimeToLocal(current) > timeNow)
-                    doubleList.Add(current);
+                    pending.Add(current);
                 else
                     setNew = true;
             }
@@ -55,7 +55,7 @@ public partial class Query : MonoBehaviour
             this.TierChange();
             this.BuildingQueueChanged();
         }
-        this.LimitTriggers = doubleList;
+        this.LimitTriggers = pending;
     }
 
     public List<Tanks.UserBuilding> GetUserBuildingsByZone(int zone = 0)
@@ -87,7 +87,7 @@ public partial class Query : MonoBehaviour
                     return current;
             }
         }
-        return (Tanks.Zone) null;
+        return null;
     }
 
     public Tanks.Building GetBuildingByLevel(int level, Tanks.BuildingType type)
@@ -97,30 +97,30 @@ public partial class Query : MonoBehaviour
             if (building.bLevel == level && building.type == type)
                 return building;
         }
-        return (Tanks.Building) null;
+        return null;
     }
 
-    private void UnlockZone(int zone, string timestamp, List<int> bb)
+    private void UnlockZone(int zone, string timestamp, List<int> userBuildingIds)
     {
-        double num = Convert.ToDouble(timestamp);
+        double time = Convert.ToDouble(timestamp);
         if (this.CurrentUser.IsZoneOpened(zone))
             return;
-        Tanks.Zone zone1 = this.GetZone(zone);
-        Tanks.Zone zone2 = this.GetZone(-zone);
-        if (zone1 == null)
+        Tanks.Zone zoneTypes = this.GetZone(zone);
+        Tanks.Zone zoneLevels = this.GetZone(-zone);
+        if (zoneTypes == null)
             return;
         this.CurrentUser.OpenZone(zone);
-        for (int index = 0; index < zone1.buildingIds.Length; ++index)
+        for (int index = 0; index < zoneTypes.buildingIds.Length; ++index)
         {
-            if (zone1.buildingIds[index] != 0 && bb.Count > 0)
+            if (zoneTypes.buildingIds[index] != 0 && userBuildingIds.Count > 0)
             {
-                Tanks.UserBuilding userBuilding = new Tanks.UserBuilding(bb[0], zone, zone1.buildingIds[index], zone2.buildingIds[index], num, false, num);
+                Tanks.UserBuilding userBuilding = new Tanks.UserBuilding(userBuildingIds[0], zone, zoneTypes.buildingIds[index], zoneLevels.buildingIds[index], time, false, time);
                 this.SetUserBuilding(userBuilding);
                 this.userBuildings.Add(userBuilding);
-                bb.RemoveAt(0);
+                userBuildingIds.RemoveAt(0);
             }
         }
-        this.SetLimits(num);
+        this.SetLimits(time);
         this.BuildingQueueChanged();
     }
 
@@ -139,22 +139,22 @@ public partial class Query : MonoBehaviour
 
     private void SetLimits(double timeNow)
     {
-        int limitFuel = this.LimitFuel;
-        int limitEventFuel = this.LimitEventFuel;
+        int oldLimitFuel = this.LimitFuel;
+        int oldLimitEventFuel = this.LimitEventFuel;
         this.LimitMoney = this.LimitDetails = this.LimitHangar = this.LimitFuel = this.LimitEventFuel = 0;
-        Tanks.UserBuilding userBuilding1 = (Tanks.UserBuilding) null;
+        Tanks.UserBuilding headQuarters = null;
         using (List<Tanks.UserBuilding>.Enumerator enumerator = this.userBuildings.GetEnumerator())
         {
             while (enumerator.MoveNext())
             {
                 Tanks.UserBuilding current = enumerator.Current;
                 if (current.type == Tanks.BuildingType.HeadQuarters)
-                    userBuilding1 = current;
+                    headQuarters = current;
             }
         }
-        Tanks.Building byLevel1 = this.GetBuildingByLevel(userBuilding1.GetLevel(), Tanks.BuildingType.HQMoney);
-        Tanks.Building byLevel2 = this.GetBuildingByLevel(userBuilding1.GetLevel(), Tanks.BuildingType.HQDetails);
-        Tanks.Building byLevel3 = this.GetBuildingByLevel(1, Tanks.BuildingType.HQHangar);
+        Tanks.Building hqMoney = this.GetBuildingByLevel(headQuarters.GetLevel(), Tanks.BuildingType.HQMoney);
+        Tanks.Building hqDetails = this.GetBuildingByLevel(headQuarters.GetLevel(), Tanks.BuildingType.HQDetails);
+        Tanks.Building hqHangar = this.GetBuildingByLevel(1, Tanks.BuildingType.HQHangar);
         using (List<Tanks.UserBuilding>.Enumerator enumerator = this.userBuildings.GetEnumerator())
         {
             while (enumerator.MoveNext())
@@ -174,22 +174,22 @@ public partial class Query : MonoBehaviour
                         this.LimitEventFuel += current.GetBuilding().storageSize;
                     if (current.GetLevel() > 0 && current.type == Tanks.BuildingType.HeadQuarters)
                     {
-                        this.LimitHangar += byLevel3.storageSize;
-                        this.LimitMoney += byLevel1.storageSize;
-                        this.LimitDetails += byLevel2.storageSize;
+                        this.LimitHangar += hqHangar.storageSize;
+                        this.LimitMoney += hqMoney.storageSize;
+                        this.LimitDetails += hqDetails.storageSize;
                     }
                 }
             }
         }
         this.CurrentUser.slots = Math.Max(this.LimitHangar, this.Units.Count<Tanks.HangarUnit>());
-        this.Slots = (List<Tanks.HangarSlot>) null;
+        this.Slots = null;
         this.MoneyChanged();
-        this.SetCollectTime(timeNow, limitFuel, limitEventFuel);
+        this.SetCollectTime(timeNow, oldLimitFuel, oldLimitEventFuel);
     }
 
     private void SetCollectTime(double timeNow, int oldLimitFuel, int oldLimitEventFuel)
     {
-        bool flag = false;
+        bool changed = false;
         using (List<Tanks.UserBuilding>.Enumerator enumerator = this.userBuildings.GetEnumerator())
         {
             while (enumerator.MoveNext())
@@ -212,42 +212,42 @@ public partial class Query : MonoBehaviour
                             else
                                 current.collectTime = Math.Max(current.collectTime, current.time - oldLimitEventFuel * 1000 * current.GetOldBuilding().productionInSeconds);
                         }
-                        double num1 = current.time - current.collectTime;
-                        int num2 = (int) Math.Floor(num1 / (1000.0 * (double) current.GetOldBuilding().productionInSeconds));
-                        double num3 = num1 - (double) num2 * 1000.0 * (double) current.GetOldBuilding().productionInSeconds;
-                        double num4 = (double) num2 * 1000.0 * (double) current.GetBuilding().productionInSeconds + num3;
-                        current.collectTime = (double) current.time - num4;
+                        double elapsed = current.time - current.collectTime;
+                        int produced = (int) Math.Floor(elapsed / (1000.0 * current.GetOldBuilding().productionInSeconds));
+                        double remainder = elapsed - (double) produced * 1000.0 * current.GetOldBuilding().productionInSeconds;
+                        double newElapsed = (double) produced * 1000.0 * current.GetBuilding().productionInSeconds + remainder;
+                        current.collectTime = current.time - newElapsed;
                     }
                     current.reset = false;
                     if (current.accelerated)
                         current.accelerated = false;
-                    flag = true;
+                    changed = true;
                 }
             }
         }
-        if (!flag)
+        if (!changed)
             return;
         this.MoneyChanged();
     }
 
     public bool CanBuild(Tanks.Building build, bool newBuilding)
     {
-        int num1 = 0;
-        int num2 = 0;
+        int hqLevel = 0;
+        int sameType = 0;
         using (List<Tanks.UserBuilding>.Enumerator enumerator = this.userBuildings.GetEnumerator())
         {
             while (enumerator.MoveNext())
             {
                 Tanks.UserBuilding current = enumerator.Current;
                 if (current.type == build.type && newBuilding)
-                    ++num2;
+                    ++sameType;
                 if (current.type == Tanks.BuildingType.HeadQuarters)
-                    num1 = current.GetLevel();
+                    hqLevel = current.GetLevel();
             }
         }
-        if (this.BuildingsLimit[(int) build.type] <= num2)
+        if (this.BuildingsLimit[(int) build.type] <= sameType)
             return false;
-        return build.HQLevelReq <= num1;
+        return build.HQLevelReq <= hqLevel;
     }
 
     public int GetBuildingQueueLimit()
@@ -259,12 +259,12 @@ public partial class Query : MonoBehaviour
 
     public void Build(Tanks.UserBuilding building, Tanks.BuildingType typeToBuild, Action<string> onResult = null, bool forGold = false)
     {
-        Action<string> callbackWrap = (Action<string>) (messageKey =>
+        Action<string> callbackWrap = messageKey =>
         {
             if (onResult == null)
                 return;
             onResult(messageKey);
-        });
+        };
         if (typeToBuild == Tanks.BuildingType.None || building == null)
             return;
         if (typeToBuild == Tanks.BuildingType.Ground)
@@ -298,10 +298,10 @@ public partial class Query : MonoBehaviour
                 "b",
                 forGold.ToString()
             }
-        }), (Action<JSONObject, string>) ((j, s) =>
+        }), (j, s) =>
         {
-            JSONObject j1 = new JSONObject(j.GetField("o").str.Replace("'", "\""));
-            this.userActions = this.GetUA(new JSONObject("{\"ua\":" + j1.GetField("a").str.Replace("#", "\"") + "}"));
+            JSONObject output = new JSONObject(j.GetField("o").str.Replace("'", "\""));
+            this.userActions = this.GetUA(new JSONObject("{\"ua\":" + output.GetField("a").str.Replace("#", "\"") + "}"));
             if (typeToBuild == Tanks.BuildingType.Ground)
             {
                 building.OnUpgradeBuilding(this.GetBuildingByLevel(0, typeToBuild));
@@ -309,30 +309,30 @@ public partial class Query : MonoBehaviour
                 building.OnUpgradeBuilding(this.GetBuildingByLevel(2, typeToBuild));
                 building.SetLevel();
                 this.CurrentUser.gold -= this.BuildingRemovePrice;
-                Tanks.Building byLevel = this.GetBuildingByLevel(0, typeToBuild);
+                Tanks.Building nextLevel = this.GetBuildingByLevel(0, typeToBuild);
                 building.time = Convert.ToDouble(s);
-                building.time += byLevel == null ? 0.0 : (double) byLevel.buildingTime * 60.0 * 1000.0;
+                building.time += nextLevel == null ? 0.0 : nextLevel.buildingTime * 60.0 * 1000.0;
                 if (building.type != Tanks.BuildingType.HeadQuarters)
                     building.collectTime = building.time;
             }
             else
             {
-                Tanks.Building byLevel;
+                Tanks.Building nextLevel;
                 if (building.type != Tanks.BuildingType.Ground)
                 {
-                    byLevel = this.GetBuildingByLevel(building.GetLevel() + 1, typeToBuild);
-                    Tanks.Building buildingByLevel = this.GetBuildingByLevel(building.GetLevel(), building.type);
+                    nextLevel = this.GetBuildingByLevel(building.GetLevel() + 1, typeToBuild);
+                    Tanks.Building currentLevel = this.GetBuildingByLevel(building.GetLevel(), building.type);
                     building.OnUpgradeBuilding(this.GetBuildingByLevel(building.GetLevel() + 2, typeToBuild));
                     building.SetLevel();
                     building.time = Convert.ToDouble(s);
-                    building.time += byLevel == null ? 0.0 : (double) byLevel.buildingTime * 60.0 * 1000.0;
+                    building.time += nextLevel == null ? 0.0 : nextLevel.buildingTime * 60.0 * 1000.0;
                     if (building.type != Tanks.BuildingType.HeadQuarters)
                     {
                         if (building.zone == 1)
-                            building.collectTime = Math.Max(building.collectTime, Convert.ToDouble(s) - buildingByLevel.storageSize * 1000 * buildingByLevel.productionInSeconds);
+                            building.collectTime = Math.Max(building.collectTime, Convert.ToDouble(s) - currentLevel.storageSize * 1000 * currentLevel.productionInSeconds);
                     }
                     else
-                        building.collectTime = Math.Max(building.collectTime, Convert.ToDouble(s) - this.GetLimitFuel() * 1000 * buildingByLevel.productionInSeconds);
+                        building.collectTime = Math.Max(building.collectTime, Convert.ToDouble(s) - this.GetLimitFuel() * 1000 * currentLevel.productionInSeconds);
                 }
                 else
                 {
@@ -340,35 +340,35 @@ public partial class Query : MonoBehaviour
                     building.OnUpgradeBuilding(this.GetBuildingByLevel(1, typeToBuild));
                     building.OnUpgradeBuilding(this.GetBuildingByLevel(2, typeToBuild));
                     building.SetLevel();
-                    byLevel = this.GetBuildingByLevel(1, typeToBuild);
+                    nextLevel = this.GetBuildingByLevel(1, typeToBuild);
                     building.time = Convert.ToDouble(s);
-                    building.time += byLevel == null ? 0.0 : (double) byLevel.buildingTime * 60.0 * 1000.0;
+                    building.time += nextLevel == null ? 0.0 : nextLevel.buildingTime * 60.0 * 1000.0;
                     if (building.type != Tanks.BuildingType.HeadQuarters)
                         building.collectTime = building.time;
                 }
-                float num = 0.0f;
+                float goldPerMoney = 0.0f;
                 for (int index = 0; index < Query.instance.ShopItems.Length; ++index)
                 {
                     if (Query.instance.ShopItems[index].name == Query.BUILDING_FOR_GOLD_OFFER_NAME)
                     {
-                        num = (float) Query.instance.ShopItems[index].price;
+                        goldPerMoney = (float) Query.instance.ShopItems[index].price;
                         break;
                     }
                 }
-                if (forGold && byLevel.buildingPrice > this.CurrentUser.GetMoney())
+                if (forGold && nextLevel.buildingPrice > this.CurrentUser.GetMoney())
                 {
-                    int amount = (int) ((byLevel.buildingPrice - this.CurrentUser.GetMoney()) * num);
+                    int amount = (int) ((nextLevel.buildingPrice - this.CurrentUser.GetMoney()) * goldPerMoney);
                     this.CurrentUser.gold -= amount;
-                    AnaliticsManager.ResResourceInstantBuy(amount, Tanks.BonusType.Money, byLevel.buildingPrice - this.CurrentUser.GetMoney());
+                    AnaliticsManager.ResResourceInstantBuy(amount, Tanks.BonusType.Money, nextLevel.buildingPrice - this.CurrentUser.GetMoney());
                     this.CurrentUser.SpendMoney(this.CurrentUser.GetMoney());
                 }
                 else
                 {
-                    this.CurrentUser.SpendMoney(byLevel == null ? 0 : byLevel.buildingPrice);
+                    this.CurrentUser.SpendMoney(nextLevel == null ? 0 : nextLevel.buildingPrice);
                 }
-                if (byLevel != null && byLevel.bLevel > 1)
+                if (nextLevel != null && nextLevel.bLevel > 1)
                     TodoService.Instance.ProcessTodoStep(TodoService.TodoStepType.UpgradeBuilding);
-                AnaliticsManager.BuildBuilding(building.zone, (int) byLevel.type, byLevel.bLevel, byLevel.buildingPrice);
+                AnaliticsManager.BuildBuilding(building.zone, (int) nextLevel.type, nextLevel.bLevel, nextLevel.buildingPrice);
             }
             building.type = typeToBuild;
             building.reset = true;
@@ -377,8 +377,8 @@ public partial class Query : MonoBehaviour
             this.MoneyChanged();
             this.BuildingQueueChanged();
             this.ActionsChanged();
-            callbackWrap((string) null);
-        }), callbackWrap);
+            callbackWrap(null);
+        }, callbackWrap);
     }
 
     public int GetFuel(Tanks.BuildingType buildingType)
@@ -414,68 +414,68 @@ public partial class Query : MonoBehaviour
     {
         if (bd.type != Tanks.BuildingType.Factory && bd.type != Tanks.BuildingType.Market || bd.CollectableResourses(0.0)[1] <= 0)
             return;
-        Action<string> callbackWrap = (Action<string>) (messageKey =>
+        Action<string> callbackWrap = messageKey =>
         {
             if (onResult == null)
                 return;
             onResult(messageKey);
-        });
+        };
         if (onStart != null)
             onStart();
-        this.SendPost("Collect", "{\"n\":" + (object) bd.id + "}", (Action<JSONObject, string>) ((j, s) =>
+        this.SendPost("Collect", "{\"n\":" + bd.id + "}", (j, s) =>
         {
-            double num = Convert.ToDouble(s);
-            int[] numArray = bd.CollectableResourses(num);
+            double time = Convert.ToDouble(s);
+            int[] collected = bd.CollectableResourses(time);
             switch (bd.type)
             {
                 case Tanks.BuildingType.Market:
-                    CurrentUser.AddMoney(numArray[1]);
-                    bd.SetTime(numArray[1], num, Query.instance.LimitMoney, true);
-                    if (numArray[1] >= 400)
+                    CurrentUser.AddMoney(collected[1]);
+                    bd.SetTime(collected[1], time, Query.instance.LimitMoney, true);
+                    if (collected[1] >= 400)
                     {
                         TodoService.Instance.ProcessTodoStep(TodoService.TodoStepType.Collect400MoneyMarket);
                         break;
                     }
                     break;
                 case Tanks.BuildingType.Factory:
-                    CurrentUser.AddDetails(numArray[1]);
-                    bd.SetTime(numArray[1], num, Query.instance.LimitDetails, true);
+                    CurrentUser.AddDetails(collected[1]);
+                    bd.SetTime(collected[1], time, Query.instance.LimitDetails, true);
                     break;
             }
-            AnaliticsManager.ResGatherResources(numArray[1]);
+            AnaliticsManager.ResGatherResources(collected[1]);
             this.MoneyChanged();
-            callbackWrap((string) null);
-        }), callbackWrap);
+            callbackWrap(null);
+        }, callbackWrap);
     }
 
     public void Accelerate(Tanks.UserBuilding building, Action<string> onResult = null)
     {
-        Action<string> callbackWrap = (Action<string>) (messageKey =>
+        Action<string> callbackWrap = messageKey =>
         {
             if (onResult == null)
                 return;
             onResult(messageKey);
-        });
-        int num = building.GetAccelerationPrice(0.0);
-        if (num > this.CurrentUser.gold)
+        };
+        int price = building.GetAccelerationPrice(0.0);
+        if (price > this.CurrentUser.gold)
             return;
-        this.SendPost("Accelerate", "{\"n\":" + (object) building.id + ", \"q\":" + (object) num + "}", (Action<JSONObject, string>) ((j, s) =>
+        this.SendPost("Accelerate", "{\"n\":" + building.id + ", \"q\":" + price + "}", (j, s) =>
         {
-            JSONObject j1 = new JSONObject(j.GetField("o").str.Replace("'", "\""));
-            this.userActions = this.GetUA(new JSONObject("{\"ua\":" + j1.GetField("a").str.Replace("#", "\"") + "}"));
-            this.CurrentUser.gold -= num;
-            AnaliticsManager.SpeedUpBuilding(building.zone, (int) building.GetBuilding().type, building.GetLevel(), num);
-            double num1 = Convert.ToDouble(s);
+            JSONObject output = new JSONObject(j.GetField("o").str.Replace("'", "\""));
+            this.userActions = this.GetUA(new JSONObject("{\"ua\":" + output.GetField("a").str.Replace("#", "\"") + "}"));
+            this.CurrentUser.gold -= price;
+            AnaliticsManager.SpeedUpBuilding(building.zone, (int) building.GetBuilding().type, building.GetLevel(), price);
+            double time = Convert.ToDouble(s);
             this.LimitTriggers.Remove(building.time);
-            building.time = num1;
+            building.time = time;
             building.accelerated = true;
-            this.LimitTriggers.Add(num1);
+            this.LimitTriggers.Add(time);
             this.MoneyChanged();
             this.TierChange();
             this.ActionsChanged();
             this.BuildingQueueChanged();
-            callbackWrap((string) null);
-        }), callbackWrap);
+            callbackWrap(null);
+        }, callbackWrap);
     }
 
     public void AccelerateByItem(UserItem userItem, Tanks.UserBuilding building, int minutes, Action onComplete = null, Action<RequestResult> onAccelerate = null, Action<RequestResult> onError = null)
@@ -490,17 +490,17 @@ public partial class Query : MonoBehaviour
                 "n",
                 building.id.ToString()
             }
-        }), (Action<RequestResult, string>) ((requestResult, str) =>
+        }), (requestResult, str) =>
         {
             if (onComplete != null)
                 onComplete();
             if (requestResult == null)
                 return;
-            JSONObject j1 = new JSONObject(requestResult.Data.Replace("'", "\""));
-            this.userActions = this.GetUA(new JSONObject("{\"ua\":" + j1.GetField("a").str.Replace("#", "\"") + "}"));
-            double num = Convert.ToDouble(str);
+            JSONObject output = new JSONObject(requestResult.Data.Replace("'", "\""));
+            this.userActions = this.GetUA(new JSONObject("{\"ua\":" + output.GetField("a").str.Replace("#", "\"") + "}"));
+            double time = Convert.ToDouble(str);
             this.LimitTriggers.Remove(building.time);
-            building.UseAccelerationTicket(num, minutes);
+            building.UseAccelerationTicket(time, minutes);
             building.accelerated = true;
             this.LimitTriggers.Add(building.time);
             this.BuildingQueueChanged();
@@ -511,7 +511,7 @@ public partial class Query : MonoBehaviour
             this.TierChange();
             if (onAccelerate != null)
                 onAccelerate(requestResult);
-        }), onError, (Action<string>) null);
+        }, onError, null);
     }
 
     public List<Tanks.HangarUnit> GetTanksInZone(int zone)
@@ -566,56 +566,56 @@ public partial class Query : MonoBehaviour
 
     public void BuyQueue(Action<string> onResult = null)
     {
-        Action<string> callbackWrap = (Action<string>) (messageKey =>
+        Action<string> callbackWrap = messageKey =>
         {
             if (onResult == null)
                 return;
             onResult(messageKey);
-        });
+        };
         Tanks.User currentUser = this.CurrentUser;
         if (currentUser.HasFlag(Tanks.Flags.ThirdBuildingQueue))
             return;
-        int num = (int) Settings.Get<JSONObject>(Def.QueueGold).n;
-        if (currentUser.gold < num)
+        int price = (int) Settings.Get<JSONObject>(Def.QueueGold).n;
+        if (currentUser.gold < price)
         {
-            string message = string.Format(Localization.Get("ERRINSUFFICIENTRESOURCES_PARAM"), (object) this.PreparePriceDataStringParameters(num, 0));
+            string message = string.Format(Localization.Get("ERRINSUFFICIENTRESOURCES_PARAM"), this.PreparePriceDataStringParameters(price, 0));
             string actionText = Localization.Get("ACTION");
             if (Query.bnf == null)
-                Query.bnf = (Action) (() => MainScreen.instance.ShowGold());
+                Query.bnf = () => MainScreen.instance.ShowGold();
             Action action = Query.bnf;
-            Action dontActionCallback = (Action) (() => callbackWrap("ERRINSUFFICIENTRESOURCES"));
-            DialogScreen.Show(message, actionText, action, dontActionCallback, Localization.Get("YES"), Localization.Get("NO"), new int?(), (string) null);
+            Action dontActionCallback = () => callbackWrap("ERRINSUFFICIENTRESOURCES");
+            DialogScreen.Show(message, actionText, action, dontActionCallback, Localization.Get("YES"), Localization.Get("NO"), null, null);
         }
         else
         {
             ActionScreen.Show(Localization.Get("LOAD"), string.Empty, string.Empty);
-            this.SendPost("BuyQueue", JsonHelper.EmptyParameters, (Action<JSONObject, string>) ((j, s) =>
+            this.SendPost("BuyQueue", JsonHelper.EmptyParameters, (j, s) =>
             {
-                this.CurrentUser.gold -= num;
+                this.CurrentUser.gold -= price;
                 this.CurrentUser.AddFlag(Tanks.Flags.ThirdBuildingQueue);
                 this.MoneyChanged();
                 this.BuildingQueueChanged();
                 ActionScreen.Hide();
-                callbackWrap((string) null);
-            }), callbackWrap);
+                callbackWrap(null);
+            }, callbackWrap);
         }
     }
 
     public List<Tanks.Zone> GetZoneConfig(int id)
     {
-        Tanks.Zone zone1 = this.GetZone(id);
-        if (zone1 == null)
-            return (List<Tanks.Zone>) null;
+        Tanks.Zone zone = this.GetZone(id);
+        if (zone == null)
+            return null;
         return new List<Tanks.Zone>()
         {
-            zone1,
+            zone,
             this.GetZone(-id)
         };
     }
 
     public int ProductionPrice(int points)
     {
-        Tanks.Shop shop = (Tanks.Shop) null;
+        Tanks.Shop shop = null;
         foreach (Tanks.Shop shopItem in this.ShopItems)
         {
             if (shopItem.type == Tanks.ShopType.ProductionPoints)
@@ -633,14 +633,14 @@ public partial class Query : MonoBehaviour
 
     public void LinkAccount(int type, string id, string name)
     {
-        if (id == null || !(id != string.Empty))
+        if (id == null || id == string.Empty)
             return;
-        string str1 = "{\"t\":" + type.ToString() + ",\"v\":\"";
-        string str2 = type == 1 ? id : PlayerPrefs.GetString("PlayerFBID", string.Empty);
-        string str3 = str1 + str2 + "\",\"w\":\"";
-        string str4 = type == 2 ? id : PlayerPrefs.GetString("PlayerTWID", string.Empty);
-        string postData = str3 + str4 + "\",\"nm\":\"" + EscapeJsonText(name) + "\"}";
-        this.SendPost("LinkAccount", postData, (Action<JSONObject, string>) ((j, s) =>
+        string withType = "{\"t\":" + type.ToString() + ",\"v\":\"";
+        string facebookId = type == 1 ? id : PlayerPrefs.GetString("PlayerFBID", string.Empty);
+        string withFacebookId = withType + facebookId + "\",\"w\":\"";
+        string twitterId = type == 2 ? id : PlayerPrefs.GetString("PlayerTWID", string.Empty);
+        string postData = withFacebookId + twitterId + "\",\"nm\":\"" + EscapeJsonText(name) + "\"}";
+        this.SendPost("LinkAccount", postData, (j, s) =>
         {
             ActionScreen.Hide();
             Tanks.Heap.selectedUnits = null;
@@ -650,13 +650,13 @@ public partial class Query : MonoBehaviour
             this.ConvertionsOnDataLoaded();
             SocialManager.Instance.Disappear();
             ActionScreen.Show(Localization.Get("WAIT"), Localization.Get("LOAD"), string.Empty);
-            Tanks.Heap.LoadStartMenu((Action) null);
-        }), new Action<string>(this.ShowError));
+            Tanks.Heap.LoadStartMenu(null);
+        }, this.ShowError);
     }
 
     public void AccountLinked(int type, string id, string name, bool login = false, bool autolink = false, Action onComplete = null)
     {
-        Debug.Log((object) ("Account linked = " + id + "#" + (object) type));
+        Debug.Log("Account linked = " + id + "#" + type);
         if (string.IsNullOrEmpty(id))
             return;
         string postData = "{\"t\":" + type.ToString() + ",\"v\":\"";
@@ -664,14 +664,14 @@ public partial class Query : MonoBehaviour
             postData = postData + id + "\",\"w\":\"";
         if (type == 2)
             postData = postData + "\",\"w\":\"" + id;
-        string str = postData + "\"}";
-        Debug.Log((object) str);
-        this.SendPost("AccountLinked", str, (Action<JSONObject, string>) ((j, s) =>
+        string request = postData + "\"}";
+        Debug.Log(request);
+        this.SendPost("AccountLinked", request, (j, s) =>
         {
-            JSONObject jsonObject1 = new JSONObject(j.ToString());
-            JSONObject jsonObject2 = new JSONObject(jsonObject1.GetField("o").str.Replace("'", "\""));
-            Debug.Log((object) jsonObject1.ToString());
-            if (jsonObject2.GetField("r").n == 0.0)
+            JSONObject response = new JSONObject(j.ToString());
+            JSONObject output = new JSONObject(response.GetField("o").str.Replace("'", "\""));
+            Debug.Log(response.ToString());
+            if (output.GetField("r").n == 0.0)
             {
                 if (PlayerPrefs.HasKey("FBName2") && this.CurrentUser.name != "Guest")
                     PlayerPrefs.DeleteKey("FBName2");
@@ -686,22 +686,20 @@ public partial class Query : MonoBehaviour
             }
             else
             {
-                if (jsonObject2.GetField("r").n != 1.0 || autolink)
+                if (output.GetField("r").n != 1.0 || autolink)
                     return;
                 if (PlayerPrefs.HasKey("FBName2"))
                     PlayerPrefs.DeleteKey("FBName2");
-                int[] numArray = JsonHelper.JsonTo<int[]>(jsonObject2.GetField("d").ToString());
-                string firstPart = numArray[0] <= 0 ? string.Empty : string.Format(Localization.Get("profileMenu.labelInfoTryToLinkAccount3"), (object) numArray[0]) + " ";
-                string empty1 = string.Empty;
-                string str1 = numArray[0] <= 0 || numArray[1] <= 0 ? empty1 : Localization.Get("profileMenu.labelInfoTryToLinkAccount5") + " ";
-                string str2 = numArray[1] <= 0 ? string.Empty : string.Format(Localization.Get("profileMenu.labelInfoTryToLinkAccount4"), (object) numArray[1]) + " ";
-                string empty2 = string.Empty;
-                string str3 = numArray[0] + numArray[1] <= 0 ? empty2 : Localization.Get("profileMenu.labelInfoTryToLinkAccount2") + " ";
-                string str4 = firstPart + str1 + str2 + str3;
-                string str5 = PlayerPrefs.GetString("PlayerName", "Guest") + " " + PlayerPrefs.GetString("PlayerLevel", "1") + " " + Localization.Get("remoteUserProfileMenu.labelClanLevel") + ". ";
+                int[] numArray = JsonHelper.JsonTo<int[]>(output.GetField("d").ToString());
+                string firstPart = numArray[0] <= 0 ? string.Empty : string.Format(Localization.Get("profileMenu.labelInfoTryToLinkAccount3"), numArray[0]) + " ";
+                string joinPart = numArray[0] <= 0 || numArray[1] <= 0 ? string.Empty : Localization.Get("profileMenu.labelInfoTryToLinkAccount5") + " ";
+                string secondPart = numArray[1] <= 0 ? string.Empty : string.Format(Localization.Get("profileMenu.labelInfoTryToLinkAccount4"), numArray[1]) + " ";
+                string lastPart = numArray[0] + numArray[1] <= 0 ? string.Empty : Localization.Get("profileMenu.labelInfoTryToLinkAccount2") + " ";
+                string details = firstPart + joinPart + secondPart + lastPart;
+                string player = PlayerPrefs.GetString("PlayerName", "Guest") + " " + PlayerPrefs.GetString("PlayerLevel", "1") + " " + Localization.Get("remoteUserProfileMenu.labelClanLevel") + ". ";
                 if (PlayerPrefs.GetString("PlayerLevel", "1") != "1")
                 {
-                    ProfileLinkPopup.Show((Action) (() =>
+                    ProfileLinkPopup.Show(() =>
                     {
                         ActionScreen.Show(Localization.Get("WAIT"), string.Empty, string.Empty);
                         if (!login)
@@ -714,12 +712,12 @@ public partial class Query : MonoBehaviour
                                 return;
                             onComplete();
                         }
-                    }), (Action) (() =>
+                    }, () =>
                     {
                         if (onComplete == null)
                             return;
                         onComplete();
-                    }), string.Format(Localization.Get("profileMenu.labelInfoTryToLinkAccount1"), (object) str5, (object) str4), false);
+                    }, string.Format(Localization.Get("profileMenu.labelInfoTryToLinkAccount1"), player, details), false);
                 }
                 else if (!login)
                 {
@@ -732,12 +730,12 @@ public partial class Query : MonoBehaviour
                     onComplete();
                 }
             }
-        }), (Action<string>) (s =>
+        }, s =>
         {
             if (login)
                 return;
             this.ShowError(s);
-        }));
+        });
     }
 
     private void SetEpisodeAvailable()
