@@ -19,16 +19,16 @@ public partial class Query : MonoBehaviour
 		string dataStr = "{\"t\":" + campaign + ",\"q\":" + episode + ",\"d\":" + (int)diff + ",\"s\":\"[" + resultStr + "]\"}";
 		SendPost("EpisodeComplete", dataStr, delegate(JSONObject j, string s)
 		{
-			JSONObject jSONObject = new JSONObject(j.GetField("o").str.Replace("'", "\""), false);
-			Dictionary<int, UserMissionEvent> userMissionEvents = GetUserMissionEvents(jSONObject);
+			JSONObject output = new JSONObject(j.GetField("o").str.Replace("'", "\""), false);
+			Dictionary<int, UserMissionEvent> userMissionEvents = GetUserMissionEvents(output);
 			if (userMissionEvents != null && userMissionEvents.Count > 0)
 			{
 				this.userMissionEvents = userMissionEvents;
 			}
 			int moneyResult;
 			int goldResult;
-			int experienceResultm;
-			UserCrew screwResult;
+			int experienceResult;
+			UserCrew crewResult;
 			int productionResult;
 			int zoneResult;
 			int itemConfigId;
@@ -38,16 +38,16 @@ public partial class Query : MonoBehaviour
 			int VIPparts;
 			int VIPexp;
 			int repair;
-			int[] array = SetEpisodeRewards(s, campaign, episode, diff, jSONObject, out moneyResult, out goldResult, out experienceResultm, out screwResult, out productionResult, out zoneResult, out itemConfigId, out itemAmount, out itemId, out VIPmoney, out VIPparts, out VIPexp, out repair);
-			exmoney += array[0];
-			exdetails += array[1];
-			Heap.currentResultUser.reward.Exp = experienceResultm;
+			int[] excess = SetEpisodeRewards(s, campaign, episode, diff, output, out moneyResult, out goldResult, out experienceResult, out crewResult, out productionResult, out zoneResult, out itemConfigId, out itemAmount, out itemId, out VIPmoney, out VIPparts, out VIPexp, out repair);
+			exmoney += excess[0];
+			exdetails += excess[1];
+			Heap.currentResultUser.reward.Exp = experienceResult;
 			Heap.currentResultUser.reward.Gold = goldResult;
 			Heap.currentResultUser.reward.Money = moneyResult;
 			Heap.currentResultUser.reward.VIPmoney = VIPmoney;
 			Heap.currentResultUser.reward.VIPparts = VIPparts;
 			Heap.currentResultUser.reward.VIPexp = VIPexp;
-			Heap.currentResultUser.crew = screwResult;
+			Heap.currentResultUser.crew = crewResult;
 			Heap.currentResultUser.reward.Parts = productionResult;
 			Heap.currentResultUser.zoneUnlock = zoneResult;
 			Heap.currentResultUser.researchPoints = 0;
@@ -65,18 +65,18 @@ public partial class Query : MonoBehaviour
 					{
 						CurrentUser.AddFlag(Flags.ThirdBuildingQueue);
 					}
-					int[] array2 = SetEpisodeRewards(s, campaign, 0, diff, jSONObject, out moneyResult, out goldResult, out experienceResultm, out screwResult, out productionResult, out zoneResult, out itemConfigId, out itemAmount, out itemId, out VIPmoney, out VIPparts, out VIPexp, out repair);
-					exmoney += array2[0];
-					exdetails += array2[1];
-					ApplyCompleteBattleResult(resultStr, jSONObject, false, Convert.ToDouble(s), exmoney, exdetails, false);
-					ShopPurchaseComplete.ShowCampaignRewards(diff, moneyResult, experienceResultm, screwResult, productionResult, VIPmoney, VIPparts, VIPexp, zoneResult, onComplete);
+					int[] campaignExcess = SetEpisodeRewards(s, campaign, 0, diff, output, out moneyResult, out goldResult, out experienceResult, out crewResult, out productionResult, out zoneResult, out itemConfigId, out itemAmount, out itemId, out VIPmoney, out VIPparts, out VIPexp, out repair);
+					exmoney += campaignExcess[0];
+					exdetails += campaignExcess[1];
+					ApplyCompleteBattleResult(resultStr, output, false, Convert.ToDouble(s), exmoney, exdetails, false);
+					ShopPurchaseComplete.ShowCampaignRewards(diff, moneyResult, experienceResult, crewResult, productionResult, VIPmoney, VIPparts, VIPexp, zoneResult, onComplete);
 					TodoService.Instance.ProcessTodoStep(TodoService.TodoStepType.PlayCampaign);
 					AnaliticsManager.CampaignComplete(campaign);
 					AnaliticsManager.BattleGetCampaign(moneyResult, productionResult, campaign);
 				}
 				else
 				{
-					ApplyCompleteBattleResult(resultStr, jSONObject, false, Convert.ToDouble(s), exmoney, exdetails, false);
+					ApplyCompleteBattleResult(resultStr, output, false, Convert.ToDouble(s), exmoney, exdetails, false);
 					onComplete();
 				}
 			});
@@ -96,43 +96,43 @@ public partial class Query : MonoBehaviour
 		});
 	}
 
-	private int[] SetEpisodeRewards(string timestamp, int campaign, int episode, ServerDifficulty diff, JSONObject jjsn, out int moneyResult, out int goldResult, out int experienceResultm, out UserCrew screwResult, out int productionResult, out int zoneResult, out int itemConfigId, out int itemAmount, out int itemId, out int VIPmoney, out int VIPparts, out int VIPexp, out int repair)
+	private int[] SetEpisodeRewards(string timestamp, int campaign, int episode, ServerDifficulty diff, JSONObject json, out int moneyResult, out int goldResult, out int experienceResult, out UserCrew crewResult, out int productionResult, out int zoneResult, out int itemConfigId, out int itemAmount, out int itemId, out int VIPmoney, out int VIPparts, out int VIPexp, out int repair)
 	{
-		int[] array = new int[2];
-		repair = (VIPexp = (VIPparts = (VIPmoney = (itemId = (itemAmount = (itemConfigId = (zoneResult = (productionResult = (experienceResultm = (goldResult = (moneyResult = 0)))))))))));
-		screwResult = null;
+		int[] excess = new int[2];
+		repair = (VIPexp = (VIPparts = (VIPmoney = (itemId = (itemAmount = (itemConfigId = (zoneResult = (productionResult = (experienceResult = (goldResult = (moneyResult = 0)))))))))));
+		crewResult = null;
 		double ts = Convert.ToDouble(timestamp);
 		Campaign campaign2 = EpisodeGet(campaign, episode, diff);
 		if (campaign2 == null)
 		{
-			return array;
+			return excess;
 		}
 		zoneResult = campaign2.zoneOpen;
 		for (int i = 0; i < 3; i++)
 		{
 			int value = 0;
 			BonusType bonusType = BonusType.Money;
-			int num = 0;
+			int rewardItem = 0;
 			switch (i)
 			{
 			case 0:
 				bonusType = campaign2.reward1;
 				value = campaign2.reward1Num;
-				num = campaign2.reward1Item;
+				rewardItem = campaign2.reward1Item;
 				break;
 			case 1:
 				bonusType = campaign2.reward2;
 				value = campaign2.reward2Num;
-				num = campaign2.reward2Item;
+				rewardItem = campaign2.reward2Item;
 				break;
 			case 2:
 				bonusType = campaign2.reward3;
 				value = campaign2.reward3Num;
-				num = campaign2.reward3Item;
+				rewardItem = campaign2.reward3Item;
 				break;
 			}
-			int vIPSubscribtionBonus = (int)CurrentUser.GetVIPSubscribtionBonus(VIPdata.SubscriptionBonus, value, ts);
-			string text = jjsn.GetField("o").ToString().Replace("#", "'").Replace("\"", string.Empty)
+			int vipBonus = (int)CurrentUser.GetVIPSubscribtionBonus(VIPdata.SubscriptionBonus, value, ts);
+			string text = json.GetField("o").ToString().Replace("#", "'").Replace("\"", string.Empty)
 				.Replace("\\", string.Empty);
 			UserBattleReward userBattleReward = JsonHelper.JsonTo<UserBattleReward>(text);
 			if (userBattleReward != null)
@@ -141,37 +141,37 @@ public partial class Query : MonoBehaviour
 			}
 			if (zoneResult > 0 && !CurrentUser.IsZoneOpened(zoneResult))
 			{
-				int[] array2 = JsonHelper.JsonTo<int[]>(jjsn.GetField("b").ToString());
-				List<int> results = new List<int>(array2);
-				UnlockZone(zoneResult, timestamp, results);
+				int[] ids = JsonHelper.JsonTo<int[]>(json.GetField("b").ToString());
+				List<int> userBuildingIds = new List<int>(ids);
+				UnlockZone(zoneResult, timestamp, userBuildingIds);
 			}
 			switch (bonusType)
 			{
 			case BonusType.Money:
-				array[0] += CurrentUser.AddMoney(value + vIPSubscribtionBonus);
+				excess[0] += CurrentUser.AddMoney(value + vipBonus);
 				moneyResult = value;
-				VIPmoney = vIPSubscribtionBonus;
+				VIPmoney = vipBonus;
 				break;
 			case BonusType.Gold:
 				AddBonus(bonusType, value, 0, 0, 0);
 				goldResult = value;
 				break;
 			case BonusType.Experience:
-				AddBonus(bonusType, value + vIPSubscribtionBonus, 0, 0, 0);
-				experienceResultm = value;
-				VIPexp = vIPSubscribtionBonus;
+				AddBonus(bonusType, value + vipBonus, 0, 0, 0);
+				experienceResult = value;
+				VIPexp = vipBonus;
 				break;
 			case BonusType.Parts:
-				array[1] += CurrentUser.AddDetails(value + vIPSubscribtionBonus);
+				excess[1] += CurrentUser.AddDetails(value + vipBonus);
 				productionResult = value;
-				VIPparts = vIPSubscribtionBonus;
+				VIPparts = vipBonus;
 				break;
 			case BonusType.Item:
 			{
-				int[] array2 = JsonHelper.JsonTo<int[]>(jjsn.GetField((episode != 0) ? "e" : "c").ToString());
-				AddBonus(bonusType, value, 0, array2[4], array2[5]);
-				itemId = array2[4];
-				itemConfigId = array2[5];
+				int[] itemData = JsonHelper.JsonTo<int[]>(json.GetField((episode != 0) ? "e" : "c").ToString());
+				AddBonus(bonusType, value, 0, itemData[4], itemData[5]);
+				itemId = itemData[4];
+				itemConfigId = itemData[5];
 				itemAmount = value;
 				break;
 			}
@@ -182,7 +182,7 @@ public partial class Query : MonoBehaviour
 			SetCampaignEpisodeCompleted(campaign, episode, diff);
 			SetEpisodeAvailable();
 		}
-		return array;
+		return excess;
 	}
 
 	public bool IsCampaignEpisodeAvailable(int campaign, int episode, ServerDifficulty diffclt)
@@ -338,8 +338,7 @@ public partial class Query : MonoBehaviour
 		List<Campaign> list = new List<Campaign>();
 		if (Campaigns != null && Campaigns.Length > 0)
 		{
-			Campaign[] campaigns = Campaigns;
-			foreach (Campaign campaign2 in campaigns)
+			foreach (Campaign campaign2 in Campaigns)
 			{
 				if (campaign2.campaign == campaign)
 				{
@@ -352,13 +351,13 @@ public partial class Query : MonoBehaviour
 
 	public int GetCampaignNumber(Campaign cmp)
 	{
-		int num = 0;
+		int number = 0;
 		for (int i = 1; i < cmp.campaign; i++)
 		{
-			num += SingleCampaign(i).Count() - 1;
+			number += SingleCampaign(i).Count() - 1;
 		}
-		num += cmp.episode;
-		return num;
+		number += cmp.episode;
+		return number;
 	}
 
 	public int GetCampaignIdByZoneId(int zoneId)
@@ -374,56 +373,53 @@ public partial class Query : MonoBehaviour
 
 	public int CampaignEpisodes(int campaign)
 	{
-		int num = 0;
-		Campaign[] campaigns = Campaigns;
-		foreach (Campaign campaign2 in campaigns)
+		int count = 0;
+		foreach (Campaign campaign2 in Campaigns)
 		{
 			if (campaign2.campaign == campaign)
 			{
-				num++;
+				count++;
 			}
 		}
-		return num - 1;
+		return count - 1;
 	}
 
 	public int CompletedEpisodes(int campaign, ServerDifficulty diff)
 	{
-		int num = 0;
-		UserCampaign[] userCampaigns = UserCampaigns;
-		foreach (UserCampaign userCampaign in userCampaigns)
+		int completed = 0;
+		foreach (UserCampaign userCampaign in UserCampaigns)
 		{
 			if (userCampaign.campaign != campaign)
 			{
 				continue;
 			}
-			int num2 = 0;
+			int completedFlags = 0;
 			switch (diff)
 			{
 			case ServerDifficulty.Easy:
-				num2 = userCampaign.completedEasy;
+				completedFlags = userCampaign.completedEasy;
 				break;
 			case ServerDifficulty.Medium:
-				num2 = userCampaign.completedMedium;
+				completedFlags = userCampaign.completedMedium;
 				break;
 			case ServerDifficulty.Hard:
-				num2 = userCampaign.completedHard;
+				completedFlags = userCampaign.completedHard;
 				break;
 			}
 			for (int j = 1; j <= CampaignEpisodes(campaign); j++)
 			{
-				if (HasFlag(num2, j))
+				if (HasFlag(completedFlags, j))
 				{
-					num++;
+					completed++;
 				}
 			}
 		}
-		return num;
+		return completed;
 	}
 
 	public Campaign EpisodeGet(int campaign, int episode, ServerDifficulty diff)
 	{
-		Campaign[] campaigns = Campaigns;
-		foreach (Campaign campaign2 in campaigns)
+		foreach (Campaign campaign2 in Campaigns)
 		{
 			if (campaign2.campaign == campaign && campaign2.episode == episode && campaign2.difficulty == diff)
 			{
@@ -436,19 +432,18 @@ public partial class Query : MonoBehaviour
 	public ServerDifficulty GetMissionDiffiuculty(int configUnitPower)
 	{
 		HangarUnit[] hangar = GetHangar();
-		int num = 0;
-		HangarUnit[] array = hangar;
-		foreach (HangarUnit hangarUnit in array)
+		int hangarPower = 0;
+		foreach (HangarUnit hangarUnit in hangar)
 		{
-			num += hangarUnit.power;
+			hangarPower += hangarUnit.power;
 		}
-		int num2 = configUnitPower;
-		int num3 = (int)(num2 / 100f * 10f);
-		if (num >= num2 - num3 && num <= num2 + num3)
+		int targetPower = configUnitPower;
+		int tolerance = (int)(targetPower / 100f * 10f);
+		if (hangarPower >= targetPower - tolerance && hangarPower <= targetPower + tolerance)
 		{
 			return ServerDifficulty.Medium;
 		}
-		return (num < num2 - num3) ? ServerDifficulty.Hard : ServerDifficulty.Easy;
+		return (hangarPower < targetPower - tolerance) ? ServerDifficulty.Hard : ServerDifficulty.Easy;
 	}
 
 	public Crew GetDefaultCrewByID(int id)
@@ -528,15 +523,15 @@ public partial class Query : MonoBehaviour
 
 	public float GetTotalCrewExperienceByLevel(UserCrew crew)
 	{
-		int num = 0;
+		int experience = 0;
 		for (int i = 0; i < CrewLevels.Length - 1; i++)
 		{
 			if (CrewLevels[i].level <= crew.level)
 			{
-				num += CrewLevels[i].experience;
+				experience += CrewLevels[i].experience;
 			}
 		}
-		return num;
+		return experience;
 	}
 
 	public float GetCrewLevelProgress(UserCrew crew)
@@ -727,14 +722,14 @@ public partial class Query : MonoBehaviour
 
 	public HangarUnit ReplaceUserUnit(UserUnit userUnit)
 	{
-		int num = Units.FindIndex((HangarUnit unit) => unit.id == userUnit.id);
-		if (num == -1)
+		int index = Units.FindIndex((HangarUnit unit) => unit.id == userUnit.id);
+		if (index == -1)
 		{
 			return null;
 		}
-		Units[num] = UnitConvert(userUnit);
+		Units[index] = UnitConvert(userUnit);
 		Slots = null;
-		return Units[num];
+		return Units[index];
 	}
 
 	public DefaultUnit GetDefaultUnit(int id)
@@ -775,11 +770,11 @@ public partial class Query : MonoBehaviour
 		};
 		DefaultUnit def = GetDefaultUnit(tank.id);
 		UserAction userAction = GetUserActionByItem(ItemType.Tank, def.id, def.gold > 0f);
-		float num = ((userAction != null) ? userAction.GetPrice(def.money) : def.money);
-		float num2 = ((userAction != null) ? userAction.GetPrice(def.gold) : def.gold);
-		if ((float)CurrentUser.GetMoney() < num || CurrentUser.gold < num2)
+		float moneyPrice = ((userAction != null) ? userAction.GetPrice(def.money) : def.money);
+		float goldPrice = ((userAction != null) ? userAction.GetPrice(def.gold) : def.gold);
+		if ((float)CurrentUser.GetMoney() < moneyPrice || CurrentUser.gold < goldPrice)
 		{
-			string description = string.Format(Localization.Get("ERRINSUFFICIENTRESOURCES_PARAM"), PreparePriceDataStringParameters((int)num2, (int)num));
+			string description = string.Format(Localization.Get("ERRINSUFFICIENTRESOURCES_PARAM"), PreparePriceDataStringParameters((int)goldPrice, (int)moneyPrice));
 			string title = Localization.Get("ACTION");
 			if (bng == null)
 			{
@@ -822,10 +817,10 @@ public partial class Query : MonoBehaviour
 
 	private void OnBuyTank(JSONObject json, UserAction a)
 	{
-		JSONObject jSONObject = new JSONObject(json.GetField("o").str.Replace("'", "\""), false);
-		JSONObject jSONObject2 = jSONObject.list[0];
-		string str = (!jSONObject2.HasField("name")) ? string.Empty : jSONObject2.GetField("name").str;
-		Units.Add(UnitConvert(new UserUnit(Convert.ToInt32(jSONObject2.GetField("i").n), Convert.ToInt32(jSONObject2.GetField("t").n), Convert.ToInt32(jSONObject2.GetField("h").n), Convert.ToInt32(jSONObject2.GetField("td").n), Convert.ToInt32(jSONObject2.GetField("sn").n), Convert.ToInt32(jSONObject2.GetField("st").n), Convert.ToInt32(jSONObject2.GetField("en").n), Convert.ToInt32(jSONObject2.GetField("et").n), jSONObject2.GetField("rd").b, jSONObject2.GetField("rr").b, Convert.ToInt32(jSONObject2.GetField("up").n), Convert.ToInt32(jSONObject2.GetField("fa").n), Convert.ToInt32(jSONObject2.GetField("ba").n), Convert.ToInt32(jSONObject2.GetField("ra").n), Convert.ToInt32(jSONObject2.GetField("hx").n), Convert.ToInt32(jSONObject2.GetField("s").n), Convert.ToInt32(jSONObject2.GetField("ts").n), Convert.ToInt32(jSONObject2.GetField("am").n), Convert.ToInt32(jSONObject2.GetField("ax").n), Convert.ToInt32(jSONObject2.GetField("v").n), Convert.ToInt32(jSONObject2.GetField("g").n), Convert.ToInt32(jSONObject2.GetField("a").n), Convert.ToInt32(jSONObject2.GetField("rn").n), Convert.ToInt32(jSONObject2.GetField("pc").n), Convert.ToInt32(jSONObject2.GetField("d").n), Convert.ToInt32(jSONObject2.GetField("mask").n), str, Convert.ToInt32(jSONObject2.GetField("z").n), Convert.ToInt32(jSONObject2.GetField("p").n), Convert.ToInt32(jSONObject2.GetField("xc").n), jSONObject2.GetField("xt").n, Convert.ToInt32(jSONObject2.GetField("xu").n), Convert.ToInt32(jSONObject2.GetField("xd").n), Convert.ToInt32(jSONObject2.GetField("u").n), Convert.ToInt32(jSONObject2.GetField("su").n))));
+		JSONObject output = new JSONObject(json.GetField("o").str.Replace("'", "\""), false);
+		JSONObject unit = output.list[0];
+		string name = (!unit.HasField("name")) ? string.Empty : unit.GetField("name").str;
+		Units.Add(UnitConvert(new UserUnit(Convert.ToInt32(unit.GetField("i").n), Convert.ToInt32(unit.GetField("t").n), Convert.ToInt32(unit.GetField("h").n), Convert.ToInt32(unit.GetField("td").n), Convert.ToInt32(unit.GetField("sn").n), Convert.ToInt32(unit.GetField("st").n), Convert.ToInt32(unit.GetField("en").n), Convert.ToInt32(unit.GetField("et").n), unit.GetField("rd").b, unit.GetField("rr").b, Convert.ToInt32(unit.GetField("up").n), Convert.ToInt32(unit.GetField("fa").n), Convert.ToInt32(unit.GetField("ba").n), Convert.ToInt32(unit.GetField("ra").n), Convert.ToInt32(unit.GetField("hx").n), Convert.ToInt32(unit.GetField("s").n), Convert.ToInt32(unit.GetField("ts").n), Convert.ToInt32(unit.GetField("am").n), Convert.ToInt32(unit.GetField("ax").n), Convert.ToInt32(unit.GetField("v").n), Convert.ToInt32(unit.GetField("g").n), Convert.ToInt32(unit.GetField("a").n), Convert.ToInt32(unit.GetField("rn").n), Convert.ToInt32(unit.GetField("pc").n), Convert.ToInt32(unit.GetField("d").n), Convert.ToInt32(unit.GetField("mask").n), name, Convert.ToInt32(unit.GetField("z").n), Convert.ToInt32(unit.GetField("p").n), Convert.ToInt32(unit.GetField("xc").n), unit.GetField("xt").n, Convert.ToInt32(unit.GetField("xu").n), Convert.ToInt32(unit.GetField("xd").n), Convert.ToInt32(unit.GetField("u").n), Convert.ToInt32(unit.GetField("su").n))));
 		DefaultUnit defaultUnit = GetDefaultUnit(Units[Units.Count - 1].unit.id);
 		CurrentUser.SpendMoney((int)defaultUnit.money);
 		CurrentUser.gold -= defaultUnit.gold;
@@ -845,12 +840,12 @@ public partial class Query : MonoBehaviour
 
 	public int TotalPower()
 	{
-		int num = 0;
+		int power = 0;
 		foreach (HangarUnit unit in Units)
 		{
-			num += unit.power;
+			power += unit.power;
 		}
-		return num;
+		return power;
 	}
 
 	public HangarUnit GetCrewTank(UserCrew crew)
@@ -867,15 +862,15 @@ public partial class Query : MonoBehaviour
 
 	public int TanksNumByType(TankType type)
 	{
-		int num = 0;
+		int count = 0;
 		foreach (HangarUnit unit in Units)
 		{
 			if (unit.unit.type == type)
 			{
-				num++;
+				count++;
 			}
 		}
-		return num;
+		return count;
 	}
 
 	public HangarUnit GetHangarUnitByID(int ID)
