@@ -12,7 +12,7 @@ public partial class Query : MonoBehaviour
 {
     public void RepairUnit(List<HangarUnit> units, Action onStartRepair = null, Action onRepair = null, Action<string> onErrorRepair = null)
     {
-        float repaireCost = 0;
+        float repairCost = 0;
         var data = new StringBuilder();
         data.Append('[');
 
@@ -23,14 +23,14 @@ public partial class Query : MonoBehaviour
             {
                 data.Append(',');
             }
-            repaireCost += units[i].GetRepairPrice();
+            repairCost += units[i].GetRepairPrice();
         }
         data.Append(']');
-        if (CurrentUser.GetMoney() < repaireCost)
+        if (CurrentUser.GetMoney() < repairCost)
         {
-            string text2 = string.Format(Localization.Get("ERRINSUFFICIENTRESOURCES_PARAM"), PreparePriceDataStringParameters(0, (int)repaireCost));
+            string message = string.Format(Localization.Get("ERRINSUFFICIENTRESOURCES_PARAM"), PreparePriceDataStringParameters(0, (int)repairCost));
             string yesText = Localization.Get("ACTION");
-            DialogScreen.Show(text2, yesText, () => { MainScreen.instance.ShowGold();}, () =>
+            DialogScreen.Show(message, yesText, () => { MainScreen.instance.ShowGold();}, () =>
             {
                 if (onErrorRepair != null)
                 {
@@ -62,20 +62,20 @@ public partial class Query : MonoBehaviour
         }
     }
 
-    private void OnRepairUnit(List<HangarUnit> unitId)
+    private void OnRepairUnit(List<HangarUnit> units)
     {
-        for (int i = 0; i < unitId.Count; i++)
+        for (int i = 0; i < units.Count; i++)
         {
-            float repaireCost = 0;
+            float repairCost = 0;
             for (int j = 0; j < Units.Count; j++)
             {
                 HangarUnit unit = Units[j];
-                if (unit.id == unitId[i].id)
+                if (unit.id == units[i].id)
                 {
-                    repaireCost = unit.GetRepairPrice();
-                    if (repaireCost > CurrentUser.GetMoney())
+                    repairCost = unit.GetRepairPrice();
+                    if (repairCost > CurrentUser.GetMoney())
                     {
-                        repaireCost = 0;
+                        repairCost = 0;
                         break;
                     }
                     unit.HP = 0;
@@ -84,7 +84,7 @@ public partial class Query : MonoBehaviour
                 }
             }
 
-            CurrentUser.SpendMoney((int)repaireCost);
+            CurrentUser.SpendMoney((int)repairCost);
         }
 
         MoneyChanged();
@@ -176,8 +176,7 @@ public partial class Query : MonoBehaviour
 
     public ShellShop GetShellShop(int id)
     {
-        ShellShop[] array = shopShells;
-        foreach (ShellShop shell in array)
+        foreach (ShellShop shell in shopShells)
         {
             if (shell.id == id)
             {
@@ -189,8 +188,7 @@ public partial class Query : MonoBehaviour
 
     public ShellShop GetDefaultShellByCaliber(int caliber)
     {
-        ShellShop[] array = shopShells;
-        foreach (ShellShop shell in array)
+        foreach (ShellShop shell in shopShells)
         {
             if (shell.caliber == caliber)
             {
@@ -202,8 +200,7 @@ public partial class Query : MonoBehaviour
 
     public ShellShop GetDefaultShell(DefaultUnit unit)
     {
-        ShellShop[] array = shopShells;
-        foreach (ShellShop shell in array)
+        foreach (ShellShop shell in shopShells)
         {
             if (shell.tankType == unit.type && shell.tier == unit.tier && (shell.type == 1 || shell.type == 3))
             {
@@ -347,9 +344,9 @@ public partial class Query : MonoBehaviour
 
         if ((count > 0 && CurrentUser.GetMoney() < totalMoneyRequired && totalMoneyRequired != 0f) || (count > 0 && CurrentUser.gold < totalGoldRequired && totalGoldRequired != 0f))
         {
-            string text2 = string.Format(Localization.Get("ERRINSUFFICIENTRESOURCES_PARAM"), PreparePriceDataStringParameters((int)totalGoldRequired, (int)totalMoneyRequired));
+            string message = string.Format(Localization.Get("ERRINSUFFICIENTRESOURCES_PARAM"), PreparePriceDataStringParameters((int)totalGoldRequired, (int)totalMoneyRequired));
             string yesText = Localization.Get("ACTION");
-            DialogScreen.Show(text2, yesText, delegate  { MainScreen.instance.ShowGold(); }, delegate()
+            DialogScreen.Show(message, yesText, delegate  { MainScreen.instance.ShowGold(); }, delegate()
             {
                 callbackWrap("ERRINSUFFICIENTRESOURCES");
             }, Localization.Get("YES"), Localization.Get("NO"));
@@ -609,32 +606,32 @@ public partial class Query : MonoBehaviour
     public void HealCrew(UserCrew crew, Action onSuccess = null)
     {
         int totalMoneyRequired = crew.GetHealCost();
-        BattleWound ww = null;
+        BattleWound wound = null;
         if (crew.wounds.Count > 0)
         {
-            ww = crew.wounds[0];
+            wound = crew.wounds[0];
         }
-        if (ww == null)
+        if (wound == null)
         {
             return;
         }
         if (CurrentUser.GetMoney() < totalMoneyRequired)
         {
-            string text2 = string.Format(Localization.Get("ERRINSUFFICIENTRESOURCES_PARAM"), PreparePriceDataStringParameters(0, totalMoneyRequired));
+            string message = string.Format(Localization.Get("ERRINSUFFICIENTRESOURCES_PARAM"), PreparePriceDataStringParameters(0, totalMoneyRequired));
             string yesText = Localization.Get("ACTION");
-            DialogScreen.Show(text2, yesText, () => {MainScreen.instance.ShowGold();}, delegate
+            DialogScreen.Show(message, yesText, () => {MainScreen.instance.ShowGold();}, delegate
             {
                 ShowError("ERRINSUFFICIENTRESOURCES");
             }, Localization.Get("YES"), Localization.Get("NO"));
         }
         else
         {
-            SendPost("HealCrew", "{\"f\":" + ww.id + ",\"n\":" + totalMoneyRequired + "}", delegate
+            SendPost("HealCrew", "{\"f\":" + wound.id + ",\"n\":" + totalMoneyRequired + "}", delegate
             {
                 crew.wounds = new List<BattleWound>();
                 crew.Changed();
                 CurrentUser.SpendMoney(totalMoneyRequired);
-                AnaliticsManager.ResHealCrew(totalMoneyRequired, ww.type);
+                AnaliticsManager.ResHealCrew(totalMoneyRequired, wound.type);
                 MoneyChanged();
                 if (onSuccess != null)
                 {
@@ -654,8 +651,8 @@ public partial class Query : MonoBehaviour
             double fuelForLvl = Convert.ToDouble(s);
             UserBuilding userBuilding = userBuildings.Find((UserBuilding c) => c.type == BuildingType.HeadQuarters);
             userBuilding.SetFuelForLvl(fuelForLvl);
-            JSONObject jSONObject = new JSONObject(j.GetField("o").str.Replace("'", "\""));
-            userActions = GetUA(new JSONObject("{\"ua\":" + jSONObject.GetField("a").str.Replace("#", "\"") + "}"));
+            JSONObject output = new JSONObject(j.GetField("o").str.Replace("'", "\""));
+            userActions = GetUA(new JSONObject("{\"ua\":" + output.GetField("a").str.Replace("#", "\"") + "}"));
             ActionsChanged();
             Complete();
         });
@@ -718,8 +715,7 @@ public partial class Query : MonoBehaviour
     private List<Actions> GetLevelActions(int level)
     {
         List<Actions> actions = new List<Actions>();
-        Actions[] levelActions = LevelActions;
-        foreach (Actions item in levelActions)
+        foreach (Actions item in LevelActions)
         {
             if (item.levelTrigger == level && !item.isPurchase)
             {
@@ -826,8 +822,7 @@ public partial class Query : MonoBehaviour
     public bool LevelChanged(Action onComplete)
     {
         bool result = false;
-        LevelExp[] levels = Levels;
-        foreach (LevelExp level in levels)
+        foreach (LevelExp level in Levels)
         {
             if (CurrentUser.level + 1 == level.level && CurrentUser.experience >= level.experience)
             {
