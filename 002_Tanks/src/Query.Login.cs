@@ -616,10 +616,10 @@ public partial class Query : MonoBehaviour
         SendPost("CancelBuilding", "{\"n\":" + building.id + "}",
             (JSONObject j, string s) =>
             {
-                JSONObject obj = new JSONObject(j.GetField("o").str.Replace("'", "\""));
-                userActions = GetUA(new JSONObject("{\"ua\":" + obj.GetField("a").str.Replace("#", "\"") + "}"));
+                JSONObject output = new JSONObject(j.GetField("o").str.Replace("'", "\""));
+                userActions = GetUA(new JSONObject("{\"ua\":" + output.GetField("a").str.Replace("#", "\"") + "}"));
 
-                double nexttime = Convert.ToDouble(s);
+                double time = Convert.ToDouble(s);
                 Tanks.Building nextLevel = building.GetBuildingNextLevel();
                 
                 if (building.GetLevel() == 1 && building.removable)
@@ -635,7 +635,7 @@ public partial class Query : MonoBehaviour
                     building.OnDegradeBuilding(GetBuildingByLevel(building.GetLevel() - 1, building.type));
                 }
                 
-                building.time = nexttime;
+                building.time = time;
 
                 CurrentUser.AddMoney((int)Math.Floor(nextLevel.buildingPrice/2.0));
                 building.SetLevel();
@@ -692,9 +692,9 @@ public partial class Query : MonoBehaviour
         SendPost("BuyFuel", "{}",
             (JSONObject j, string s) =>
             {
-                double nexttime = Convert.ToDouble(s);
+                double time = Convert.ToDouble(s);
                 UserBuilding userBuilding = userBuildings.Find(c => c.type == BuildingType.HeadQuarters);
-                userBuilding.SetFuel(nexttime, 1f);
+                userBuilding.SetFuel(time, 1f);
                 int price = (int) Settings.Get<JSONObject>(Def.FuelPrice).n;
                 CurrentUser.gold -= price;
     
@@ -718,9 +718,9 @@ public partial class Query : MonoBehaviour
         SendPost("SetThirdFuel", JsonHelper.EmptyParameters,
             (JSONObject j, string s) =>
             {
-                double nexttime = Convert.ToDouble(s);
+                double time = Convert.ToDouble(s);
                 UserBuilding userBuilding = userBuildings.Find(c => c.type == BuildingType.HeadQuarters);
-                userBuilding.AddFuel(nexttime, 0.334f);
+                userBuilding.AddFuel(time, 0.334f);
                 callbackWrap(null);
             }, callbackWrap);
     }
@@ -733,15 +733,15 @@ public partial class Query : MonoBehaviour
                 double timeNow = Convert.ToDouble(s);
                 List<UserBuilding> list = new List<UserBuilding>();
 
-                string str = json.GetField("o").str.Replace("'", "\"").Replace("false", "0");
-                JSONObject obj = new JSONObject(str);
+                string text = json.GetField("o").str.Replace("'", "\"").Replace("false", "0");
+                JSONObject output = new JSONObject(text);
 
-                if (obj.type == JSONObject.Type.ARRAY)
+                if (output.type == JSONObject.Type.ARRAY)
                 {
-                    for (int i = 0; i < obj.list.Count; i++)
+                    for (int i = 0; i < output.list.Count; i++)
                     {
-                        JSONObject jx = obj.list[i];
-                        list.Add(new UserBuilding(Convert.ToInt32(jx.GetField("i").n), Convert.ToInt32(jx.GetField("z").n), Convert.ToInt32(jx.GetField("e").n), Convert.ToInt32(jx.GetField("l").n), jx.GetField("t").n, jx.GetField("r").n == 1.0, jx.GetField("c").n));
+                        JSONObject item = output.list[i];
+                        list.Add(new UserBuilding(Convert.ToInt32(item.GetField("i").n), Convert.ToInt32(item.GetField("z").n), Convert.ToInt32(item.GetField("e").n), Convert.ToInt32(item.GetField("l").n), item.GetField("t").n, item.GetField("r").n == 1.0, item.GetField("c").n));
                     }
                     userBuildings = list;
                 }
