@@ -45,13 +45,13 @@ public partial class Query : MonoBehaviour
                         Convert.ToInt32(k.GetField("n").n), k.GetField("s").b, Convert.ToInt32(k.GetField("o").n)));
                 }
             }
-            JSONObject do_ = bonus.GetField("d");
-            int[] discounted = new int[do_.list.Count];
-            if (do_.type == JSONObject.Type.ARRAY)
+            JSONObject discountsJson = bonus.GetField("d");
+            int[] discounted = new int[discountsJson.list.Count];
+            if (discountsJson.type == JSONObject.Type.ARRAY)
             {
-                for (int i = do_.list.Count - 1; i >= 0; i--)
+                for (int i = discountsJson.list.Count - 1; i >= 0; i--)
                 {
-                    discounted[i] = Convert.ToInt32(do_.list[i].n);
+                    discounted[i] = Convert.ToInt32(discountsJson.list[i].n);
                 }
             }
         }
@@ -166,14 +166,14 @@ public partial class Query : MonoBehaviour
             for (int i = 0; i < item.list.Count; i++)
             {
                 JSONObject it = item.list[i];
-                Clan items = new Clan();
+                Clan messageClan = new Clan();
                 ClanMember clanMember = new ClanMember();
 
                 foreach (var t in messageClans)
                 {
                     if (t.id == Convert.ToInt32(it.GetField("d").n))
                     {
-                        items = t;
+                        messageClan = t;
                     }
                 }
 
@@ -189,7 +189,7 @@ public partial class Query : MonoBehaviour
                 MailboxItem mi = new MailboxItem(Convert.ToInt32(it.GetField("i").n), Convert.ToInt32(it.GetField("u").n), 
                     Convert.ToInt32(it.GetField("t").n), it.GetField("b").n, it.GetField("e").n, it.GetField("m").str,
                     eventItems != null ? JsonHelper.JsonTo<Bonus[]>(eventItems) : null, it.GetField("p").str,
-                    items, clanMember, it.GetField("x").b);
+                    messageClan, clanMember, it.GetField("x").b);
                 list.Add(mi);
             }
         }
@@ -453,53 +453,53 @@ public partial class Query : MonoBehaviour
         if (ejc == null)
             return null;
 
-        var UserMissionEvents = new Dictionary<int, UserMissionEvent>();
+        var missionEvents = new Dictionary<int, UserMissionEvent>();
         if (ejc.type == JSONObject.Type.ARRAY)
         {
             for (int i = 0; i < ejc.list.Count; i++)
             {
                 var ume = ejc.list[i];
               
-                UserMissionEvent uuuser = new UserMissionEvent();
-                uuuser.id = Convert.ToInt32(ume.GetField("id").n);
-                uuuser.userId = Convert.ToInt32(ume.GetField("userId").n);
-                uuuser.eventId = Convert.ToInt32(ume.GetField("eventId").n);
-                uuuser.startTime = Convert.ToDouble(ume.GetField("startTime").n);
-                uuuser.userTier = Convert.ToInt32(ume.GetField("userTier").n);
-                uuuser.userPower = Convert.ToInt32(ume.GetField("userPower").n);
-                uuuser.lastUserProfile = !ume.HasField("lastUserProfile") ? null : JsonHelper.JsonTo<UserProfile>(ume.GetField("lastUserProfile").ToString());
-                uuuser.map = JsonHelper.JsonTo<UserEventMapState[]>(ume.GetField("mapData").ToString());
-                uuuser.lastCellIndex = Convert.ToInt32(ume.GetField("lastCellIndex").n);
-                uuuser.repMultiply = Convert.ToInt32(ume.GetField("repMultiply").n);
-                uuuser.bonus = JsonHelper.JsonTo<int[]>(JsonHelper.WrapString(ume.GetField("bonus").str, "[", "]"));
+                UserMissionEvent missionEvent = new UserMissionEvent();
+                missionEvent.id = Convert.ToInt32(ume.GetField("id").n);
+                missionEvent.userId = Convert.ToInt32(ume.GetField("userId").n);
+                missionEvent.eventId = Convert.ToInt32(ume.GetField("eventId").n);
+                missionEvent.startTime = Convert.ToDouble(ume.GetField("startTime").n);
+                missionEvent.userTier = Convert.ToInt32(ume.GetField("userTier").n);
+                missionEvent.userPower = Convert.ToInt32(ume.GetField("userPower").n);
+                missionEvent.lastUserProfile = !ume.HasField("lastUserProfile") ? null : JsonHelper.JsonTo<UserProfile>(ume.GetField("lastUserProfile").ToString());
+                missionEvent.map = JsonHelper.JsonTo<UserEventMapState[]>(ume.GetField("mapData").ToString());
+                missionEvent.lastCellIndex = Convert.ToInt32(ume.GetField("lastCellIndex").n);
+                missionEvent.repMultiply = Convert.ToInt32(ume.GetField("repMultiply").n);
+                missionEvent.bonus = JsonHelper.JsonTo<int[]>(JsonHelper.WrapString(ume.GetField("bonus").str, "[", "]"));
 
 				var squadUnitState = JsonHelper.JsonTo<UnitState[]>(ume.GetField("squadData").str);
 				if (squadUnitState != null)
 				{
-					uuuser.squadData = new List<UnitState>(squadUnitState);
+					missionEvent.squadData = new List<UnitState>(squadUnitState);
 				}
 				var missions = JsonHelper.JsonTo<NewMission[]>(ume.GetField("fightMissionsData").ToString());
 				if (missions != null)
                 {
-                    uuuser.fightMissions = new List<NewMission>(missions);
+                    missionEvent.fightMissions = new List<NewMission>(missions);
                 }
 
                 missions = JsonHelper.JsonTo<NewMission[]>(ume.GetField("targetMissionsData").ToString());
 				if (missions != null)
                 {
-                    uuuser.targetMissions = new List<NewMission>(missions);
+                    missionEvent.targetMissions = new List<NewMission>(missions);
                 }
 
                 missions = JsonHelper.JsonTo<NewMission[]>(ume.GetField("encounterMissionsData").ToString());
 				if (missions != null)
                 {
-					uuuser.encounterMissions = new List<NewMission>(missions);
+					missionEvent.encounterMissions = new List<NewMission>(missions);
                 }
 
-                UserMissionEvents.Add(uuuser.id, uuuser);
+                missionEvents.Add(missionEvent.id, missionEvent);
             }
         }
-        return UserMissionEvents;
+        return missionEvents;
     }
 
     public Clan GetUserClan(JSONObject json)
