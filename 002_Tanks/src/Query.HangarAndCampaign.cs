@@ -192,12 +192,12 @@ public partial class Query : MonoBehaviour
 			return false;
 		}
 		bool result = true;
-		int num = 0;
+		int campaignIndex = 0;
 		for (int i = 0; i < UserCampaigns.Length; i++)
 		{
 			if (UserCampaigns[i].campaign == campaign)
 			{
-				num = i;
+				campaignIndex = i;
 			}
 		}
 		for (int j = 0; j < Campaigns.Length; j++)
@@ -208,38 +208,38 @@ public partial class Query : MonoBehaviour
 			}
 			for (int k = episode - 1; k > 0; k--)
 			{
-				if (!HasFlag(UserCampaigns[num].completedEasy, k))
+				if (!HasFlag(UserCampaigns[campaignIndex].completedEasy, k))
 				{
 					result = false;
 				}
 			}
 			if (diffclt == ServerDifficulty.Hard)
 			{
-				if (!HasFlag(UserCampaigns[num].completedEasy, episode))
+				if (!HasFlag(UserCampaigns[campaignIndex].completedEasy, episode))
 				{
 					result = false;
 				}
-				if (!HasFlag(UserCampaigns[num].completedMedium, episode))
+				if (!HasFlag(UserCampaigns[campaignIndex].completedMedium, episode))
 				{
 					result = false;
 				}
-				if (HasFlag(UserCampaigns[num].completedHard, episode))
+				if (HasFlag(UserCampaigns[campaignIndex].completedHard, episode))
 				{
 					result = false;
 				}
 			}
 			else if (diffclt == ServerDifficulty.Medium)
 			{
-				if (!HasFlag(UserCampaigns[num].completedEasy, episode))
+				if (!HasFlag(UserCampaigns[campaignIndex].completedEasy, episode))
 				{
 					result = false;
 				}
-				if (HasFlag(UserCampaigns[num].completedMedium, episode))
+				if (HasFlag(UserCampaigns[campaignIndex].completedMedium, episode))
 				{
 					result = false;
 				}
 			}
-			else if (diffclt == ServerDifficulty.Easy && HasFlag(UserCampaigns[num].completedEasy, episode))
+			else if (diffclt == ServerDifficulty.Easy && HasFlag(UserCampaigns[campaignIndex].completedEasy, episode))
 			{
 				result = false;
 			}
@@ -254,19 +254,19 @@ public partial class Query : MonoBehaviour
 			return false;
 		}
 		bool result = false;
-		int num = 0;
+		int campaignIndex = 0;
 		for (int i = 0; i < UserCampaigns.Length; i++)
 		{
 			if (UserCampaigns[i].campaign == campaign)
 			{
-				num = i;
+				campaignIndex = i;
 			}
 		}
 		for (int j = 0; j < Campaigns.Length; j++)
 		{
 			if (Campaigns[j].campaign == campaign && Campaigns[j].episode == episode)
 			{
-				result = (HasFlag(UserCampaigns[num].completedEasy, episode) && HasFlag(UserCampaigns[num].completedMedium, episode) && HasFlag(UserCampaigns[num].completedHard, episode));
+				result = (HasFlag(UserCampaigns[campaignIndex].completedEasy, episode) && HasFlag(UserCampaigns[campaignIndex].completedMedium, episode) && HasFlag(UserCampaigns[campaignIndex].completedHard, episode));
 				break;
 			}
 		}
@@ -279,27 +279,27 @@ public partial class Query : MonoBehaviour
 		{
 			return false;
 		}
-		int num = -1;
+		int campaignIndex = -1;
 		for (int i = 0; i < UserCampaigns.Length; i++)
 		{
 			if (UserCampaigns[i].campaign == campaignId)
 			{
-				num = i;
+				campaignIndex = i;
 				break;
 			}
 		}
-		if (num < 0)
+		if (campaignIndex < 0)
 		{
 			return false;
 		}
 		switch (difficulty)
 		{
 		case ServerDifficulty.Easy:
-			return HasFlag(UserCampaigns[num].completedEasy, episode);
+			return HasFlag(UserCampaigns[campaignIndex].completedEasy, episode);
 		case ServerDifficulty.Medium:
-			return HasFlag(UserCampaigns[num].completedMedium, episode);
+			return HasFlag(UserCampaigns[campaignIndex].completedMedium, episode);
 		case ServerDifficulty.Hard:
-			return HasFlag(UserCampaigns[num].completedHard, episode);
+			return HasFlag(UserCampaigns[campaignIndex].completedHard, episode);
 		default:
 			return false;
 		}
@@ -311,25 +311,25 @@ public partial class Query : MonoBehaviour
 		{
 			return;
 		}
-		int num = 0;
+		int campaignIndex = 0;
 		for (int i = 0; i < UserCampaigns.Length; i++)
 		{
 			if (UserCampaigns[i].campaign == campaign)
 			{
-				num = i;
+				campaignIndex = i;
 			}
 		}
 		if (diff == ServerDifficulty.Easy)
 		{
-			UserCampaigns[num].completedEasy = AddFlag(UserCampaigns[num].completedEasy, episode);
+			UserCampaigns[campaignIndex].completedEasy = AddFlag(UserCampaigns[campaignIndex].completedEasy, episode);
 		}
 		else if (diff == ServerDifficulty.Medium)
 		{
-			UserCampaigns[num].completedMedium = AddFlag(UserCampaigns[num].completedMedium, episode);
+			UserCampaigns[campaignIndex].completedMedium = AddFlag(UserCampaigns[campaignIndex].completedMedium, episode);
 		}
 		else if (diff == ServerDifficulty.Hard)
 		{
-			UserCampaigns[num].completedHard = AddFlag(UserCampaigns[num].completedHard, episode);
+			UserCampaigns[campaignIndex].completedHard = AddFlag(UserCampaigns[campaignIndex].completedHard, episode);
 		}
 	}
 
