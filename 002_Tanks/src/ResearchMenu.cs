@@ -84,7 +84,7 @@ public class ResearchMenu : UIMenu
 
 	private ResearchTankBase destRenderer2;
 
-	private ResearchUpgradeRenderer[] upgradeRenderers = new ResearchUpgradeRenderer[12];
+	private ResearchUpgradeRenderer[] upgradeRenderers = new ResearchUpgradeRenderer[upgradesCountInGrid];
 
 	public GameObject itemPrefab;
 
@@ -154,10 +154,10 @@ public class ResearchMenu : UIMenu
 		destTankContainer1.gameObject.BringForwardInParent(destRenderer1.gameObject);
 		destRenderer2 = NGUITools.AddChild(destTankContainer2.gameObject, researchTankRenderer).GetComponent<ResearchTankBase>();
 		destTankContainer2.gameObject.BringForwardInParent(destRenderer2.gameObject);
-		for (int i = 0; i < 12; i++)
+		for (int i = 0; i < upgradesCountInGrid; i++)
 		{
 			GameObject gameObject = NGUITools.AddChild(upgradesLayer.gameObject, researchUpgradeRenderer);
-			gameObject.transform.localPosition = new Vector3(i % 4 * 170 + 70, (float)(-(2 - i / 4) * 200 - 70), 0f);
+			gameObject.transform.localPosition = new Vector3(i % upgradesItemsPerRow * upgradesColumnWidth + 70, (float)(-(2 - i / upgradesItemsPerRow) * upgradesRowHeight - 70), 0f);
 			upgradeRenderers[i] = gameObject.GetComponent<ResearchUpgradeRenderer>();
 			upgradesLayer.gameObject.BringForwardInParent(gameObject);
 			gameObject.SetActive(false);
@@ -195,12 +195,11 @@ public class ResearchMenu : UIMenu
 	public void UpdateData()
 	{
 		tanksLayer.transform.ClearUIGridOrTable();
-		int num = 1;
-		ResearchSideTierRenderer[] array = sideTierRenderers;
-		foreach (ResearchSideTierRenderer researchSideTierRenderer in array)
+		int tier = 1;
+		foreach (ResearchSideTierRenderer researchSideTierRenderer in sideTierRenderers)
 		{
-			researchSideTierRenderer.SetLocked((int)Query.instance.CurrentUser.Tier < num);
-			num++;
+			researchSideTierRenderer.SetLocked((int)Query.instance.CurrentUser.Tier < tier);
+			tier++;
 		}
 		foreach (DefaultUnit shopTank in Query.instance.shopTanks)
 		{
@@ -209,64 +208,64 @@ public class ResearchMenu : UIMenu
 				continue;
 			}
 			UserResearch research = ResearchService.Instance.GetOrCreateResearch(shopTank.id);
-			bool flag = EvolveService.Instance.IsEliteModification(shopTank);
-			GameObject gameObject = NGUITools.AddChild(tanksLayer.gameObject, (!flag) ? researchTankRenderer : researchPremiumTankRenderer);
+			bool isElite = EvolveService.Instance.IsEliteModification(shopTank);
+			GameObject gameObject = NGUITools.AddChild(tanksLayer.gameObject, (!isElite) ? researchTankRenderer : researchPremiumTankRenderer);
 			ResearchTankBase component = gameObject.GetComponent<ResearchTankBase>();
 			component.GetComponent<UIToggle>().enabled = false;
 			component.GetComponent<UIToggle>().activeSprite.gameObject.SetActive(false);
 			component.SetData(shopTank, research, SelectTank);
-			component.transform.localPosition = new Vector3((float)(((!flag) ? ((int)shopTank.type - 1) : 6) * 260 + 125), (float)(-(shopTank.tier - 1) * 310 - 150), 0f);
+			component.transform.localPosition = new Vector3((float)(((!isElite) ? ((int)shopTank.type - 1) : 6) * tanksColumnWidth + paddingLeft), (float)(-(shopTank.tier - 1) * tanksRowHeight - paddingTop), 0f);
 		}
 		linksLayer.transform.ClearUIGridOrTable();
 		List<TechTreeLink> links = ResearchService.Instance.GetLinks(selectedSide);
 		foreach (TechTreeLink item in links)
 		{
-			DefaultUnit defaultUnit = Query.instance.GetDefaultUnit(item.source);
-			DefaultUnit defaultUnit2 = Query.instance.GetDefaultUnit(item.destination);
-			Vector2 vector = new Vector2((int)defaultUnit.type - 1, defaultUnit.tier - 1);
-			Vector2 vector2 = new Vector2((int)defaultUnit2.type - 1, defaultUnit2.tier - 1);
-			float num2 = vector2.x - vector.x;
-			float num3 = vector2.y - vector.y;
+			DefaultUnit sourceUnit = Query.instance.GetDefaultUnit(item.source);
+			DefaultUnit destinationUnit = Query.instance.GetDefaultUnit(item.destination);
+			Vector2 sourceCell = new Vector2((int)sourceUnit.type - 1, sourceUnit.tier - 1);
+			Vector2 destinationCell = new Vector2((int)destinationUnit.type - 1, destinationUnit.tier - 1);
+			float columnDelta = destinationCell.x - sourceCell.x;
+			float rowDelta = destinationCell.y - sourceCell.y;
 			ResearchState state = ResearchService.Instance.GetState(ResearchService.Instance.GetOrCreateResearch(item.destination));
 			Color32 color = ((state != ResearchState.Researched && state != ResearchState.Available) ? notResearchedLineColor : researchedLineColor);
-			if (num2 != 0f)
+			if (columnDelta != 0f)
 			{
 				UISprite uISprite = (UISprite)UnityEngine.Object.Instantiate(link);
 				uISprite.transform.parent = linksLayer.transform;
 				uISprite.color = color;
 				uISprite.gameObject.SetActive(true);
 				uISprite.transform.localScale = new Vector3(1f, 1f, 1f);
-				if (num3 == 0f)
+				if (rowDelta == 0f)
 				{
 					uISprite.height = 20;
-					uISprite.width = (int)(Math.Abs(num2) * 260f - 210f);
-					uISprite.transform.localPosition = new Vector3(130f + ((!(vector.x < vector2.x)) ? vector2 : vector).x * 260f - 5f + 105f * (float)Math.Sign((!(vector.x < vector2.x)) ? (0f - num2) : num2), 0f - (155f + vector.y * 310f - 10f));
+					uISprite.width = (int)(Math.Abs(columnDelta) * 260f - 210f);
+					uISprite.transform.localPosition = new Vector3(130f + ((!(sourceCell.x < destinationCell.x)) ? destinationCell : sourceCell).x * 260f - 5f + 105f * (float)Math.Sign((!(sourceCell.x < destinationCell.x)) ? (0f - columnDelta) : columnDelta), 0f - (155f + sourceCell.y * 310f - 10f));
 				}
 				else
 				{
 					uISprite.height = 20;
-					uISprite.width = (int)(Math.Abs(num2) * 260f - 100f);
-					uISprite.transform.localPosition = new Vector3(130f + ((!(vector.x < vector2.x)) ? (vector2.x * 260f - 10f) : (vector.x * 260f - 10f + 110f)), 0f - (155f + vector.y * 310f - 10f));
+					uISprite.width = (int)(Math.Abs(columnDelta) * 260f - 100f);
+					uISprite.transform.localPosition = new Vector3(130f + ((!(sourceCell.x < destinationCell.x)) ? (destinationCell.x * 260f - 10f) : (sourceCell.x * 260f - 10f + 110f)), 0f - (155f + sourceCell.y * 310f - 10f));
 				}
 			}
-			if (num3 != 0f)
+			if (rowDelta != 0f)
 			{
 				UISprite uISprite = (UISprite)UnityEngine.Object.Instantiate(link);
 				uISprite.transform.parent = linksLayer.transform;
 				uISprite.color = color;
 				uISprite.gameObject.SetActive(true);
 				uISprite.transform.localScale = new Vector3(1f, 1f, 1f);
-				if (num2 == 0f)
+				if (columnDelta == 0f)
 				{
-					uISprite.height = (int)(num3 * 310f - 260f);
+					uISprite.height = (int)(rowDelta * 310f - 260f);
 					uISprite.width = 20;
-					uISprite.transform.localPosition = new Vector3(130f + vector2.x * 260f - 10f, 0f - (155f + vector.y * 310f + 125f));
+					uISprite.transform.localPosition = new Vector3(130f + destinationCell.x * 260f - 10f, 0f - (155f + sourceCell.y * 310f + 125f));
 				}
 				else
 				{
-					uISprite.height = (int)(num3 * 310f - 125f);
+					uISprite.height = (int)(rowDelta * 310f - 125f);
 					uISprite.width = 20;
-					uISprite.transform.localPosition = new Vector3(130f + vector2.x * 260f - 10f, 0f - (155f + vector.y * 310f - 10f));
+					uISprite.transform.localPosition = new Vector3(130f + destinationCell.x * 260f - 10f, 0f - (155f + sourceCell.y * 310f - 10f));
 				}
 			}
 		}
@@ -331,7 +330,7 @@ public class ResearchMenu : UIMenu
 	{
 		if (selectedUpgradeConfig != null)
 		{
-			int num = 0;
+			int upgradeIndex = 0;
 			using (List<DataHolder<UpgradeType, float>>.Enumerator enumerator = selectedUpgradeConfig.upgrades.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
@@ -339,14 +338,14 @@ public class ResearchMenu : UIMenu
 					DataHolder<UpgradeType, float> current = enumerator.Current;
 					if (current.Value1 == UpgradeType.Undefined)
 					{
-						upgradeRenderers[num].gameObject.SetActive(false);
+						upgradeRenderers[upgradeIndex].gameObject.SetActive(false);
 					}
 					else
 					{
-						upgradeRenderers[num].gameObject.SetActive(true);
-						upgradeRenderers[num].SetData(ResearchService.Instance.GetOrCreateResearch(selectedResearch.unitId, num + 1), current, OnResearchClick);
+						upgradeRenderers[upgradeIndex].gameObject.SetActive(true);
+						upgradeRenderers[upgradeIndex].SetData(ResearchService.Instance.GetOrCreateResearch(selectedResearch.unitId, upgradeIndex + 1), current, OnResearchClick);
 					}
-					num++;
+					upgradeIndex++;
 				}
 			}
 		}
@@ -356,17 +355,17 @@ public class ResearchMenu : UIMenu
 	{
 		Texture2D texture2D = new Texture2D(828, 540);
 		texture2D.DrawFilledRectangle(new Rect(0f, 0f, 828f, 540f), new Color32(0, 0, 0, 0));
-		bool flag = ResearchService.Instance.GetState(selectedResearch) == ResearchState.Researched;
+		bool isResearched = ResearchService.Instance.GetState(selectedResearch) == ResearchState.Researched;
 		if (nextTanks.Count > 0)
 		{
-			texture2D.DrawFilledRectangle(new Rect(0f, 260f, 50f, 20f), (!flag) ? notResearchedLineColor : researchedLineColor);
-			texture2D.DrawFilledRectangle(new Rect(30f, 270f, 20f, 210f), (!flag) ? notResearchedLineColor : researchedLineColor);
-			DrawLine(2, texture2D, flag, nextTanks[0]);
+			texture2D.DrawFilledRectangle(new Rect(0f, 260f, 50f, 20f), (!isResearched) ? notResearchedLineColor : researchedLineColor);
+			texture2D.DrawFilledRectangle(new Rect(30f, 270f, 20f, 210f), (!isResearched) ? notResearchedLineColor : researchedLineColor);
+			DrawLine(2, texture2D, isResearched, nextTanks[0]);
 		}
 		if (nextTanks.Count > 1)
 		{
-			texture2D.DrawFilledRectangle(new Rect(30f, 60f, 20f, 210f), (!flag) ? notResearchedLineColor : researchedLineColor);
-			DrawLine(0, texture2D, flag, nextTanks[1]);
+			texture2D.DrawFilledRectangle(new Rect(30f, 60f, 20f, 210f), (!isResearched) ? notResearchedLineColor : researchedLineColor);
+			DrawLine(0, texture2D, isResearched, nextTanks[1]);
 		}
 		texture2D.Apply();
 		SetLinksTexture(texture2D);
@@ -533,13 +532,13 @@ public class ResearchMenu : UIMenu
 	private void UpdateActionPanel()
 	{
 		ResearchState state = ResearchService.Instance.GetState(selectedResearch);
-		bool flag = true;
+		bool canBuy = true;
 		if (selectedResearch.upgradeId == 0)
 		{
 			DefaultUnit defaultUnit = Query.instance.GetDefaultUnit(selectedResearch.unitId);
 			if (defaultUnit.IsElite() && (int)Query.instance.CurrentUser.Tier < defaultUnit.tier)
 			{
-				flag = false;
+				canBuy = false;
 			}
 		}
 		speedUpButton.gameObject.SetActive(state == ResearchState.Researching);
@@ -547,19 +546,19 @@ public class ResearchMenu : UIMenu
 		buyButton.gameObject.SetActive(state == ResearchState.Researched && selectedResearch.upgradeId == 0);
 		hangarButton.gameObject.SetActive(state == ResearchState.Researched && selectedResearch.upgradeId > 0);
 		researchButton.isEnabled = true;
-		buyButton.isEnabled = flag;
+		buyButton.isEnabled = canBuy;
 		UpdateResearchProgress();
 	}
 
 	private void UpdateResearchProgress()
 	{
 		ResearchState state = ResearchService.Instance.GetState(selectedResearch);
-		double num = (double)ResearchService.Instance.GetResearchTimeLeft(selectedResearch) / 1000.0;
+		double secondsLeft = ResearchService.Instance.GetResearchTimeLeft(selectedResearch) / 1000.0;
 		actionTitleLabel.color = ((state != ResearchState.Researching) ? new Color32(136, 162, 55, byte.MaxValue) : new Color32(254, 229, 169, byte.MaxValue));
 		if (selectedResearch.upgradeId == 0)
 		{
-			actionTitleLabel.text = ((state != ResearchState.Researching) ? ((state == ResearchState.Available) ? Utility.TimeUtility.FormatTimeShort((double)GetResearchTimeFromReqs(tankReqs)) : (Localization.Get("researchMenu.hangarSlots") + " " + Query.instance.GetHangar().Length + "/" + Query.instance.GetHangarSlots().Count)) : Utility.TimeUtility.FormatTimeShort(num));
-			researchProgress.value = ((state != ResearchState.Researching) ? 0f : (1f - (float)num / (float)GetResearchTimeFromReqs(tankReqs)));
+			actionTitleLabel.text = ((state != ResearchState.Researching) ? ((state == ResearchState.Available) ? Utility.TimeUtility.FormatTimeShort((double)GetResearchTimeFromReqs(tankReqs)) : (Localization.Get("researchMenu.hangarSlots") + " " + Query.instance.GetHangar().Length + "/" + Query.instance.GetHangarSlots().Count)) : Utility.TimeUtility.FormatTimeShort(secondsLeft));
+			researchProgress.value = ((state != ResearchState.Researching) ? 0f : (1f - (float)secondsLeft / (float)GetResearchTimeFromReqs(tankReqs)));
 		}
 		else
 		{
@@ -678,9 +677,9 @@ public class ResearchMenu : UIMenu
 	public void Update()
 	{
 		fxUpdateTime += Time.deltaTime;
-		if (fxUpdateTime >= 0.5f)
+		if (fxUpdateTime >= fxUpdateFrequency)
 		{
-			fxUpdateTime -= 0.5f;
+			fxUpdateTime -= fxUpdateFrequency;
 			if (selectedResearch != null && selectedResearch.upgradeId == 0)
 			{
 				UpdateResearchProgress();
