@@ -77,7 +77,7 @@ public class FillFuelPopup : UIMenu
 		int price = GetFuelPrice();
 		if (Query.instance.CurrentUser.gold < price)
 		{
-			DialogScreen.Show(string.Format(Localization.Get("ERRINSUFFICIENTRESOURCES_PARAM"), (object)Query.instance.PreparePriceDataStringParameters(price, 0)),
+			DialogScreen.Show(string.Format(Localization.Get("ERRINSUFFICIENTRESOURCES_PARAM"), Query.instance.PreparePriceDataStringParameters(price, 0)),
 				Localization.Get("ACTION"),
 				() =>
 				{
@@ -98,7 +98,7 @@ public class FillFuelPopup : UIMenu
 		int price = GetEventFuelPrice();
 		if (Query.instance.CurrentUser.gold < price)
 		{
-			DialogScreen.Show(string.Format(Localization.Get("ERRINSUFFICIENTRESOURCES_PARAM"), (object)Query.instance.PreparePriceDataStringParameters(price, 0)),
+			DialogScreen.Show(string.Format(Localization.Get("ERRINSUFFICIENTRESOURCES_PARAM"), Query.instance.PreparePriceDataStringParameters(price, 0)),
 				Localization.Get("ACTION"),
 				() =>
 				{
@@ -150,11 +150,11 @@ public class FillFuelPopup : UIMenu
 		int currentFuel = Query.instance.GetFuel(Tanks.BuildingType.HeadQuarters);
 		int numberFueltoFull = Query.instance.GetLimitFuel() - currentFuel;
 		
-		double resurceCountForFreeAds = Math.Ceiling(Query.instance.GetLimitFuel()*0.34);
+		double fuelForAds = Math.Ceiling(Query.instance.GetLimitFuel()*0.34);
 		
-		labelFuelAddByFreeRestore.text = string.Format(Localization.Get("buyFuelPopup.labelRestore"), (object)resurceCountForFreeAds);
-		labelFuelAddByRestore.text = string.Format(Localization.Get("buyFuelPopup.labelRestore"), (object)(numberFueltoFull));
-			labelFuelAddByVipRestore.text = string.Format(Localization.Get("buyFuelPopup.labelRestore"), (object)(numberFueltoFull));
+		labelFuelAddByFreeRestore.text = string.Format(Localization.Get("buyFuelPopup.labelRestore"), fuelForAds);
+		labelFuelAddByRestore.text = string.Format(Localization.Get("buyFuelPopup.labelRestore"), numberFueltoFull);
+		labelFuelAddByVipRestore.text = string.Format(Localization.Get("buyFuelPopup.labelRestore"), numberFueltoFull);
 
 		labelPrice.text = string.Format("{0}", GetFuelPrice());
 		
@@ -191,9 +191,9 @@ public class FillFuelPopup : UIMenu
         int currentFuel = Query.instance.GetFuel(Tanks.BuildingType.EventTower);
         int numberFueltoFull = Query.instance.LimitEventFuel - currentFuel;
 
-		labelFuelAddByFreeRestore.text = string.Format(Localization.Get("buyFuelPopup.labelRestore"), (object)(Query.instance.LimitEventFuel * 0.5f));
-		labelFuelAddByRestore.text = string.Format(Localization.Get("buyFuelPopup.labelRestore"), (object)(numberFueltoFull));
-		labelFuelAddByVipRestore.text = string.Format(Localization.Get("buyFuelPopup.labelRestore"), (object)(numberFueltoFull));
+		labelFuelAddByFreeRestore.text = string.Format(Localization.Get("buyFuelPopup.labelRestore"), Query.instance.LimitEventFuel * 0.5f);
+		labelFuelAddByRestore.text = string.Format(Localization.Get("buyFuelPopup.labelRestore"), numberFueltoFull);
+		labelFuelAddByVipRestore.text = string.Format(Localization.Get("buyFuelPopup.labelRestore"), numberFueltoFull);
 		labelPrice.text = string.Format("{0}", GetEventFuelPrice());
 		
 		btnRestoreFree.onClick = new List<EventDelegate>{ new EventDelegate(this, "OnBtnClickRestoreEventFuelForAds") };
