@@ -38,25 +38,25 @@ public class TutorElements : MonoBehaviour
 			Vector3 position = Camera.main.WorldToScreenPoint(_point);
 			float height = container.height;
 			float width = container.width;
-			float num = Screen.width;
-			float num2 = Screen.height;
-			float num3 = num2 / 100f;
-			float num4 = height / 100f;
-			float num5 = num / 100f;
-			float num6 = width / 100f;
-			position.y = -(num2 - position.y) / num3 * num4;
-			position.x = position.x / num5 * num6;
+			float screenWidth = Screen.width;
+			float screenHeight = Screen.height;
+			float screenHeightPercent = screenHeight / 100f;
+			float heightPercent = height / 100f;
+			float screenWidthPercent = screenWidth / 100f;
+			float widthPercent = width / 100f;
+			position.y = -(screenHeight - position.y) / screenHeightPercent * heightPercent;
+			position.x = position.x / screenWidthPercent * widthPercent;
 			position.z = 0f;
 			pointer.localPosition = position;
 		}
 		if (_ripplePlay)
 		{
-			if (Time.realtimeSinceStartup > startTimeRipple + 0.5f)
+			if (Time.realtimeSinceStartup > startTimeRipple + rippleTime)
 			{
 				startTimeRipple = Time.realtimeSinceStartup;
 				return;
 			}
-			rippleScale = Mathf.Lerp(0f, 1f, (Time.realtimeSinceStartup - startTimeRipple) / 0.5f);
+			rippleScale = Mathf.Lerp(0f, 1f, (Time.realtimeSinceStartup - startTimeRipple) / rippleTime);
 			ripple.transform.localScale = new Vector3(rippleScale, rippleScale, rippleScale);
 			ripple.alpha = 1f - rippleScale / 2f;
 		}
