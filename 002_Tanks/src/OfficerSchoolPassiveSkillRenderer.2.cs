@@ -38,12 +38,12 @@ public class OfficerSchoolPassiveSkillRenderer : MonoBehaviour
 		this.onClick = onClick;
 		this.skillIndex = skillIndex;
 		int skillLevelByIndex = crew.GetSkillLevelByIndex(skillIndex);
-		bool flag = CrewService.Instance.IsSkillMaxUpgraded(skillIndex, skillLevelByIndex);
-		bool flag2 = skillLevelByIndex < 1;
-		bool flag3 = !flag && crew.level >= CrewService.Instance.GetSkillRequirement(skillIndex, skillLevelByIndex + 1).crewLevel;
+		bool isMaxLevel = CrewService.Instance.IsSkillMaxUpgraded(skillIndex, skillLevelByIndex);
+		bool isLocked = skillLevelByIndex < 1;
+		bool canImprove = !isMaxLevel && crew.level >= CrewService.Instance.GetSkillRequirement(skillIndex, skillLevelByIndex + 1).crewLevel;
 		levelLabel.text = skillLevelByIndex.ToString();
-		levelLabel.gameObject.SetActive(!flag2);
-		lockIcon.gameObject.SetActive(flag2);
+		levelLabel.gameObject.SetActive(!isLocked);
+		lockIcon.gameObject.SetActive(isLocked);
 		Skills skillByIndex = crew.GetSkillByIndex(skillIndex);
 		icon.spriteName = skillByIndex.name;
 		nameLabel.text = Localization.Get("skill_" + skillByIndex.name);
@@ -64,9 +64,9 @@ public class OfficerSchoolPassiveSkillRenderer : MonoBehaviour
 			statNames[1].text = Localization.Get("skillParam_" + skillByIndex.param2);
 			statValues[1].text = ((!(skillByIndex.value2 >= 0.0)) ? skillByIndex.value2.ToString() : ("+" + skillByIndex.value2));
 		}
-		activeButton.gameObject.SetActive(flag3);
-		inactiveButton.gameObject.SetActive(!flag3);
-		topLevelReqLabel.text = buttonLevelReqLabel.text = ((!flag) ? ((!flag3) ? string.Format(Localization.Get("officerSchool.skillReqLevel"), CrewService.Instance.GetSkillRequirement(skillIndex, skillLevelByIndex + 1).crewLevel) : Localization.Get("IMPROVE")) : Localization.Get("officerSchool.skillMaxLevel"));
+		activeButton.gameObject.SetActive(canImprove);
+		inactiveButton.gameObject.SetActive(!canImprove);
+		topLevelReqLabel.text = buttonLevelReqLabel.text = ((!isMaxLevel) ? ((!canImprove) ? string.Format(Localization.Get("officerSchool.skillReqLevel"), CrewService.Instance.GetSkillRequirement(skillIndex, skillLevelByIndex + 1).crewLevel) : Localization.Get("IMPROVE")) : Localization.Get("officerSchool.skillMaxLevel"));
 		topLevelReqLabel.gameObject.SetActive(isSmallView);
 	}
 
