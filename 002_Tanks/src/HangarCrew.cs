@@ -88,10 +88,10 @@ public class HangarCrew : MonoBehaviour
 		{
 			crew.onChanged += CrewChanged;
 		}
-		UIToggle component = GetComponent<UIToggle>();
-		if (component != null)
+		UIToggle toggle = GetComponent<UIToggle>();
+		if (toggle != null)
 		{
-			component.value = isSelected;
+			toggle.value = isSelected;
 		}
 		CrewChanged();
 	}
@@ -126,13 +126,13 @@ public class HangarCrew : MonoBehaviour
 	private void DrawAbilities()
 	{
 		BattleWound battleWound = ((crew.wounds.Count <= 0) ? null : crew.wounds[0]);
-		Skills skill = Query.instance.GetSkill(crew.eliteSkillId, (crew.eliteSkilllvl <= 0) ? 1 : crew.eliteSkilllvl);
-		passiveSkills[0].SetData((skill == null) ? "no_skill_01" : skill.name, crew.eliteSkilllvl, true, battleWound != null && battleWound.IsSkillDisabled(5), delegate
+		Skills eliteSkill = Query.instance.GetSkill(crew.eliteSkillId, (crew.eliteSkilllvl <= 0) ? 1 : crew.eliteSkilllvl);
+		passiveSkills[0].SetData((eliteSkill == null) ? "no_skill_01" : eliteSkill.name, crew.eliteSkilllvl, true, battleWound != null && battleWound.IsSkillDisabled(5), delegate
 		{
 			OnSkillClick(crew.eliteSkillId, crew.eliteSkilllvl, 1);
 		});
-		Skills skill2 = Query.instance.GetSkill(crew.skillId1, (crew.skilllvl1 <= 0) ? 1 : crew.skilllvl1);
-		passiveSkills[1].SetData((skill2 == null) ? "no_skill_01" : skill2.name, crew.skilllvl1, false, battleWound != null && battleWound.IsSkillDisabled(1), delegate
+		Skills skill1 = Query.instance.GetSkill(crew.skillId1, (crew.skilllvl1 <= 0) ? 1 : crew.skilllvl1);
+		passiveSkills[1].SetData((skill1 == null) ? "no_skill_01" : skill1.name, crew.skilllvl1, false, battleWound != null && battleWound.IsSkillDisabled(1), delegate
 		{
 			OnSkillClick(crew.skillId1, crew.skilllvl1, 1);
 		});
@@ -151,8 +151,8 @@ public class HangarCrew : MonoBehaviour
 		{
 			OnSkillClick(crew.skillId5, crew.skilllvl5, 5);
 		});
-		Skills skill6 = Query.instance.GetSkill(crew.skillId2, 2);
-		activeSkillIcon.spriteName = ((skill6 == null) ? "no_skill_01" : skill6.name);
+		Skills activeSkill = Query.instance.GetSkill(crew.skillId2, 2);
+		activeSkillIcon.spriteName = ((activeSkill == null) ? "no_skill_01" : activeSkill.name);
 		activeSkillLevel.text = string.Empty + crew.skilllvl2;
 		activeSkillWoundLayer.gameObject.SetActive(battleWound != null && battleWound.type == WoundType.Heavy);
 		activeSkillIcon.alpha = ((crew.skilllvl2 <= 0) ? 0.3f : 1f);
@@ -176,13 +176,12 @@ public class HangarCrew : MonoBehaviour
 
 	public static string GetTimeLeft(double ms)
 	{
-		long num = (long)(ms / 1000.0);
-		long num2 = num / 3600;
-		num -= num2 * 3600;
-		long num3 = num / 60;
-		num -= num3 * 60;
-		long num4 = num;
-		return ((num2 <= 0) ? string.Empty : (num2 + ":")) + ((num3 >= 10) ? string.Empty : "0") + num3 + ":" + ((num4 >= 10) ? string.Empty : "0") + num4;
+		long seconds = (long)(ms / 1000.0);
+		long hours = seconds / 3600;
+		seconds -= hours * 3600;
+		long minutes = seconds / 60;
+		seconds -= minutes * 60;
+		return ((hours <= 0) ? string.Empty : (hours + ":")) + ((minutes >= 10) ? string.Empty : "0") + minutes + ":" + ((seconds >= 10) ? string.Empty : "0") + seconds;
 	}
 
 	public void ProcessSelection(int selectedId, bool cancelSelection)
@@ -200,9 +199,9 @@ public class HangarCrew : MonoBehaviour
 	public void Update()
 	{
 		fxUpdateTime += Time.deltaTime;
-		if (fxUpdateTime >= 0.5f)
+		if (fxUpdateTime >= fxUpdateFrequency)
 		{
-			fxUpdateTime -= 0.5f;
+			fxUpdateTime -= fxUpdateFrequency;
 			UpdateWounds();
 		}
 	}
