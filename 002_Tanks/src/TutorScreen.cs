@@ -110,22 +110,22 @@ public class TutorScreen : MonoBehaviour
 			{
 				ShowNextMessage();
 			}
-			double num = getTime();
-			double num2 = timeEnd - timeStart;
-			double num3 = (num - timeStart) / ((!(num2 <= 0.0)) ? num2 : 1.0);
+			double now = getTime();
+			double duration = timeEnd - timeStart;
+			double progress = (now - timeStart) / ((!(duration <= 0.0)) ? duration : 1.0);
 			if (messageToShow.Length > 0)
 			{
-				int num4 = Mathf.Clamp((int)((double)messageToShow.Length * num3), 1, messageToShow.Length);
-				message.text = messageToShow.Substring(0, num4);
+				int shownLength = Mathf.Clamp((int)((double)messageToShow.Length * progress), 1, messageToShow.Length);
+				message.text = messageToShow.Substring(0, shownLength);
 			}
 			else
 			{
 				Debug.Log("Trouble with text");
 			}
-			if (!(num3 < 1.0))
+			if (!(progress < 1.0))
 			{
 				state = TutorMessageState.Waiting;
-				timeToShowNext = num + 2.0;
+				timeToShowNext = now + TimeBetweenMessages;
 				avatarAnimator.SetBool("talking", false);
 				avatarAnimator.SetBool("waving", false);
 				return;
@@ -184,7 +184,7 @@ public class TutorScreen : MonoBehaviour
 	public void reanchorText(string messagetocheck, string endtext = "")
 	{
 		message.text = messagetocheck;
-		if (message.height < 80.0)
+		if (message.height < RecommendedSpeechHeight)
 		{
 			background.bottomAnchor.Set(avatarIcon.transform, 0f, 0f);
 		}
@@ -207,7 +207,7 @@ public class TutorScreen : MonoBehaviour
 			avatar.collider.enabled = true;
 			timeStart = getTime();
 			messageToShow = Localization.Get(messageOut);
-			timeEnd = timeStart + messageToShow.Length / 50.0;
+			timeEnd = timeStart + messageToShow.Length / SymbolsPerSecond;
 			reanchorText(messageToShow);
 			state = TutorMessageState.Printing;
 			avatarAnimator.SetBool("talking", true);
