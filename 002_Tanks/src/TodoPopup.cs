@@ -108,28 +108,28 @@ public class TodoPopup : UIMenu
 
 	private void FillToDoTab()
 	{
-		int num = TodoService.Instance.CalculateUserTodoObjectivePoints();
+		int points = TodoService.Instance.CalculateUserTodoObjectivePoints();
 		int todoMaxDailyPoints = TodoService.Instance.GetTodoMaxDailyPoints();
-		int index = 0;
+		int reachedIndex = 0;
 		GameObject item;
-		for (int i = 0; i < 4 && i < settings.rewards.Count; i++)
+		for (int i = 0; i < KEYSTONE_COUNT && i < settings.rewards.Count; i++)
 		{
 			item = NGUITools.AddChild(keystoneContainers[i].gameObject, keystonePrefab);
 			NGUIToolsExt.BringForwardInParent(keystoneContainers[i].gameObject, item);
 			keystoneRenderers[i] = item.GetComponent<TodoKeystoneRenderer>();
-			keystoneRenderers[i].SetData(settings.rewards[i].rewards, i, settings.rewards[i].points, num, TodoService.Instance.IsTodoRewardClaimed(i));
-			if (num >= settings.rewards[i].points)
+			keystoneRenderers[i].SetData(settings.rewards[i].rewards, i, settings.rewards[i].points, points, TodoService.Instance.IsTodoRewardClaimed(i));
+			if (points >= settings.rewards[i].points)
 			{
-				index = i;
+				reachedIndex = i;
 			}
 		}
-		pointsLabel.text = num.ToString();
-		float num2 = 0.25f;
-		float num3 = (float)(index + 1) * num2;
-		int num4 = num - settings.rewards[index].points;
-		float num5 = ((index + 1 < 4 && index + 1 < settings.rewards.Count) ? ((float)num4 / (float)(settings.rewards[index + 1].points - settings.rewards[index].points) * num2) : 0f);
-		progress.transform.localScale = new Vector3(Mathf.Clamp01(num3 + num5), 1f, 1f);
-		progress2.transform.localScale = new Vector3(((num > 100) ? ((float)(num - 100) / (float)(todoMaxDailyPoints - 100)) : 0f), 1f, 1f);
+		pointsLabel.text = points.ToString();
+		float keystoneShare = 0.25f;
+		float reachedProgress = (float)(reachedIndex + 1) * keystoneShare;
+		int pointsPastReached = points - settings.rewards[reachedIndex].points;
+		float partialProgress = ((reachedIndex + 1 < KEYSTONE_COUNT && reachedIndex + 1 < settings.rewards.Count) ? ((float)pointsPastReached / (float)(settings.rewards[reachedIndex + 1].points - settings.rewards[reachedIndex].points) * keystoneShare) : 0f);
+		progress.transform.localScale = new Vector3(Mathf.Clamp01(reachedProgress + partialProgress), 1f, 1f);
+		progress2.transform.localScale = new Vector3(((points > 100) ? ((float)(points - 100) / (float)(todoMaxDailyPoints - 100)) : 0f), 1f, 1f);
 		Dictionary<int, TodoObjective> todoObjectiveSettings = TodoService.Instance.GetTodoObjectiveSettings();
 		foreach (TodoObjective value in todoObjectiveSettings.Values)
 		{
