@@ -47,17 +47,17 @@ public class MailPopup : UIMenu
 
 	public static MailPopup Show()
 	{
-		GameObject gameObject = UIMenu.Create<UIRoot, MailPopup>("GUI/popups/mailbox/MailPopup", new Vector4?(Vector4.zero), true);
+		GameObject gameObject = UIMenu.Create<UIRoot, MailPopup>("GUI/popups/mailbox/MailPopup", Vector4.zero, true);
 		MailPopup component = gameObject.GetComponent<MailPopup>();
-		component.Init(new Action(component.SetData));
+		component.Init(component.SetData);
 		return component;
 	}
 
 	public static MailPopup Show(string battleTag)
 	{
-		GameObject gameObject = UIMenu.Create<UIRoot, MailPopup>("GUI/popups/mailbox/MailPopup", new Vector4?(Vector4.zero), true);
+		GameObject gameObject = UIMenu.Create<UIRoot, MailPopup>("GUI/popups/mailbox/MailPopup", Vector4.zero, true);
 		MailPopup component = gameObject.GetComponent<MailPopup>();
-		component.Init(new Action(component.SetData));
+		component.Init(component.SetData);
 		component.ShowNewMail();
 		component.battleTagLabel.text = battleTag;
 		return component;
@@ -109,7 +109,7 @@ public class MailPopup : UIMenu
 		for (int i = (mailboxItems != null) ? (mailboxItems.Count - 1) : -1; i >= 0; i--)
 		{
 			GameObject gameObject = NGUITools.AddChild(this.mailTable.gameObject, this.mailPrefab);
-			gameObject.GetComponent<MailRenderer>().SetData(mailboxItems[i], false, new Action<MailboxItem>(this.OnMailSelect));
+			gameObject.GetComponent<MailRenderer>().SetData(mailboxItems[i], false, this.OnMailSelect);
 		}
 		this.mailTable.Reposition();
 		this.mailListScrollView.ResetPosition();
@@ -124,11 +124,11 @@ public class MailPopup : UIMenu
 			{
 				this.ShowMailList(false);
 			});
-			Action action = null;
-			Action action2 = null;
+			Action button1Action = null;
+			Action button2Action = null;
 			if (this.selectedMail.type == MailType.News)
 			{
-				action = delegate()
+				button1Action = delegate()
 				{
 					this.DeleteMail();
 					this.ShowMailList(false);
@@ -136,16 +136,16 @@ public class MailPopup : UIMenu
 			}
 			if (this.selectedMail.rewards != null && this.selectedMail.rewards.Length > 0)
 			{
-				action = new Action(this.ClaimReward);
+				button1Action = this.ClaimReward;
 			}
 			if (this.selectedMail.type == MailType.UserMessage)
 			{
-				action = delegate()
+				button1Action = delegate()
 				{
 					this.ShowNewMail();
 					this.battleTagLabel.text = TriHex.GetCode(this.selectedMail.sender.id);
 				};
-				action2 = delegate()
+				button2Action = delegate()
 				{
 					this.DeleteMail();
 					this.ShowMailList(false);
@@ -153,7 +153,7 @@ public class MailPopup : UIMenu
 			}
 			if (this.selectedMail.type == MailType.ClanMessage)
 			{
-				action = delegate()
+				button1Action = delegate()
 				{
 					this.DeleteMail();
 					this.ShowMailList(false);
@@ -161,7 +161,7 @@ public class MailPopup : UIMenu
 			}
 			if (this.selectedMail.type == MailType.ClanInvite)
 			{
-				action = delegate()
+				button1Action = delegate()
 				{
 					ActionScreen.Show(Localization.Get("WAIT"), string.Empty, string.Empty);
 					ClanService.Instance.RespondInvite(this.selectedMail.clan.id, this.selectedMail.id, true, delegate
@@ -171,7 +171,7 @@ public class MailPopup : UIMenu
 						this.OnComplete();
 					}, null, null, null);
 				};
-				action2 = delegate()
+				button2Action = delegate()
 				{
 					ActionScreen.Show(Localization.Get("WAIT"), string.Empty, string.Empty);
 					ClanService.Instance.RespondInvite(this.selectedMail.clan.id, this.selectedMail.id, false, delegate
@@ -182,7 +182,7 @@ public class MailPopup : UIMenu
 					}, null, null, null);
 				};
 			}
-			this.selectedMailBodyRenderer.SetData(this.selectedMail, action, action2);
+			this.selectedMailBodyRenderer.SetData(this.selectedMail, button1Action, button2Action);
 		}
 		this.selectedMailTable.Reposition();
 	}
@@ -197,7 +197,7 @@ public class MailPopup : UIMenu
 	private void ClaimReward()
 	{
 		ActionScreen.Show(Localization.Get("WAIT"), string.Empty, string.Empty);
-		MailService.Instance.ClaimReward(this.selectedMail, new Action(this.OnComplete), new Action<Bonus[]>(this.OnClaimRewardSuccess), new Action<RequestResult>(this.OnError), null);
+		MailService.Instance.ClaimReward(this.selectedMail, this.OnComplete, this.OnClaimRewardSuccess, this.OnError, null);
 	}
 
 	private void OnClaimRewardSuccess(Bonus[] items)
@@ -209,7 +209,7 @@ public class MailPopup : UIMenu
 	private void DeleteMail()
 	{
 		ActionScreen.Show(Localization.Get("WAIT"), string.Empty, string.Empty);
-		MailService.Instance.DeleteMail(this.selectedMail.id, new Action(this.OnComplete), new Action(this.OnDeleteSuccess), new Action<RequestResult>(this.OnError), null);
+		MailService.Instance.DeleteMail(this.selectedMail.id, this.OnComplete, this.OnDeleteSuccess, this.OnError, null);
 	}
 
 	private void OnDeleteSuccess()
@@ -236,7 +236,7 @@ public class MailPopup : UIMenu
 			return;
 		}
 		ActionScreen.Show(Localization.Get("WAIT"), string.Empty, string.Empty);
-		MailService.Instance.UserMessage(TriHex.GetNumber(this.battleTagLabel.text), this.subjectLabel.text, this.contentLabel.text, new Action(this.OnComplete), new Action<RequestResult>(this.OnSendMailSuccess), new Action<RequestResult>(this.OnError), null);
+		MailService.Instance.UserMessage(TriHex.GetNumber(this.battleTagLabel.text), this.subjectLabel.text, this.contentLabel.text, this.OnComplete, this.OnSendMailSuccess, this.OnError, null);
 	}
 
 	private void OnSendMailSuccess(RequestResult result)
