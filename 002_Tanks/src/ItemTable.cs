@@ -128,10 +128,10 @@ public class ItemTable : MonoBehaviour
 
 	private void SetIndex(bool isRight)
 	{
-		Vector3 vector = mLocalPosition - mTrans.localPosition;
-		float num = Mathf.Round(vector.x / cellWidth);
-		int num2 = currentIndex;
-		currentIndex = (int)num;
+		Vector3 shift = mLocalPosition - mTrans.localPosition;
+		float nearestIndex = Mathf.Round(shift.x / cellWidth);
+		int previousIndex = currentIndex;
+		currentIndex = (int)nearestIndex;
 		if (currentIndex >= cellTotal)
 		{
 			currentIndex = cellTotal - 1;
@@ -142,11 +142,10 @@ public class ItemTable : MonoBehaviour
 		}
 		if (isRight)
 		{
-			int num3 = cellTotal - 1 - rightConstraint;
-			int num4 = (currentIndex <= num3) ? currentIndex : num3;
-			currentIndex = num4;
+			int maxIndex = cellTotal - 1 - rightConstraint;
+			currentIndex = (currentIndex <= maxIndex) ? currentIndex : maxIndex;
 		}
-		OnUpdateIndex(num2);
+		OnUpdateIndex(previousIndex);
 	}
 
 	private void SetPosition(bool isMotion)
@@ -205,10 +204,9 @@ public class ItemTable : MonoBehaviour
 	{
 		mTrans = base.transform;
 		items = base.gameObject.GetComponentsInChildren<UIItemTableItem>();
-		UIItemTableItem[] array = items;
-		foreach (UIItemTableItem uIItemTableItem in array)
+		foreach (UIItemTableItem item in items)
 		{
-			uIItemTableItem.downScale = downScale;
+			item.downScale = downScale;
 		}
 
         SetPosition(true);
