@@ -150,7 +150,7 @@ public partial class RTMTankRenderer : MonoBehaviour
 		if (!tank.dead)
 		{
 			hitSprite.gameObject.SetActive(true);
-			hitSpriteHideTime = Time.time + 1f;
+			hitSpriteHideTime = Time.time + HIT_SHOW_TIME;
 			hitSprite.color = ((!miss) ? hitColor : missColor);
 		}
 	}
@@ -176,16 +176,15 @@ public partial class RTMTankRenderer : MonoBehaviour
 
 	private void TankChanged()
 	{
-		string text = tank.tower.hangarUnit.GetName(".shortName");
-		labelName.text = text.Substring(0, Mathf.Min(11, text.Length));
-		UILabel uILabel = labelName;
-		uILabel.text += ((text.Length > 11) ? "..." : string.Empty);
+		string shortName = tank.tower.hangarUnit.GetName(".shortName");
+		labelName.text = shortName.Substring(0, Mathf.Min(TankNameMaxLength, shortName.Length));
+		labelName.text += ((shortName.Length > TankNameMaxLength) ? "..." : string.Empty);
 		iconTank.spriteName = Tanks.TankTypeIcon.GetIcon(tank.tower.tankType);
-		float hP = tank.tower.HPAttribute.HP;
+		float currentHP = tank.tower.HPAttribute.HP;
 		float fullHP = tank.tower.HPAttribute.fullHP;
-		float num = Mathf.Clamp01(Math.Min(1f, 1f - hP / fullHP));
-		healthbar.transform.localScale = new Vector3(num, 1f, 1f);
-		hp.text = hP + "/" + fullHP;
+		float damageFraction = Mathf.Clamp01(Math.Min(1f, 1f - currentHP / fullHP));
+		healthbar.transform.localScale = new Vector3(damageFraction, 1f, 1f);
+		hp.text = currentHP + "/" + fullHP;
 		if (disabledTank)
 		{
 			activeState.SetActive(true);
@@ -281,7 +280,7 @@ public partial class RTMTankRenderer : MonoBehaviour
 		if (hitSpriteHideTime != 0f && Time.time < hitSpriteHideTime)
 		{
 			calcHitColor = hitSprite.color;
-			calcHitColor.a = 0.6f * (Mathf.Clamp(hitSpriteHideTime - Time.time, 0f, 1f) / 1f);
+			calcHitColor.a = HIT_SHOW_ALPHA * (Mathf.Clamp(hitSpriteHideTime - Time.time, 0f, HIT_SHOW_TIME) / HIT_SHOW_TIME);
 			hitSprite.color = calcHitColor;
 		}
 		else
@@ -294,14 +293,14 @@ public partial class RTMTankRenderer : MonoBehaviour
 			return;
 		}
 		UnitTower tower2 = tank.tower;
-		bool num = tank.tower.HasAmmo();
-		float num2 = tower2.GetReloadProgress();
-		if (!(num2 < 1f))
+		bool hasAmmo = tank.tower.HasAmmo();
+		float reloadProgress = tower2.GetReloadProgress();
+		if (!(reloadProgress < 1f))
 		{
-			num2 = tower2.GetShootProgress();
+			reloadProgress = tower2.GetShootProgress();
 		}
-		reloadTint.transform.localScale = ((!num) ? new Vector3(1f, 0f, 1f) : new Vector3(1f, Math.Min(1f, num2), 1f));
-		if (shouldCheckIfEnoughAmmo && !num)
+		reloadTint.transform.localScale = ((!hasAmmo) ? new Vector3(1f, 0f, 1f) : new Vector3(1f, Math.Min(1f, reloadProgress), 1f));
+		if (shouldCheckIfEnoughAmmo && !hasAmmo)
 		{
 			shouldCheckIfEnoughAmmo = false;
 			iconNotEnoughAmmo.gameObject.SetActive(true);
