@@ -133,9 +133,9 @@ public class BuildingPopup : UIMenu
 		statTitleLabel1.text = string.Format(Localization.Get("buildingPopup.level"), cb.bLevel);
 		statTitleLabel2.text = string.Format(Localization.Get("buildingPopup.level"), nb.bLevel);
 		actionLabel.text = Localization.Get((cb.bLevel <= 0) ? "buildingPopup.build" : "buildingPopup.upgrade");
-		bool flag = Query.instance.CurrentUser.IsZoneOpened(building.zone);
+		bool isZoneOpened = Query.instance.CurrentUser.IsZoneOpened(building.zone);
 		int campaignIdByZoneId = Query.instance.GetCampaignIdByZoneId(building.zone);
-		if (flag)
+		if (isZoneOpened)
 		{
 			upgradePriceLabel.text = nb.buildingPrice.ToString();
 			upgradeMoneyButtonContainer.gameObject.SetActive(true);
@@ -175,19 +175,19 @@ public class BuildingPopup : UIMenu
 
 	private void AddRequirements()
 	{
-		bool flag = nb.HQLevelReq <= GetHqLevel();
-		reqHQLevelLabel.color = ((!flag) ? new Color32(79, 9, 9, byte.MaxValue) : new Color32(136, 162, 55, byte.MaxValue));
+		bool hqLevelMet = nb.HQLevelReq <= GetHqLevel();
+		reqHQLevelLabel.color = ((!hqLevelMet) ? new Color32(79, 9, 9, byte.MaxValue) : new Color32(136, 162, 55, byte.MaxValue));
 		reqHQLevelLabel.text = string.Format(Localization.Get("buildingPopup.hqReq"), nb.HQLevelReq);
-		reqHQicon.spriteName = ((!flag) ? "req_cross_01" : "chekbox_02");
-		reqHQicon.color = ((!flag) ? new Color32(79, 9, 9, byte.MaxValue) : new Color32(136, 162, 55, byte.MaxValue));
+		reqHQicon.spriteName = ((!hqLevelMet) ? "req_cross_01" : "chekbox_02");
+		reqHQicon.color = ((!hqLevelMet) ? new Color32(79, 9, 9, byte.MaxValue) : new Color32(136, 162, 55, byte.MaxValue));
 		reqHQicon.MakePixelPerfect();
-		bool flag2 = Query.instance.CurrentUser.IsZoneOpened(building.zone);
+		bool isZoneOpened = Query.instance.CurrentUser.IsZoneOpened(building.zone);
 		int campaignIdByZoneId = Query.instance.GetCampaignIdByZoneId(building.zone);
 		reqCampaignLevelLabel.gameObject.SetActive(building.GetLevel() < 1);
-		reqCampaignLevelLabel.color = ((!flag2) ? new Color32(79, 9, 9, byte.MaxValue) : new Color32(136, 162, 55, byte.MaxValue));
+		reqCampaignLevelLabel.color = ((!isZoneOpened) ? new Color32(79, 9, 9, byte.MaxValue) : new Color32(136, 162, 55, byte.MaxValue));
 		reqCampaignLevelLabel.text = string.Format(Localization.Get("buildingPopup.campaignReq"), campaignIdByZoneId);
-		reqCampaignIcon.spriteName = ((!flag2) ? "req_cross_01" : "chekbox_02");
-		reqCampaignIcon.color = ((!flag2) ? new Color32(79, 9, 9, byte.MaxValue) : new Color32(136, 162, 55, byte.MaxValue));
+		reqCampaignIcon.spriteName = ((!isZoneOpened) ? "req_cross_01" : "chekbox_02");
+		reqCampaignIcon.color = ((!isZoneOpened) ? new Color32(79, 9, 9, byte.MaxValue) : new Color32(136, 162, 55, byte.MaxValue));
 		reqCampaignIcon.MakePixelPerfect();
 		if (building.IsUnderConstruction())
 		{
@@ -197,7 +197,7 @@ public class BuildingPopup : UIMenu
 		else
 		{
 			buildTime.gameObject.SetActive(true);
-			buildTime.text = BuildingHelper.FormatTime((double)nb.buildingTime * 60000.0);
+			buildTime.text = BuildingHelper.FormatTime(nb.buildingTime * 60000.0);
 			statusLabel.text = Localization.Get("buildingPopup.buildTime");
 		}
 	}
@@ -215,10 +215,10 @@ public class BuildingPopup : UIMenu
 		}
 		if (building.type == BuildingType.HeadQuarters)
 		{
-			Building buildingByLevel = Query.instance.GetBuildingByLevel(cb.bLevel, BuildingType.HQMoney);
-			Building buildingByLevel2 = Query.instance.GetBuildingByLevel(cb.bLevel, BuildingType.HQDetails);
-			Building trueConfig = BuildingHelper.GetTrueConfig(cb.bLevel, BuildingType.HQHangar);
-			Building trueConfig2 = BuildingHelper.GetTrueConfig(cb.bLevel, BuildingType.HQCrews);
+			Building currentMoney = Query.instance.GetBuildingByLevel(cb.bLevel, BuildingType.HQMoney);
+			Building currentDetails = Query.instance.GetBuildingByLevel(cb.bLevel, BuildingType.HQDetails);
+			Building currentHangar = BuildingHelper.GetTrueConfig(cb.bLevel, BuildingType.HQHangar);
+			Building currentCrews = BuildingHelper.GetTrueConfig(cb.bLevel, BuildingType.HQCrews);
 			Building nextMoney = null;
 			Building nextDetails = null;
 			Building nextHangar = null;
@@ -230,10 +230,10 @@ public class BuildingPopup : UIMenu
 				nextHangar = BuildingHelper.GetTrueConfig(nb.bLevel, BuildingType.HQHangar);
 				nextCrews = BuildingHelper.GetTrueConfig(nb.bLevel, BuildingType.HQCrews);
 			}
-			AddBuildingBonus(BuildingType.StorageMoney + "BuildingCapacityBonus", buildingByLevel.storageSize, (nextMoney != null) ? new int?(nextMoney.storageSize) : null);
-			AddBuildingBonus(BuildingType.StorageDetails + "BuildingCapacityBonus", buildingByLevel2.storageSize, (nextDetails != null) ? new int?(nextDetails.storageSize) : null);
-			AddBuildingBonus(BuildingType.Hangar + "BuildingCapacityBonus", trueConfig.storageSize, (nextHangar != null) ? new int?(nextHangar.storageSize) : null);
-			AddBuildingBonus(BuildingType.OfficerSchool + "BuildingCapacityBonus", trueConfig2.storageSize, (nextCrews != null) ? new int?(nextCrews.storageSize) : null);
+			AddBuildingBonus(BuildingType.StorageMoney + "BuildingCapacityBonus", currentMoney.storageSize, (nextMoney != null) ? new int?(nextMoney.storageSize) : null);
+			AddBuildingBonus(BuildingType.StorageDetails + "BuildingCapacityBonus", currentDetails.storageSize, (nextDetails != null) ? new int?(nextDetails.storageSize) : null);
+			AddBuildingBonus(BuildingType.Hangar + "BuildingCapacityBonus", currentHangar.storageSize, (nextHangar != null) ? new int?(nextHangar.storageSize) : null);
+			AddBuildingBonus(BuildingType.OfficerSchool + "BuildingCapacityBonus", currentCrews.storageSize, (nextCrews != null) ? new int?(nextCrews.storageSize) : null);
 		}
 		if (building.type == BuildingType.EventTower)
 		{
@@ -258,9 +258,9 @@ public class BuildingPopup : UIMenu
 		if (building != null && building.IsUnderConstruction())
 		{
 			fxUpdateTime += Time.deltaTime;
-			if (fxUpdateTime >= 0.5f)
+			if (fxUpdateTime >= fxUpdateFrequency)
 			{
-				fxUpdateTime -= 0.5f;
+				fxUpdateTime -= fxUpdateFrequency;
 				UpdateBuildProgress();
 			}
 		}
@@ -268,20 +268,20 @@ public class BuildingPopup : UIMenu
 
 	private void UpdateBuildProgress()
 	{
-		double num = building.SecondsLeftToNextLevel();
-		float value = 1f - (float)num / (float)(building.GetBuildingNextLevel().buildingTime * 60.0);
-		buildingProgressTimeLabel.text = BuildingHelper.FormatTime(num * 1000.0);
+		double secondsLeft = building.SecondsLeftToNextLevel();
+		float value = 1f - (float)secondsLeft / (float)(building.GetBuildingNextLevel().buildingTime * 60.0);
+		buildingProgressTimeLabel.text = BuildingHelper.FormatTime(secondsLeft * 1000.0);
 		buildingProgressBar.value = value;
 		finishPriceLabel.text = building.GetAccelerationPrice().ToString();
 	}
 
 	private int GetHqLevel()
 	{
-		foreach (UserBuilding userBuildingsByZone in Query.instance.GetUserBuildingsByZone(0))
+		foreach (UserBuilding userBuilding in Query.instance.GetUserBuildingsByZone(0))
 		{
-			if (userBuildingsByZone.type == BuildingType.HeadQuarters)
+			if (userBuilding.type == BuildingType.HeadQuarters)
 			{
-				return userBuildingsByZone.GetLevel();
+				return userBuilding.GetLevel();
 			}
 		}
 		return 0;
