@@ -40,7 +40,7 @@ public class TopPopup : UIMenu
 
     public void Awake()
     {
-        this.playersScrollView.onDragStarted = new UIScrollView.OnDragNotification(TopContextMenu.CloseInstance);
+        this.playersScrollView.onDragStarted = TopContextMenu.CloseInstance;
     }
 
     public void OnDestroy()
@@ -106,7 +106,7 @@ public class TopPopup : UIMenu
         for (int i = 0; i < this.playersList.Count; i++)
         {
             GameObject go = NGUITools.AddChild(this.playersTable.gameObject, this.playerItemPrefab);
-            go.GetComponent<TopPlayerRenderer>().SetData(i + 1, this.playersList[i], new Action<TopPlayerRenderer>(this.OnPlayerClick));
+            go.GetComponent<TopPlayerRenderer>().SetData(i + 1, this.playersList[i], this.OnPlayerClick);
         }
         if ((this.currentBattle != null) && (this.currentBattle.place != 0))
         {
@@ -122,7 +122,7 @@ public class TopPopup : UIMenu
                 go.GetComponent<TopPlayerRenderer>().SetSelected(true);
             }
         }
-        this.playersTable.onReposition = new UITable.OnReposition(this.playersScrollView.ResetPosition);
+        this.playersTable.onReposition = this.playersScrollView.ResetPosition;
         this.playersTable.Reposition();
     }
 
@@ -141,7 +141,7 @@ public class TopPopup : UIMenu
                 go.GetComponent<TopPlayerRenderer>().SetSelected(true);
             }
         }
-        this.deathMatchTable.onReposition = new UITable.OnReposition(this.deathMatchScrollView.ResetPosition);
+        this.deathMatchTable.onReposition = this.deathMatchScrollView.ResetPosition;
         this.deathMatchTable.Reposition();
     }
 
@@ -174,7 +174,7 @@ public class TopPopup : UIMenu
                 }
             }
         }
-        this.clanTable.onReposition = new UITable.OnReposition(this.clansScrollView.ResetPosition);
+        this.clanTable.onReposition = this.clansScrollView.ResetPosition;
         this.clanTable.Reposition();
     }
 
@@ -193,13 +193,13 @@ public class TopPopup : UIMenu
         {
             this.tournamentTable.GetChildList()[this.currentClan.place - 1].GetComponent<TopTournamentRenderer>().SetSelected(true);
         }
-        this.tournamentTable.onReposition = new UITable.OnReposition(this.tournamentScrollView.ResetPosition);
+        this.tournamentTable.onReposition = this.tournamentScrollView.ResetPosition;
         this.tournamentTable.Reposition();
     }
 
     public static TopPopup Show(List<Clan> clanList, List<UserBattle> userBattles, List<TournamentDivisionTop> tournamentDivisionTops, List<DeathMatchTop> deathMatchList, Clan currentClan, UserBattle currentBattle, int page = 1)
     {
-        GameObject g = UIMenu.Create<UIRoot, TopPopup>("GUI/popups/top/TopPopup", new Vector4?(Vector4.zero), true);
+        GameObject g = UIMenu.Create<UIRoot, TopPopup>("GUI/popups/top/TopPopup", Vector4.zero, true);
         TopPopup instance = g.GetComponent<TopPopup>();
         instance.clanList = clanList;
         instance.playersList = userBattles;
@@ -283,7 +283,7 @@ public class TopPopup : UIMenu
 
     public void OnPlayerSearchClick()
     {
-        TopSearchPopup.Show(new Action<string>(this.OnPlayerSearch), false);
+        TopSearchPopup.Show(this.OnPlayerSearch, false);
     }
 
     private void OnPlayerSearch(string battleTag)
@@ -311,7 +311,7 @@ public class TopPopup : UIMenu
 
     public void OnDivisionSearchClick()
     {
-        TopSearchPopup.Show(new Action<string>(this.OnDivisionSearch), true);
+        TopSearchPopup.Show(this.OnDivisionSearch, true);
     }
 
     private void OnDivisionSearch(string inputDivisionName)
