@@ -29,11 +29,11 @@ public class MailRenderer : MonoBehaviour
 	{
 		if (this.mail != null)
 		{
-			this.mail.onChange -= new Action(this.UpdateData);
+			this.mail.onChange -= this.UpdateData;
 		}
 		this.mail = mail;
 		this.onClick = onClick;
-		mail.onChange += new Action(this.UpdateData);
+		mail.onChange += this.UpdateData;
 		this.arrowImage.gameObject.SetActive(!isOpened);
 		this.arrowImage2.gameObject.SetActive(isOpened);
 		this.UpdateData();
@@ -63,7 +63,7 @@ public class MailRenderer : MonoBehaviour
 	{
 		if (this.mail != null)
 		{
-			this.mail.onChange -= new Action(this.UpdateData);
+			this.mail.onChange -= this.UpdateData;
 		}
 	}
 }
