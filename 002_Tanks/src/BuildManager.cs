@@ -280,20 +280,20 @@ public class BuildManager : MonoBehaviour
 
     public static Vector3 spawnSpotCoord;
 
-    public static Platform GetUserPlatform(_PlayerSide s, int num)
+    public static Platform GetUserPlatform(_PlayerSide side, int platformNum)
     {
-        GameObject[] platformsSide = s == _PlayerSide.SideA ? platformsSideA : platformsSideB;
+        GameObject[] platformsSide = side == _PlayerSide.SideA ? platformsSideA : platformsSideB;
         if (platformsSide == null || platformsSide.Length == 0)
         {
-            Debug.LogError("Check SpawnPoints! Side - " + s);
+            Debug.LogError("Check SpawnPoints! Side - " + side);
             return FindObjectOfType<Platform>();
         }
-        int num2 = 0;
-        if (num < platformsSide.Length)
+        int index = 0;
+        if (platformNum < platformsSide.Length)
         {
-            num2 = num;
+            index = platformNum;
         }
-        return platformsSide[num2].GetComponent<Platform>();
+        return platformsSide[index].GetComponent<Platform>();
     }
 
     public static void ClearBuildPoint()
@@ -697,8 +697,8 @@ public class BuildManager : MonoBehaviour
     public static Transform SpawnCPUUnitByName(string name, Vector3 pos, float rotY, TriggerClass.Side _TrSide, bool isBot)
     {
         //rotY 90grad = 90*Pi/180 = 1.57079633
-        bool IsEnemy = _TrSide == TriggerClass.Side.Enemy;
-        _PlayerSide side = IsEnemy ? _PlayerSide.SideB : _PlayerSide.SideA;
+        bool isEnemy = _TrSide == TriggerClass.Side.Enemy;
+        _PlayerSide side = isEnemy ? _PlayerSide.SideB : _PlayerSide.SideA;
         HangarUnit hangarUnit = GetHangarUnitByName(name);
         if (hangarUnit == null)
         {
@@ -720,15 +720,14 @@ public class BuildManager : MonoBehaviour
             tower.userID = -1;
             tower.ApplyCrewStats();
             UnitBattleResult unitBattleResult = new UnitBattleResult(name, -1, 100, 100, 1, 1, 0, 0, 0, 0, 0, 0, 0, 0, TankType.Car, -1, string.Empty, 0);
-            NetworkMenu.BattleResults[!IsEnemy ? 0 : 1].units.Add(unitBattleResult);
-            unitBattleResult.currUser = NetworkMenu.BattleResults[!IsEnemy ? 0 : 1];
+            NetworkMenu.BattleResults[!isEnemy ? 0 : 1].units.Add(unitBattleResult);
+            unitBattleResult.currUser = NetworkMenu.BattleResults[!isEnemy ? 0 : 1];
             tower.currentResultUnit = unitBattleResult;
             return tower.transform;
         }
         else
         {
-            Transform t = SpawnCPU(hangarUnit.unit.name, pos, Quaternion.EulerAngles(0, rotY * Mathf.PI / 180, 0), side, hangarUnit, hangarUnit.unit, isBot, IsEnemy);
-            return t;
+            return SpawnCPU(hangarUnit.unit.name, pos, Quaternion.EulerAngles(0, rotY * Mathf.PI / 180, 0), side, hangarUnit, hangarUnit.unit, isBot, isEnemy);
         }
     }
 
@@ -798,16 +797,16 @@ public class BuildManager : MonoBehaviour
     {
         if (NetworkMenu.BattleResults == null)
         {
-            List<UserBattleResult> unitBattleResults1 = new List<UserBattleResult>();
-            unitBattleResults1.Add(new UserBattleResult(string.Empty, false));
-            unitBattleResults1.Add(new UserBattleResult(string.Empty, false));
-            NetworkMenu.BattleResults = unitBattleResults1;
+            List<UserBattleResult> battleResults = new List<UserBattleResult>();
+            battleResults.Add(new UserBattleResult(string.Empty, false));
+            battleResults.Add(new UserBattleResult(string.Empty, false));
+            NetworkMenu.BattleResults = battleResults;
             return;
         }
         else if (NetworkMenu.BattleResults.Count > 0)
         {
-            var res = NetworkMenu.BattleResults.Exists(a => a.user.ID == -1);
-            if (!res)
+            var hasEnemy = NetworkMenu.BattleResults.Exists(a => a.user.ID == -1);
+            if (!hasEnemy)
                 NetworkMenu.BattleResults.Add(new UserBattleResult("Enemy", true));
         }
     }
@@ -829,8 +828,8 @@ public class BuildManager : MonoBehaviour
 
         int cnt = 0;
 
-        var tmpObj = new List<Tank>();
-        tmpObj.AddRange(RTMModel.myTanks);
+        var previousTanks = new List<Tank>();
+        previousTanks.AddRange(RTMModel.myTanks);
         RTMModel.myTanks.Clear();
 
         foreach (int id in Heap.selectedUnits)
@@ -864,9 +863,9 @@ public class BuildManager : MonoBehaviour
             cnt += 1;
         }
 
-        if (RTMModel.myTanks.Count + tmpObj.Count < 6)
+        if (RTMModel.myTanks.Count + previousTanks.Count < 6)
         {
-            RTMModel.myTanks.AddRange(tmpObj);
+            RTMModel.myTanks.AddRange(previousTanks);
         }
 
         PlayerPrefs.SetInt("multi_player_spawned_units" + Query.instance.CurrentUser.id, 1);
@@ -1248,18 +1247,18 @@ public class BuildManager : MonoBehaviour
         else if (currentSampleID >= 0)
             ClearSampleTower();
 
-        bool flag = false;
+        bool isBuildable = false;
         foreach (_TowerType buildType in currentBuildInfo.buildableType)
         {
             if (buildType == sampleTower[ID].type)
             {
-                flag = true;
+                isBuildable = true;
                 break;
             }
         }
         if (!retainPrefabShaderForSamples)
         {
-            if (flag)
+            if (isBuildable)
                 UnitUtility.SetAdditiveMatColorRecursively(sampleTower[ID].thisT, Color.green);
             else
                 UnitUtility.SetAdditiveMatColorRecursively(sampleTower[ID].thisT, Color.red);
@@ -1467,7 +1466,7 @@ public class BuildManager : MonoBehaviour
                     bombPos, 
                     Query.instance.CurrentUser.id, 
                     powerUp.range /* радиус разброса - 30 метров, x2 радиус зоны поражения - 2*30 метров */, 
-                    (float)powerUp.reloadDuration 
+                    powerUp.reloadDuration 
             /* время перезарядки (на случай нескольких таких вызовов, чтоб блокировать клиентскую и серверную часть, чтоб != колдауна - не кастовали) */ };
             plane = PhotonNetwork.Instantiate(towerName, spawnPos, rot, 0, data);
         }
@@ -1570,8 +1569,7 @@ public class BuildManager : MonoBehaviour
     {
         if (!isSpawnByTankBuilder(prefabName))
         {
-            GameObject go = Resources.Load(prefabName, typeof(GameObject)) as GameObject;
-            return go;
+            return Resources.Load(prefabName, typeof(GameObject)) as GameObject;
         }
         else
         {
