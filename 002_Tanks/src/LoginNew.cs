@@ -65,8 +65,8 @@ public class LoginNew : MonoBehaviour
 		levelLabel.text = PlayerPrefs.GetString("PlayerLevel", "1");
 		loginLabel.text = PlayerPrefs.GetString("PlayerName", "Guest");
 		labelTier.text = Heap.romanTierSymbols[PlayerPrefs.GetInt("PlayerTier", 1)];
-		var bt = PlayerPrefs.GetString("PlayerTag", string.Empty);
-		labelBattleTag.text = !string.IsNullOrEmpty(bt) ? "#" + bt : string.Empty;
+		var battleTag = PlayerPrefs.GetString("PlayerTag", string.Empty);
+		labelBattleTag.text = !string.IsNullOrEmpty(battleTag) ? "#" + battleTag : string.Empty;
 
 		var lastLogged = SocialManager.GetSocialTypeByLoginPrefix();
 		var fbLogged = lastLogged == SocialManager.SocialType.FB;
@@ -386,11 +386,11 @@ public class LoginNew : MonoBehaviour
             var jsonObject = new JSONObject(result.Text);
             string resultStr = jsonObject.GetField("first_name").str;
             var bytes = Encoding.UTF8.GetBytes(Regex.Unescape(resultStr));
-            string token = Encoding.UTF8.GetString(bytes);
+            string firstName = Encoding.UTF8.GetString(bytes);
 
-            if (token != null && !token.Contains("\\"))
+            if (firstName != null && !firstName.Contains("\\"))
             {
-                uname = token;
+                uname = firstName;
             }
             else
             {
@@ -400,8 +400,8 @@ public class LoginNew : MonoBehaviour
             if (uname.Length > 15)
             {
                 uname = uname.Substring(0, 15);
-                int num2 = uname.LastIndexOf(' ');
-                if (num2 > 3 && num2 <= 15) uname = uname.Substring(0, num2);
+                int lastSpaceIndex = uname.LastIndexOf(' ');
+                if (lastSpaceIndex > 3 && lastSpaceIndex <= 15) uname = uname.Substring(0, lastSpaceIndex);
                 PlayerPrefs.SetString("FBName1", uname);
             }
         }
