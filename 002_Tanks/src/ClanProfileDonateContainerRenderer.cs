@@ -32,20 +32,20 @@ public class ClanProfileDonateContainerRenderer : MonoBehaviour
 		for (int i = 0; i < clanDonateGoldPacks.Length; i++)
 		{
 			int packValueIndex = i;
-			int num = clanDonateGoldPacks[i];
-			double num2 = clanDonateGoldPacksMult[i];
+			int packValue = clanDonateGoldPacks[i];
+			double packValueMult = clanDonateGoldPacksMult[i];
 			GameObject gameObject = NGUITools.AddChild(packsGrid.gameObject, investPackPrefab);
-			gameObject.GetComponent<ClanProfileClanDonateRenderer>().SetData(i, num, num2, delegate
+			gameObject.GetComponent<ClanProfileClanDonateRenderer>().SetData(i, packValue, packValueMult, delegate
 			{
-				GameObject gameObject2;
+				GameObject packObject;
 				if (selectedPackIndex != -1)
 				{
-					gameObject2 = packsGrid.transform.GetChild(selectedPackIndex).gameObject;
-					gameObject2.GetComponent<ClanProfileClanDonateRenderer>().SetSelected(false);
+					packObject = packsGrid.transform.GetChild(selectedPackIndex).gameObject;
+					packObject.GetComponent<ClanProfileClanDonateRenderer>().SetSelected(false);
 				}
 				selectedPackIndex = packValueIndex;
-				gameObject2 = packsGrid.transform.GetChild(selectedPackIndex).gameObject;
-				gameObject2.GetComponent<ClanProfileClanDonateRenderer>().SetSelected(true);
+				packObject = packsGrid.transform.GetChild(selectedPackIndex).gameObject;
+				packObject.GetComponent<ClanProfileClanDonateRenderer>().SetSelected(true);
 				CheckButton();
 			});
 		}
