@@ -85,14 +85,14 @@ public class ClanProfileClanBonusRenderer : MonoBehaviour
 	public void UpdateData()
 	{
 		User user = Query.instance.CurrentUser;
-		int num = user.GetCurrentSkillBonus(skillType);
-		int num2 = user.GetNextSkillBonus(skillType);
+		int currentBonus = user.GetCurrentSkillBonus(skillType);
+		int nextBonus = user.GetNextSkillBonus(skillType);
 		ClanSkillLevel clanSkillLevel = null;
 		if (!ClanService.Instance.GetSkillLevelSettings((int)skillType, level + 1, out clanSkillLevel))
 		{
 			labelPrice.gameObject.SetActive(false);
 			moneyIcon.gameObject.SetActive(false);
-			labelBonusValue.text = string.Format(Localization.Get("clanProfileMenu.skillBonusValueMax"), num);
+			labelBonusValue.text = string.Format(Localization.Get("clanProfileMenu.skillBonusValueMax"), currentBonus);
 			normalButton.gameObject.SetActive(false);
 			disabledButton.gameObject.SetActive(true);
 			maxLevelLabel.gameObject.SetActive(true);
@@ -115,7 +115,7 @@ public class ClanProfileClanBonusRenderer : MonoBehaviour
 			levelLabel.gameObject.SetActive(true);
 			levelLabel.text = string.Format(Localization.Get("clanProfileMenu.labelLevelValue"), clanSkillLevel.clanLevel);
 			upgradeLevelLabel.text = Localization.Get("clanProfileMenu.upgrade");
-			labelBonusValue.text = string.Format(Localization.Get("clanProfileMenu.skillBonusValueNormal"), num, num2);
+			labelBonusValue.text = string.Format(Localization.Get("clanProfileMenu.skillBonusValueNormal"), currentBonus, nextBonus);
 			progressBar.UpdateProgress(0.0666666627f * (float)level);
 		}
 		icon.spriteName = images[skillType];
