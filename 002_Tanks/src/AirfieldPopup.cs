@@ -19,7 +19,7 @@ public class AirfieldPopup : UIMenu
 
     private void Awake()
     {
-        this.itemAfterUserHandlers.Add(typeof(ChestOnUseItemHandler), new Action<object>(this.OnUseChest));
+        this.itemAfterUserHandlers.Add(typeof(ChestOnUseItemHandler), this.OnUseChest);
     }
 
     public static void Show(int level, Action onUpdate)
@@ -54,7 +54,7 @@ public class AirfieldPopup : UIMenu
             return;
         }
         int index = (global::Query.instance.CurrentUser.dailyRewardIndex <= 7) ? global::Query.instance.CurrentUser.dailyRewardIndex : 7;
-        if (PlayerPrefs.GetInt("airfield.pushCount", 0) >= 5 || Heap.pushSettings[2] == 1)
+        if (PlayerPrefs.GetInt("airfield.pushCount", 0) >= TIMES_TO_ASK || Heap.pushSettings[2] == 1)
         {
             this.timeLabel.text = string.Format(Localization.Get("airfieldPopup.nextReward"), TimeUtility.FormatTimeShort(global::Query.instance.dailyRewardSettings.timeMs[index] / 1000));
             this.okButton.gameObject.SetActive(true);
@@ -83,10 +83,10 @@ public class AirfieldPopup : UIMenu
                 {
                     continue;
                 }
-                object handlerResult2 = handlerResult.Value;
+                object handlerData = handlerResult.Value;
                 ProcessAction(delegate
                 {
-                    value.Invoke(handlerResult2);
+                    value.Invoke(handlerData);
                 });
             }
         }
@@ -96,12 +96,12 @@ public class AirfieldPopup : UIMenu
     {
         Bonus[] bonuses = (Bonus[])data;
         AnaliticsManager.ResDailyReward(bonuses, global::Query.instance.CurrentUser.dailyRewardIndex - 1, level);
-        foreach (Bonus bonus2 in bonuses)
+        foreach (Bonus bonus in bonuses)
         {
             GameObject gameObject = NGUITools.AddChild(itemGrid.gameObject, itemPrefab);
             gameObject.transform.localScale = new Vector3(2f, 2f, 2f);
             NGUIToolsExt.BringForwardInParent(itemGrid.gameObject, gameObject);
-            gameObject.GetComponent<ItemRenderer>().SetData(bonus2.type, bonus2.item, bonus2.num, null);
+            gameObject.GetComponent<ItemRenderer>().SetData(bonus.type, bonus.item, bonus.num, null);
         }
         itemGrid.Reposition();
     }
