@@ -110,14 +110,14 @@ public class ProfileMenu : UIMenu
         btnGCBlock.gameObject.SetActive(false);
         btnGPBlock.gameObject.SetActive(true);
 
-        List<SystemLanguage> fbList = new List<SystemLanguage>()
+        List<SystemLanguage> fbHiddenLanguages = new List<SystemLanguage>()
         {
             SystemLanguage.Russian,
             SystemLanguage.Ukrainian,
             SystemLanguage.Belarusian
         };
-        bool socialLinksInLocale = fbList.Contains(Application.systemLanguage);
-        btnFbBlock.gameObject.SetActive(isFBLinked || !socialLinksInLocale);
+        bool isFbHiddenLanguage = fbHiddenLanguages.Contains(Application.systemLanguage);
+        btnFbBlock.gameObject.SetActive(isFBLinked || !isFbHiddenLanguage);
         btnVkBlock.gameObject.SetActive(!isOkLinked);
         btnOkBlock.gameObject.SetActive(isOkLinked);
         linkGrid.Reposition();
@@ -352,10 +352,10 @@ public class ProfileMenu : UIMenu
             if (name.Length > 15)
             {
                 name = name.Substring(0, 15);
-                int whitespaceInstex = name.LastIndexOf(' ');
-                if (whitespaceInstex > 3 && whitespaceInstex <= 15)
+                int whitespaceIndex = name.LastIndexOf(' ');
+                if (whitespaceIndex > 3 && whitespaceIndex <= 15)
                 {
-                    name = name.Substring(0, whitespaceInstex);
+                    name = name.Substring(0, whitespaceIndex);
                 }
                 PlayerPrefs.SetString("FBName2", name);
             }
