@@ -128,9 +128,9 @@ public class ProfilePopup : UIMenu
 
 		btnGCBlock.gameObject.SetActive(false);
 		btnGPBlock.gameObject.SetActive(true);
-        bool isFbVkOkVisible = new List<SystemLanguage> { SystemLanguage.Russian, SystemLanguage.Ukrainian, SystemLanguage.Belarusian }
+        bool isFbHiddenLanguage = new List<SystemLanguage> { SystemLanguage.Russian, SystemLanguage.Ukrainian, SystemLanguage.Belarusian }
                                 .Contains(Application.systemLanguage);
-        btnFbBlock.gameObject.SetActive(isFBLinked || !isFbVkOkVisible);
+        btnFbBlock.gameObject.SetActive(isFBLinked || !isFbHiddenLanguage);
         btnVkBlock.gameObject.SetActive(!isOKLinked);
         btnOkBlock.gameObject.SetActive(isOKLinked);
         linkGrid.Reposition();
@@ -386,10 +386,10 @@ public class ProfilePopup : UIMenu
         try
         {
             userJO = new JSONObject(result.Text);
-            string _name = userJO.GetField("first_name").str;
-            byte[] data = System.Text.Encoding.UTF8.GetBytes(System.Text.RegularExpressions.Regex.Unescape(_name));
-            string txt = System.Text.Encoding.UTF8.GetString(data);
-            name = txt == null || txt.Contains("\\") ? string.Empty : txt;
+            string firstName = userJO.GetField("first_name").str;
+            byte[] nameBytes = System.Text.Encoding.UTF8.GetBytes(System.Text.RegularExpressions.Regex.Unescape(firstName));
+            string decodedName = System.Text.Encoding.UTF8.GetString(nameBytes);
+            name = decodedName == null || decodedName.Contains("\\") ? string.Empty : decodedName;
 
             if (name.Length > 15)
             {
