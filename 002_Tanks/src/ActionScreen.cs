@@ -83,7 +83,7 @@ public class ActionScreen : UIMenu
 	
 	public void WaitFor(int timeout)
 	{
-		Query.instance.RunCoroutine(this.WaitEnumerator(timeout, new Action(ActionScreen.Hide)));
+		Query.instance.RunCoroutine(this.WaitEnumerator(timeout, ActionScreen.Hide));
 	}
 	
 	private IEnumerator WaitEnumerator(int timeout, Action callBack)
