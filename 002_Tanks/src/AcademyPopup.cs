@@ -119,8 +119,8 @@ public class AcademyPopup : UIMenu
 
 	public static UIMenu Show()
 	{
-		GameObject obj = Create<UIRoot, AcademyPopup>("GUI/popups/academy/AcademyPopup", Vector4.zero, false);
-		AcademyPopup popup = obj.GetComponent<AcademyPopup>();
+		GameObject popupObject = Create<UIRoot, AcademyPopup>("GUI/popups/academy/AcademyPopup", Vector4.zero, false);
+		AcademyPopup popup = popupObject.GetComponent<AcademyPopup>();
 		popup.Init(popup.SetData);
 		return popup;
 	}
@@ -428,9 +428,9 @@ public class AcademyPopup : UIMenu
 		RefreshGainedExp();
 	}
 
-	private void SelectItem(int num)
+	private void SelectItem(int index)
 	{
-		selectedItemIndex = num;
+		selectedItemIndex = index;
 		UserItem item = ItemService.Instance.GetUserItemByItemId(trainingItemIds[selectedItemIndex]);
 		maxItemAmount = item != null ? item.amount : 0;
 		ResetTrainingInfo();
