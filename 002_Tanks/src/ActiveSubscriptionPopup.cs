@@ -9,8 +9,8 @@ public class ActiveSubscriptionPopup : UIMenu
 
 	public static ActiveSubscriptionPopup Show(int[] config, VIPdata type)
 	{
-		GameObject obj = Create<UIRoot, ActiveSubscriptionPopup>("GUI/popups/vip/ActiveSubscriptionPopup", Vector4.zero);
-		ActiveSubscriptionPopup comp = obj.GetComponent<ActiveSubscriptionPopup>();
+		GameObject popupObject = Create<UIRoot, ActiveSubscriptionPopup>("GUI/popups/vip/ActiveSubscriptionPopup", Vector4.zero);
+		ActiveSubscriptionPopup comp = popupObject.GetComponent<ActiveSubscriptionPopup>();
 
 		comp.Init(() => comp.SetData(config, type));
 
@@ -21,14 +21,14 @@ public class ActiveSubscriptionPopup : UIMenu
 	{
 		UIUtility.ClearUIGridOrTable(bonusesGrid.transform);
 
-		GameObject obj;
+		GameObject rendererObject;
 		foreach (var bonus in VipPopup.subscriptionBonusList)
 		{
-			obj = NGUITools.AddChild(bonusesGrid.gameObject, vipBonusRenderer);
-			VipBonusRenderer render = obj.GetComponent<VipBonusRenderer>();
+			rendererObject = NGUITools.AddChild(bonusesGrid.gameObject, vipBonusRenderer);
+			VipBonusRenderer render = rendererObject.GetComponent<VipBonusRenderer>();
 			render.valueLabel.color = new Color32(255, 255, 255, 255);
 			render.SetData(Localization.Get("vipBonus" + bonus.Value1), "+" + config[(int)bonus.Value2] + "%");
-			NGUIToolsExt.BringForwardInParent(bonusesGrid.gameObject, obj);
+			NGUIToolsExt.BringForwardInParent(bonusesGrid.gameObject, rendererObject);
 		}
 
 		int days = type == VIPdata.GoldFor1Day ? 1 : (type == VIPdata.GoldFor7Day ? 7 : 30);
