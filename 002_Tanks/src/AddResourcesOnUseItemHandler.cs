@@ -39,11 +39,11 @@ public class AddResourcesOnUseItemHandler : AbstractOnUseItemHandler<int[]>
 	{
 		// int.Parse throws on non-numeric text, and fewer than two fields throws on indexing; any
 		// extra fields are ignored.
-		string[] array = parametrs.Split(',');
+		string[] fields = parametrs.Split(',');
 		return new int[2]
 		{
-			int.Parse(array[0]),
-			int.Parse(array[1])
+			int.Parse(fields[0]),
+			int.Parse(fields[1])
 		};
 	}
 }
