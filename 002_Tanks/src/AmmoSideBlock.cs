@@ -113,10 +113,10 @@ public class AmmoSideBlock : MonoBehaviour
 			gold = (selectedShellConfig.gold > 0);
 			float costPerShell = !gold ? selectedShellConfig.money : selectedShellConfig.gold;
 			costPerPack = costPerShell * clipSize;
-			int num = Math.Max(0, currentShellCount - shellsAvailable);
+			int missingShells = Math.Max(0, currentShellCount - shellsAvailable);
 
-			int packsToBuy = (num % clipSize) > 0 ? (clipSize - num % clipSize) : 0; 
-			fullCost = (num + packsToBuy) * costPerShell;
+			int packsToBuy = (missingShells % clipSize) > 0 ? (clipSize - missingShells % clipSize) : 0; 
+			fullCost = (missingShells + packsToBuy) * costPerShell;
 		}
 	}
 
