@@ -69,9 +69,9 @@ public class ArenaInfoPopup : UIMenu
 		}
 		foreach (Bonus dailyReward in rankInfoBySector.dailyRewards)
 		{
-			GameObject gameObject = NGUITools.AddChild(rewardGrid.gameObject, rewardPrefab);
-			ItemRenderer component = gameObject.GetComponent<ItemRenderer>();
-			component.SetData(dailyReward.type, dailyReward.item, dailyReward.num);
+			GameObject rewardObject = NGUITools.AddChild(rewardGrid.gameObject, rewardPrefab);
+			ItemRenderer itemRenderer = rewardObject.GetComponent<ItemRenderer>();
+			itemRenderer.SetData(dailyReward.type, dailyReward.item, dailyReward.num);
 		}
 		rewardGrid.Reposition();
 	}
