@@ -122,7 +122,7 @@ public class ArenaService : AbstractService
 			if (receivedData != null)
 			{
 				User currentUser = Query.instance.CurrentUser;
-				int num = 0;
+				int goldReward = 0;
 				if (battleConfig != null && battleConfig.dailyRewards != null)
 				{
 					Bonus[] dailyRewards = battleConfig.dailyRewards;
@@ -133,13 +133,13 @@ public class ArenaService : AbstractService
 						{
 							// With several gold bonuses, only the last one's amount is reported to
 							// analytics, and only if it is above zero.
-							num = bonus.num;
+							goldReward = bonus.num;
 						}
 					}
 				}
-				if (num > 0)
+				if (goldReward > 0)
 				{
-					AnaliticsManager.ArenaDailyReward(num, currentUser.Tier);
+					AnaliticsManager.ArenaDailyReward(goldReward, currentUser.Tier);
 				}
 				// Stamps the claim with local milliseconds converted to server time.
 				currentUser.battleDailyRewardTime = Query.LocalTimeToServer(TimeUtility.GetMs());
