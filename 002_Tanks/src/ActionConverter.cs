@@ -17,30 +17,30 @@ public class ActionConverter : AbstractJsonConverter
 
     public override Object ReadJson(Type type, Dictionary<string, Object> values)
     {
-        var obj = new Actions();
-        obj.id = SafeCastInt(values, "i", null);//id
-        obj.uniqueId = SafeCastInt(values, "ui", null);//uniqueId
-        obj.name = SafeCastString(values, "n", null);//name
-        obj.discount = SafeCastInt(values, "d", null);//discount
-        obj.bonus = SafeCastInt(values, "b", null);//bonus
-        obj.priority = SafeCastInt(values, "p", null);//priority
-        obj.item = SafeCastInt(values, "it", null);//item
-        obj.isPurchase = SafeCastBool(values, "ip", null);//isPurchase
-        obj.price = SafeCastInt(values, "pr", null);//price
-        obj.counter = SafeCastInt(values, "c", null);//counter
-        obj.startTrigger = SafeCastDouble(values, "st", null);//startTrigger
-        obj.endTrigger = SafeCastDouble(values, "et", null);//endTrigger
-        obj.duration = SafeCastDouble(values, "du", null);//duration
-        obj.HQLevel = SafeCastInt(values, "h", null);//hq
-        obj.levelTrigger = SafeCastInt(values, "lt", null);//levelTrigger
-        obj.shopOfferType = (Actions.ShopOfferType)SafeCastInt(values, "stp", null);//shopOfferType
-        obj.offerType = (Actions.OfferType)SafeCastInt(values, "oti", null);//offerType
+        var offer = new Actions();
+        offer.id = SafeCastInt(values, "i", null);//id
+        offer.uniqueId = SafeCastInt(values, "ui", null);//uniqueId
+        offer.name = SafeCastString(values, "n", null);//name
+        offer.discount = SafeCastInt(values, "d", null);//discount
+        offer.bonus = SafeCastInt(values, "b", null);//bonus
+        offer.priority = SafeCastInt(values, "p", null);//priority
+        offer.item = SafeCastInt(values, "it", null);//item
+        offer.isPurchase = SafeCastBool(values, "ip", null);//isPurchase
+        offer.price = SafeCastInt(values, "pr", null);//price
+        offer.counter = SafeCastInt(values, "c", null);//counter
+        offer.startTrigger = SafeCastDouble(values, "st", null);//startTrigger
+        offer.endTrigger = SafeCastDouble(values, "et", null);//endTrigger
+        offer.duration = SafeCastDouble(values, "du", null);//duration
+        offer.HQLevel = SafeCastInt(values, "h", null);//hq
+        offer.levelTrigger = SafeCastInt(values, "lt", null);//levelTrigger
+        offer.shopOfferType = (Actions.ShopOfferType)SafeCastInt(values, "stp", null);//shopOfferType
+        offer.offerType = (Actions.OfferType)SafeCastInt(values, "oti", null);//offerType
 
-        obj.itemTypes = new List<ItemType>();
+        offer.itemTypes = new List<ItemType>();
         foreach (int itemType in SafeCastIntArray(values, "itp") ?? new int[0])
-            obj.itemTypes.Add((ItemType)itemType);
-        obj.itemIds = new List<int>(SafeCastIntArray(values, "ii") ?? new int[0]);//itemIds
-        obj.amounts = new List<int>(SafeCastIntArray(values, "a") ?? new int[0]);//amounts
-        return obj;
+            offer.itemTypes.Add((ItemType)itemType);
+        offer.itemIds = new List<int>(SafeCastIntArray(values, "ii") ?? new int[0]);//itemIds
+        offer.amounts = new List<int>(SafeCastIntArray(values, "a") ?? new int[0]);//amounts
+        return offer;
     }
 }

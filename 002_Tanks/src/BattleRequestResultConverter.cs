@@ -16,14 +16,14 @@ public class BattleRequestResultConverter : AbstractJsonConverter
 
     public override Object ReadJson(Type type, Dictionary<string, Object> values)
     {
-        var obj = new BattleRequestResult();
-        obj.newLogs = SafeCastInt(values, "newLogs", null);//newLogs
-        obj.sector = SafeCastInt(values, "sector", null);//sector
-        obj.squad = SafeCastIntArray(values, "squad") ?? new int[0];//squad
-        obj.bestLvlReward = SafeCastDouble(values, "bestLvlReward", null);//bestLvlReward
-        obj.rating = SafeCastInt(values, "rating", null);//rating
-        obj.attackBonusExpirationTime = SafeCastDouble(values, "attackBonusExpirationTime", null);//attackBonusExpirationTime
-        obj.defenseBonusExpirationTime = SafeCastDouble(values, "defenseBonusExpirationTime", null);//defenseBonusExpirationTime
-        return obj;
+        var result = new BattleRequestResult();
+        result.newLogs = SafeCastInt(values, "newLogs", null);//newLogs
+        result.sector = SafeCastInt(values, "sector", null);//sector
+        result.squad = SafeCastIntArray(values, "squad") ?? new int[0];//squad
+        result.bestLvlReward = SafeCastDouble(values, "bestLvlReward", null);//bestLvlReward
+        result.rating = SafeCastInt(values, "rating", null);//rating
+        result.attackBonusExpirationTime = SafeCastDouble(values, "attackBonusExpirationTime", null);//attackBonusExpirationTime
+        result.defenseBonusExpirationTime = SafeCastDouble(values, "defenseBonusExpirationTime", null);//defenseBonusExpirationTime
+        return result;
     }
 }
