@@ -122,45 +122,45 @@ public class BattleResultBestTankWindow : MonoBehaviour
 		}
 		tankName.text = ((bestTanks[index].currUser == null || bestTanks[index].currUser.user.ID > 0) ? bestTanks[index].name : Localization.Get(bestTanks[index].name));
 		UserCrew userCrew = bestTanks[index].GetCrewFromJSON();
-		UserCrew userCrew2 = Query.instance.GetUserCrew(userCrew.id);
-		if (userCrew2 == null && userCrew.id != 0)
+		UserCrew shownCrew = Query.instance.GetUserCrew(userCrew.id);
+		if (shownCrew == null && userCrew.id != 0)
 		{
-			userCrew2 = userCrew;
+			shownCrew = userCrew;
 		}
-		if (userCrew2 == null)
+		if (shownCrew == null)
 		{
 			UserCrew defaultCrew = new UserCrew();
-			List<Crew> list = Query.instance.crews ?? new List<Crew>();
-			if (list.Count > 0)
+			List<Crew> crews = Query.instance.crews ?? new List<Crew>();
+			if (crews.Count > 0)
 			{
-				foreach (Crew item in list)
+				foreach (Crew crew in crews)
 				{
-					if (Query.instance.GetDefaultUnit(bestTanks[index].defaultUnitID).unit_side == item.side)
+					if (Query.instance.GetDefaultUnit(bestTanks[index].defaultUnitID).unit_side == crew.side)
 					{
-						defaultCrew.name = item.name;
-						defaultCrew.side = item.side;
+						defaultCrew.name = crew.name;
+						defaultCrew.side = crew.side;
 						defaultCrew.level = 1;
 						defaultCrew.tier = 1;
-						userCrew2 = defaultCrew;
+						shownCrew = defaultCrew;
 						break;
 					}
 				}
 			}
 		}
-		crewRenderer.SetCrew(userCrew2);
+		crewRenderer.SetCrew(shownCrew);
 		statsRenderer.SetData(bestTanks[index]);
 		HangarUnit hangarUnit = Query.instance.GetHangarUnitByDefaultID(bestTanks[index].defaultUnitID);
 		DefaultUnit defaultUnit = Query.instance.GetDefaultUnit(bestTanks[index].defaultUnitID);
-		UpgradeType[] array = new UpgradeType[4];
-		int num = 0;
+		UpgradeType[] upgradeTypes = new UpgradeType[4];
+		int upgradeCount = 0;
 		if (hangarUnit != null)
 		{
-			foreach (UpgradeType item2 in HangarUnit.upgradeListByClass[HangarUnit.UpgradeClass.All])
+			foreach (UpgradeType upgradeType in HangarUnit.upgradeListByClass[HangarUnit.UpgradeClass.All])
 			{
-				if (num < array.Length)
+				if (upgradeCount < upgradeTypes.Length)
 				{
-					array[num] = item2;
-					num++;
+					upgradeTypes[upgradeCount] = upgradeType;
+					upgradeCount++;
 				}
 			}
 		}
@@ -213,23 +213,23 @@ public class BattleResultBestTankWindow : MonoBehaviour
 		{
 			currentHint.Close();
 		}
-		float num = 0f;
+		float upgradeDelta = 0f;
 		switch (type)
 		{
 		case UpgradeType.range:
 		case UpgradeType.visibilityRadius:
-			num *= 30f;
+			upgradeDelta *= 30f;
 			break;
 		case UpgradeType.speed:
-			num *= 30f;
+			upgradeDelta *= 30f;
 			break;
 		case UpgradeType.minAccuracy:
-			num = (float)(unit.GetAccuracy(unit.range, unit.min_accuracy + num, unit.max_accuracy) - unit.GetAccuracy(unit.range, unit.min_accuracy, unit.max_accuracy));
+			upgradeDelta = (float)(unit.GetAccuracy(unit.range, unit.min_accuracy + upgradeDelta, unit.max_accuracy) - unit.GetAccuracy(unit.range, unit.min_accuracy, unit.max_accuracy));
 			break;
 		case UpgradeType.maxAccuracy:
-			num = (float)(unit.GetAccuracy(unit.range, unit.min_accuracy, unit.max_accuracy + num) - unit.GetAccuracy(unit.range, unit.min_accuracy, unit.max_accuracy));
+			upgradeDelta = (float)(unit.GetAccuracy(unit.range, unit.min_accuracy, unit.max_accuracy + upgradeDelta) - unit.GetAccuracy(unit.range, unit.min_accuracy, unit.max_accuracy));
 			break;
 		}
-		GameObject obj = Object.Instantiate(renderer.gameObject) as GameObject;
+		GameObject rendererObject = Object.Instantiate(renderer.gameObject) as GameObject;
 	}
 }
