@@ -1319,8 +1319,8 @@ public class BuildManager : MonoBehaviour
             foreach (TriggerScene tr in trigger)
                 tr.Execute(type);
 
-            Assets.Scripts.MapTriggers.TriggerObject[] obj = FindObjectsOfType<Assets.Scripts.MapTriggers.TriggerObject>();
-            foreach (Assets.Scripts.MapTriggers.TriggerObject tObj in obj)
+            Assets.Scripts.MapTriggers.TriggerObject[] triggerObjects = FindObjectsOfType<Assets.Scripts.MapTriggers.TriggerObject>();
+            foreach (Assets.Scripts.MapTriggers.TriggerObject tObj in triggerObjects)
                 tObj.Execute(type);
         }
     }
