@@ -13,21 +13,21 @@ public class BuildingActionForGoldPopup : UIMenu
 
     public static void Show(int reqMoney, string descKey, string intro, Action onOk, string baseShopOffer = "money_offer_02")
     {
-        GameObject gameObject = UIMenu.Create<UIRoot, BuildingActionForGoldPopup>("GUI/popups/buildings/BuildingActionForGoldPopup", Vector4.zero, true);
-        BuildingActionForGoldPopup component = gameObject.GetComponent<BuildingActionForGoldPopup>();
-        component.Init(null);
+        GameObject popupObject = UIMenu.Create<UIRoot, BuildingActionForGoldPopup>("GUI/popups/buildings/BuildingActionForGoldPopup", Vector4.zero, true);
+        BuildingActionForGoldPopup popup = popupObject.GetComponent<BuildingActionForGoldPopup>();
+        popup.Init(null);
         float ratio = calculateRatio(baseShopOffer);
         if (ratio == 0f)
         {
-            component.Close();
+            popup.Close();
             DialogScreen.ShowInfo(Localization.Get("ERROFFER"), null, null, null, null);
             return;
         }
-        component.desc1Label.text = intro;
-        component.reqGold = (int)Mathf.Ceil((float)reqMoney * ratio);
-        component.labelButtonDesc.text = Localization.Get(descKey);
-        component.labelButtonPrice.text = component.reqGold.ToString();
-        component.onUse = onOk;
+        popup.desc1Label.text = intro;
+        popup.reqGold = (int)Mathf.Ceil((float)reqMoney * ratio);
+        popup.labelButtonDesc.text = Localization.Get(descKey);
+        popup.labelButtonPrice.text = popup.reqGold.ToString();
+        popup.onUse = onOk;
     }
 
     public static float calculateRatio(string baseShopOffer)
