@@ -16,15 +16,15 @@ public class BuildingAddWorkerPopup : UIMenu
 
     public static BuildingAddWorkerPopup Show(bool addWorkerByGold, Action<string> onBuy = null, Action onBeginnerPackClick = null)
     {
-        GameObject gameObject = UIMenu.Create<UIRoot, BuildingAddWorkerPopup>("GUI/popups/buildings/BuildingAddWorkerPopup", Vector4.zero, true);
-        BuildingAddWorkerPopup component = gameObject.GetComponent<BuildingAddWorkerPopup>();
-        component.onBuy = onBuy;
-        component.onBeginnerPackClick = onBeginnerPackClick;
-        component.Init(delegate
+        GameObject popupObject = UIMenu.Create<UIRoot, BuildingAddWorkerPopup>("GUI/popups/buildings/BuildingAddWorkerPopup", Vector4.zero, true);
+        BuildingAddWorkerPopup popup = popupObject.GetComponent<BuildingAddWorkerPopup>();
+        popup.onBuy = onBuy;
+        popup.onBeginnerPackClick = onBeginnerPackClick;
+        popup.Init(delegate
         {
-            component.SetData(addWorkerByGold);
+            popup.SetData(addWorkerByGold);
         });
-        return component;
+        return popup;
     }
 
     private void SetData(bool addWorkerByGold)
