@@ -75,12 +75,12 @@ public class BuildingPopup : UIMenu
 
 	public static void Show(UserBuilding building, Action refreshCallback, Action onBeginnerPackClick = null)
 	{
-		GameObject gameObject = UIMenu.Create<UIRoot, BuildingPopup>("GUI/popups/buildings/BuildingPopup", Vector4.zero, true);
-		BuildingPopup component = gameObject.GetComponent<BuildingPopup>();
-		component.building = building;
-		component.refreshCallback = refreshCallback;
-		component.onBeginnerPackClick = onBeginnerPackClick;
-		component.Init(component.SetData);
+		GameObject popupObject = UIMenu.Create<UIRoot, BuildingPopup>("GUI/popups/buildings/BuildingPopup", Vector4.zero, true);
+		BuildingPopup popup = popupObject.GetComponent<BuildingPopup>();
+		popup.building = building;
+		popup.refreshCallback = refreshCallback;
+		popup.onBeginnerPackClick = onBeginnerPackClick;
+		popup.Init(popup.SetData);
 	}
 
 	private void SetData()
