@@ -25,10 +25,10 @@ public class CommercialPopup : UIMenu
 
 	public static CommercialPopup Show()
 	{
-		GameObject gameObject = UIMenu.Create<UIRoot, CommercialPopup>("GUI/popups/commercial/CommercialPopup", Vector4.zero);
-		CommercialPopup component = gameObject.GetComponent<CommercialPopup>();
-		component.Init(component.SetData);
-		return component;
+		GameObject popupObject = UIMenu.Create<UIRoot, CommercialPopup>("GUI/popups/commercial/CommercialPopup", Vector4.zero);
+		CommercialPopup popup = popupObject.GetComponent<CommercialPopup>();
+		popup.Init(popup.SetData);
+		return popup;
 	}
 
 	public void SetData()
