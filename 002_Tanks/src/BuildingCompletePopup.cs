@@ -10,17 +10,17 @@ public class BuildingCompletePopup : UIMenu
 
     public static void Show(UserBuilding building, Action onClose)
     {
-        GameObject gameObject = UIMenu.Create<UIRoot, BuildingCompletePopup>("GUI/popups/buildings/BuildingCompletePopup", Vector4.zero, true);
-        BuildingCompletePopup component = gameObject.GetComponent<BuildingCompletePopup>();
-        component.onClose = onClose;
+        GameObject popupObject = UIMenu.Create<UIRoot, BuildingCompletePopup>("GUI/popups/buildings/BuildingCompletePopup", Vector4.zero, true);
+        BuildingCompletePopup popup = popupObject.GetComponent<BuildingCompletePopup>();
+        popup.onClose = onClose;
         if (building != null)
         {
             GameObject original = Resources.Load("GUI/popups/buildings/BuildingRenderer") as GameObject;
-            GameObject gameObject2 = NGUITools.AddChild(component.buildingContainer, original);
-            gameObject2.GetComponent<BuildingRenderer>().SetData(building.GetBuilding(), true);
-            component.buildingNameLabel.text = string.Format(Localization.Get("buildingCompletePopup.buildingName"), Localization.Get(building.type.ToString()), building.GetLevel(), string.Format(Localization.Get("buildingPopup.district"), building.zone - 1));
+            GameObject rendererObject = NGUITools.AddChild(popup.buildingContainer, original);
+            rendererObject.GetComponent<BuildingRenderer>().SetData(building.GetBuilding(), true);
+            popup.buildingNameLabel.text = string.Format(Localization.Get("buildingCompletePopup.buildingName"), Localization.Get(building.type.ToString()), building.GetLevel(), string.Format(Localization.Get("buildingPopup.district"), building.zone - 1));
         }
-        component.Init(null);
+        popup.Init(null);
     }
 
     public void OnBtnClickClose()
