@@ -12,21 +12,20 @@ public class CrewInfoScreen : UIMenu
 	public static void Show(Tanks.UserCrew crew)
 	{
 		GameObject original = Resources.Load("GUI/popups/crewInfoScreen/CrewInfoScreen") as GameObject;
-		UIRoot uIRoot = UnityEngine.Object.FindObjectOfType(typeof(UIRoot)) as UIRoot;
-		int maxPanelDepth = uIRoot.gameObject.GetMaxPanelDepth();
-		GameObject gameObject = NGUITools.AddChild(uIRoot.gameObject, original);
-		gameObject.GetComponent<UIWidget>().SetAnchor(uIRoot.gameObject, 0, 0, 0, 0);
-		CrewInfoScreen component = gameObject.GetComponent<CrewInfoScreen>();
-		UIPanel[] componentsInChildren = component.gameObject.GetComponentsInChildren<UIPanel>();
-		Array.Sort(componentsInChildren, UIPanel.CompareFunc);
-		int num = 0;
-		UIPanel[] array = componentsInChildren;
-		foreach (UIPanel uIPanel in array)
+		UIRoot root = UnityEngine.Object.FindObjectOfType(typeof(UIRoot)) as UIRoot;
+		int maxPanelDepth = root.gameObject.GetMaxPanelDepth();
+		GameObject screenObject = NGUITools.AddChild(root.gameObject, original);
+		screenObject.GetComponent<UIWidget>().SetAnchor(root.gameObject, 0, 0, 0, 0);
+		CrewInfoScreen screen = screenObject.GetComponent<CrewInfoScreen>();
+		UIPanel[] panels = screen.gameObject.GetComponentsInChildren<UIPanel>();
+		Array.Sort(panels, UIPanel.CompareFunc);
+		int depthOffset = 0;
+		foreach (UIPanel panel in panels)
 		{
-			num += 1;
-			uIPanel.depth += maxPanelDepth + num;
+			depthOffset += 1;
+			panel.depth += maxPanelDepth + depthOffset;
 		}
-		component.SetData(crew);
+		screen.SetData(crew);
 	}
 
 	public void Awake()
