@@ -17,13 +17,12 @@ public class ChestOnUseItemHandler : AbstractOnUseItemHandler<object>
 		// under this handler's Type. A null buffer or a missing or empty entry does nothing.
 		if (responseBuffer != null && responseBuffer.TryGetValue(GetId(), out string value) && !string.IsNullOrEmpty(value))
 		{
-			Bonus[] array = JsonHelper.JsonTo<Bonus[]>(value);
-			Bonus[] array2 = array;
-			foreach (Bonus bonus in array2)
+			Bonus[] bonuses = JsonHelper.JsonTo<Bonus[]>(value);
+			foreach (Bonus bonus in bonuses)
 			{
 				user.AddNowBonus(bonus);
 			}
-			handlersResult.Add(GetType(), array);
+			handlersResult.Add(GetType(), bonuses);
 		}
 	}
 }
