@@ -111,8 +111,8 @@ public class CampaignMapMenu : UIMenu
         world2D = FindObjectOfType(typeof(World2D)) as World2D;
         world2D.ResetLayer();
 
-        UnityEngine.Object obj = Resources.Load("GUI/popups/campaign/CampaignMap") as GameObject;
-        GameObject map = (GameObject)Instantiate(obj);
+        UnityEngine.Object mapPrefab = Resources.Load("GUI/popups/campaign/CampaignMap") as GameObject;
+        GameObject map = (GameObject)Instantiate(mapPrefab);
         map.transform.parent = world2D.transform;
         map.layer = world2D.gameObject.layer;
         map.transform.localScale = Vector3.one;
