@@ -245,12 +245,12 @@ public class CampaignMenu : UIMenu
 
     private MissionRenderer CreateMissionIcon()
     {
-        GameObject missionPrefab = NGUITools.AddChild(mapBg.gameObject, missionIconPrefab);
-        MissionRenderer component = missionPrefab.GetComponent<MissionRenderer>();
+        GameObject missionObject = NGUITools.AddChild(mapBg.gameObject, missionIconPrefab);
+        MissionRenderer missionRenderer = missionObject.GetComponent<MissionRenderer>();
 
-        mapBg.gameObject.BringForwardInParent(component.gameObject);
+        mapBg.gameObject.BringForwardInParent(missionRenderer.gameObject);
 
-        return component;
+        return missionRenderer;
     }
 
     public void OnBtnClickBattle()
