@@ -61,13 +61,13 @@ public class ChatPopupContextMenu : UIMenu {
 		instance.Close();
 	}
 
-	private void OnSuccess(RequestResult obj) {
+	private void OnSuccess(RequestResult result) {
 		if (onUpdate != null) {
 			onUpdate();
 		}
 	}
 
-	private void OnFail(RequestResult obj) {
-		DialogScreen.ShowInfo(Localization.Get(obj.ErrorKey));
+	private void OnFail(RequestResult result) {
+		DialogScreen.ShowInfo(Localization.Get(result.ErrorKey));
 	}
 }
