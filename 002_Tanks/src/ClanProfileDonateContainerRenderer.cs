@@ -60,10 +60,10 @@ public class ClanProfileDonateContainerRenderer : MonoBehaviour
 
 	private void CheckButton()
 	{
-		bool flag = ClanService.Instance.IsMaxLevel(clan.level);
-		inactiveButtonLabel.text = Localization.Get((!flag) ? "clanProfileMenu.btnDonate" : "clanProfileMenu.maxLevel");
-		inactiveButton.gameObject.SetActive(flag || selectedPackIndex == -1);
-		activeButton.gameObject.SetActive(!flag && selectedPackIndex != -1);
+		bool isMaxLevel = ClanService.Instance.IsMaxLevel(clan.level);
+		inactiveButtonLabel.text = Localization.Get((!isMaxLevel) ? "clanProfileMenu.btnDonate" : "clanProfileMenu.maxLevel");
+		inactiveButton.gameObject.SetActive(isMaxLevel || selectedPackIndex == -1);
+		activeButton.gameObject.SetActive(!isMaxLevel && selectedPackIndex != -1);
 	}
 
 	public void OnBtnClickDonate()
