@@ -111,8 +111,8 @@ public class EventMapMenu : UIMenu {
         
 		for (int i = 0; i < mapSettings.mapParts; i++)
 		{
-			GameObject obj = NGUITools.AddChild(mapGrid.gameObject, partPrefab);
-			EventMapPartRenderer renderer = obj.GetComponent<EventMapPartRenderer>();
+			GameObject partObject = NGUITools.AddChild(mapGrid.gameObject, partPrefab);
+			EventMapPartRenderer renderer = partObject.GetComponent<EventMapPartRenderer>();
 			renderer.SetData();
 		}
 
@@ -173,8 +173,8 @@ public class EventMapMenu : UIMenu {
 					labelTargets.text = string.Format("{0}/{1}", openTargetsCount, userMissionEvent.targetMissions.Count);
 				}
 				
-                GameObject obj = NGUITools.AddChild(tilesGrid.gameObject, tilePrefab);
-                EventMapTileRenderer renderer = obj.GetComponent<EventMapTileRenderer>();
+                GameObject tileObject = NGUITools.AddChild(tilesGrid.gameObject, tilePrefab);
+                EventMapTileRenderer renderer = tileObject.GetComponent<EventMapTileRenderer>();
                 renderer.SetData(x,y, index, userMissionEvent.userTier, y >= mapSettings.dangerZoneY, currentCell, cellSettings, OnCellClick);
                 
 				EventMapTileData item = new EventMapTileData(){ index = index};
