@@ -65,17 +65,17 @@ public class EvolveService : AbstractService
         var result = new List<Bonus>();
         foreach (Bonus bonus in upgraded)
         {
-            int num = bonus.num;
+            int extraAmount = bonus.num;
             foreach (Bonus have in current)
             {
                 if (have.type == bonus.type && have.item == bonus.item)
                 {
-                    num -= have.num;
+                    extraAmount -= have.num;
                 }
             }
-            if (num > 0)
+            if (extraAmount > 0)
             {
-                result.Add(new Bonus(bonus.id, (int)bonus.type, num, bonus.shown, bonus.item));
+                result.Add(new Bonus(bonus.id, (int)bonus.type, extraAmount, bonus.shown, bonus.item));
             }
         }
         return result;
