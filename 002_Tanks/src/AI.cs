@@ -310,24 +310,24 @@ public class AI : MonoBehaviour
                         && myTank.tower.CheckVisibilityTarget(enemyTank.vehicle.thisT.position))
                         {
 
-                        List<string> val = new List<string>();
+                        List<string> alliances = new List<string>();
                         if (!myTank.tower.TargetVisibleInCamouflage(enemyTank.tower))
                         {
                             continue;
                         }
 
 
-                            if (!targetsEnemy.TryGetValue(enemyTank.vehicle.thisT, out val))
+                            if (!targetsEnemy.TryGetValue(enemyTank.vehicle.thisT, out alliances))
                             {
-                            val = new List<string>() { myTank.vehicle.mem.alliance };
+                            alliances = new List<string>() { myTank.vehicle.mem.alliance };
 
-                            targetsEnemy.Add(enemyTank.vehicle.thisT, val);
+                            targetsEnemy.Add(enemyTank.vehicle.thisT, alliances);
 
                             }
 
-                            else if (!val.Contains(myTank.vehicle.mem.alliance)) {
+                            else if (!alliances.Contains(myTank.vehicle.mem.alliance)) {
 
-                            val.Add(myTank.vehicle.mem.alliance);
+                            alliances.Add(myTank.vehicle.mem.alliance);
 
                             }
                         
@@ -350,19 +350,19 @@ public class AI : MonoBehaviour
                             )
                         )
                     {
-                        List<string> val = new List<string>();
-                        if (!targetsEnemy.TryGetValue(allyTank.vehicle.thisT , out val))
+                        List<string> alliances = new List<string>();
+                        if (!targetsEnemy.TryGetValue(allyTank.vehicle.thisT , out alliances))
                         {
-                            val = new List<string>() { myTank.vehicle.mem.alliance };
+                            alliances = new List<string>() { myTank.vehicle.mem.alliance };
 
-                            targetsEnemy.Add(allyTank.vehicle.thisT, val);
+                            targetsEnemy.Add(allyTank.vehicle.thisT, alliances);
 
 
                         }
-                        else if (!val.Contains(myTank.vehicle.mem.alliance))
+                        else if (!alliances.Contains(myTank.vehicle.mem.alliance))
                         {
 
-                            val.Add(myTank.vehicle.mem.alliance);
+                            alliances.Add(myTank.vehicle.mem.alliance);
 
 
                         }
@@ -382,9 +382,9 @@ public class AI : MonoBehaviour
                 if (enemy.tower == null) continue;
                 if (!enemy.tower.IsDead() && !targetsAlly.ContainsKey(enemy.vehicle.thisT) && enemy.tower.GetVisible()) {
 
-                    List<string> val = new List<string>() { "A_01" };
+                    List<string> alliances = new List<string>() { "A_01" };
 
-                    targetsAlly.Add(enemy.vehicle.thisT, val);
+                    targetsAlly.Add(enemy.vehicle.thisT, alliances);
 
                 }
 
@@ -439,15 +439,15 @@ public class AI : MonoBehaviour
                 {
                     Vector3 pos = new Vector3(x, 0.2f, z);
 
-                    float val = potentialField.GetPotential(pos);
+                    float potential = potentialField.GetPotential(pos);
 
-                    if (val == 200) { Gizmos.color = Color.black; }
+                    if (potential == 200) { Gizmos.color = Color.black; }
                     else
                     {
-                        if (val == 0) { Gizmos.color = Color.gray; }
+                        if (potential == 0) { Gizmos.color = Color.gray; }
 
-                        else if (val < 0) { Gizmos.color = Color.Lerp(Color.red, Color.green, (val + 150) / 150.0f); }
-                        else { Gizmos.color = Color.Lerp(Color.green, Color.blue, val / 100.0f); }
+                        else if (potential < 0) { Gizmos.color = Color.Lerp(Color.red, Color.green, (potential + 150) / 150.0f); }
+                        else { Gizmos.color = Color.Lerp(Color.green, Color.blue, potential / 100.0f); }
                     }
 
                     Gizmos.DrawCube(pos, new Vector3(0.1f, 0.1f, 0.1f));
