@@ -22,17 +22,17 @@ public class AddResourcesOnUseItemHandler : AbstractOnUseItemHandler<int[]>
 
 	public override List<Bonus> ListBonus()
 	{
-		List<Bonus> list = new List<Bonus>();
-		list.Add(new Bonus
+		List<Bonus> bonuses = new List<Bonus>();
+		bonuses.Add(new Bonus
 		{
 			num = data[0]
 		});
-		list.Add(new Bonus
+		bonuses.Add(new Bonus
 		{
 			type = BonusType.Parts,
 			num = data[1]
 		});
-		return list;
+		return bonuses;
 	}
 
 	private int[] ParseParameters(string parametrs)
