@@ -48,9 +48,9 @@ public class AdminWindow : MonoBehaviour
 					var prefab = Resources.Load("GUI/popups/AdminWindow") as GameObject;
 					var uiRoot = FindObjectOfType(typeof(UIRoot)) as UIRoot;
 					
-					var gameObject = NGUITools.AddChild(uiRoot.gameObject, prefab);
+					var windowObject = NGUITools.AddChild(uiRoot.gameObject, prefab);
 
-					_instance = gameObject.GetComponent<AdminWindow>();
+					_instance = windowObject.GetComponent<AdminWindow>();
 					_instance.menuContainer.SetActive(false);
 					_instance.rtmContainer.SetActive(false);
 					_instance.saveSelectedUnitsButton.isEnabled = false;
