@@ -98,10 +98,10 @@ public class AirfieldPopup : UIMenu
         AnaliticsManager.ResDailyReward(bonuses, global::Query.instance.CurrentUser.dailyRewardIndex - 1, level);
         foreach (Bonus bonus in bonuses)
         {
-            GameObject gameObject = NGUITools.AddChild(itemGrid.gameObject, itemPrefab);
-            gameObject.transform.localScale = new Vector3(2f, 2f, 2f);
-            NGUIToolsExt.BringForwardInParent(itemGrid.gameObject, gameObject);
-            gameObject.GetComponent<ItemRenderer>().SetData(bonus.type, bonus.item, bonus.num, null);
+            GameObject itemObject = NGUITools.AddChild(itemGrid.gameObject, itemPrefab);
+            itemObject.transform.localScale = new Vector3(2f, 2f, 2f);
+            NGUIToolsExt.BringForwardInParent(itemGrid.gameObject, itemObject);
+            itemObject.GetComponent<ItemRenderer>().SetData(bonus.type, bonus.item, bonus.num, null);
         }
         itemGrid.Reposition();
     }
