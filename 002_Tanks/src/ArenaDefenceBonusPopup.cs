@@ -30,8 +30,8 @@ public class ArenaDefenceBonusPopup : UIMenu
 
 	public static ArenaDefenceBonusPopup Show(ArenaService.DefenceBonus bonus, BattleRequestResult battleData, Action callback)
 	{
-		GameObject gameObject = Create<UIRoot, ArenaDefenceBonusPopup>("GUI/popups/arena/ArenaDefenceBonusPopup", Vector4.zero, false);
-		ArenaDefenceBonusPopup instance = gameObject.GetComponent<ArenaDefenceBonusPopup>();
+		GameObject popupObject = Create<UIRoot, ArenaDefenceBonusPopup>("GUI/popups/arena/ArenaDefenceBonusPopup", Vector4.zero, false);
+		ArenaDefenceBonusPopup instance = popupObject.GetComponent<ArenaDefenceBonusPopup>();
 		instance.Init(delegate
 		{
 			instance.bonus = bonus;

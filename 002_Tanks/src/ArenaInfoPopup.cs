@@ -40,8 +40,8 @@ public class ArenaInfoPopup : UIMenu
 
 	public static UIMenu Show(BattleRequestResult brr)
 	{
-		GameObject gameObject = Create<UIRoot, ArenaInfoPopup>("GUI/popups/arena/ArenaInfoPopup", Vector4.zero, true);
-		ArenaInfoPopup instance = gameObject.GetComponent<ArenaInfoPopup>();
+		GameObject popupObject = Create<UIRoot, ArenaInfoPopup>("GUI/popups/arena/ArenaInfoPopup", Vector4.zero, true);
+		ArenaInfoPopup instance = popupObject.GetComponent<ArenaInfoPopup>();
 		instance.Init(delegate
 		{
 			instance.SetData(brr);

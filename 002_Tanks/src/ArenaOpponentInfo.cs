@@ -20,8 +20,8 @@ public class ArenaOpponentInfo : LogInfoMenu
 
 	public static ArenaOpponentInfo Show(GameObject parent, UserBattleLog opponentUserBattle, Action onClose = null, float? seconds = null)
 	{
-		GameObject gameObject = Create<UIRoot, ArenaOpponentInfo>("GUI/popups/arena/ArenaOpponentInfo");
-		ArenaOpponentInfo instance = gameObject.GetComponent<ArenaOpponentInfo>();
+		GameObject popupObject = Create<UIRoot, ArenaOpponentInfo>("GUI/popups/arena/ArenaOpponentInfo");
+		ArenaOpponentInfo instance = popupObject.GetComponent<ArenaOpponentInfo>();
 		instance.onClose = onClose;
 		instance.Init(delegate
 		{

@@ -22,8 +22,8 @@ public class ConstructionQueuePopup : UIMenu
 
 	public static void Show(UserBuilding building, Action refreshCallback)
 	{
-		GameObject gameObject = UIMenu.Create<UIRoot, ConstructionQueuePopup>("GUI/popups/buildings/ConstructionQueuePopup", Vector4.zero, true);
-		ConstructionQueuePopup instance = gameObject.GetComponent<ConstructionQueuePopup>();
+		GameObject popupObject = UIMenu.Create<UIRoot, ConstructionQueuePopup>("GUI/popups/buildings/ConstructionQueuePopup", Vector4.zero, true);
+		ConstructionQueuePopup instance = popupObject.GetComponent<ConstructionQueuePopup>();
 		instance.Init(delegate
 		{
 			instance.SetData(building, refreshCallback);
