@@ -53,9 +53,9 @@ public class BattleResultBestTankWindow : MonoBehaviour
 	private void Awake()
 	{
 		tankGrid.GetComponent<UICenterOnChildExt>().onIndexUpdate += OnIndexUpdateInItemTable;
-		tankGrid.onReposition = new UIGrid.OnReposition(scrollView.ResetPosition);
-		GameObject gameObject = NGUITools.AddChild(hangarCrewContainer.gameObject, crewPrefab);
-		crewRenderer = gameObject.GetComponent<HangarCrew>();
+		tankGrid.onReposition = scrollView.ResetPosition;
+		GameObject crewObject = NGUITools.AddChild(hangarCrewContainer.gameObject, crewPrefab);
+		crewRenderer = crewObject.GetComponent<HangarCrew>();
 		crewRenderer.transform.localScale = new Vector3(0.5f, 0.5f, 0.5f);
 		crewRenderer.GetComponent<BoxCollider>().enabled = false;
 		NGUIToolsExt.BringForwardInParent(crewRenderer.gameObject, hangarCrewContainer.gameObject);
@@ -75,13 +75,13 @@ public class BattleResultBestTankWindow : MonoBehaviour
 		GetComponent<BoxCollider>().enabled = count > 0;
 		foreach (UnitBattleResult bestTank in bestTanks)
 		{
-			GameObject gameObject = NGUITools.AddChild(tankGrid.gameObject, tankPrefab);
-			gameObject.GetComponent<UITexture>().mainTexture = DLCManager.GetData<Texture>(Query.instance.GetDefaultUnit(bestTank.defaultUnitID).GetIcon());
-			if (gameObject.GetComponent<UITexture>().mainTexture == null)
+			GameObject tankObject = NGUITools.AddChild(tankGrid.gameObject, tankPrefab);
+			tankObject.GetComponent<UITexture>().mainTexture = DLCManager.GetData<Texture>(Query.instance.GetDefaultUnit(bestTank.defaultUnitID).GetIcon());
+			if (tankObject.GetComponent<UITexture>().mainTexture == null)
 			{
-				gameObject.GetComponent<UITexture>().mainTexture = Resources.Load<Texture>("Textures/Tanks/" + Query.instance.GetDefaultUnit(bestTank.defaultUnitID).GetIcon());
+				tankObject.GetComponent<UITexture>().mainTexture = Resources.Load<Texture>("Textures/Tanks/" + Query.instance.GetDefaultUnit(bestTank.defaultUnitID).GetIcon());
 			}
-			gameObject.SetActive(true);
+			tankObject.SetActive(true);
 		}
 		tankGrid.Reposition();
 		tankGrid.GetComponent<UICenterOnChildExt>().onIndexUpdate(index, count);
