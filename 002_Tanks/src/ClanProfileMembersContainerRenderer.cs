@@ -28,7 +28,7 @@ public class ClanProfileMembersContainerRenderer : MonoBehaviour
 
 	public void Awake()
 	{
-		scrollViewClanPlayers.onDragStarted += new UIScrollView.OnDragNotification(ClanMemberContextMenu.CloseInstance);
+		scrollViewClanPlayers.onDragStarted += ClanMemberContextMenu.CloseInstance;
 	}
 
 	public void SetData(Clan clan, bool actionsEnabled = true, System.Action onChangeLeader = null, System.Action onLeave = null)
@@ -55,16 +55,16 @@ public class ClanProfileMembersContainerRenderer : MonoBehaviour
 	{
 		UIUtility.ClearUIGridOrTable(gridClanPlayers.transform);
 		labelClanPlaces.text = string.Format("{0}/{1}", clanMembers.Length, (clan == null) ? 0 : clan.places);
-		List<ClanMember> list = new List<ClanMember>(clanMembers);
-		list.Sort(Sorter);
-		using (List<ClanMember>.Enumerator enumerator = list.GetEnumerator())
+		List<ClanMember> members = new List<ClanMember>(clanMembers);
+		members.Sort(Sorter);
+		using (List<ClanMember>.Enumerator enumerator = members.GetEnumerator())
 		{
 			while (enumerator.MoveNext())
 			{
-				ClanMember current = enumerator.Current;
-				GameObject gameObject = NGUITools.AddChild(gridClanPlayers.gameObject, clanMemberPrefab);
-				ClanProfileClanMemberRenderer memberRenderer = gameObject.GetComponent<ClanProfileClanMemberRenderer>();
-				memberRenderer.SetData(current, delegate
+				ClanMember member = enumerator.Current;
+				GameObject memberObject = NGUITools.AddChild(gridClanPlayers.gameObject, clanMemberPrefab);
+				ClanProfileClanMemberRenderer memberRenderer = memberObject.GetComponent<ClanProfileClanMemberRenderer>();
+				memberRenderer.SetData(member, delegate
 				{
 					OnClanMemberClick(memberRenderer);
 				}, showState);
