@@ -42,8 +42,8 @@ public class AcademyCrew : LockableElement
         crewLevelLabel.text = crew.level.ToString();
         crewExpProgress.UpdateProgress(crew.levelProgress);
 	    upgradeIcon.gameObject.SetActive(CrewService.Instance.CanUpgradeAnySkill(crew));
-		var t1 = Query.instance.GetCrewTank(crew);
-	    tankLabel.text = t1 == null ? string.Empty : t1.GetName();
+		var crewTank = Query.instance.GetCrewTank(crew);
+	    tankLabel.text = crewTank == null ? string.Empty : crewTank.GetName();
     }
 
     public override int GetId()
