@@ -70,11 +70,11 @@ public class BattleResultMedalRenderer : MonoBehaviour
 
 	private UnitBattleResult.MedalParams GetMedalInfo(UnitBattleResult.MedalParams medal)
 	{
-		foreach (UnitBattleResult.MedalParams medal2 in Medals)
+		foreach (UnitBattleResult.MedalParams knownMedal in Medals)
 		{
-			if (medal.Equals(medal2))
+			if (medal.Equals(knownMedal))
 			{
-				return medal2;
+				return knownMedal;
 			}
 		}
 		return DEFAULT_MEDAL;
