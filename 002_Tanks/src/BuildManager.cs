@@ -67,12 +67,12 @@ public class BuildManager : MonoBehaviour
             GameObject[] all = FindObjectsOfType<GameObject>();
             if (all != null)
             {
-                var o = Resources.Load("Elements/ControlPoint");
+                var controlPointPrefab = Resources.Load("Elements/ControlPoint");
                 foreach (var go in all)
                 {
                     if (go.name == "OILsector")
                     {
-                        GameObject point = Instantiate(o, go.transform.position, Quaternion.identity) as GameObject;                        
+                        GameObject point = Instantiate(controlPointPrefab, go.transform.position, Quaternion.identity) as GameObject;                        
                         controlPoints.Add(point.GetComponent<ControlPoint>());
                         go.SetActive(false);                        
                     }
