@@ -248,9 +248,9 @@ public class BuildingPopup : UIMenu
 
 	private void AddBuildingBonus(string key, int? value, int? value2)
 	{
-		GameObject gameObject = NGUITools.AddChild(buildingBonusGrid.gameObject, buildingBonusPrefab);
-		NGUIToolsExt.BringForwardInParent(buildingBonusGrid.gameObject, gameObject);
-		gameObject.GetComponent<BuildingPopupBonusRenderer>().SetData(Localization.Get(key), value, value2);
+		GameObject bonusObject = NGUITools.AddChild(buildingBonusGrid.gameObject, buildingBonusPrefab);
+		NGUIToolsExt.BringForwardInParent(buildingBonusGrid.gameObject, bonusObject);
+		bonusObject.GetComponent<BuildingPopupBonusRenderer>().SetData(Localization.Get(key), value, value2);
 	}
 
 	public void Update()
