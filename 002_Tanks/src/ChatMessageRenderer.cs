@@ -46,8 +46,8 @@ public class ChatMessageRenderer : MonoBehaviour {
 	}
 
 	public void UpdateTime() {
-		double temp = chatMessage.stamp + (DateTime.Now - DateTime.UtcNow).TotalMilliseconds;
-		DateTime now = TimeUtility.GetNewUnixTimeStart().AddMilliseconds(temp);
+		double localStamp = chatMessage.stamp + (DateTime.Now - DateTime.UtcNow).TotalMilliseconds;
+		DateTime now = TimeUtility.GetNewUnixTimeStart().AddMilliseconds(localStamp);
 		this.labelTime.text = TimeUtility.TimeAgo(now);
 	}
 }
