@@ -105,9 +105,8 @@ public class ClanProfileClanBonusRenderer : MonoBehaviour
 			moneyIcon.gameObject.SetActive(true);
 			labelPrice.gameObject.SetActive(true);
 			labelPrice.text = ((clanSkillLevel.money <= 10000) ? clanSkillLevel.money.ToString() : (clanSkillLevel.money / 1000 + "K"));
-			UISprite uISprite = buttonFrame;
 			Color color = (labelPrice.color = ((clanSkillLevel.money <= user.GetMoney()) ? normalPriceColor : notEnoughPriceColor));
-			uISprite.color = color;
+			buttonFrame.color = color;
 			normalButton.gameObject.SetActive(user.level >= clanSkillLevel.clanLevel);
 			normalButton.isEnabled = clanSkillLevel.money <= user.GetMoney();
 			disabledButton.gameObject.SetActive(user.level < clanSkillLevel.clanLevel);
