@@ -34,8 +34,8 @@ public class ClanProfileDonateContainerRenderer : MonoBehaviour
 			int packValueIndex = i;
 			int packValue = clanDonateGoldPacks[i];
 			double packValueMult = clanDonateGoldPacksMult[i];
-			GameObject gameObject = NGUITools.AddChild(packsGrid.gameObject, investPackPrefab);
-			gameObject.GetComponent<ClanProfileClanDonateRenderer>().SetData(i, packValue, packValueMult, delegate
+			GameObject packRendererObject = NGUITools.AddChild(packsGrid.gameObject, investPackPrefab);
+			packRendererObject.GetComponent<ClanProfileClanDonateRenderer>().SetData(i, packValue, packValueMult, delegate
 			{
 				GameObject packObject;
 				if (selectedPackIndex != -1)
