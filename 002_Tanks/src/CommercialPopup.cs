@@ -16,8 +16,8 @@ public class CommercialPopup : UIMenu
 
 	private void Awake()
 	{
-		GameObject gameObject = NGUITools.AddChild(rewardContainer.gameObject, rewardPrefab);
-		rewardRenderer = gameObject.GetComponent<ItemRenderer>();
+		GameObject rewardObject = NGUITools.AddChild(rewardContainer.gameObject, rewardPrefab);
+		rewardRenderer = rewardObject.GetComponent<ItemRenderer>();
 		rewardRenderer.SetSelectable(false);
 		rewardRenderer.transform.localScale = new Vector3(2f, 2f, 2f);
 		rewardContainer.gameObject.BringForwardInParent(rewardRenderer.gameObject);
