@@ -30,8 +30,8 @@ public class CrewInfoScreen : UIMenu
 
 	public void Awake()
 	{
-		GameObject gameObject = NGUITools.AddChild(crewInfoContainer.gameObject, crewInfoPrefab);
-		crewInfo = gameObject.GetComponent<CrewInfo>();
+		GameObject crewInfoObject = NGUITools.AddChild(crewInfoContainer.gameObject, crewInfoPrefab);
+		crewInfo = crewInfoObject.GetComponent<CrewInfo>();
 		crewInfo.gameObject.BringForwardInParent(crewInfoContainer.gameObject);
 	}
 
