@@ -98,20 +98,20 @@ public class Effects : MonoBehaviour {
         rangeIndicator = Resources.Load("Elements/RangeIndicator") as GameObject;
         smokeGas = Resources.Load("Effects/SmokeGas") as GameObject;
         exploring = Resources.Load("Effects/Exploring") as GameObject;
-        int len = (byte)Enum.GetValues(typeof(PowerUpBuffCategory)).Length;
+        int buffCategoryCount = (byte)Enum.GetValues(typeof(PowerUpBuffCategory)).Length;
         if (buffs.Count == 0)
         {
-            for (int i = 0; i < len; i++)
+            for (int i = 0; i < buffCategoryCount; i++)
             {
                 buffs.Add((PowerUpBuffCategory)i, Resources.Load("Elements/PowerUps/" + ((PowerUpBuffCategory)i).ToString())
                     as GameObject);
             }
         }
 
-        int len2 = (byte)Enum.GetValues(typeof (BonusType)).Length;
+        int bonusTypeCount = (byte)Enum.GetValues(typeof (BonusType)).Length;
         if (bonuses.Count == 0)
         {
-            for (int i = 0; i < len2; i++)
+            for (int i = 0; i < bonusTypeCount; i++)
             {
                 bonuses.Add((BonusType)i, Resources.Load("Elements/PowerUps/" + ((BonusType)i).ToString())
                     as GameObject);
