@@ -25,9 +25,9 @@ public class Escort : Action {
 		List <Tank> tankCollection = Heap.side != _PlayerSide.SideA?RTMModel.enemyTanks:RTMModel.myTanks;
 		foreach (Tank t in tankCollection){
 			if(t == null || t.tower.IsDead() || !t.vehicle.gameObject.activeSelf) continue;
-			float tmp = Vector3.Distance(pos,t.vehicle.thisT.position);
-			if(tmp < nearVal){
-				nearVal  = tmp;
+			float distance = Vector3.Distance(pos,t.vehicle.thisT.position);
+			if(distance < nearVal){
+				nearVal  = distance;
 				nearestPosition = t.vehicle.thisT.position;
 				
 			}
