@@ -186,11 +186,11 @@ public class AI : MonoBehaviour
 
             if (hu == null || pos >= maxUnits) continue;
 
-            Vector3 p = new Vector3(basePos.x + 4f - pos * 2, 0.15f, basePos.z);
+            Vector3 spawnPoint = new Vector3(basePos.x + 4f - pos * 2, 0.15f, basePos.z);
 
-            Vector3 t = Vector3.zero;
-            t = BuildManager.GetTargetPointForBot(_PlayerSide.SideB, BuildManager.buildManager.GetTeamNumberByPlatform(pl), hu.unit.type, false);
-            if (t != Vector3.zero) SpawnAIUnits(hu, p, pl.transform.rotation, _PlayerSide.SideB, t);
+            Vector3 targetPoint = Vector3.zero;
+            targetPoint = BuildManager.GetTargetPointForBot(_PlayerSide.SideB, BuildManager.buildManager.GetTeamNumberByPlatform(pl), hu.unit.type, false);
+            if (targetPoint != Vector3.zero) SpawnAIUnits(hu, spawnPoint, pl.transform.rotation, _PlayerSide.SideB, targetPoint);
 
             pos++;
  
