@@ -34,10 +34,10 @@ public class AcademyCrew : LockableElement
     public void UpdateData()
     {
         crewNameLabel.text = crew.GetName();
-        Texture t = DLCManager.GetData<Texture>(crew.GetIcon());
-        if (t != null)
+        Texture icon = DLCManager.GetData<Texture>(crew.GetIcon());
+        if (icon != null)
         {
-            crewIcon.mainTexture = t;
+            crewIcon.mainTexture = icon;
         }
         crewLevelLabel.text = crew.level.ToString();
         crewExpProgress.UpdateProgress(crew.levelProgress);
