@@ -17,8 +17,8 @@ public class BattleResultTeamRenderer : MonoBehaviour
         {
             while (enumerator.MoveNext())
             {
-                UserBattleResult current = enumerator.Current;
-                NGUITools.AddChild(this.table.gameObject, this.playerPrefab).GetComponent<BattleResultPlayerRenderer>().SetData(current, bestTanks, isAlly);
+                UserBattleResult playerResult = enumerator.Current;
+                NGUITools.AddChild(this.table.gameObject, this.playerPrefab).GetComponent<BattleResultPlayerRenderer>().SetData(playerResult, bestTanks, isAlly);
             }
         }
         this.table.Reposition();
