@@ -31,17 +31,17 @@ public class ConstructionQueuePanel : MonoBehaviour
     {
         if (isWindowCollapsed) return;
         UIUtility.ClearUIGridOrTable(this.grid.transform);
-        GameObject item = NGUITools.AddChild(this.grid.gameObject, workersRendererPrefab);
-        item.GetComponent<ConstructionQueueWorkersRenderer>().UpdateData();
+        GameObject rendererObject = NGUITools.AddChild(this.grid.gameObject, workersRendererPrefab);
+        rendererObject.GetComponent<ConstructionQueueWorkersRenderer>().UpdateData();
 
         // Sorting: "Under Construction" at top
-        var list = new List<UserBuilding>(Query.instance.GetUserBuildingsByZone(0));
-        list.Sort(Sorter);
-        foreach (UserBuilding userBuilding in list)
+        var userBuildings = new List<UserBuilding>(Query.instance.GetUserBuildingsByZone(0));
+        userBuildings.Sort(Sorter);
+        foreach (UserBuilding userBuilding in userBuildings)
         {
-            item = NGUITools.AddChild(this.grid.gameObject, buildingRendererPrefab);
-            item.GetComponent<ConstructionQueueBuildingRenderer>().SetData(userBuilding, Expand);
-            item.AddComponent<UIDragScrollView>().scrollView = scrollView;
+            rendererObject = NGUITools.AddChild(this.grid.gameObject, buildingRendererPrefab);
+            rendererObject.GetComponent<ConstructionQueueBuildingRenderer>().SetData(userBuilding, Expand);
+            rendererObject.AddComponent<UIDragScrollView>().scrollView = scrollView;
         }
 
         foreach (Zone zone in Query.instance.zones)
@@ -52,10 +52,10 @@ public class ConstructionQueuePanel : MonoBehaviour
             int[] buildingLvls = Query.instance.GetZoneConfig(lvl)[1].buildingIds;
             for (int i = 0; i < zone.buildingIds.Length; i++)
             {
-                Building prefab = Query.instance.GetBuildingByLevel(buildingLvls[i], (BuildingType)zone.buildingIds[i]);
-                item = NGUITools.AddChild(this.grid.gameObject, buildingRendererPrefab);
-                item.GetComponent<ConstructionQueueBuildingRenderer>().SetData(prefab, lvl);
-                item.AddComponent<UIDragScrollView>().scrollView = scrollView;
+                Building lockedBuilding = Query.instance.GetBuildingByLevel(buildingLvls[i], (BuildingType)zone.buildingIds[i]);
+                rendererObject = NGUITools.AddChild(this.grid.gameObject, buildingRendererPrefab);
+                rendererObject.GetComponent<ConstructionQueueBuildingRenderer>().SetData(lockedBuilding, lvl);
+                rendererObject.AddComponent<UIDragScrollView>().scrollView = scrollView;
             }
         }
 
