@@ -32,10 +32,10 @@ public class EventRewardsPopup : UIMenu
 		var rewardsConfig = Query.instance.eventSettings.rewards;
 
 		for (int i = 0; i < rewardsConfig.Count; i++) {
-			var item = NGUITools.AddChild(rewardsGrid.gameObject, eventRewardRenderer);
-			var renderer = item.GetComponent<EventRewardRenderer>();
+			var rewardObject = NGUITools.AddChild(rewardsGrid.gameObject, eventRewardRenderer);
+			var renderer = rewardObject.GetComponent<EventRewardRenderer>();
 			renderer.SetData(rewardsConfig[i], claimedRewards.Contains(i));
-			rewardsGrid.gameObject.BringForwardInParent(item);
+			rewardsGrid.gameObject.BringForwardInParent(rewardObject);
 		}
 
 		rewardsGrid.Reposition();
