@@ -175,8 +175,7 @@ public class AdManager : MonoBehaviour
     private static void RestoreEventFuel()
     {
         ActionScreen.Show(Localization.Get("WAIT"), "", "");
-        var ut = EventService.Instance;
-        ut.BuyFuel(
+        EventService.Instance.BuyFuel(
             false, 
             true, 
             null,
