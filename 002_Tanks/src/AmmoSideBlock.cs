@@ -77,10 +77,9 @@ public class AmmoSideBlock : MonoBehaviour
 		int clipsize = selectedTank.unit.clipsize;
 		GetShellFullCost(clipsize, availableShellCount, out fullCost, out costPerPack, ref cashNeeded);
 
-		UISprite _buttonCurrencyIcon = buttonCurrencyIcon;
 		string spriteName = cashNeeded ? "gold" : "money";
 		currencyIcon.spriteName = spriteName;
-		_buttonCurrencyIcon.spriteName = spriteName;
+		buttonCurrencyIcon.spriteName = spriteName;
 
 		packAmountLabel.text = string.Format(Localization.Get("ammoDetails.PricePerPack"), clipsize);
 		packPrice.text = costPerPack.ToString();
