@@ -215,16 +215,13 @@ public class ArenaSearchOpponentPopup : UIMenu
     public void OnBtnFightClick()
     {
         GameRoom room = NetworkMenu.receivedRoom;
-        MainScreen instance = MainScreen.instance;
-        int[] squad = selectedSquad;
-        UserBattleInfo battleVsUserInfo = userBattleInfo;
         NewMission mission = new NewMission
         {
             map = room.mapName,
             missionId = room.missionId,
             type = room.type
         };
-        instance.PlayAsynchronousPvP(squad, battleVsUserInfo, mission);
+        MainScreen.instance.PlayAsynchronousPvP(selectedSquad, userBattleInfo, mission);
         Close();
     }
 
