@@ -292,8 +292,7 @@ public class ChatManager : MonoBehaviour, IrcClient.IListConsumer<ChannelInfo>
 			// Обычное исключение перехватывается здесь. Тут же его и показываем.
 			catch (Exception e)
 			{
-				var exception = e;
-				Debug.Log("Error occurred! Message: " + exception.Message);
+				Debug.Log("Error occurred! Message: " + e.Message);
 			}
 		}
 
@@ -480,8 +479,7 @@ public class ChatManager : MonoBehaviour, IrcClient.IListConsumer<ChannelInfo>
                     {
                         selectedTanks = Tanks.Heap.GetTankSelectionFromDevice(Tanks.BattleType.Duel)
                     };
-                    var dialogContext = duelContext;
-                    MainScreen.instance.ShowSelectionUnits(dialogContext, tanks =>
+                    MainScreen.instance.ShowSelectionUnits(duelContext, tanks =>
                     {
                         FightService.Instance.AcceptDuelInvite(roomID, Tanks.Heap.selectedSquadTotalPower, () =>
                         {
