@@ -317,8 +317,7 @@ public class DeathMatchSearchOpponentPopup : UIMenu
             if (PhotonNetwork.room == null || PhotonNetwork.room != null && PhotonNetwork.room.playerCount < Heap.playerCount)
             {
                 PhotonNetwork.LeaveRoom();
-                FightService fs = FightService.Instance;
-                fs.KillRoom(NetworkMenu.roomID, null, null, null);
+                FightService.Instance.KillRoom(NetworkMenu.roomID, null, null, null);
             }
 
         }
@@ -543,8 +542,7 @@ public class DuelMatchSearchOpponentPopup : UIMenu
             if (PhotonNetwork.room == null || PhotonNetwork.room != null && PhotonNetwork.room.playerCount < Heap.playerCount)
             {
                 PhotonNetwork.LeaveRoom();
-                FightService fs = FightService.Instance;
-                fs.KillRoom(NetworkMenu.roomID, null, null, null);
+                FightService.Instance.KillRoom(NetworkMenu.roomID, null, null, null);
             }
 
         }
