@@ -187,10 +187,10 @@ public class ClanCreateMenu : UIMenu
 
         countryGrid.transform.ClearUIGridOrTable();
 
-        foreach (var keyValuePair in ClanService.countries)
+        foreach (var country in ClanService.countries)
         {
             var row = NGUITools.AddChild(countryGrid.gameObject, countryRendererPrefab);
-            row.GetComponent<ClanCreateEditCountryRenderer>().SetData(keyValuePair.Key, OnCountrySelected);
+            row.GetComponent<ClanCreateEditCountryRenderer>().SetData(country.Key, OnCountrySelected);
         }
 
         countryGrid.onReposition = countryScrollView.ResetPosition;

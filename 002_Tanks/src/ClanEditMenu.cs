@@ -241,10 +241,10 @@ public class ClanEditMenu : UIMenu
 
         countryGrid.transform.ClearUIGridOrTable();
 
-        foreach (var keyValuePair in ClanService.countries)
+        foreach (var country in ClanService.countries)
         {
             var row = NGUITools.AddChild(countryGrid.gameObject, countryRendererPrefab);
-            row.GetComponent<ClanCreateEditCountryRenderer>().SetData(keyValuePair.Key, OnCountrySelected);
+            row.GetComponent<ClanCreateEditCountryRenderer>().SetData(country.Key, OnCountrySelected);
         }
 
         countryGrid.onReposition = countryScrollView.ResetPosition;
