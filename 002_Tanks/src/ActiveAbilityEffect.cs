@@ -32,10 +32,10 @@ public class ActiveAbilityEffect : MonoBehaviour {
 
 		if (prevOrthoSize != cam.orthographicSize) {
 			prevOrthoSize = cam.orthographicSize;
-			float sc = cam.orthographicSize / 4f;
-			scale.x = sc;
-			scale.y = sc;
-			scale.z = sc;
+			float uniformScale = cam.orthographicSize / 4f;
+			scale.x = uniformScale;
+			scale.y = uniformScale;
+			scale.z = uniformScale;
 			thisT.localScale = scale;
 		}
 
