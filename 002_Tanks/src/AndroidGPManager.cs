@@ -130,13 +130,13 @@ public class AndroidGPManager : MonoBehaviour {
 
     public void SubmitNewPower()
     {
-        int p = Query.instance.TotalPower();
+        int totalPower = Query.instance.TotalPower();
 
         GPLeaderBoard leaderBoard = GooglePlayManager.Instance.GetLeaderBoard(GP_LEADERBOARD_ID_POWER); //the_most_powerful_squad
 
         if (leaderBoard != null)
         {
-            GooglePlayManager.Instance.SubmitScoreById(GP_LEADERBOARD_ID_POWER, p);
+            GooglePlayManager.Instance.SubmitScoreById(GP_LEADERBOARD_ID_POWER, totalPower);
         }
     }
 
