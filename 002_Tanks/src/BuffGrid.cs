@@ -85,15 +85,15 @@ public class BuffGrid : MonoBehaviour {
         this.thisT.localPosition = this.topPos;
 
         float step = cam.orthographicSize / 10;
-        var ty = Mathf.Max(0, this.effects.Count - 1) * step;
+        var rowWidth = Mathf.Max(0, this.effects.Count - 1) * step;
 
-        this.v.x = -ty / 2;
+        this.v.x = -rowWidth / 2;
         for (int i = 0; i < this.effects.Count; i++)
         {
-            ActiveAbilityEffect ae = this.effects[i];
-            if (ae == null)
+            ActiveAbilityEffect effect = this.effects[i];
+            if (effect == null)
                 continue;
-            ae.transform.localPosition = this.v;
+            effect.transform.localPosition = this.v;
             this.v.x += step;
         }
     }
