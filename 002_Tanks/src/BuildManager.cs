@@ -202,16 +202,16 @@ public class BuildManager : MonoBehaviour
     {
         if (platforms == null || platforms.Length == 0)
         {
-            List<Transform> tr = new List<Transform>();
+            List<Transform> platformTransforms = new List<Transform>();
             foreach (GameObject go in platformsSideA)
             {
-                tr.Add(go.transform);
+                platformTransforms.Add(go.transform);
             }
             foreach (GameObject go in platformsSideB)
             {
-                tr.Add(go.transform);
+                platformTransforms.Add(go.transform);
             }
-            platforms = tr.ToArray();
+            platforms = platformTransforms.ToArray();
         }
     }
 
@@ -1220,18 +1220,18 @@ public class BuildManager : MonoBehaviour
         buildManager.sampleTower = new UnitTower[buildManager.towers.Length];
         for (int i = 0; i < buildManager.towers.Length; i++)
         {
-            GameObject g = (GameObject)Instantiate(buildManager.towers[i].gameObject);
-            buildManager.sampleTower[i] = g.GetComponent<UnitTower>();
+            GameObject sampleObject = (GameObject)Instantiate(buildManager.towers[i].gameObject);
+            buildManager.sampleTower[i] = sampleObject.GetComponent<UnitTower>();
 
             if (!buildManager.retainPrefabShaderForSamples)
                 UnitUtility.SetMat2AdditiveRecursively(buildManager.sampleTower[i].thisT);
 
 
-            if (g.collider != null)
-                Destroy(g.collider);
-            UnitUtility.DestroyColliderRecursively(g.transform);
+            if (sampleObject.collider != null)
+                Destroy(sampleObject.collider);
+            UnitUtility.DestroyColliderRecursively(sampleObject.transform);
 
-            g.SetActive(false);
+            sampleObject.SetActive(false);
         }
     }
 
