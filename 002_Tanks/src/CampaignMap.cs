@@ -71,33 +71,33 @@ public class CampaignMap : MonoBehaviour
         float yLimit =  bgSize.y / 2;
         Vector3 delta = viewCenter - zone.transform.position;
 
-        Vector3 p = gameObject.transform.position + delta;
+        Vector3 newPosition = gameObject.transform.position + delta;
 
-        if( p.x - xLimit >= viewBounds.min.x )
+        if( newPosition.x - xLimit >= viewBounds.min.x )
         {
-            p.x = viewBounds.min.x + xLimit;
+            newPosition.x = viewBounds.min.x + xLimit;
         }
-        else if( p.x + xLimit <= viewBounds.max.x )
+        else if( newPosition.x + xLimit <= viewBounds.max.x )
         {
-            p.x = viewBounds.max.x - xLimit;
+            newPosition.x = viewBounds.max.x - xLimit;
         }
 
-        if(p.y - yLimit >= viewBounds.min.y)
+        if(newPosition.y - yLimit >= viewBounds.min.y)
         {
-            p.y = viewBounds.min.y + yLimit;
+            newPosition.y = viewBounds.min.y + yLimit;
         }
-        else if(p.y + yLimit <= viewBounds.max.y)
+        else if(newPosition.y + yLimit <= viewBounds.max.y)
         {
-            p.y = viewBounds.max.y - yLimit;
+            newPosition.y = viewBounds.max.y - yLimit;
         }
 
         if (!smoothMove)
         {
-            gameObject.transform.position = p;
+            gameObject.transform.position = newPosition;
         }
         else
         {
-            moveMapToTargetPosition = p;
+            moveMapToTargetPosition = newPosition;
         }
     }
     #endregion
@@ -113,28 +113,28 @@ public class CampaignMap : MonoBehaviour
         float xLimit = bgSize.x / 2;
         float yLimit = bgSize.y / 2;
 
-        Vector3 p = gameObject.transform.position + panGesture.WorldDeltaPosition;
+        Vector3 newPosition = gameObject.transform.position + panGesture.WorldDeltaPosition;
 
-        if (p.x - xLimit >= viewBounds.min.x)
+        if (newPosition.x - xLimit >= viewBounds.min.x)
         {
-            p.x = gameObject.transform.position.x;
+            newPosition.x = gameObject.transform.position.x;
         }
-        else if (p.x + xLimit <= viewBounds.max.x)
+        else if (newPosition.x + xLimit <= viewBounds.max.x)
         {
-            p.x = gameObject.transform.position.x;
+            newPosition.x = gameObject.transform.position.x;
         }
 
-        if(p.y - yLimit >= viewBounds.min.y)
+        if(newPosition.y - yLimit >= viewBounds.min.y)
         {
-            p.y = gameObject.transform.position.y;
+            newPosition.y = gameObject.transform.position.y;
         }
-        else if (p.y + yLimit <= viewBounds.max.y)
+        else if (newPosition.y + yLimit <= viewBounds.max.y)
         {
-            p.y = gameObject.transform.position.y;
+            newPosition.y = gameObject.transform.position.y;
         }
         
         moveMapToTargetPosition = Vector3.zero;
-        gameObject.transform.position = p;
+        gameObject.transform.position = newPosition;
     }
 
     private void FixedUpdate()
