@@ -21,9 +21,9 @@ public class EventFuelMenuRenderer : MonoBehaviour {
     public void UpdateData() {
         int max = Query.instance.LimitEventFuel;
         int current = Query.instance.GetFuel(BuildingType.EventTower);
-        UserBuilding hq = Query.instance.userBuildings.Find(c => c.type == BuildingType.EventTower);
-        if (hq == null) return;
-        int seconds = hq.SecondsLeftToNextFuelBarrel();
+        UserBuilding eventTower = Query.instance.userBuildings.Find(c => c.type == BuildingType.EventTower);
+        if (eventTower == null) return;
+        int seconds = eventTower.SecondsLeftToNextFuelBarrel();
 
         if (seconds == 0)
         {
