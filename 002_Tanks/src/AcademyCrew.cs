@@ -34,16 +34,16 @@ public class AcademyCrew : LockableElement
     public void UpdateData()
     {
         crewNameLabel.text = crew.GetName();
-        Texture t = DLCManager.GetData<Texture>(crew.GetIcon());
-        if (t != null)
+        Texture icon = DLCManager.GetData<Texture>(crew.GetIcon());
+        if (icon != null)
         {
-            crewIcon.mainTexture = t;
+            crewIcon.mainTexture = icon;
         }
         crewLevelLabel.text = crew.level.ToString();
         crewExpProgress.UpdateProgress(crew.levelProgress);
 	    upgradeIcon.gameObject.SetActive(CrewService.Instance.CanUpgradeAnySkill(crew));
-		var t1 = Query.instance.GetCrewTank(crew);
-	    tankLabel.text = t1 == null ? string.Empty : t1.GetName();
+		var crewTank = Query.instance.GetCrewTank(crew);
+	    tankLabel.text = crewTank == null ? string.Empty : crewTank.GetName();
     }
 
     public override int GetId()

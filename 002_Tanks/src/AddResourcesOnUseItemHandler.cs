@@ -22,28 +22,28 @@ public class AddResourcesOnUseItemHandler : AbstractOnUseItemHandler<int[]>
 
 	public override List<Bonus> ListBonus()
 	{
-		List<Bonus> list = new List<Bonus>();
-		list.Add(new Bonus
+		List<Bonus> bonuses = new List<Bonus>();
+		bonuses.Add(new Bonus
 		{
 			num = data[0]
 		});
-		list.Add(new Bonus
+		bonuses.Add(new Bonus
 		{
 			type = BonusType.Parts,
 			num = data[1]
 		});
-		return list;
+		return bonuses;
 	}
 
 	private int[] ParseParameters(string parametrs)
 	{
 		// int.Parse throws on non-numeric text, and fewer than two fields throws on indexing; any
 		// extra fields are ignored.
-		string[] array = parametrs.Split(',');
+		string[] fields = parametrs.Split(',');
 		return new int[2]
 		{
-			int.Parse(array[0]),
-			int.Parse(array[1])
+			int.Parse(fields[0]),
+			int.Parse(fields[1])
 		};
 	}
 }

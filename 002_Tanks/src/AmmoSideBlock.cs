@@ -77,10 +77,9 @@ public class AmmoSideBlock : MonoBehaviour
 		int clipsize = selectedTank.unit.clipsize;
 		GetShellFullCost(clipsize, availableShellCount, out fullCost, out costPerPack, ref cashNeeded);
 
-		UISprite _buttonCurrencyIcon = buttonCurrencyIcon;
 		string spriteName = cashNeeded ? "gold" : "money";
 		currencyIcon.spriteName = spriteName;
-		_buttonCurrencyIcon.spriteName = spriteName;
+		buttonCurrencyIcon.spriteName = spriteName;
 
 		packAmountLabel.text = string.Format(Localization.Get("ammoDetails.PricePerPack"), clipsize);
 		packPrice.text = costPerPack.ToString();
@@ -113,10 +112,10 @@ public class AmmoSideBlock : MonoBehaviour
 			gold = (selectedShellConfig.gold > 0);
 			float costPerShell = !gold ? selectedShellConfig.money : selectedShellConfig.gold;
 			costPerPack = costPerShell * clipSize;
-			int num = Math.Max(0, currentShellCount - shellsAvailable);
+			int missingShells = Math.Max(0, currentShellCount - shellsAvailable);
 
-			int packsToBuy = (num % clipSize) > 0 ? (clipSize - num % clipSize) : 0; 
-			fullCost = (num + packsToBuy) * costPerShell;
+			int packsToBuy = (missingShells % clipSize) > 0 ? (clipSize - missingShells % clipSize) : 0; 
+			fullCost = (missingShells + packsToBuy) * costPerShell;
 		}
 	}
 

@@ -40,8 +40,8 @@ public class ArenaInfoPopup : UIMenu
 
 	public static UIMenu Show(BattleRequestResult brr)
 	{
-		GameObject gameObject = Create<UIRoot, ArenaInfoPopup>("GUI/popups/arena/ArenaInfoPopup", Vector4.zero, true);
-		ArenaInfoPopup instance = gameObject.GetComponent<ArenaInfoPopup>();
+		GameObject popupObject = Create<UIRoot, ArenaInfoPopup>("GUI/popups/arena/ArenaInfoPopup", Vector4.zero, true);
+		ArenaInfoPopup instance = popupObject.GetComponent<ArenaInfoPopup>();
 		instance.Init(delegate
 		{
 			instance.SetData(brr);
@@ -69,9 +69,9 @@ public class ArenaInfoPopup : UIMenu
 		}
 		foreach (Bonus dailyReward in rankInfoBySector.dailyRewards)
 		{
-			GameObject gameObject = NGUITools.AddChild(rewardGrid.gameObject, rewardPrefab);
-			ItemRenderer component = gameObject.GetComponent<ItemRenderer>();
-			component.SetData(dailyReward.type, dailyReward.item, dailyReward.num);
+			GameObject rewardObject = NGUITools.AddChild(rewardGrid.gameObject, rewardPrefab);
+			ItemRenderer itemRenderer = rewardObject.GetComponent<ItemRenderer>();
+			itemRenderer.SetData(dailyReward.type, dailyReward.item, dailyReward.num);
 		}
 		rewardGrid.Reposition();
 	}

@@ -75,12 +75,12 @@ public class BuildingPopup : UIMenu
 
 	public static void Show(UserBuilding building, Action refreshCallback, Action onBeginnerPackClick = null)
 	{
-		GameObject gameObject = UIMenu.Create<UIRoot, BuildingPopup>("GUI/popups/buildings/BuildingPopup", Vector4.zero, true);
-		BuildingPopup component = gameObject.GetComponent<BuildingPopup>();
-		component.building = building;
-		component.refreshCallback = refreshCallback;
-		component.onBeginnerPackClick = onBeginnerPackClick;
-		component.Init(component.SetData);
+		GameObject popupObject = UIMenu.Create<UIRoot, BuildingPopup>("GUI/popups/buildings/BuildingPopup", Vector4.zero, true);
+		BuildingPopup popup = popupObject.GetComponent<BuildingPopup>();
+		popup.building = building;
+		popup.refreshCallback = refreshCallback;
+		popup.onBeginnerPackClick = onBeginnerPackClick;
+		popup.Init(popup.SetData);
 	}
 
 	private void SetData()
@@ -248,9 +248,9 @@ public class BuildingPopup : UIMenu
 
 	private void AddBuildingBonus(string key, int? value, int? value2)
 	{
-		GameObject gameObject = NGUITools.AddChild(buildingBonusGrid.gameObject, buildingBonusPrefab);
-		NGUIToolsExt.BringForwardInParent(buildingBonusGrid.gameObject, gameObject);
-		gameObject.GetComponent<BuildingPopupBonusRenderer>().SetData(Localization.Get(key), value, value2);
+		GameObject bonusObject = NGUITools.AddChild(buildingBonusGrid.gameObject, buildingBonusPrefab);
+		NGUIToolsExt.BringForwardInParent(buildingBonusGrid.gameObject, bonusObject);
+		bonusObject.GetComponent<BuildingPopupBonusRenderer>().SetData(Localization.Get(key), value, value2);
 	}
 
 	public void Update()

@@ -34,8 +34,8 @@ public class ClanProfileDonateContainerRenderer : MonoBehaviour
 			int packValueIndex = i;
 			int packValue = clanDonateGoldPacks[i];
 			double packValueMult = clanDonateGoldPacksMult[i];
-			GameObject gameObject = NGUITools.AddChild(packsGrid.gameObject, investPackPrefab);
-			gameObject.GetComponent<ClanProfileClanDonateRenderer>().SetData(i, packValue, packValueMult, delegate
+			GameObject packRendererObject = NGUITools.AddChild(packsGrid.gameObject, investPackPrefab);
+			packRendererObject.GetComponent<ClanProfileClanDonateRenderer>().SetData(i, packValue, packValueMult, delegate
 			{
 				GameObject packObject;
 				if (selectedPackIndex != -1)
@@ -60,10 +60,10 @@ public class ClanProfileDonateContainerRenderer : MonoBehaviour
 
 	private void CheckButton()
 	{
-		bool flag = ClanService.Instance.IsMaxLevel(clan.level);
-		inactiveButtonLabel.text = Localization.Get((!flag) ? "clanProfileMenu.btnDonate" : "clanProfileMenu.maxLevel");
-		inactiveButton.gameObject.SetActive(flag || selectedPackIndex == -1);
-		activeButton.gameObject.SetActive(!flag && selectedPackIndex != -1);
+		bool isMaxLevel = ClanService.Instance.IsMaxLevel(clan.level);
+		inactiveButtonLabel.text = Localization.Get((!isMaxLevel) ? "clanProfileMenu.btnDonate" : "clanProfileMenu.maxLevel");
+		inactiveButton.gameObject.SetActive(isMaxLevel || selectedPackIndex == -1);
+		activeButton.gameObject.SetActive(!isMaxLevel && selectedPackIndex != -1);
 	}
 
 	public void OnBtnClickDonate()

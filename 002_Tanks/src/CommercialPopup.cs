@@ -16,8 +16,8 @@ public class CommercialPopup : UIMenu
 
 	private void Awake()
 	{
-		GameObject gameObject = NGUITools.AddChild(rewardContainer.gameObject, rewardPrefab);
-		rewardRenderer = gameObject.GetComponent<ItemRenderer>();
+		GameObject rewardObject = NGUITools.AddChild(rewardContainer.gameObject, rewardPrefab);
+		rewardRenderer = rewardObject.GetComponent<ItemRenderer>();
 		rewardRenderer.SetSelectable(false);
 		rewardRenderer.transform.localScale = new Vector3(2f, 2f, 2f);
 		rewardContainer.gameObject.BringForwardInParent(rewardRenderer.gameObject);
@@ -25,10 +25,10 @@ public class CommercialPopup : UIMenu
 
 	public static CommercialPopup Show()
 	{
-		GameObject gameObject = UIMenu.Create<UIRoot, CommercialPopup>("GUI/popups/commercial/CommercialPopup", Vector4.zero);
-		CommercialPopup component = gameObject.GetComponent<CommercialPopup>();
-		component.Init(component.SetData);
-		return component;
+		GameObject popupObject = UIMenu.Create<UIRoot, CommercialPopup>("GUI/popups/commercial/CommercialPopup", Vector4.zero);
+		CommercialPopup popup = popupObject.GetComponent<CommercialPopup>();
+		popup.Init(popup.SetData);
+		return popup;
 	}
 
 	public void SetData()
