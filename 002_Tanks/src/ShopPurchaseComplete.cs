@@ -28,9 +28,9 @@ public class ShopPurchaseComplete : UIMenu
         instance.titleLabel.text = title;
         instance.onClose = onClose;
         var prefab = Resources.Load("GUI/popups/hangar/HangarCrew") as GameObject;
-        var obj = NGUITools.AddChild(instance.prefabContainer, prefab);
-        obj.GetComponent<HangarCrew>().SetCrew(userCrew, false, false, null);
-        NGUIToolsExt.BringForwardInParent(instance.prefabContainer, obj);
+        var child = NGUITools.AddChild(instance.prefabContainer, prefab);
+        child.GetComponent<HangarCrew>().SetCrew(userCrew, false, false, null);
+        NGUIToolsExt.BringForwardInParent(instance.prefabContainer, child);
     }
 
     public static void ShowTank(HangarUnit unit, string title = null, Action onClose = null)
@@ -39,11 +39,11 @@ public class ShopPurchaseComplete : UIMenu
         instance.titleLabel.text = title;
         instance.onClose = onClose;
         var prefab = Resources.Load("GUI/popups/hangar/HangarTankRenderer") as GameObject;
-        var obj = NGUITools.AddChild(instance.prefabContainer, prefab);
-        obj.GetComponent<HangarTankRenderer>().SetTank(unit);
-        obj.GetComponent<HangarTankRenderer>().statusGrid.gameObject.SetActive(false);
-        obj.GetComponent<HangarTankRenderer>().collider.enabled = false;
-        NGUIToolsExt.BringForwardInParent(instance.prefabContainer, obj);
+        var child = NGUITools.AddChild(instance.prefabContainer, prefab);
+        child.GetComponent<HangarTankRenderer>().SetTank(unit);
+        child.GetComponent<HangarTankRenderer>().statusGrid.gameObject.SetActive(false);
+        child.GetComponent<HangarTankRenderer>().collider.enabled = false;
+        NGUIToolsExt.BringForwardInParent(instance.prefabContainer, child);
 
     }
     
@@ -52,10 +52,10 @@ public class ShopPurchaseComplete : UIMenu
         Show();
         instance.titleLabel.text = title;
         var prefab = Resources.Load("GUI/popups/shop/PurchasedBonusResourcesRenderer") as GameObject;
-        var obj = NGUITools.AddChild(instance.prefabContainer, prefab);
-        obj.transform.localScale = new Vector3(2f, 2f, 2f);
-        obj.GetComponent<PurchasedBonusResourceRenderer>().SetData(amount, bonusAmount, ItemType.Gold);   
-        NGUIToolsExt.BringForwardInParent(instance.prefabContainer, obj);
+        var child = NGUITools.AddChild(instance.prefabContainer, prefab);
+        child.transform.localScale = new Vector3(2f, 2f, 2f);
+        child.GetComponent<PurchasedBonusResourceRenderer>().SetData(amount, bonusAmount, ItemType.Gold);   
+        NGUIToolsExt.BringForwardInParent(instance.prefabContainer, child);
     }
 
     public static void ShowResource(BonusType bonus, int amount, string title = null, Action onComplete = null)
@@ -64,10 +64,10 @@ public class ShopPurchaseComplete : UIMenu
         instance.titleLabel.text = title;
         instance.onClose = onComplete;
         var prefab = Resources.Load("GUI/common/ItemRenderer") as GameObject;
-        var obj = NGUITools.AddChild(instance.prefabContainer, prefab);
-        obj.transform.localScale = new Vector3(2f, 2f, 2f);
-        obj.GetComponent<ItemRenderer>().SetData(bonus, 0, amount);
-        NGUIToolsExt.BringForwardInParent(instance.prefabContainer, obj);
+        var child = NGUITools.AddChild(instance.prefabContainer, prefab);
+        child.transform.localScale = new Vector3(2f, 2f, 2f);
+        child.GetComponent<ItemRenderer>().SetData(bonus, 0, amount);
+        NGUIToolsExt.BringForwardInParent(instance.prefabContainer, child);
     }
     public static void ShowTankAndCrew(HangarUnit tank, UserCrew crew, string title = null, Action onClose = null)
     {
@@ -75,10 +75,10 @@ public class ShopPurchaseComplete : UIMenu
         instance.titleLabel.text = title;
         instance.onClose = onClose;
         var prefab = Resources.Load("GUI/popups/shop/PurchasedCrewAndTankRenderer") as GameObject;
-        var obj = NGUITools.AddChild(instance.prefabContainer, prefab);
-        obj.GetComponent<PurchasedCrewAndTankRenderer>().SetData(tank, crew);
-        obj.transform.localScale = new Vector3(2f, 2f, 2f);
-        NGUIToolsExt.BringForwardInParent(instance.prefabContainer, obj);
+        var child = NGUITools.AddChild(instance.prefabContainer, prefab);
+        child.GetComponent<PurchasedCrewAndTankRenderer>().SetData(tank, crew);
+        child.transform.localScale = new Vector3(2f, 2f, 2f);
+        NGUIToolsExt.BringForwardInParent(instance.prefabContainer, child);
     }
     
     public static void ShowPowerUp(int powerUp, int amount, string title = null, Action onClose = null)
@@ -87,10 +87,10 @@ public class ShopPurchaseComplete : UIMenu
         instance.titleLabel.text = title;
         instance.onClose = onClose;
         var prefab = Resources.Load("GUI/common/ItemRenderer") as GameObject;
-        var obj = NGUITools.AddChild(instance.prefabContainer, prefab);
-        obj.transform.localScale = new Vector3(2f, 2f, 2f);
-        obj.GetComponent<ItemRenderer>().SetData(BonusType.PowerUp, powerUp, amount);
-        NGUIToolsExt.BringForwardInParent(instance.prefabContainer, obj);
+        var child = NGUITools.AddChild(instance.prefabContainer, prefab);
+        child.transform.localScale = new Vector3(2f, 2f, 2f);
+        child.GetComponent<ItemRenderer>().SetData(BonusType.PowerUp, powerUp, amount);
+        NGUIToolsExt.BringForwardInParent(instance.prefabContainer, child);
 
     }
     
@@ -100,10 +100,10 @@ public class ShopPurchaseComplete : UIMenu
         instance.titleLabel.text = title;
         instance.onClose = onClose;
         var prefab = Resources.Load("GUI/common/ItemRenderer") as GameObject;
-        var obj = NGUITools.AddChild(instance.prefabContainer, prefab);
-        obj.transform.localScale = new Vector3(2f, 2f, 2f);
-        obj.GetComponent<ItemRenderer>().SetData(BonusType.Item, itemId, count);
-        NGUIToolsExt.BringForwardInParent(instance.prefabContainer, obj);
+        var child = NGUITools.AddChild(instance.prefabContainer, prefab);
+        child.transform.localScale = new Vector3(2f, 2f, 2f);
+        child.GetComponent<ItemRenderer>().SetData(BonusType.Item, itemId, count);
+        NGUIToolsExt.BringForwardInParent(instance.prefabContainer, child);
 
     }
 
@@ -123,10 +123,10 @@ public class ShopPurchaseComplete : UIMenu
 
         var uri = "GUI/popups/items/renderers/ChestBonusesRenderer";
         var prefab = Resources.Load(uri) as GameObject;
-        var obj = NGUITools.AddChild(instance.prefabContainer, prefab);
-        obj.transform.localScale = new Vector3(2f, 2f, 2f);
-        obj.GetComponent<ChestBonusesRenderer>().SetData(bonuses.ToArray());
-        NGUIToolsExt.BringForwardInParent(instance.prefabContainer, obj);
+        var child = NGUITools.AddChild(instance.prefabContainer, prefab);
+        child.transform.localScale = new Vector3(2f, 2f, 2f);
+        child.GetComponent<ChestBonusesRenderer>().SetData(bonuses.ToArray());
+        NGUIToolsExt.BringForwardInParent(instance.prefabContainer, child);
     }
 
     public static void ShowCrews(List<UserCrew> crews, string title = null, Action onClose = null)
@@ -142,10 +142,10 @@ public class ShopPurchaseComplete : UIMenu
         
         var uri = "GUI/popups/items/renderers/ChestBonusesRenderer";
         var prefab = Resources.Load(uri) as GameObject;
-        var obj = NGUITools.AddChild(instance.prefabContainer, prefab);
-        obj.GetComponent<ChestBonusesRenderer>().SetData(bonuses.ToArray());
-        obj.transform.localScale = new Vector3(2f, 2f, 2f);
-        NGUIToolsExt.BringForwardInParent(instance.prefabContainer, obj);
+        var child = NGUITools.AddChild(instance.prefabContainer, prefab);
+        child.GetComponent<ChestBonusesRenderer>().SetData(bonuses.ToArray());
+        child.transform.localScale = new Vector3(2f, 2f, 2f);
+        NGUIToolsExt.BringForwardInParent(instance.prefabContainer, child);
     }
 
     public static void ShowCampaignRewards(
@@ -160,7 +160,7 @@ public class ShopPurchaseComplete : UIMenu
     {
         ShopPurchaseComplete.Show();
         ShopPurchaseComplete.instance.onClose = onComplete;
-        ShopPurchaseComplete.instance.titleLabel.color = (Color)new Color32((byte)219, (byte)161, (byte)52, byte.MaxValue);
+        ShopPurchaseComplete.instance.titleLabel.color = new Color32(219, 161, 52, byte.MaxValue);
         ShopPurchaseComplete.instance.titleLabel.text = Localization.Get("campaignRewardAcceptMenu.title");
         var prefab = Resources.Load("GUI/popups/campaign/FinishedCampaignRewardRenderer") as GameObject;
         GameObject go = NGUITools.AddChild(ShopPurchaseComplete.instance.prefabContainer, prefab);
@@ -177,10 +177,10 @@ public class ShopPurchaseComplete : UIMenu
 
         var uri = "GUI/popups/items/renderers/ChestBonusesRenderer";
         var prefab = Resources.Load(uri) as GameObject;
-        var obj = NGUITools.AddChild(instance.prefabContainer, prefab);
-        obj.transform.localScale = new Vector3(2f, 2f, 2f);
-        obj.GetComponent<ChestBonusesRenderer>().SetData(bonuses);
-        NGUIToolsExt.BringForwardInParent(instance.prefabContainer, obj);
+        var child = NGUITools.AddChild(instance.prefabContainer, prefab);
+        child.transform.localScale = new Vector3(2f, 2f, 2f);
+        child.GetComponent<ChestBonusesRenderer>().SetData(bonuses);
+        NGUIToolsExt.BringForwardInParent(instance.prefabContainer, child);
     }
 
     public static void ShowOrderItems(UserUnit userUnit, UserCrew userCrew, string title = null, Action onClose = null)
