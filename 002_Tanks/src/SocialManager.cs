@@ -464,10 +464,10 @@ public class SocialManager : ScriptableObject
                 return;
             }
             ArrayList arrayList = response.Array;
-            string[] array = new string[arrayList.Count];
+            string[] friendIds = new string[arrayList.Count];
             for (int j = 0; j < arrayList.Count; j++)
             {
-                array[j] = arrayList[j].ToString();
+                friendIds[j] = arrayList[j].ToString();
             }
             string[] fields = new string[]
             {
@@ -476,10 +476,10 @@ public class SocialManager : ScriptableObject
                 Bravadex.OKUserInfo.Field.first_name,
                 Bravadex.OKUserInfo.Field.last_name
             };
-            this.friendCount = array.Length;
+            this.friendCount = friendIds.Length;
             // For example, 40 friends give friendCount 40, but only the first 25 ids have their
             // profiles fetched.
-            array = array.Take(25).ToArray();
+            friendIds = friendIds.Take(25).ToArray();
             OK.GetInfo(delegate(Bravadex.OKUserInfo[] appUsers)
             {
                 socialFriendList = new List<SocialFriend>();
@@ -490,7 +490,7 @@ public class SocialManager : ScriptableObject
                 }
                 if (onSuccess != null)
                     onSuccess();
-            }, array, fields, false);
+            }, friendIds, fields, false);
         }, true);
     }
 
@@ -631,12 +631,12 @@ public class SocialManager : ScriptableObject
         if (result != null)
         {
             var responseObject = JsonHelper.JsonTo<Dictionary<string, object>>(result.Text);
-            object obj = 0;
-            if (responseObject.TryGetValue("cancelled", out obj))
+            object responseValue = 0;
+            if (responseObject.TryGetValue("cancelled", out responseValue))
             {
                 return;
             }
-            else if (responseObject.TryGetValue("request", out obj))
+            else if (responseObject.TryGetValue("request", out responseValue))
             {
                 Debug.Log("Request Sent");
                 object touser;
@@ -749,12 +749,12 @@ public class SocialManager : ScriptableObject
         }
         var responseObject = Json.Deserialize(arg1.text) as Dictionary<string, object>;
 
-        object obj;
+        object responseValue;
         var usersInfo = new List<VKUser>();
 
-        if (responseObject.TryGetValue("response", out obj))
+        if (responseObject.TryGetValue("response", out responseValue))
         {
-            var tempFriends = (List<object>)obj;
+            var tempFriends = (List<object>)responseValue;
             foreach (object friend in tempFriends)
             {
                 usersInfo.Add(VKUser.Deserialize(friend));
@@ -819,9 +819,9 @@ public class SocialManager : ScriptableObject
         var response = (Dictionary<string, object>)responseObject["response"];
         var items = (List<object>)response["items"];
         var vkFriends = new List<VKUser>();
-        foreach (object obj in items)
+        foreach (object rawFriend in items)
         {
-            var friend = VKUser.Deserialize(obj);
+            var friend = VKUser.Deserialize(rawFriend);
             vkFriends.Add(friend);
         }
         if(callback != null)
@@ -854,11 +854,11 @@ public class SocialManager : ScriptableObject
         }
         var responseObject = Json.Deserialize(arg1.text) as Dictionary<string, object>;
 
-        object obj;
+        object responseValue;
 
-        if (responseObject.TryGetValue("response", out obj))
+        if (responseObject.TryGetValue("response", out responseValue))
         {
-            var friends = (List<object>)obj;
+            var friends = (List<object>)responseValue;
             var appUserIds = new List<string>();
             foreach (object o in friends)
             {
@@ -926,10 +926,10 @@ public class SocialManager : ScriptableObject
             var responseObject = Json.Deserialize(arg1.text) as Dictionary<string, object>;
             if (responseObject != null)
             {
-                object obj;
-                if (responseObject.TryGetValue("error", out obj))
+                object errorValue;
+                if (responseObject.TryGetValue("error", out errorValue))
                 {
-                    var errorDict = (Dictionary<string, object>)obj;
+                    var errorDict = (Dictionary<string, object>)errorValue;
                     object errorCode;
                     if (errorDict.TryGetValue("error_code", out errorCode))
                     {
@@ -956,11 +956,11 @@ public class SocialManager : ScriptableObject
 
         var responseObject1 = Json.Deserialize(arg1.text) as Dictionary<string, object>;
 
-        object obj1;
+        object responseValue;
 
-        if (responseObject1.TryGetValue("response", out obj1) && result != null)
+        if (responseObject1.TryGetValue("response", out responseValue) && result != null)
         {
-            var response = obj1.ToString();
+            var response = responseValue.ToString();
             int count;
             if (Int32.TryParse(response, out count))
             {
@@ -1001,11 +1001,11 @@ public class SocialManager : ScriptableObject
         }
         var responseObject = Json.Deserialize(arg1.text) as Dictionary<string, object>;
 
-        object obj;
+        object responseValue;
 
-        if (responseObject.TryGetValue("response", out obj))
+        if (responseObject.TryGetValue("response", out responseValue))
         {
-            var tempFriends = (List<object>)obj;
+            var tempFriends = (List<object>)responseValue;
             var user = new VKUser();
             user = VKUser.Deserialize(tempFriends[0]);
             callback(user);
@@ -1040,11 +1040,11 @@ public class SocialManager : ScriptableObject
             return;
         }
         var responseObject = Json.Deserialize(arg1.text) as Dictionary<string, object>;
-        object obj;
+        object responseValue;
 
-        if (responseObject.TryGetValue("response", out obj))
+        if (responseObject.TryGetValue("response", out responseValue))
         {
-            var isMember = obj != null ? obj.ToString() : null;
+            var isMember = responseValue != null ? responseValue.ToString() : null;
             if (isMember == "1")
             {
                 Debug.Log("user exist in group");
