@@ -12,21 +12,21 @@ public class GameRoomConverter : AbstractJsonConverter
 
     public override Object ReadJson(Type type, Dictionary<string, Object> values)
     {
-        var obj = new GameRoom();
+        var room = new GameRoom();
         
-        obj.id = SafeCastInt(values, "id", null);//id
-        obj.power = SafeCastInt(values, "p", null);//power
-        obj.open = SafeCastBool(values, "o", null);//open
-        obj.mapName = SafeCastString(values, "n", null);// mapName
-        obj.maxPlayers = SafeCastInt(values, "mp", null);//maxPlayers
-        obj.type = (MissionType) SafeCastInt(values, "mt", null);//type missiontype
-        obj.missionId = SafeCastInt(values, "mi", null);// missionId
-        obj.tier = SafeCastInt(values, "t", null);//tier
-        obj.players = new List<UserBattleInfo>();
-        Object[] _list = SafeCastObject<Object[]>(values, "pl", new Object[0]);//players
-        foreach (var item in _list) obj.players.Add(CreateObject((Dictionary<string, Object>)item));
+        room.id = SafeCastInt(values, "id", null);//id
+        room.power = SafeCastInt(values, "p", null);//power
+        room.open = SafeCastBool(values, "o", null);//open
+        room.mapName = SafeCastString(values, "n", null);// mapName
+        room.maxPlayers = SafeCastInt(values, "mp", null);//maxPlayers
+        room.type = (MissionType) SafeCastInt(values, "mt", null);//type missiontype
+        room.missionId = SafeCastInt(values, "mi", null);// missionId
+        room.tier = SafeCastInt(values, "t", null);//tier
+        room.players = new List<UserBattleInfo>();
+        Object[] rawPlayers = SafeCastObject<Object[]>(values, "pl", new Object[0]);//players
+        foreach (var item in rawPlayers) room.players.Add(CreateObject((Dictionary<string, Object>)item));
         
-        return obj;
+        return room;
     }
 
 
@@ -34,30 +34,30 @@ public class GameRoomConverter : AbstractJsonConverter
 
     protected UserBattleInfo CreateObject(Dictionary<string, Object> values)
     {
-        var obj = new UserBattleInfo();
+        var battleInfo = new UserBattleInfo();
 
         //Server sides start at 1, local sides at 0
-        obj.side = (_PlayerSide)(SafeCastInt(values, "s", null) - 1);
-        obj.squadPower = SafeCastInt(values, "sp", null);
-        obj.squadUnits = new List<UserUnit>();
-        obj.squadCrews = new List<UserCrew> ();
+        battleInfo.side = (_PlayerSide)(SafeCastInt(values, "s", null) - 1);
+        battleInfo.squadPower = SafeCastInt(values, "sp", null);
+        battleInfo.squadUnits = new List<UserUnit>();
+        battleInfo.squadCrews = new List<UserCrew> ();
 
-        var units = ((Object[])values["uu"]) as Object[];
+        var units = (Object[])values["uu"];
         
         foreach (var unit in units)
-            obj.squadUnits.Add( (UserUnit)(new UserUnitConverter().ReadJson(null, (Dictionary<string, object>)unit)) );
+            battleInfo.squadUnits.Add( (UserUnit)(new UserUnitConverter().ReadJson(null, (Dictionary<string, object>)unit)) );
 
-        var crews = ((Object[])values["uc"]) as Object[];
-        foreach (var cre in crews)
-            obj.squadCrews.Add( (UserCrew)(new UserCrewConverter().ReadJson(null, (Dictionary<string, object>)cre)) );
+        var crews = (Object[])values["uc"];
+        foreach (var crew in crews)
+            battleInfo.squadCrews.Add( (UserCrew)(new UserCrewConverter().ReadJson(null, (Dictionary<string, object>)crew)) );
 
-        Object _up = values["up"];
-        obj.userProfile = (UserProfile)(new UserProfileConverter()).ReadJson(null, (Dictionary<string, object>)_up);
-        obj.hasAttackBonus = SafeCastBool(values, "hab", null);
-        obj.hasDefenceBonus = SafeCastBool(values, "hdb", null);
-        obj.rating = SafeCastInt(values, "r", null);
+        Object rawProfile = values["up"];
+        battleInfo.userProfile = (UserProfile)(new UserProfileConverter()).ReadJson(null, (Dictionary<string, object>)rawProfile);
+        battleInfo.hasAttackBonus = SafeCastBool(values, "hab", null);
+        battleInfo.hasDefenceBonus = SafeCastBool(values, "hdb", null);
+        battleInfo.rating = SafeCastInt(values, "r", null);
 
-        return obj;
+        return battleInfo;
     }
 
     #endregion
