@@ -18,8 +18,8 @@ public class GlobalMapStateConverter : AbstractJsonConverter
         List<NewMission> missions = new List<NewMission>();
         int status = 0;
 
-        Object[] _list = SafeCastObject<Object[]>(values, "data", new Object[0]);
-        foreach (var item in _list)
+        Object[] rawMissions = SafeCastObject<Object[]>(values, "data", new Object[0]);
+        foreach (var item in rawMissions)
             missions.Add(CreateObject((Dictionary<string, Object>)item));
 
         status = SafeCastInt(values, "sc", null);
@@ -29,28 +29,28 @@ public class GlobalMapStateConverter : AbstractJsonConverter
 
     protected NewMission CreateObject(Dictionary<string, Object> values)
     {
-        var obj = new NewMission();
+        var mission = new NewMission();
         
-        obj.id = SafeCastInt(values, "id", null);//id
-        obj.missionId = SafeCastInt(values, "mid", null);//missionId
-        obj.name = SafeCastString(values, "nm", null);//name
-        obj.cost = SafeCastInt(values, "c", null);//cost
-        obj.map = SafeCastString(values, "map", null);//map
-        obj.type = (MissionType) SafeCastInt(values, "tp", null);//type
-        obj.money = SafeCastDouble(values, "m", null);//money
-        obj.difficulty = SafeCastInt(values, "d", null);//difficulty
-        obj.power1 = SafeCastInt(values, "p1", null);//power1
-        obj.power1num = SafeCastInt(values, "p1n", null);//power1num
-        obj.pPoints = SafeCastInt(values, "pp", null);//pPoints
-        obj.resPoints = SafeCastInt(values, "rp", null);//resPoints
-        obj.exp = SafeCastInt(values, "exp", null);//exp
-        obj.mult = SafeCastInt(values, "mul", null);//mult
-        obj.unitPower = SafeCastInt(values, "up", null);//unitPower
-        obj.viewed = SafeCastBool(values, "vw", null);//viewed
-        obj.itemId = SafeCastInt(values, "ci", null);//comboId
-        obj.itemCnt = SafeCastInt(values, "cc", null);//itemCnt
-        obj.userZone = SafeCastInt(values, "uz", null);//userZone
-        return obj;
+        mission.id = SafeCastInt(values, "id", null);//id
+        mission.missionId = SafeCastInt(values, "mid", null);//missionId
+        mission.name = SafeCastString(values, "nm", null);//name
+        mission.cost = SafeCastInt(values, "c", null);//cost
+        mission.map = SafeCastString(values, "map", null);//map
+        mission.type = (MissionType) SafeCastInt(values, "tp", null);//type
+        mission.money = SafeCastDouble(values, "m", null);//money
+        mission.difficulty = SafeCastInt(values, "d", null);//difficulty
+        mission.power1 = SafeCastInt(values, "p1", null);//power1
+        mission.power1num = SafeCastInt(values, "p1n", null);//power1num
+        mission.pPoints = SafeCastInt(values, "pp", null);//pPoints
+        mission.resPoints = SafeCastInt(values, "rp", null);//resPoints
+        mission.exp = SafeCastInt(values, "exp", null);//exp
+        mission.mult = SafeCastInt(values, "mul", null);//mult
+        mission.unitPower = SafeCastInt(values, "up", null);//unitPower
+        mission.viewed = SafeCastBool(values, "vw", null);//viewed
+        mission.itemId = SafeCastInt(values, "ci", null);//comboId
+        mission.itemCnt = SafeCastInt(values, "cc", null);//itemCnt
+        mission.userZone = SafeCastInt(values, "uz", null);//userZone
+        return mission;
     }
 
 }
