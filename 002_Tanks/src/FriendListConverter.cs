@@ -12,19 +12,19 @@ public class FriendListConverter : AbstractJsonConverter
 
     protected Friend CreateObject(Dictionary<string, Object> values)
     {
-        var obj = new Friend();
-        obj.userId = SafeCastInt(values, "id", null);//userId
-        obj.name = SafeCastString(values, "n", null);//name
-        obj.level = SafeCastInt(values, "l", null);//level
-        obj.socialId = SafeCastString(values, "s", null);//socialId
-        obj.rating = SafeCastInt(values, "r", null);//rating
-        obj.tier = SafeCastInt(values, "t", null);//tier
-        obj.clan_id = SafeCastInt(values, "ci", null);//clan_id
-        obj.clan_name = SafeCastString(values, "cn", null);//clan_name
-        obj.days = SafeCastInt(values, "d", null);//days
-        obj.activity = SafeCastInt(values, "a", null);//activity
-        obj.clan_logo = SafeCastString(values, "cl", null);//clan_logo
-        return obj;
+        var friend = new Friend();
+        friend.userId = SafeCastInt(values, "id", null);//userId
+        friend.name = SafeCastString(values, "n", null);//name
+        friend.level = SafeCastInt(values, "l", null);//level
+        friend.socialId = SafeCastString(values, "s", null);//socialId
+        friend.rating = SafeCastInt(values, "r", null);//rating
+        friend.tier = SafeCastInt(values, "t", null);//tier
+        friend.clan_id = SafeCastInt(values, "ci", null);//clan_id
+        friend.clan_name = SafeCastString(values, "cn", null);//clan_name
+        friend.days = SafeCastInt(values, "d", null);//days
+        friend.activity = SafeCastInt(values, "a", null);//activity
+        friend.clan_logo = SafeCastString(values, "cl", null);//clan_logo
+        return friend;
     }
 
     public override Object ReadJson(Type type, Dictionary<string, Object> values)
