@@ -307,59 +307,59 @@ public class ScenesLoader : MonoBehaviour
                 if(scriptType == typeof(TriggerObjectView)){
 
                     TriggerObjectView objectView = JsonHelper.JsonTo<TriggerObjectView>(scriptViewsJsonString);
-                    Assets.Scripts.MapTriggers.TriggerObject component = currentGameObject.GetComponent<Assets.Scripts.MapTriggers.TriggerObject>();
-                    component.SetData(objectView);
+                    Assets.Scripts.MapTriggers.TriggerObject trigger = currentGameObject.GetComponent<Assets.Scripts.MapTriggers.TriggerObject>();
+                    trigger.SetData(objectView);
                 }
 
                 if(scriptType == typeof(TriggerUnitView))
                 {
                     
                     TriggerUnitView unitView = JsonHelper.JsonTo<TriggerUnitView>(scriptViewsJsonString);
-                    Assets.Scripts.MapTriggers.TriggerUnit component = currentGameObject.GetComponent<Assets.Scripts.MapTriggers.TriggerUnit>();
-                    component.SetData(unitView);
+                    Assets.Scripts.MapTriggers.TriggerUnit trigger = currentGameObject.GetComponent<Assets.Scripts.MapTriggers.TriggerUnit>();
+                    trigger.SetData(unitView);
                 }
 
                 if(scriptType == typeof(TriggerObjectTurretTowerView))
                 {
                     TriggerObjectTurretTowerView view = JsonHelper.JsonTo<TriggerObjectTurretTowerView>(scriptViewsJsonString);
-                    TriggerObjectTurretTower component = currentGameObject.GetComponent<TriggerObjectTurretTower>();
-                    component.SetData(view);
+                    TriggerObjectTurretTower trigger = currentGameObject.GetComponent<TriggerObjectTurretTower>();
+                    trigger.SetData(view);
                 }
 
                 if(scriptType == typeof(TriggerZoneView))
                 {
                     TriggerZoneView view = JsonHelper.JsonTo<TriggerZoneView>(scriptViewsJsonString);    
-                    Assets.Scripts.MapTriggers.TriggerZone component = currentGameObject.GetComponent<Assets.Scripts.MapTriggers.TriggerZone>();
-                    component.SetData(view);
+                    Assets.Scripts.MapTriggers.TriggerZone trigger = currentGameObject.GetComponent<Assets.Scripts.MapTriggers.TriggerZone>();
+                    trigger.SetData(view);
                 }
 
                 if(scriptType == typeof(SpawnUnitBoxView))
                 {
                     SpawnUnitBoxView view = JsonHelper.JsonTo<SpawnUnitBoxView>(scriptViewsJsonString);
-                    SpawnUnitBox component = currentGameObject.GetComponent<SpawnUnitBox>();
-                    component.SetData(view);
+                    SpawnUnitBox trigger = currentGameObject.GetComponent<SpawnUnitBox>();
+                    trigger.SetData(view);
                 }
 
 
                 if(scriptType == typeof(TriggerMilitaryBaseView))
                 {
                     TriggerMilitaryBaseView view = JsonHelper.JsonTo<TriggerMilitaryBaseView>(scriptViewsJsonString);
-                    TriggerMilitaryBase component = currentGameObject.GetComponent<TriggerMilitaryBase>();
-                    component.SetData(view);
+                    TriggerMilitaryBase trigger = currentGameObject.GetComponent<TriggerMilitaryBase>();
+                    trigger.SetData(view);
                 }
 
                 if(scriptType == typeof(TriggerBaseDestroyerView))
                 {
                     TriggerBaseDestroyerView view = JsonHelper.JsonTo<TriggerBaseDestroyerView>(scriptViewsJsonString);
-                    TriggerBaseDestroyer component = currentGameObject.GetComponent<TriggerBaseDestroyer>();
-                    component.SetData(view);
+                    TriggerBaseDestroyer trigger = currentGameObject.GetComponent<TriggerBaseDestroyer>();
+                    trigger.SetData(view);
                 }
 
                 if(scriptType == typeof(TriggerIDView))
                 {
                     TriggerIDView view = JsonHelper.JsonTo<TriggerIDView>(scriptViewsJsonString);
-                    TriggerIDClass component = currentGameObject.GetComponent<TriggerIDClass>();
-                    component.SetData(view);
+                    TriggerIDClass trigger = currentGameObject.GetComponent<TriggerIDClass>();
+                    trigger.SetData(view);
                 }
 
             }
