@@ -42,17 +42,17 @@ internal static class NGUIToolsExt
 	{
 		// A null go means every active widget in the scene; otherwise it means the widgets under
 		// go, including go's own and those on inactive children.
-		UIWidget[] array = (!(go == null)) ? FindActiveInObject<UIWidget>(go) : NGUITools.FindActive<UIWidget>();
-		int count = array.Length;
+		UIWidget[] widgets = (!(go == null)) ? FindActiveInObject<UIWidget>(go) : NGUITools.FindActive<UIWidget>();
+		int count = widgets.Length;
 		if (count > 0)
 		{
-			Array.Sort(array, new Comparison<UIWidget>(UIWidget.FullCompareFunc));
+			Array.Sort(widgets, UIWidget.FullCompareFunc);
 			int newDepth = 0;
 			// Example: sorted depths 5, 5, 9, 12 become 0, 0, 1, 2.
-			int depth = array[0].depth;
+			int depth = widgets[0].depth;
 			for (int i = 0; i < count; i++)
 			{
-				UIWidget widget = array[i];
+				UIWidget widget = widgets[i];
 				if (widget.depth == depth)
 				{
 					widget.depth = newDepth;
@@ -68,16 +68,16 @@ internal static class NGUIToolsExt
 	
 	public static void NormalizePanelDepths(GameObject go)
 	{
-		UIPanel[] array = (!(go == null)) ? FindActiveInObject<UIPanel>(go) : NGUITools.FindActive<UIPanel>();
-		int count = array.Length;
+		UIPanel[] panels = (!(go == null)) ? FindActiveInObject<UIPanel>(go) : NGUITools.FindActive<UIPanel>();
+		int count = panels.Length;
 		if (count > 0)
 		{
-			Array.Sort(array, new Comparison<UIPanel>(UIPanel.CompareFunc));
+			Array.Sort(panels, UIPanel.CompareFunc);
 			int newDepth = 0;
-			int depth = array[0].depth;
+			int depth = panels[0].depth;
 			for (int i = 0; i < count; i++)
 			{
-				UIPanel panel = array[i];
+				UIPanel panel = panels[i];
 				if (panel.depth == depth)
 				{
 					panel.depth = newDepth;
