@@ -9,25 +9,25 @@ internal static class IListExtensions
 {
 	public static void Shuffle<T>(this IList<T> list, Random random)
 	{
-		// Fisher–Yates: with 3 items, num=3 swaps a random index 0–2 into slot 2, then num=2 swaps
+		// Fisher–Yates: with 3 items, remaining=3 swaps a random index 0–2 into slot 2, then remaining=2 swaps
 		// index 0–1 into slot 1, and the loop stops at 1.
-		for (int num = list.Count; num > 1; num--)
+		for (int remaining = list.Count; remaining > 1; remaining--)
 		{
-			int index = random.Next(num);
+			int index = random.Next(remaining);
 			T value = list[index];
-			list[index] = list[num - 1];
-			list[num - 1] = value;
+			list[index] = list[remaining - 1];
+			list[remaining - 1] = value;
 		}
 	}
 
 	public static TResult[] ToArray<TSource, TResult>(this IList<TSource> list, Func<TSource, TResult> func)
 	{
-		TResult[] array = new TResult[list.Count];
+		TResult[] result = new TResult[list.Count];
 		for (int i = 0; i < list.Count; i++)
 		{
-			array[i] = func(list[i]);
+			result[i] = func(list[i]);
 		}
-		return array;
+		return result;
 	}
 
 	public static Dictionary<TKey, TElement> ToDictionary<TSource, TKey, TElement>(this IList<TSource> list, Func<TSource, TKey> keySelector, Func<TSource, TElement> elementSelector)
