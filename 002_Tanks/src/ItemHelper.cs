@@ -122,20 +122,20 @@ public class ItemHelper
 
 	public static int GetValue(ItemParameters itemParameters)
 	{
-		int num = 0;
+		int value = 0;
 		// Shop items skip param because there it is an item id, not an amount. Example: param 10
 		// with bonuses 100 and 5 gives 115.
 		if (itemParameters.type != UserItem.Type.ShopItem)
 		{
-			num = itemParameters.itemConfig.param;
+			value = itemParameters.itemConfig.param;
 		}
-		foreach (IOnUseItemHandler item in itemParameters.ListOnUseHandlers())
+		foreach (IOnUseItemHandler handler in itemParameters.ListOnUseHandlers())
 		{
-			foreach (Bonus item2 in item.ListBonus())
+			foreach (Bonus bonus in handler.ListBonus())
 			{
-				num += item2.num;
+				value += bonus.num;
 			}
 		}
-		return num;
+		return value;
 	}
 }
