@@ -52,27 +52,27 @@ public class SkillTooltip : UIMenu
 
 	private void Layout()
 	{
-		Camera componentInChildren = ((UIRoot)Object.FindObjectOfType(typeof(UIRoot))).GetComponentInChildren<Camera>();
-		Vector3 vector = componentInChildren.WorldToScreenPoint(rendererContainer.transform.position);
-		Vector3 v = new Vector3(vector.x, vector.y, vector.z);
-		UIWidget component = rendererContainer.GetComponent<UIWidget>();
-		if (vector.x - (float)(component.width / 2) < 0f)
+		Camera uiCamera = ((UIRoot)Object.FindObjectOfType(typeof(UIRoot))).GetComponentInChildren<Camera>();
+		Vector3 screenPoint = uiCamera.WorldToScreenPoint(rendererContainer.transform.position);
+		Vector3 clampedPoint = new Vector3(screenPoint.x, screenPoint.y, screenPoint.z);
+		UIWidget widget = rendererContainer.GetComponent<UIWidget>();
+		if (screenPoint.x - (float)(widget.width / 2) < 0f)
 		{
-			v.x = component.width / 2;
+			clampedPoint.x = widget.width / 2;
 		}
-		if (vector.x + (float)(component.width / 2) > NGUITools.screenSize.x)
+		if (screenPoint.x + (float)(widget.width / 2) > NGUITools.screenSize.x)
 		{
-			v.x = NGUITools.screenSize.x - (float)(component.width / 2);
+			clampedPoint.x = NGUITools.screenSize.x - (float)(widget.width / 2);
 		}
-		if (vector.y - (float)(component.height / 2) < 0f)
+		if (screenPoint.y - (float)(widget.height / 2) < 0f)
 		{
-			v.y = component.height / 2;
+			clampedPoint.y = widget.height / 2;
 		}
-		if (vector.y + (float)(component.height / 2) > NGUITools.screenSize.y)
+		if (screenPoint.y + (float)(widget.height / 2) > NGUITools.screenSize.y)
 		{
-			v.y = NGUITools.screenSize.y - (float)(component.height / 2);
+			clampedPoint.y = NGUITools.screenSize.y - (float)(widget.height / 2);
 		}
-		rendererContainer.transform.position = componentInChildren.ScreenToWorldPoint(v);
+		rendererContainer.transform.position = uiCamera.ScreenToWorldPoint(clampedPoint);
 		rendererContainer.gameObject.BringForwardInParent();
 	}
 
