@@ -49,9 +49,9 @@ public class RenameCrewPopup : UIMenu
 
 	private void UpdateButtonStateChangeName()
 	{
-		bool flag = !selectedCrew.IsRenamed();
-		buttonForFree.gameObject.SetActive(flag);
-		buttonForGold.gameObject.SetActive(!flag);
+		bool canRenameForFree = !selectedCrew.IsRenamed();
+		buttonForFree.gameObject.SetActive(canRenameForFree);
+		buttonForGold.gameObject.SetActive(!canRenameForFree);
 		labelButtonPrice.text = renamePrice.ToString();
 	}
 
@@ -62,8 +62,8 @@ public class RenameCrewPopup : UIMenu
 
 	public void OnChangeInputName()
 	{
-		bool flag = !currentCrewName.Equals(inputName.value) && !string.IsNullOrEmpty(inputName.value);
-		buttonForFree.isEnabled = flag;
-		buttonForGold.isEnabled = flag;
+		bool nameChanged = !currentCrewName.Equals(inputName.value) && !string.IsNullOrEmpty(inputName.value);
+		buttonForFree.isEnabled = nameChanged;
+		buttonForGold.isEnabled = nameChanged;
 	}
 }
