@@ -13,9 +13,9 @@ public class NotificationSettingsPopup : UIMenu
 	public static NotificationSettingsPopup Show()
 	{
 		GameObject gameObject = UIMenu.Create<UIRoot, NotificationSettingsPopup>("GUI/popups/Settings/NotificationSettingsPopup", new Vector4?(Vector4.zero), true);
-		NotificationSettingsPopup component = gameObject.GetComponent<NotificationSettingsPopup>();
-		component.Init(new System.Action(component.SetData));
-		return component;
+		NotificationSettingsPopup popup = gameObject.GetComponent<NotificationSettingsPopup>();
+		popup.Init(popup.SetData);
+		return popup;
 	}
 
 	private void SetData()
@@ -24,17 +24,17 @@ public class NotificationSettingsPopup : UIMenu
 		Array.Copy(Tanks.Heap.pushSettings, settingsData, Tanks.Heap.pushSettings.Length);
 		for (int i = 0; i < Tanks.Heap.pushSettings.Length; i++)
 		{
-			int i2 = i;
-			int num = Tanks.Heap.pushSettings[i];
+			int index = i;
+			int setting = Tanks.Heap.pushSettings[i];
 			string currentText = Localization.Get(string.Format("notificationSettingsPopup.notification_{0}", i));
-			bool isActive = num > 0;
+			bool isActive = setting > 0;
 			GameObject gameObject = NGUITools.AddChild(this.grid.gameObject, this.notificationPrefab);
 			NGUIToolsExt.BringForwardInParent(this.grid.gameObject, gameObject);
 			NotificationSettingsRenderer renderer;
 			renderer = gameObject.GetComponent<NotificationSettingsRenderer>();
 			renderer.SetData(currentText, isActive, delegate
 			{
-				OnSelect(renderer, i2);
+				OnSelect(renderer, index);
 			});
 		}
 		this.grid.Reposition();
