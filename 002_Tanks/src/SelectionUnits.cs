@@ -237,10 +237,10 @@ public class SelectionUnits : UIMenu {
         for (int i = 0; i < sortedHangarTanks.Count; i++) {
             GameObject slot = NGUITools.AddChild(tanksGrid.gameObject, selectionTankPrefab);
             slot.name = "item_" + i;
-            SelectionUnitSlot component = slot.GetComponent<SelectionUnitSlot>();
-            component.su = this;
-            component.SetTank(sortedHangarTanks[i], context.useHp, OnTankClick);
-            tankList.Add(component);
+            SelectionUnitSlot unitSlot = slot.GetComponent<SelectionUnitSlot>();
+            unitSlot.su = this;
+            unitSlot.SetTank(sortedHangarTanks[i], context.useHp, OnTankClick);
+            tankList.Add(unitSlot);
         }
 
         tanksGrid.Reposition();
