@@ -191,10 +191,10 @@ public partial class Query : MonoBehaviour
             if (mInstance != null) return mInstance;
             mInstance = FindObjectOfType(typeof (Query)) as Query;
             if (mInstance != null) return mInstance;
-            GameObject obj = new GameObject("_Query");
+            GameObject host = new GameObject("_Query");
 
-            DontDestroyOnLoad(obj);
-            return mInstance = obj.AddComponent<Query>();
+            DontDestroyOnLoad(host);
+            return mInstance = host.AddComponent<Query>();
         }
     }
 
