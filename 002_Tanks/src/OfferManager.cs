@@ -34,8 +34,8 @@ public class OfferManager : UIMenu
 
     public static OfferManager Show(Action onClose = null)
     {
-        GameObject obj = Create<UIRoot, OfferManager>("GUI/popups/purchase/OfferManager");
-        instance = obj.GetComponent<OfferManager>();
+        GameObject go = Create<UIRoot, OfferManager>("GUI/popups/purchase/OfferManager");
+        instance = go.GetComponent<OfferManager>();
         instance.onClose = onClose;
         instance.Init(instance.SetData);
         return instance;
@@ -81,8 +81,8 @@ public class OfferManager : UIMenu
                 continue;
 
             OfferConfig package = null;
-            GameObject obj = NGUITools.AddChild(grid.gameObject, offerPrefab);
-            OfferBase offerRenderer = obj.GetComponent<OfferBase>();
+            GameObject offerGo = NGUITools.AddChild(grid.gameObject, offerPrefab);
+            OfferBase offerRenderer = offerGo.GetComponent<OfferBase>();
 
             package = configMap[action.offerType];
             
