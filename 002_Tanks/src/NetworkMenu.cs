@@ -1488,12 +1488,12 @@ public class NetworkMenu : Photon.MonoBehaviour
     RTMModel.CleanSelected();
     RTMModel.SelectedTanks.Clear();
     var shootObjs = FindObjectsOfType<ShootObject>();
-    foreach (var obj in shootObjs)
+    foreach (var shootObj in shootObjs)
     {
-      if (obj.gameObject.activeSelf)
+      if (shootObj.gameObject.activeSelf)
       {
-        obj.DisableObj();
-        ObjectPoolManager.Unspawn(obj.transform);
+        shootObj.DisableObj();
+        ObjectPoolManager.Unspawn(shootObj.transform);
       }
     }
     {
