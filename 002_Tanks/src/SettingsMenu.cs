@@ -22,9 +22,9 @@ public class SettingsMenu : UIMenu
 	public static SettingsMenu Show()
 	{
 		GameObject gameObject = UIMenu.Create<UIRoot, SettingsMenu>("GUI/popups/Settings/SettingsMenu", new Vector4?(Vector4.zero), true);
-		SettingsMenu component = gameObject.GetComponent<SettingsMenu>();
-		component.Init(new System.Action(component.SetData));
-		return component;
+		SettingsMenu menu = gameObject.GetComponent<SettingsMenu>();
+		menu.Init(menu.SetData);
+		return menu;
 	}
 
 	private void OnDestroy()
