@@ -12,14 +12,14 @@ public class PurchasedCrewAndTankRenderer : MonoBehaviour
 
     public void SetData(HangarUnit tank, UserCrew crew)
     {
-        var item = NGUITools.AddChild(this.tankContainer, this.tankPrefab);
-        item.GetComponent<HangarTankRenderer>().SetTank(tank);
-        item.GetComponent<HangarTankRenderer>().statusGrid.gameObject.SetActive(false);
-        item.GetComponent<HangarTankRenderer>().collider.enabled = false;
-        item.transform.localScale = new Vector3(.5f,.5f,.5f);
+        var tankGo = NGUITools.AddChild(this.tankContainer, this.tankPrefab);
+        tankGo.GetComponent<HangarTankRenderer>().SetTank(tank);
+        tankGo.GetComponent<HangarTankRenderer>().statusGrid.gameObject.SetActive(false);
+        tankGo.GetComponent<HangarTankRenderer>().collider.enabled = false;
+        tankGo.transform.localScale = new Vector3(.5f,.5f,.5f);
 
-        var item2 = NGUITools.AddChild(this.crewContainer, this.crewPrefab);
-        item2.GetComponent<OfficerSchoolSelectedCrew>().SetData(crew);
-        item2.GetComponent<OfficerSchoolSelectedCrew>().collider.enabled = false;
+        var crewGo = NGUITools.AddChild(this.crewContainer, this.crewPrefab);
+        crewGo.GetComponent<OfficerSchoolSelectedCrew>().SetData(crew);
+        crewGo.GetComponent<OfficerSchoolSelectedCrew>().collider.enabled = false;
     }
 }
