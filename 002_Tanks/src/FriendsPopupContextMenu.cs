@@ -85,7 +85,7 @@ public class FriendsPopupContextMenu : UIMenu
 		instance.Close();
 	}
 
-    private void OnSuccess(RequestResult obj)
+    private void OnSuccess(RequestResult result)
     {
         if (onUpdate!=null)
         {
@@ -93,8 +93,8 @@ public class FriendsPopupContextMenu : UIMenu
         }
     }
 
-    private void OnFail(RequestResult obj)
+    private void OnFail(RequestResult result)
     {
-        DialogScreen.ShowInfo(Localization.Get(obj.ErrorKey), null, null, null, null);
+        DialogScreen.ShowInfo(Localization.Get(result.ErrorKey), null, null, null, null);
     }
 }
