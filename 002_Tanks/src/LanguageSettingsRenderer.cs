@@ -31,10 +31,9 @@ public class LanguageSettingsRenderer : MonoBehaviour
 
 	public void UpdateData(bool isActive)
 	{
-		UILabel uILabel = labelTitle;
 		Color color = (!isActive) ? nonActiveLabelColor : activeLabelColor;
 		frame.color = color;
-		uILabel.color = color;
+		labelTitle.color = color;
 		bg.color = ((!isActive) ? nonActiveBgColor : activeBgColor);
 	}
 

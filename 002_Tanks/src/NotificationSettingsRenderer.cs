@@ -32,11 +32,10 @@ public class NotificationSettingsRenderer : MonoBehaviour
 
 	public void UpdateData(bool isActive)
 	{
-		UILabel uILabel = this.labelTitle;
 		Color color = (!isActive) ? this.nonActiveLabelColor : this.activeLabelColor;
 		this.iconActiveFrame.color = color;
 		this.frame.color = color;
-		uILabel.color = color;
+		this.labelTitle.color = color;
 		this.bg.color = ((!isActive) ? this.nonActiveBgColor : this.activeBgColor);
 		this.iconActive.gameObject.SetActive(isActive);
 	}
