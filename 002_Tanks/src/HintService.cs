@@ -181,8 +181,8 @@ public class HintService : AbstractService
 					value = new HintData();
 					data.Add(hintType, value);
 				}
-				int num = key.LastIndexOf("_hint_");
-				value.Add(key.Substring(0, num).Trim(), key);
+				int markerIndex = key.LastIndexOf("_hint_");
+				value.Add(key.Substring(0, markerIndex).Trim(), key);
 			}
 		}
 	}
