@@ -50,13 +50,13 @@ public class HangarTankRenderer : LockableElement
 		this.selectedCallback = selectedCallback;
 
 		if (this.tank != null) {
-			this.tank.onChanged -= new Action(TankChanged);
+			this.tank.onChanged -= TankChanged;
 		}
 
 		this.tank = tank;
 
 		if (this.tank != null) {
-			this.tank.onChanged += new Action(TankChanged);
+			this.tank.onChanged += TankChanged;
 		}
 
 		TankChanged ();
