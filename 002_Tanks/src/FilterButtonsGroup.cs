@@ -15,8 +15,8 @@ public class FilterButtonsGroup : MonoBehaviour
 	{
 		if (!alreadyInUse)
 		{
-			FilterButton[] componentsInChildren = GetComponentsInChildren<FilterButton>(true);
-			foreach (FilterButton filterButton in componentsInChildren)
+			FilterButton[] filterButtons = GetComponentsInChildren<FilterButton>(true);
+			foreach (FilterButton filterButton in filterButtons)
 			{
 				filterButton.Select(false);
 			}
@@ -49,8 +49,8 @@ public class FilterButtonsGroup : MonoBehaviour
 
 	public void SetSelected(string id)
 	{
-		FilterButton[] componentsInChildren = GetComponentsInChildren<FilterButton>(true);
-		foreach (FilterButton filterButton in componentsInChildren)
+		FilterButton[] filterButtons = GetComponentsInChildren<FilterButton>(true);
+		foreach (FilterButton filterButton in filterButtons)
 		{
 			if (filterButton.id.Equals(id))
 			{
