@@ -12,10 +12,9 @@ public class HangarAutoReloadBlock : MonoBehaviour
 	public void SetData(HangarUnit tank)
 	{
 		lowAmmoContainer.gameObject.SetActive(tank != null && (tank.IsLowAmmo() || tank.IsNoAmmo()));
-		Color b = ((tank == null || !tank.autoReload) ? new Color32(145, 152, 118, byte.MaxValue) : new Color32(136, 162, 55, byte.MaxValue));
-		UISprite uISprite = icon;
-		Color color = (autoReloadLabel.color = b);
-		uISprite.color = color;
+		Color stateColor = ((tank == null || !tank.autoReload) ? new Color32(145, 152, 118, byte.MaxValue) : new Color32(136, 162, 55, byte.MaxValue));
+		Color color = (autoReloadLabel.color = stateColor);
+		icon.color = color;
 		autoReloadLabel.text = Localization.Get((tank == null || !tank.autoReload) ? "OFF" : "ON");
 	}
 }
