@@ -47,8 +47,8 @@ public class HintService : AbstractService
 				return null;
 			}
 			List<string>[] source = Data.Values.ToArray();
-			List<string> list = source[UnityEngine.Random.Range(0, source.Length)];
-			return list[UnityEngine.Random.Range(0, list.Count)];
+			List<string> hints = source[UnityEngine.Random.Range(0, source.Length)];
+			return hints[UnityEngine.Random.Range(0, hints.Count)];
 		}
 
 		public string GetKeyByIndex(string id, int index)
@@ -135,21 +135,21 @@ public class HintService : AbstractService
 
 	private string GetSpecificOrGeneralHint(HintType hintType, HintData hintData, string id)
 	{
-		int @int = PlayerPrefs.GetInt($"{hintType}_{id}_hint_last", 0);
-		string text = hintData.GetKeyByIndex(id, @int);
+		int hintIndex = PlayerPrefs.GetInt($"{hintType}_{id}_hint_last", 0);
+		string hintKey = hintData.GetKeyByIndex(id, hintIndex);
 		// Past the end of the list, the sequence wraps to the first hint. Trace with three hints
 		// and 3 stored: the lookup misses, HasData is true, index 0 is shown and 1 is stored.
-		if (string.IsNullOrEmpty(text) && hintData.HasData(id))
+		if (string.IsNullOrEmpty(hintKey) && hintData.HasData(id))
 		{
-			@int = 0;
-			text = hintData.GetKeyByIndex(id, @int);
+			hintIndex = 0;
+			hintKey = hintData.GetKeyByIndex(id, hintIndex);
 		}
-		if (!string.IsNullOrEmpty(text))
+		if (!string.IsNullOrEmpty(hintKey))
 		{
-			@int++;
-			PlayerPrefs.SetInt($"{hintType}_{id}_hint_last", @int);
+			hintIndex++;
+			PlayerPrefs.SetInt($"{hintType}_{id}_hint_last", hintIndex);
 			PlayerPrefs.Save();
-			return text;
+			return hintKey;
 		}
 		// The id has no hints at all, so its counter is reset and a general hint is used instead.
 		// The time is set after the recursive call, so that call picks a new general key rather
