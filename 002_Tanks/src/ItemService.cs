@@ -32,8 +32,8 @@ public class ItemService : AbstractService
 	public bool GetUserItemById(int id, out UserItem result)
 	{
 		result = null;
-		Dictionary<int, UserItem> dictionary = Query.instance.userItems;
-		return dictionary != null && dictionary.TryGetValue(id, out result);
+		Dictionary<int, UserItem> userItems = Query.instance.userItems;
+		return userItems != null && userItems.TryGetValue(id, out result);
 	}
 
 	public UserItem GetUserItemByItemId(int itemId)
@@ -41,15 +41,15 @@ public class ItemService : AbstractService
 		Dictionary<int, UserItem> source = Query.instance.userItems ?? new Dictionary<int, UserItem>();
 		// A linear scan that returns the first entry of that item type, or null. When several
 		// stacks share the type, dictionary order decides which one is found.
-		KeyValuePair<int, UserItem> keyValuePair = source.FirstOrDefault((KeyValuePair<int, UserItem> pair) => pair.Value.itemId == itemId);
-		return keyValuePair.Value;
+		KeyValuePair<int, UserItem> entry = source.FirstOrDefault((KeyValuePair<int, UserItem> pair) => pair.Value.itemId == itemId);
+		return entry.Value;
 	}
 
 	public bool GetItemParametersByItemId(int itemId, out ItemParameters result)
 	{
 		result = null;
-		Dictionary<int, ItemParameters> dictionary = Query.instance.itemSettings;
-		return dictionary != null && dictionary.TryGetValue(itemId, out result);
+		Dictionary<int, ItemParameters> itemSettings = Query.instance.itemSettings;
+		return itemSettings != null && itemSettings.TryGetValue(itemId, out result);
 	}
 
 	public int GetItemCustomIdByUserItem(UserItem userItem)
@@ -77,21 +77,21 @@ public class ItemService : AbstractService
 	/// </summary>
 	public Dictionary<int, UserItem> ListUserUserItemsByType(Predicate<UserItem, ItemParameters> filter)
 	{
-		Dictionary<int, UserItem> dictionary = new Dictionary<int, UserItem>();
+		Dictionary<int, UserItem> filtered = new Dictionary<int, UserItem>();
 		foreach (KeyValuePair<int, UserItem> item in ListUserUserItems())
 		{
-			UserItem result;
-			if (!GetUserItemById(item.Key, out result))
+			UserItem bagItem;
+			if (!GetUserItemById(item.Key, out bagItem))
 			{
 				continue;
 			}
-			ItemParameters result2;
-			if (GetItemParametersByItemId(result.itemId, out result2) && filter(item.Value, result2))
+			ItemParameters itemParameters;
+			if (GetItemParametersByItemId(bagItem.itemId, out itemParameters) && filter(item.Value, itemParameters))
 			{
-				dictionary.Add(item.Key, item.Value);
+				filtered.Add(item.Key, item.Value);
 			}
 		}
-		return dictionary;
+		return filtered;
 	}
 
 	public Dictionary<int, UserItem> ListUserUserItems()
@@ -189,10 +189,10 @@ public class ItemService : AbstractService
 		{
 			return;
 		}
-		Dictionary<string, string> dictionary = new Dictionary<string, string>();
-		dictionary.Add("id", string.Empty + userItem.id);
-		dictionary.Add("n", string.Empty + amount);
-		NetworkHelper.SendReceiveData("SellItem", JsonHelper.ToJson(dictionary), delegate(RequestResult receivedData, string str)
+		Dictionary<string, string> requestParams = new Dictionary<string, string>();
+		requestParams.Add("id", string.Empty + userItem.id);
+		requestParams.Add("n", string.Empty + amount);
+		NetworkHelper.SendReceiveData("SellItem", JsonHelper.ToJson(requestParams), delegate(RequestResult receivedData, string str)
 		{
 			// onComplete runs on every reply, even an empty one; the bag and the money change only
 			// when data came back. The money credited is price times amount, e.g. price 50 with 3
@@ -215,20 +215,20 @@ public class ItemService : AbstractService
 		{
 			return;
 		}
-		Dictionary<string, string> dictionary = new Dictionary<string, string>();
-		dictionary.Add("id", string.Empty + userItem.id);
-		NetworkHelper.SendReceiveData("UseItem", JsonHelper.ToJson(dictionary), delegate(ItemUseRequestResult receivedData, string str)
+		Dictionary<string, string> requestParams = new Dictionary<string, string>();
+		requestParams.Add("id", string.Empty + userItem.id);
+		NetworkHelper.SendReceiveData("UseItem", JsonHelper.ToJson(requestParams), delegate(ItemUseRequestResult receivedData, string str)
 		{
 			ProcessAction(onComplete);
 			if (receivedData != null)
 			{
 				AnaliticsManager.ItemUse(itemParameters.itemConfig.name, 1);
 				ConsumeUserItemById(userItem.id);
-				Dictionary<Type, object> dictionary2 = new Dictionary<Type, object>();
+				Dictionary<Type, object> handlerResults = new Dictionary<Type, object>();
 				// Handlers read their payloads from the reply's data and store their results in
 				// this dictionary, keyed by their own Type; onGet then receives the dictionary.
-				ProcessOnUseHandlers(user, userItem.itemId, receivedData.data, dictionary2);
-				ProcessAction(onGet, receivedData, dictionary2);
+				ProcessOnUseHandlers(user, userItem.itemId, receivedData.data, handlerResults);
+				ProcessAction(onGet, receivedData, handlerResults);
 				Query.instance.ItemsBagChanged();
 			}
 		}, onError);
@@ -241,13 +241,13 @@ public class ItemService : AbstractService
 			ProcessAction(onComplete);
 			if (receivedData != null)
 			{
-				Dictionary<Type, object> dictionary = new Dictionary<Type, object>();
-				ProcessOnUseHandlers(user, itemId, receivedData.data, dictionary);
+				Dictionary<Type, object> handlerResults = new Dictionary<Type, object>();
+				ProcessOnUseHandlers(user, itemId, receivedData.data, handlerResults);
 				user.dailyRewardTime = Query.LocalTimeToServer(Utility.TimeUtility.GetMs());
 				// Advances the reward index and wraps after the last reward: with 7 rewards, index
 				// 6 goes back to 0. The claim time is stored in server time.
 				user.dailyRewardIndex = ((user.dailyRewardIndex < Query.instance.dailyRewardSettings.rewards.Length - 1) ? (user.dailyRewardIndex + 1) : 0);
-				ProcessAction(onGet, receivedData, dictionary);
+				ProcessAction(onGet, receivedData, handlerResults);
 			}
 		}, onError);
 	}
