@@ -9,8 +9,8 @@ public class LackComponentsPopup : UIMenu {
     }
 
     public static void Show(Tanks.User user, System.Collections.Generic.List<Tanks.Bonus> reqs) {
-        UnityEngine.GameObject uIMenu = UIMenu.Create<UIRoot, LackComponentsPopup>("GUI/popups/research/LackComponentsPopup", new System.Nullable<UnityEngine.Vector4>(UnityEngine.Vector4.zero), true);
-        LackComponentsPopup lackComponentsPopup = uIMenu.GetComponent<LackComponentsPopup>();
+        UnityEngine.GameObject go = UIMenu.Create<UIRoot, LackComponentsPopup>("GUI/popups/research/LackComponentsPopup", new System.Nullable<UnityEngine.Vector4>(UnityEngine.Vector4.zero), true);
+        LackComponentsPopup lackComponentsPopup = go.GetComponent<LackComponentsPopup>();
         lackComponentsPopup.Init(() => lackComponentsPopup.SetData(user, reqs));
     }
 
