@@ -1052,11 +1052,11 @@ public class NetworkMenu : Photon.MonoBehaviour
 
   public void SendResultsOnForceExitWithBot(Action<bool> callbackForceExit)
   {
-    string str = PrepareAndSaveSingleResult(Query.instance.CurrentUser.id);
+    string singleResult = PrepareAndSaveSingleResult(Query.instance.CurrentUser.id);
     FightService.Instance.LeaveRoom(
       roomID,
       true,
-      str,
+      singleResult,
       null,
       (result) =>
       {
@@ -1649,9 +1649,9 @@ public class NetworkMenu : Photon.MonoBehaviour
           re.totalPowerUps.Clear();
           for (int j = 0; player.customProperties.ContainsKey("#PU" + j); j++)
           {
-            var str = player.customProperties["#PU" + j] as string;
-            if (str == null) continue;
-            var items = str.Split(',');
+            var powerUpEntry = player.customProperties["#PU" + j] as string;
+            if (powerUpEntry == null) continue;
+            var items = powerUpEntry.Split(',');
             int itemId;
             int amount;
             if (items.Length != 2 || !int.TryParse(items[0], out itemId) || !int.TryParse(items[1], out amount)) continue;
@@ -1926,8 +1926,8 @@ public class NetworkMenu : Photon.MonoBehaviour
     else
       roomEvent = _RoomEvent.AddResults2;
 
-    string str = "{\"users\":[" + NetworkInterface.UserResultsToString(Heap.currentResultUser, false, final) + "]}";
-    if (PhotonNetwork.RaiseEvent((byte)roomEvent, str, final, NetworkInterface.GetRaiseEventOptions()))
+    string resultsJson = "{\"users\":[" + NetworkInterface.UserResultsToString(Heap.currentResultUser, false, final) + "]}";
+    if (PhotonNetwork.RaiseEvent((byte)roomEvent, resultsJson, final, NetworkInterface.GetRaiseEventOptions()))
     {
       return true;
     }
@@ -1945,13 +1945,13 @@ public class NetworkMenu : Photon.MonoBehaviour
     {
       return string.Empty;
     }
-    string str = "[";
+    string botsJson = "[";
     int i = 0;
     foreach (var bot in Heap.bots)
     {
-      str += i == 0 ? string.Empty : ",";
+      botsJson += i == 0 ? string.Empty : ",";
       i++;
-      str += "{" +
+      botsJson += "{" +
          "\"i\":" + bot.user.ID +
          ",\"s\":" + (int)bot.user.Side +
          ",\"p\":" + bot.platformNum +
@@ -1961,33 +1961,33 @@ public class NetworkMenu : Photon.MonoBehaviour
       int j = 0;
       for (int u = 0; u < bot.units.Count; u++)
       {
-        str += bot.units[u].defaultUnitID;
-        str += j == bot.units.Count - 1 ? string.Empty : ",";
+        botsJson += bot.units[u].defaultUnitID;
+        botsJson += j == bot.units.Count - 1 ? string.Empty : ",";
         j++;
       }
-      str += "]}";
+      botsJson += "]}";
     }
-    str += "]";
+    botsJson += "]";
 
-    return str;
+    return botsJson;
   }
 
   public List<UserBattleResult> GetBotParams(string str)
   {
-    List<UserBattleResult> list = new List<UserBattleResult>();
+    List<UserBattleResult> botResults = new List<UserBattleResult>();
     var jsonRes = new JSONObject(str);
     for (int i = 0; i < jsonRes.list.Count; i++)
     {
-      var b = new UserBattleResult(string.Empty, false);
-      var objR = jsonRes.list[i];
-      b.user.ID = Convert.ToInt32(objR.GetField("i").n);
-      b.user.Name = objR.GetField("n").str;
-      b.user.Side = (_PlayerSide)Convert.ToInt32(objR.GetField("s").n);
-      b.platformNum = Convert.ToInt32(objR.GetField("p").n);
-      b.user.Level = Convert.ToInt32(objR.GetField("l").n);
-      b.user.IsBot = true;
+      var botResult = new UserBattleResult(string.Empty, false);
+      var botJson = jsonRes.list[i];
+      botResult.user.ID = Convert.ToInt32(botJson.GetField("i").n);
+      botResult.user.Name = botJson.GetField("n").str;
+      botResult.user.Side = (_PlayerSide)Convert.ToInt32(botJson.GetField("s").n);
+      botResult.platformNum = Convert.ToInt32(botJson.GetField("p").n);
+      botResult.user.Level = Convert.ToInt32(botJson.GetField("l").n);
+      botResult.user.IsBot = true;
 
-      JSONObject units = objR.GetField("t");
+      JSONObject units = botJson.GetField("t");
       for (int j = 0; j < units.list.Count; j++)
       {
         var unit = new UnitBattleResult();
@@ -2000,20 +2000,20 @@ public class NetworkMenu : Photon.MonoBehaviour
           unit.name = defUnit.name;
           unit.vehicleClass = (int)defUnit.type;
         }
-        b.units.Add(unit);
+        botResult.units.Add(unit);
       }
-      list.Add(b);
+      botResults.Add(botResult);
     }
-    return list;
+    return botResults;
   }
 
   static public void SendBotParams()
   {
-    string str = BotParamsToString();
-    UnityEngine.Debug.Log("botCount=" + Heap.bots.Count + "  bot params : " + str);
-    if (str != string.Empty)
+    string botParams = BotParamsToString();
+    UnityEngine.Debug.Log("botCount=" + Heap.bots.Count + "  bot params : " + botParams);
+    if (botParams != string.Empty)
     {
-      PhotonNetwork.RaiseEvent((byte)_RoomEvent.SetBotParams, str, true, NetworkInterface.GetRaiseEventOptions());
+      PhotonNetwork.RaiseEvent((byte)_RoomEvent.SetBotParams, botParams, true, NetworkInterface.GetRaiseEventOptions());
     }
   }
 
