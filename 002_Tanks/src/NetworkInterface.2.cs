@@ -122,8 +122,8 @@ public class NetworkInterface : Photon.PunBehaviour
 					if (!found)
 						userRes.units.Add(unit);
 				}
-				string str = Query.instance.CompleteBattleResult(userRes);
-				Query.instance.ApplyCompleteBattleResult(str);
+				string battleResult = Query.instance.CompleteBattleResult(userRes);
+				Query.instance.ApplyCompleteBattleResult(battleResult);
 				Debug.Log("ApplyCompleteBattleResult");
 			}
 
@@ -564,22 +564,22 @@ public class NetworkInterface : Photon.PunBehaviour
 
 	public List<NetworkTank> GetNetworkPlayerUnits(PhotonPlayer player)
 	{
-		List<NetworkTank> list = new List<NetworkTank>();
+		List<NetworkTank> tanks = new List<NetworkTank>();
 
 		for (int i = 0; player.customProperties.ContainsKey("#T" + i.ToString()); i++)
 		{
-			string str = (string)player.customProperties["#T" + i.ToString()];
-			JSONObject data = new JSONObject(str);
+			string tankJson = (string)player.customProperties["#T" + i.ToString()];
+			JSONObject data = new JSONObject(tankJson);
 			int id = Convert.ToInt32(data.GetField("i").n);
 			int HP = Convert.ToInt32(data.GetField("h").n);
 			int maxHP = Convert.ToInt32(data.GetField("m").n);
 
 			NetworkTank tank = new NetworkTank(id, HP, maxHP);
 
-			list.Add(tank);
+			tanks.Add(tank);
 		}
 
-		return list;
+		return tanks;
 	}
 
 	public class HangarPool
