@@ -729,16 +729,16 @@ public class HangarMenu : UIMenu
 
     private static List<ShellShop> FilterShells(ShellShop[] shopShells, HangarUnit tank)
     {
-        List<ShellShop> list = new List<ShellShop>();
+        List<ShellShop> shells = new List<ShellShop>();
         foreach (var shell in shopShells)
         {
             if (shell.tier != tank.unit.tier)
                 continue;
             if (shell.tankType != tank.unit.type)
                 continue;
-            list.Add(shell);
+            shells.Add(shell);
         }
-        return list;
+        return shells;
     }
 
     public void ShowCrews()
