@@ -91,11 +91,11 @@ public class PreBattleMenu : UIMenu
 
     private List<DataHolder<DefaultUnit, int>> ConvertUserBattleUnits(UserBattle userBattle)
     {
-        List<DataHolder<DefaultUnit, int>> list = new List<DataHolder<DefaultUnit, int>>();
+        List<DataHolder<DefaultUnit, int>> units = new List<DataHolder<DefaultUnit, int>>();
         if (userBattle == null ||
             userBattle.squadUnits == null)
         {
-            return list;
+            return units;
         }
 
         foreach (UserUnit unit in userBattle.squadUnits)
@@ -106,18 +106,18 @@ public class PreBattleMenu : UIMenu
                 continue;
             }
 
-            list.Add(new DataHolder<DefaultUnit, int>(unitData, 0));
+            units.Add(new DataHolder<DefaultUnit, int>(unitData, 0));
         }
-        return list;
+        return units;
     }
 
     private List<DataHolder<DefaultUnit, int>> ConvertUserBattleUnits(UserBattleResult userBattle)
     {
-        List<DataHolder<DefaultUnit, int>> list = new List<DataHolder<DefaultUnit, int>>();
+        List<DataHolder<DefaultUnit, int>> units = new List<DataHolder<DefaultUnit, int>>();
         if (userBattle == null ||
             userBattle.units == null)
         {
-            return list;
+            return units;
         }
 
         foreach (UnitBattleResult unit in userBattle.units)
@@ -128,14 +128,14 @@ public class PreBattleMenu : UIMenu
                 continue;
             }
 
-            list.Add(new DataHolder<DefaultUnit, int>(unitData, 0));
+            units.Add(new DataHolder<DefaultUnit, int>(unitData, 0));
         }
-        return list;
+        return units;
     }
 
     private List<DataHolder<DefaultUnit, int>> ConvertNetworkUnits(List<NetworkInterface.NetworkTank> networkTanks)
     {
-        List<DataHolder<DefaultUnit, int>> list = new List<DataHolder<DefaultUnit, int>>(networkTanks.Count);
+        List<DataHolder<DefaultUnit, int>> units = new List<DataHolder<DefaultUnit, int>>(networkTanks.Count);
         foreach (NetworkInterface.NetworkTank networkTank in networkTanks)
         {
             if (networkTank.unit == null)
@@ -143,9 +143,9 @@ public class PreBattleMenu : UIMenu
                 continue;
             }
 
-            list.Add(new DataHolder<DefaultUnit, int>(networkTank.unit, networkTank.HP));
+            units.Add(new DataHolder<DefaultUnit, int>(networkTank.unit, networkTank.HP));
         }
-        return list;
+        return units;
     }
 
     private IEnumerator UpdatePreBattlePlayerContainer(string playerName, int playerLevel,
