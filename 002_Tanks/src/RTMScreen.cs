@@ -618,13 +618,13 @@ public class RTMScreen : MonoBehaviour {
             messages.RemoveAt(0);
         }
 
-        string str = string.Empty;
+        string messagesText = string.Empty;
 
         for(int i = 0; i < messages.Count; i++) {
-            str += messages[i] + (i < (messages.Count - 1) ? "\n" : string.Empty);
+            messagesText += messages[i] + (i < (messages.Count - 1) ? "\n" : string.Empty);
         }
 
-        messagesLabel.text = str;
+        messagesLabel.text = messagesText;
 
         messagesPanel.SetActive(true);
 
