@@ -183,20 +183,20 @@ public class RadarService : AbstractService
 	/// </summary>
 	public void SpendFuel(BuildingType buildingType, int amount, string time)
 	{
-		var b = Query.instance.userBuildings.Find(delegate(Tanks.UserBuilding c) { return c.type == buildingType; });
+		var building = Query.instance.userBuildings.Find(delegate(Tanks.UserBuilding c) { return c.type == buildingType; });
 
-		int currFuel = b.CollectableResourses(0d)[0];
+		int currFuel = building.CollectableResourses(0d)[0];
 		if (currFuel >= amount)
 		{
 			if (buildingType == BuildingType.HeadQuarters)
 			{
                 // Headquarters caps fuel with GetLimitFuel, while the event tower uses
                 // LimitEventFuel.
-                b.SetTime(amount, Convert.ToDouble(time), Query.instance.GetLimitFuel(), true);
+                building.SetTime(amount, Convert.ToDouble(time), Query.instance.GetLimitFuel(), true);
 			}
 			else if (buildingType == BuildingType.EventTower)
 			{
-				b.SetTime(amount, Convert.ToDouble(time), Query.instance.LimitEventFuel, true);
+				building.SetTime(amount, Convert.ToDouble(time), Query.instance.LimitEventFuel, true);
 			}
 		}
 	}
