@@ -43,11 +43,11 @@ public class LackComponentsPopup : UIMenu {
     }
 
     private void AddItem(Tanks.Bonus requirement, int delta) {
-        UnityEngine.GameObject gameObject = NGUITools.AddChild(this.itemGrid.gameObject, this.itemPrefab);
-        gameObject.GetComponent<ItemRenderer>().SetData(requirement.type, requirement.item, delta, null);
-        gameObject.GetComponent<ItemRenderer>().ShowLackItems(true);
-        gameObject.transform.localScale = new UnityEngine.Vector3(2f, 2f, 2f);
-        NGUIToolsExt.BringForwardInParent(this.itemGrid.gameObject, gameObject);
+        UnityEngine.GameObject itemGo = NGUITools.AddChild(this.itemGrid.gameObject, this.itemPrefab);
+        itemGo.GetComponent<ItemRenderer>().SetData(requirement.type, requirement.item, delta, null);
+        itemGo.GetComponent<ItemRenderer>().ShowLackItems(true);
+        itemGo.transform.localScale = new UnityEngine.Vector3(2f, 2f, 2f);
+        NGUIToolsExt.BringForwardInParent(this.itemGrid.gameObject, itemGo);
     }
 
     public void OnOkClick() {

@@ -37,9 +37,9 @@ public class MailContentRenderer : MonoBehaviour
 		{
 			foreach (Bonus bonus in mail.rewards)
 			{
-				GameObject gameObject = NGUITools.AddChild(this.itemsGrid.gameObject, this.itemPrefab);
-				gameObject.GetComponent<ItemRenderer>().SetData(bonus.type, bonus.item, bonus.num, null);
-				NGUIToolsExt.BringForwardInParent(this.itemsGrid.gameObject, gameObject);
+				GameObject itemGo = NGUITools.AddChild(this.itemsGrid.gameObject, this.itemPrefab);
+				itemGo.GetComponent<ItemRenderer>().SetData(bonus.type, bonus.item, bonus.num, null);
+				NGUIToolsExt.BringForwardInParent(this.itemsGrid.gameObject, itemGo);
 			}
 		}
 		this.itemsGrid.Reposition();

@@ -28,10 +28,10 @@ public class NotificationSettingsPopup : UIMenu
 			int setting = Tanks.Heap.pushSettings[i];
 			string currentText = Localization.Get(string.Format("notificationSettingsPopup.notification_{0}", i));
 			bool isActive = setting > 0;
-			GameObject gameObject = NGUITools.AddChild(this.grid.gameObject, this.notificationPrefab);
-			NGUIToolsExt.BringForwardInParent(this.grid.gameObject, gameObject);
+			GameObject rendererGo = NGUITools.AddChild(this.grid.gameObject, this.notificationPrefab);
+			NGUIToolsExt.BringForwardInParent(this.grid.gameObject, rendererGo);
 			NotificationSettingsRenderer renderer;
-			renderer = gameObject.GetComponent<NotificationSettingsRenderer>();
+			renderer = rendererGo.GetComponent<NotificationSettingsRenderer>();
 			renderer.SetData(currentText, isActive, delegate
 			{
 				OnSelect(renderer, index);

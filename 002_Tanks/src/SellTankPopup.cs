@@ -18,20 +18,20 @@ public class SellTankPopup : UIMenu
 	
 	public void Awake()
 	{
-		GameObject gameObject = NGUITools.AddChild(partsContainer.gameObject, itemRendererPrefab);
-		partsItemRenderer = gameObject.GetComponent<ItemRenderer>();
+		GameObject rendererGo = NGUITools.AddChild(partsContainer.gameObject, itemRendererPrefab);
+		partsItemRenderer = rendererGo.GetComponent<ItemRenderer>();
 		NGUIToolsExt.BringForwardInParent(partsContainer.gameObject, partsItemRenderer.gameObject);
-		gameObject.GetComponent<BoxCollider>().enabled = false;
+		rendererGo.GetComponent<BoxCollider>().enabled = false;
 		
-		gameObject = NGUITools.AddChild(moneyContainer.gameObject, itemRendererPrefab);
-		moneyItemRenderer = gameObject.GetComponent<ItemRenderer>();
+		rendererGo = NGUITools.AddChild(moneyContainer.gameObject, itemRendererPrefab);
+		moneyItemRenderer = rendererGo.GetComponent<ItemRenderer>();
 		NGUIToolsExt.BringForwardInParent(moneyContainer.gameObject, moneyItemRenderer.gameObject);
-		gameObject.GetComponent<BoxCollider>().enabled = false;
+		rendererGo.GetComponent<BoxCollider>().enabled = false;
 		
-		gameObject = NGUITools.AddChild(goldContainer.gameObject, itemRendererPrefab);
-		goldItemRenderer = gameObject.GetComponent<ItemRenderer>();
+		rendererGo = NGUITools.AddChild(goldContainer.gameObject, itemRendererPrefab);
+		goldItemRenderer = rendererGo.GetComponent<ItemRenderer>();
 		NGUIToolsExt.BringForwardInParent(goldContainer.gameObject, goldItemRenderer.gameObject);
-		gameObject.GetComponent<BoxCollider>().enabled = false;
+		rendererGo.GetComponent<BoxCollider>().enabled = false;
 	}
 	
 	public static void Show(HangarUnit selectedTank, System.Action callback)

@@ -31,30 +31,30 @@ public class SkillChangePopup : UIMenu
 
 	private void SetData(Skills skill, SkillRequirement reqs)
 	{
-		GameObject gameObject;
+		GameObject child;
 		if (skill.type == Skills.SkillType.Active || skill.type == Skills.SkillType.Auto)
 		{
-			gameObject = NGUITools.AddChild(skillContainer.gameObject, activeSkillPrefab);
-			gameObject.GetComponent<OfficerSchoolActiveSkillRenderer>().SetSkill(skill);
+			child = NGUITools.AddChild(skillContainer.gameObject, activeSkillPrefab);
+			child.GetComponent<OfficerSchoolActiveSkillRenderer>().SetSkill(skill);
 		}
 		else
 		{
-			gameObject = NGUITools.AddChild(skillContainer.gameObject, passiveSkillPrefab);
-			gameObject.GetComponent<OfficerSchoolPassiveSkillRenderer>().SetSkill(skill);
+			child = NGUITools.AddChild(skillContainer.gameObject, passiveSkillPrefab);
+			child.GetComponent<OfficerSchoolPassiveSkillRenderer>().SetSkill(skill);
 		}
-		skillContainer.gameObject.BringForwardInParent(gameObject);
+		skillContainer.gameObject.BringForwardInParent(child);
 		foreach (Bonus requirement in reqs.requirements)
 		{
-			gameObject = NGUITools.AddChild(itemsGrid.gameObject, itemPrefab);
-			gameObject.GetComponent<ItemRenderer>().SetData(requirement.type, requirement.item, requirement.num);
-			gameObject.GetComponent<ItemRenderer>().SetSelectable(false);
-			gameObject.GetComponent<ItemRenderer>().SetEnabled(false);
+			child = NGUITools.AddChild(itemsGrid.gameObject, itemPrefab);
+			child.GetComponent<ItemRenderer>().SetData(requirement.type, requirement.item, requirement.num);
+			child.GetComponent<ItemRenderer>().SetSelectable(false);
+			child.GetComponent<ItemRenderer>().SetEnabled(false);
 			bool shouldBeHidden = !EvolveService.Instance.HasRequirements(Query.instance.CurrentUser, new List<Bonus>
 			{
 				requirement
 			});
-			gameObject.GetComponent<ItemRenderer>().ShowLackItems(shouldBeHidden);
-			itemsGrid.transform.parent.gameObject.BringForwardInParent(gameObject);
+			child.GetComponent<ItemRenderer>().ShowLackItems(shouldBeHidden);
+			itemsGrid.transform.parent.gameObject.BringForwardInParent(child);
 		}
 	}
 

@@ -35,16 +35,16 @@ public class SkillTooltip : UIMenu
 			Close();
 			return;
 		}
-		GameObject gameObject;
+		GameObject rendererGo;
 		if (skill.type == Skills.SkillType.Active || skill.type == Skills.SkillType.Auto)
 		{
-			gameObject = NGUITools.AddChild(rendererContainer.gameObject, activeSkillPrefab);
-			gameObject.GetComponent<OfficerSchoolActiveSkillRenderer>().SetSkill(skill);
+			rendererGo = NGUITools.AddChild(rendererContainer.gameObject, activeSkillPrefab);
+			rendererGo.GetComponent<OfficerSchoolActiveSkillRenderer>().SetSkill(skill);
 		}
 		else
 		{
-			gameObject = NGUITools.AddChild(rendererContainer.gameObject, passiveSkillPrefab);
-			gameObject.GetComponent<OfficerSchoolPassiveSkillRenderer>().SetSkill(skill);
+			rendererGo = NGUITools.AddChild(rendererContainer.gameObject, passiveSkillPrefab);
+			rendererGo.GetComponent<OfficerSchoolPassiveSkillRenderer>().SetSkill(skill);
 		}
 		StartCoroutine(Process());
 		Layout();
