@@ -144,8 +144,8 @@ public class HangarTankRenderer : LockableElement
         if (lowAmmo || noAmmo)
         {
             tankStatusIcon.color = !noAmmo ?
-                (Color)new Color32(229, 174, 43, 255) :
-                (Color)new Color32(186, 33, 26, 255);
+                new Color32(229, 174, 43, 255) :
+                new Color32(186, 33, 26, 255);
         }
 
 		tankStatusContainer.gameObject.SetActive(noAmmo || lowAmmo);
