@@ -26,11 +26,9 @@ public class HangarAutoHealBlock : MonoBehaviour
 		if (tank == null)
 			return;
 
-		UISprite _icon = icon;
-
 		Color color = tank.crewAutoHeal ? new Color32(136, 162, 55, 255) : new Color32(145, 152, 118, 255);
 		autoHealLabel.color = color;
-		_icon.color = color;
+		icon.color = color;
 		autoHealLabel.text = Localization.Get(tank.crewAutoHeal ? "ON" : "OFF"); 
 
 		if (tank.crew == null)

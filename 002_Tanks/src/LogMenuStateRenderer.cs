@@ -31,10 +31,9 @@ public class LogMenuStateRenderer : MonoBehaviour
         labelActivityTime.text = TimeUtility.TimeAgo(userBattleLog.timestamp);
         labelDeltaPlaces.text = userBattleLog.ratingDelta.ToString();
 
-        UISprite win = deltaArrow;
         Color color = userBattleLog.win ? new Color32(177, 210, 68, 255) : new Color32(29, 30, 24, 255);
         labelDeltaPlaces.color = color;
-        win.color = color;
+        deltaArrow.color = color;
         deltaArrow.flip = userBattleLog.win ? UIBasicSprite.Flip.Nothing : UIBasicSprite.Flip.Vertically;
     }
 
