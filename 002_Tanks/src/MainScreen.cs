@@ -219,7 +219,7 @@ public class MainScreen : MonoBehaviour
             yield return new WaitForSeconds(5f);
         }
 
-        OfferManager.Show((Action) delegate
+        OfferManager.Show(delegate
         {
             PopupManager.ClosePopup(typeof(OfferManager));
             OfferManager.shownAtLogin = true;
