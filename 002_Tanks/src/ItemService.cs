@@ -143,15 +143,15 @@ public class ItemService : AbstractService
 	/// </summary>
 	public bool AddItem(int userId, int id, int itemId, int amount)
 	{
-		ItemParameters result;
-		if (!GetItemParametersByItemId(itemId, out result) || amount <= 0)
+		ItemParameters itemParameters;
+		if (!GetItemParametersByItemId(itemId, out itemParameters) || amount <= 0)
 		{
 			return false;
 		}
-		UserItem result2;
-		if (GetUserItemById(id, out result2))
+		UserItem userItem;
+		if (GetUserItemById(id, out userItem))
 		{
-			result2.amount += amount;
+			userItem.amount += amount;
 		}
 		else
 		{
@@ -166,16 +166,16 @@ public class ItemService : AbstractService
 	/// </summary>
 	public bool RemoveItem(int userId, int id, int itemId, int amount)
 	{
-		ItemParameters result;
-		if (!GetItemParametersByItemId(itemId, out result) || amount <= 0)
+		ItemParameters itemParameters;
+		if (!GetItemParametersByItemId(itemId, out itemParameters) || amount <= 0)
 		{
 			return false;
 		}
-		UserItem result2;
-		if (GetUserItemById(id, out result2))
+		UserItem userItem;
+		if (GetUserItemById(id, out userItem))
 		{
-			result2.amount -= amount;
-			result2.amount = Math.Max(result2.amount, 0);
+			userItem.amount -= amount;
+			userItem.amount = Math.Max(userItem.amount, 0);
 		}
 		return true;
 	}
