@@ -89,11 +89,11 @@ public class ItemHelper
 			return "order_01";
 		case UserItem.Type.ShopItem:
 		{
-			ItemParameters result2 = null;
+			ItemParameters shopItemParameters = null;
 			// For shop items, param holds another item's id, and the icon is that item's name plus
 			// "_01".
-			ItemService.Instance.GetItemParametersByItemId(itemParameters.itemConfig.param, out result2);
-			return result2 != null ? result2.itemConfig.name + "_01" : string.Empty;
+			ItemService.Instance.GetItemParametersByItemId(itemParameters.itemConfig.param, out shopItemParameters);
+			return shopItemParameters != null ? shopItemParameters.itemConfig.name + "_01" : string.Empty;
 		}
 		case UserItem.Type.ResurrectTank:
 			return "restore_kit_01";
