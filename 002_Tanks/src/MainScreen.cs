@@ -761,10 +761,10 @@ public class MainScreen : MonoBehaviour
         if (result == null)
         {
             ActionScreen.Show(Localization.Get("WAIT"), string.Empty, string.Empty);
-            ArenaService.Instance.GetBattleState(null, result1 =>
+            ArenaService.Instance.GetBattleState(null, fetchedResult =>
             {
                 ActionScreen.Hide();
-                ArenaPopup.Show(result1);
+                ArenaPopup.Show(fetchedResult);
             },
             errorResult =>
             {
