@@ -46,8 +46,8 @@ public class HintService : AbstractService
 			{
 				return null;
 			}
-			List<string>[] source = Data.Values.ToArray();
-			List<string> hints = source[UnityEngine.Random.Range(0, source.Length)];
+			List<string>[] hintLists = Data.Values.ToArray();
+			List<string> hints = hintLists[UnityEngine.Random.Range(0, hintLists.Length)];
 			return hints[UnityEngine.Random.Range(0, hints.Count)];
 		}
 
