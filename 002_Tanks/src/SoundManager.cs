@@ -238,10 +238,10 @@ public class SoundManager : MonoBehaviour
 
   public static void PlayRandom(Music music)
   {
-    var list = musicMap[music];
+    var trackNames = musicMap[music];
     List<AudioClip> clips = new List<AudioClip>();
-    int index = UnityEngine.Random.Range(0, list.Count);
-    clips.Add(DLCManager.GetData<AudioClip>(list[index]));
+    int index = UnityEngine.Random.Range(0, trackNames.Count);
+    clips.Add(DLCManager.GetData<AudioClip>(trackNames[index]));
     PlayMusic(clips);
     instance.musicClips = clips;
   }
