@@ -32,13 +32,13 @@ internal static class IListExtensions
 
 	public static Dictionary<TKey, TElement> ToDictionary<TSource, TKey, TElement>(this IList<TSource> list, Func<TSource, TKey> keySelector, Func<TSource, TElement> elementSelector)
 	{
-		Dictionary<TKey, TElement> dictionary = new Dictionary<TKey, TElement>();
+		Dictionary<TKey, TElement> result = new Dictionary<TKey, TElement>();
 		for (int i = 0; i < list.Count; i++)
 		{
 			// Dictionary.Add throws ArgumentException when two elements map to the same key, so
 			// keys must be unique.
-			dictionary.Add(keySelector(list[i]), elementSelector(list[i]));
+			result.Add(keySelector(list[i]), elementSelector(list[i]));
 		}
-		return dictionary;
+		return result;
 	}
 }
