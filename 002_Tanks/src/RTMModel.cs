@@ -91,9 +91,9 @@ public static class RTMModel
         {
             return null;
         }
-        foreach (List<Tank> list in new[] { myTanks, allyTanks, enemyTanks, neutralTanks })
+        foreach (List<Tank> tankGroup in new[] { myTanks, allyTanks, enemyTanks, neutralTanks })
         {
-            foreach (Tank tank in list)
+            foreach (Tank tank in tankGroup)
             {
                 if (tank.tower == tower)
                 {
