@@ -1420,17 +1420,17 @@ public class MainScreen : MonoBehaviour
     private void OnUseOrder(object data, Action actionDo)
     {
         Bonus[] bonuses = (Bonus[]) data;
-        var bonus = bonuses.FirstOrDefault(item => item.type == BonusType.Tank);
-        var bonus1 = bonuses.FirstOrDefault(item => item.type == BonusType.Crew);
+        var tankBonus = bonuses.FirstOrDefault(item => item.type == BonusType.Tank);
+        var crewBonus = bonuses.FirstOrDefault(item => item.type == BonusType.Crew);
 
-        if (bonus != null && bonus1 != null && bonus.userUnit != null && bonus1.userCrew != null)
+        if (tankBonus != null && crewBonus != null && tankBonus.userUnit != null && crewBonus.userCrew != null)
         {
-            Query.instance.AddCrew(Query.instance.GetHangarUnitByID(bonus.userUnit.id), bonus1.userCrew);
+            Query.instance.AddCrew(Query.instance.GetHangarUnitByID(tankBonus.userUnit.id), crewBonus.userCrew);
         }
 
-        ShopPurchaseComplete.ShowOrderItems(bonus == null ? null : bonus.userUnit,
-            bonus1 == null
+        ShopPurchaseComplete.ShowOrderItems(tankBonus == null ? null : tankBonus.userUnit,
+            crewBonus == null
                 ? null
-                : bonus1.userCrew,"", actionDo);
+                : crewBonus.userCrew,"", actionDo);
     }
 }
