@@ -1279,8 +1279,8 @@ public class SocialManager : ScriptableObject
                 if (response.Object != null && response.Object.ContainsKey("error_code"))
                 {
                     string code = response.Object["error_code"].ToString();
-                    string message1 = response.Object["error_msg"].ToString();
-                    Debug.Log(code + message1);
+                    string errorMessage = response.Object["error_msg"].ToString();
+                    Debug.Log(code + errorMessage);
                 }
             }, true);
 		p.Add("note",JsonHelper.ToJson(note));
@@ -1290,8 +1290,8 @@ public class SocialManager : ScriptableObject
 	        if (response.Object != null && response.Object.ContainsKey("error_code"))
 	        {
 	            string code = response.Object["error_code"].ToString();
-	            string message1 = response.Object["error_msg"].ToString();
-	            Debug.Log(code + message1);
+	            string errorMessage = response.Object["error_msg"].ToString();
+	            Debug.Log(code + errorMessage);
 	        }
 	        else if (response.message == "OK")
 	        {
