@@ -48,8 +48,8 @@ public class HangarActiveCrewRenderer : MonoBehaviour
 	{
 		if (crew != null && crew.wounds.Count > 0)
 		{
-			BattleWound wound1 = crew.wounds[0];
-			woundLayer.gameObject.SetActive(wound1 != null);
+			BattleWound firstWound = crew.wounds[0];
+			woundLayer.gameObject.SetActive(firstWound != null);
 		}
 		else
 		{
