@@ -12,8 +12,8 @@ public class NotificationSettingsPopup : UIMenu
 
 	public static NotificationSettingsPopup Show()
 	{
-		GameObject gameObject = UIMenu.Create<UIRoot, NotificationSettingsPopup>("GUI/popups/Settings/NotificationSettingsPopup", new Vector4?(Vector4.zero), true);
-		NotificationSettingsPopup popup = gameObject.GetComponent<NotificationSettingsPopup>();
+		GameObject go = UIMenu.Create<UIRoot, NotificationSettingsPopup>("GUI/popups/Settings/NotificationSettingsPopup", new Vector4?(Vector4.zero), true);
+		NotificationSettingsPopup popup = go.GetComponent<NotificationSettingsPopup>();
 		popup.Init(popup.SetData);
 		return popup;
 	}

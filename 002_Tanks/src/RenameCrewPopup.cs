@@ -24,8 +24,8 @@ public class RenameCrewPopup : UIMenu
 
 	public static void Show(UserCrew selectedCrew, Action<string> onYes = null)
 	{
-		GameObject gameObject = Create<UIRoot, RenameCrewPopup>("GUI/popups/academy/RenameCrewPopup", Vector4.zero, true);
-		RenameCrewPopup instance = gameObject.GetComponent<RenameCrewPopup>();
+		GameObject go = Create<UIRoot, RenameCrewPopup>("GUI/popups/academy/RenameCrewPopup", Vector4.zero, true);
+		RenameCrewPopup instance = go.GetComponent<RenameCrewPopup>();
 		instance.currentCrewName = selectedCrew.GetName();
 		instance.selectedCrew = selectedCrew;
 		instance.renamePrice = (int)Settings.Get<JSONObject>(Def.TankRenameCost).n;

@@ -21,8 +21,8 @@ public class SettingsMenu : UIMenu
 
 	public static SettingsMenu Show()
 	{
-		GameObject gameObject = UIMenu.Create<UIRoot, SettingsMenu>("GUI/popups/Settings/SettingsMenu", new Vector4?(Vector4.zero), true);
-		SettingsMenu menu = gameObject.GetComponent<SettingsMenu>();
+		GameObject go = UIMenu.Create<UIRoot, SettingsMenu>("GUI/popups/Settings/SettingsMenu", new Vector4?(Vector4.zero), true);
+		SettingsMenu menu = go.GetComponent<SettingsMenu>();
 		menu.Init(menu.SetData);
 		return menu;
 	}

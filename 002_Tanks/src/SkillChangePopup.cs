@@ -19,8 +19,8 @@ public class SkillChangePopup : UIMenu
 
 	public static SkillChangePopup Show(Skills skill, SkillRequirement reqs, Action onClick = null)
 	{
-		GameObject gameObject = Create<UIRoot, SkillChangePopup>("GUI/popups/officerSchool/SkillChangePopup", Vector4.zero, false);
-		SkillChangePopup instance = gameObject.GetComponent<SkillChangePopup>();
+		GameObject go = Create<UIRoot, SkillChangePopup>("GUI/popups/officerSchool/SkillChangePopup", Vector4.zero, false);
+		SkillChangePopup instance = go.GetComponent<SkillChangePopup>();
 		instance.Init(delegate
 		{
 			instance.SetData(skill, reqs);
