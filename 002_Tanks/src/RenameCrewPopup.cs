@@ -24,8 +24,8 @@ public class RenameCrewPopup : UIMenu
 
 	public static void Show(UserCrew selectedCrew, Action<string> onYes = null)
 	{
-		GameObject gameObject = Create<UIRoot, RenameCrewPopup>("GUI/popups/academy/RenameCrewPopup", Vector4.zero, true);
-		RenameCrewPopup instance = gameObject.GetComponent<RenameCrewPopup>();
+		GameObject go = Create<UIRoot, RenameCrewPopup>("GUI/popups/academy/RenameCrewPopup", Vector4.zero, true);
+		RenameCrewPopup instance = go.GetComponent<RenameCrewPopup>();
 		instance.currentCrewName = selectedCrew.GetName();
 		instance.selectedCrew = selectedCrew;
 		instance.renamePrice = (int)Settings.Get<JSONObject>(Def.TankRenameCost).n;
@@ -49,9 +49,9 @@ public class RenameCrewPopup : UIMenu
 
 	private void UpdateButtonStateChangeName()
 	{
-		bool flag = !selectedCrew.IsRenamed();
-		buttonForFree.gameObject.SetActive(flag);
-		buttonForGold.gameObject.SetActive(!flag);
+		bool canRenameForFree = !selectedCrew.IsRenamed();
+		buttonForFree.gameObject.SetActive(canRenameForFree);
+		buttonForGold.gameObject.SetActive(!canRenameForFree);
 		labelButtonPrice.text = renamePrice.ToString();
 	}
 
@@ -62,8 +62,8 @@ public class RenameCrewPopup : UIMenu
 
 	public void OnChangeInputName()
 	{
-		bool flag = !currentCrewName.Equals(inputName.value) && !string.IsNullOrEmpty(inputName.value);
-		buttonForFree.isEnabled = flag;
-		buttonForGold.isEnabled = flag;
+		bool nameChanged = !currentCrewName.Equals(inputName.value) && !string.IsNullOrEmpty(inputName.value);
+		buttonForFree.isEnabled = nameChanged;
+		buttonForGold.isEnabled = nameChanged;
 	}
 }
