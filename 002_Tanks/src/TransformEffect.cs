@@ -20,24 +20,24 @@ public class TransformEffect : MonoBehaviour
 	{
 		if (scale)
 		{
-			float num = base.transform.localScale.x;
+			float currentScale = base.transform.localScale.x;
 			if (!forward)
 			{
-				num = Mathf.Lerp(num, scaleTo, Time.deltaTime);
-				if (num >= scaleTo - 0.5f)
+				currentScale = Mathf.Lerp(currentScale, scaleTo, Time.deltaTime);
+				if (currentScale >= scaleTo - 0.5f)
 				{
 					forward = !forward;
 				}
 			}
 			else
 			{
-				num = Mathf.Lerp(num, scaleFrom, Time.deltaTime);
-				if (num <= scaleFrom + 0.5f)
+				currentScale = Mathf.Lerp(currentScale, scaleFrom, Time.deltaTime);
+				if (currentScale <= scaleFrom + 0.5f)
 				{
 					forward = !forward;
 				}
 			}
-			base.transform.localScale = new Vector3(num, 1f, num);
+			base.transform.localScale = new Vector3(currentScale, 1f, currentScale);
 		}
 		if (rotate)
 		{
