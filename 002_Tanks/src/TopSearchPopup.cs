@@ -12,11 +12,11 @@ public class TopSearchPopup : UIMenu
 
     public static TopSearchPopup Show(Action<string> onClick = null, bool searchForClan = false)
     {
-        GameObject g = UIMenu.Create<UIRoot, TopSearchPopup>("GUI/popups/top/TopSearchPopup", new Vector4?(Vector4.zero), true);
+        GameObject g = UIMenu.Create<UIRoot, TopSearchPopup>("GUI/popups/top/TopSearchPopup", Vector4.zero, true);
         TopSearchPopup instance = g.GetComponent<TopSearchPopup>();
         instance.onClick = onClick;
         instance.searchForClan = searchForClan;
-        instance.Init(new Action(instance.SetData));
+        instance.Init(instance.SetData);
         return instance;
     }
 
