@@ -10,18 +10,18 @@ public class TutorialUI : MonoBehaviour
 	{
 		instance = this;
 		pathMaterial = (UnityEngine.Object.Instantiate(Resources.Load("DotLine2")) as Material);
-		UIRoot uIRoot = UnityEngine.Object.FindObjectOfType(typeof(UIRoot)) as UIRoot;
-		GameObject original = Resources.Load("GUI/tutor/TutorElements") as GameObject;
-		GameObject original2 = Resources.Load("GUI/tutor/MessageBox") as GameObject;
-		if (original2 != null)
+		UIRoot root = UnityEngine.Object.FindObjectOfType(typeof(UIRoot)) as UIRoot;
+		GameObject tutorElementsPrefab = Resources.Load("GUI/tutor/TutorElements") as GameObject;
+		GameObject messageBoxPrefab = Resources.Load("GUI/tutor/MessageBox") as GameObject;
+		if (messageBoxPrefab != null)
 		{
-			NGUITools.AddChild(uIRoot.gameObject, original2);
+			NGUITools.AddChild(root.gameObject, messageBoxPrefab);
 		}
-		if (original != null)
+		if (tutorElementsPrefab != null)
 		{
-			GameObject gameObject = NGUITools.AddChild(uIRoot.gameObject, original);
-			TutorElements component = gameObject.GetComponent<TutorElements>();
-			component.container.SetAnchor(uIRoot.gameObject);
+			GameObject tutorElementsObject = NGUITools.AddChild(root.gameObject, tutorElementsPrefab);
+			TutorElements tutorElements = tutorElementsObject.GetComponent<TutorElements>();
+			tutorElements.container.SetAnchor(root.gameObject);
 		}
 	}
 
