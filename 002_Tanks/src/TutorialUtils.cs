@@ -3,8 +3,8 @@ using UnityEngine;
 public class TutorialUtils : ScriptableObject {
 
 	public static GameObject getTutorialElementById(string id) {
-		TutorialElement[] arrElemnets = GameObject.FindObjectsOfType<TutorialElement>();
-		foreach (TutorialElement tutorialElement in arrElemnets) {
+		TutorialElement[] elements = GameObject.FindObjectsOfType<TutorialElement>();
+		foreach (TutorialElement tutorialElement in elements) {
 			if (tutorialElement.id.Equals(id)) {
 				return tutorialElement.gameObject;
 			}
@@ -13,11 +13,11 @@ public class TutorialUtils : ScriptableObject {
 	}
 
 	public static void AddHighlight(GameObject go) {
-		Object obj = Resources.Load("GUI/Tutorial/Highlight");
-		if (obj == null) {
+		Object highlightPrefab = Resources.Load("GUI/Tutorial/Highlight");
+		if (highlightPrefab == null) {
 			return;
 		}
-		GameObject newGO = Instantiate(obj) as GameObject;
+		GameObject newGO = Instantiate(highlightPrefab) as GameObject;
 		if (newGO != null) {
 			newGO.transform.parent = go.transform;
 			newGO.transform.localPosition = Vector3.zero;
