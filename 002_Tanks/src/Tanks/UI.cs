@@ -66,20 +66,20 @@ namespace Tanks
 
         private void onGUIShowDamage()
         {
-            for (int num = 0; num < damageText.Count; num++)
+            for (int i = 0; i < damageText.Count; i++)
             {
-                DamageContent damageContent = damageText[num];
+                DamageContent damageContent = damageText[i];
                 if (damageContent != null)
                 {
-                    Vector3 vector = Camera.main.WorldToScreenPoint(damageContent.damagePosition);
+                    Vector3 screenPosition = Camera.main.WorldToScreenPoint(damageContent.damagePosition);
                     if (damageContent.maxShowTime > Time.time)
                     {
-                        GUI.Label(new Rect(vector.x - 50f, (float)Screen.height - vector.y + damageContent.y, 100f, 25f), damageContent.content, style);
+                        GUI.Label(new Rect(screenPosition.x - 50f, (float)Screen.height - screenPosition.y + damageContent.y, 100f, 25f), damageContent.content, style);
                         damageContent.y -= 0.2f;
                         continue;
                     }
-                    damageText.RemoveAt(num);
-                    num--;
+                    damageText.RemoveAt(i);
+                    i--;
                 }
             }
         }
