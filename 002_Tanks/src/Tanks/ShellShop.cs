@@ -69,28 +69,28 @@ namespace Tanks {
 
         public int GetPrice() {
             int number = this.GetNumber();
-            int num = !this.useSpecial ? (int)Math.Ceiling((double)number * this.price) : (int)Math.Ceiling((double)number * this.specialPrice);
-            return num;
+            int totalPrice = !this.useSpecial ? (int)Math.Ceiling((double)number * this.price) : (int)Math.Ceiling((double)number * this.specialPrice);
+            return totalPrice;
         }
 
         public int GetNumber() {
-            int num = 0;
+            int amount = 0;
             switch (this.type) {
             case ShopType.Money:
-                num = (int)Math.Floor((double)Query.instance.LimitMoney * (double)this.percentage / 100.0);
+                amount = (int)Math.Floor((double)Query.instance.LimitMoney * (double)this.percentage / 100.0);
                 break;
             case ShopType.ProductionPoints:
-                num = (int)Math.Floor((double)Query.instance.LimitDetails * (double)this.percentage / 100.0);
+                amount = (int)Math.Floor((double)Query.instance.LimitDetails * (double)this.percentage / 100.0);
                 break;
             }
-            return num;
+            return amount;
         }
 
         public int GetDiscount() {
-            int num = 0;
+            int discountPercent = 0;
             if (this.useSpecial)
-                num = (int)Math.Floor((this.price - this.specialPrice) * 100.0 / this.price);
-            return num;
+                discountPercent = (int)Math.Floor((this.price - this.specialPrice) * 100.0 / this.price);
+            return discountPercent;
         }
 
     }
