@@ -42,12 +42,12 @@ public class TournamentPopup : UIMenu
 
     public static TournamentPopup Show(Tournament tournament)
     {
-        GameObject obj = UIMenu.Create<UIRoot, TournamentPopup>("GUI/popups/tournament/TournamentPopup", Vector4.zero, false);
-        TournamentPopup comp = obj.GetComponent<TournamentPopup>();
+        GameObject popupObject = UIMenu.Create<UIRoot, TournamentPopup>("GUI/popups/tournament/TournamentPopup", Vector4.zero, false);
+        TournamentPopup popup = popupObject.GetComponent<TournamentPopup>();
 
-        comp.Init(() => comp.SetData(tournament));
+        popup.Init(() => popup.SetData(tournament));
 
-        return comp;
+        return popup;
     }
 
     private void SetData(Tournament battleData)
