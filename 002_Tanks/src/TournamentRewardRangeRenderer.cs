@@ -25,13 +25,13 @@ public class TournamentRewardRangeRenderer : MonoBehaviour
         placesLabel.text = string.Format(Localization.Get(data.Value1 != data.Value2 ? "tournamentMenu.doublePlace" : "tournamentMenu.singlePlace"), data.Value1, data.Value2);
         highlight.gameObject.SetActive(isSelected);
 
-        GameObject obj;
+        GameObject rewardObject;
         foreach (global::Tanks.Bonus reward in data.Value3)
         {
-            obj = NGUITools.AddChild(grid.gameObject, itemPrefab);
-            obj.GetComponent<ItemRenderer>().SetData(reward.type, reward.item, reward.num);
-            obj.GetComponent<ItemRenderer>().SetSelectable(false);
-            obj.GetComponent<ItemRenderer>().SetEnabled (false);
+            rewardObject = NGUITools.AddChild(grid.gameObject, itemPrefab);
+            rewardObject.GetComponent<ItemRenderer>().SetData(reward.type, reward.item, reward.num);
+            rewardObject.GetComponent<ItemRenderer>().SetSelectable(false);
+            rewardObject.GetComponent<ItemRenderer>().SetEnabled (false);
         }
         grid.Reposition();
     }
@@ -42,13 +42,13 @@ public class TournamentRewardRangeRenderer : MonoBehaviour
         placesLabel.text = string.Format(Localization.Get("tournamentMenu.singlePlace"), index + 1);
         highlight.gameObject.SetActive(isSelected);
 
-        GameObject obj;
+        GameObject rewardObject;
         foreach (global::Tanks.Bonus reward in data)
         {
-            obj = NGUITools.AddChild(grid.gameObject, itemPrefab);
-            obj.GetComponent<ItemRenderer>().SetData(reward.type, reward.item, reward.num);
-            obj.GetComponent<ItemRenderer>().SetSelectable(false);
-            obj.GetComponent<ItemRenderer>().SetEnabled (false);
+            rewardObject = NGUITools.AddChild(grid.gameObject, itemPrefab);
+            rewardObject.GetComponent<ItemRenderer>().SetData(reward.type, reward.item, reward.num);
+            rewardObject.GetComponent<ItemRenderer>().SetSelectable(false);
+            rewardObject.GetComponent<ItemRenderer>().SetEnabled (false);
         }
         grid.Reposition();
     }
