@@ -12,8 +12,8 @@ public class TournamentRewardsPopup : UIMenu
 
     public static TournamentRewardsPopup ShowTournament(int place)
     {
-        GameObject obj = Create<UIRoot, TournamentRewardsPopup>("GUI/popups/tournament/TournamentRewardsPopup", Vector4.zero, true);
-        instance = obj.GetComponent<TournamentRewardsPopup>();
+        GameObject popupObject = Create<UIRoot, TournamentRewardsPopup>("GUI/popups/tournament/TournamentRewardsPopup", Vector4.zero, true);
+        instance = popupObject.GetComponent<TournamentRewardsPopup>();
         instance.place = place;
         instance.Init(instance.SetDataForTournament);
 
@@ -22,8 +22,8 @@ public class TournamentRewardsPopup : UIMenu
 
     public static TournamentRewardsPopup ShowDeathMatch(int place)
     {
-        GameObject obj = Create<UIRoot, TournamentRewardsPopup>("GUI/popups/tournament/TournamentRewardsPopup", Vector4.zero, true);
-        instance = obj.GetComponent<TournamentRewardsPopup>();
+        GameObject popupObject = Create<UIRoot, TournamentRewardsPopup>("GUI/popups/tournament/TournamentRewardsPopup", Vector4.zero, true);
+        instance = popupObject.GetComponent<TournamentRewardsPopup>();
         instance.place = place;
         instance.Init(instance.SetDataForDeathMatch);
 
