@@ -46,11 +46,11 @@ public class VipPopup : UIMenu
 
 	public static VipPopup Show()
 	{
-		GameObject obj = Create<UIRoot, VipPopup>("GUI/popups/vip/VipPopup", Vector4.zero);
-		VipPopup comp = obj.GetComponent<VipPopup>();
+		GameObject popupObject = Create<UIRoot, VipPopup>("GUI/popups/vip/VipPopup", Vector4.zero);
+		VipPopup popup = popupObject.GetComponent<VipPopup>();
 
-		comp.Init(() => comp.SetData());
-		return comp;
+		popup.Init(() => popup.SetData());
+		return popup;
 	}
 
 	public void SetData()
@@ -85,19 +85,19 @@ public class VipPopup : UIMenu
 		UIUtility.ClearUIGridOrTable(permanentBonusesGrid.transform);
 		UIUtility.ClearUIGridOrTable(subscriptionBonusesGrid.transform);
 
-		GameObject obj;
+		GameObject bonusObject;
 		foreach (var bonus in permanentBonusList)
 		{
-			obj = NGUITools.AddChild(permanentBonusesGrid.gameObject, bonusPrefab);
-			VipBonusRenderer comp = obj.GetComponent<VipBonusRenderer>();
-			comp.SetData(Localization.Get("vipBonus" + bonus.Value1), selectedConfig[(int)bonus.Value2].ToString());
+			bonusObject = NGUITools.AddChild(permanentBonusesGrid.gameObject, bonusPrefab);
+			VipBonusRenderer bonusRenderer = bonusObject.GetComponent<VipBonusRenderer>();
+			bonusRenderer.SetData(Localization.Get("vipBonus" + bonus.Value1), selectedConfig[(int)bonus.Value2].ToString());
 		}
 
 		foreach (var bonus in subscriptionBonusList)
 		{
-			obj = NGUITools.AddChild(subscriptionBonusesGrid.gameObject, bonusPrefab);
-			VipBonusRenderer comp = obj.GetComponent<VipBonusRenderer>();
-			comp.SetData(Localization.Get("vipBonus" + bonus.Value1), "+" + selectedConfig[(int)bonus.Value2] + "%");
+			bonusObject = NGUITools.AddChild(subscriptionBonusesGrid.gameObject, bonusPrefab);
+			VipBonusRenderer bonusRenderer = bonusObject.GetComponent<VipBonusRenderer>();
+			bonusRenderer.SetData(Localization.Get("vipBonus" + bonus.Value1), "+" + selectedConfig[(int)bonus.Value2] + "%");
 		}
 
 		permanentBonusesGrid.Reposition();
