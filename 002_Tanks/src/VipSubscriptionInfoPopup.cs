@@ -16,17 +16,17 @@ public class VipSubscriptionInfoPopup : UIMenu
 
 	public static VipSubscriptionInfoPopup Show(int[] config, VIPdata type, Action<VIPdata> onBuyClick)
 	{
-		GameObject obj = Create<UIRoot, VipSubscriptionInfoPopup>("GUI/popups/vip/VipSubscriptionInfoPopup", Vector4.zero);
-		VipSubscriptionInfoPopup comp = obj.GetComponent<VipSubscriptionInfoPopup>();
+		GameObject popupObject = Create<UIRoot, VipSubscriptionInfoPopup>("GUI/popups/vip/VipSubscriptionInfoPopup", Vector4.zero);
+		VipSubscriptionInfoPopup popup = popupObject.GetComponent<VipSubscriptionInfoPopup>();
 
-		comp.Init(() => 
+		popup.Init(() => 
 			{
-				comp.type = type;
-				comp.onBuyClick = onBuyClick;
-				comp.SetData(config, type);
+				popup.type = type;
+				popup.onBuyClick = onBuyClick;
+				popup.SetData(config, type);
 			});
 
-		return comp;
+		return popup;
 	}
 
 	private void SetData(int[] config, VIPdata type)
@@ -34,14 +34,14 @@ public class VipSubscriptionInfoPopup : UIMenu
 		titleLabel.text = string.Format(Localization.Get("subscrptionInfoPopup.title"), Heap.romanTierSymbols[config[0]]);
 		UIUtility.ClearUIGridOrTable(bonusesGrid.transform);
 
-		GameObject obj;
+		GameObject bonusObject;
 		foreach (var bonus in VipPopup.subscriptionBonusList)
 		{
-			obj = NGUITools.AddChild(bonusesGrid.gameObject, vipBonusRenderer);
-			VipBonusRenderer render = obj.GetComponent<VipBonusRenderer>();
+			bonusObject = NGUITools.AddChild(bonusesGrid.gameObject, vipBonusRenderer);
+			VipBonusRenderer render = bonusObject.GetComponent<VipBonusRenderer>();
 			render.valueLabel.color = new Color32(255, 255, 255, 255);
 			render.SetData(Localization.Get("vipBonus" + bonus.Value1), "+" + config[(int)bonus.Value2] + "%");
-			NGUIToolsExt.BringForwardInParent(bonusesGrid.gameObject, obj);
+			NGUIToolsExt.BringForwardInParent(bonusesGrid.gameObject, bonusObject);
 		}
 
 		int days = type == VIPdata.GoldFor1Day ? 1 : (type == VIPdata.GoldFor7Day ? 7 : 30);
