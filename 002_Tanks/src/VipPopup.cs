@@ -70,9 +70,9 @@ public class VipPopup : UIMenu
 		day1Button.isEnabled = currentLevel == selectedLevel;
 		day7Button.isEnabled = currentLevel == selectedLevel;
 		day30Button.isEnabled = currentLevel == selectedLevel;
-		day1PriceLabel.text = selectedConfig[2].ToString();
-		day7PriceLabel.text = selectedConfig[3].ToString();
-		day30PriceLabel.text = selectedConfig[4].ToString();
+		day1PriceLabel.text = selectedConfig[(int)VIPdata.GoldFor1Day].ToString();
+		day7PriceLabel.text = selectedConfig[(int)VIPdata.GoldFor7Day].ToString();
+		day30PriceLabel.text = selectedConfig[(int)VIPdata.GoldFor30Day].ToString();
 		permanentBonusesLabel.text = string.Format(Localization.Get("vipPopup.permanentBonuses"), Heap.romanTierSymbols[selectedLevel]);
 		subscriptionBonusesLabel.text = string.Format(Localization.Get("vipPopup.subscriptionBonuses"), Heap.romanTierSymbols[selectedLevel]);
 
@@ -111,15 +111,15 @@ public class VipPopup : UIMenu
 		int max;
 		if (nextConfig != null)
 		{
-			max = nextConfig[1];
+			max = nextConfig[(int)VIPdata.GoldStart];
 			purchasedGoldLabel.text = currentGold + "/" + max;
 			nextVipLevelLabel.text = string.Format(Localization.Get("vipPopup.tier"), Heap.romanTierSymbols[currentLevel + 1]);
 			vipProgressBar.value = (float)currentGold / max;
 		}
 		else
 		{
-			max = currentConfig[1];
-			purchasedGoldLabel.text = currentGold + "/" + currentConfig[1];
+			max = currentConfig[(int)VIPdata.GoldStart];
+			purchasedGoldLabel.text = currentGold + "/" + currentConfig[(int)VIPdata.GoldStart];
 			nextVipLevelLabel.text = Localization.Get("vipPopup.maxLevel");
 		}
 		vipProgressBar.value = (float)currentGold / max;
