@@ -31,7 +31,7 @@ public class VipSubscriptionInfoPopup : UIMenu
 
 	private void SetData(int[] config, VIPdata type)
 	{
-		titleLabel.text = string.Format(Localization.Get("subscrptionInfoPopup.title"), Heap.romanTierSymbols[config[0]]);
+		titleLabel.text = string.Format(Localization.Get("subscrptionInfoPopup.title"), Heap.romanTierSymbols[config[(int)VIPdata.LevelVIP]]);
 		UIUtility.ClearUIGridOrTable(bonusesGrid.transform);
 
 		GameObject bonusObject;
