@@ -11,10 +11,10 @@ public class TechTreeLinkConverter : AbstractJsonConverter
 
     public override Object ReadJson(Type type, Dictionary<string, Object> values)
     {
-        var obj = new TechTreeLink();
-        obj.source = SafeCastInt(values, "s", null);//source
-        obj.destination = SafeCastInt(values, "d", null);//destination
-        return obj;
+        var link = new TechTreeLink();
+        link.source = SafeCastInt(values, "s", null);//source
+        link.destination = SafeCastInt(values, "d", null);//destination
+        return link;
     }
 
 }
