@@ -20,24 +20,24 @@ public class TournamentParticipantConverter : AbstractJsonConverter
 
     protected TournamentParticipant CreateObject(Dictionary<String, Object> values)
     {
-        var obj = new TournamentParticipant();
+        var participant = new TournamentParticipant();
 
-        obj.id = SafeCastInt(values, "id", null);
-        obj.name = SafeCastString(values, "name", null);
-        obj.level = SafeCastInt(values, "level", null);
-        obj.position = SafeCastInt(values, "position", null);
-        obj.power = SafeCastInt(values, "power", null);
+        participant.id = SafeCastInt(values, "id", null);
+        participant.name = SafeCastString(values, "name", null);
+        participant.level = SafeCastInt(values, "level", null);
+        participant.position = SafeCastInt(values, "position", null);
+        participant.power = SafeCastInt(values, "power", null);
 
-        obj.squad = new List<HangarUnit>();
+        participant.squad = new List<HangarUnit>();
         Object _squad = null;
 
         if (values.TryGetValue("squad", out _squad))
         {
             foreach (var unit in ((Object[])_squad))
-                obj.squad.Add(Query.instance.UnitConvert((UserUnit)new UserUnitConverter().ReadJson(typeof(UserUnit), (Dictionary<string, object>)unit)));
+                participant.squad.Add(Query.instance.UnitConvert((UserUnit)new UserUnitConverter().ReadJson(typeof(UserUnit), (Dictionary<string, object>)unit)));
         }
 
-        return obj;
+        return participant;
     }
 
     #endregion
