@@ -17,28 +17,28 @@ public class UserBattleLogConverter : AbstractJsonConverter
 
     public override Object ReadJson(Type type, Dictionary<string, Object> values)
     {
-        var obj = new UserBattleLog();
-        obj.id = SafeCastInt(values, "id", null);//id
-        obj.userId = SafeCastInt(values, "userId", null);//userId
-        obj.enemyId = SafeCastInt(values, "enemyId", null);//enemyId
-        obj.enemyName = SafeCastString(values, "enemyName", null);//enemyName
-        obj.enemyLvl = SafeCastInt(values, "enemyLvl", null);//enemyLvl
-        obj.enemyClan = SafeCastString(values, "enemyClan", null);//enemyClan
-        obj.enemyClanIcon = SafeCastString(values, "enemyClanIcon", null);//enemyClanIcon
-        obj.enemySquadPower = SafeCastInt(values, "enemySquadPower", null);//enemySquadPower
-        obj.logType = (UserBattleLog.Type)SafeCastInt(values, "logType", null);//logType
-        obj.win = SafeCastBool(values, "win", null);//win
-        obj.ratingDelta = SafeCastInt(values, "ratingDelta", null);//ratingDelta
-        obj.timestamp = DateTimeOffset.FromUnixTimeMilliseconds(SafeCastLong(values, "timestamp", null)).LocalDateTime;//timestamp
+        var battleLog = new UserBattleLog();
+        battleLog.id = SafeCastInt(values, "id", null);//id
+        battleLog.userId = SafeCastInt(values, "userId", null);//userId
+        battleLog.enemyId = SafeCastInt(values, "enemyId", null);//enemyId
+        battleLog.enemyName = SafeCastString(values, "enemyName", null);//enemyName
+        battleLog.enemyLvl = SafeCastInt(values, "enemyLvl", null);//enemyLvl
+        battleLog.enemyClan = SafeCastString(values, "enemyClan", null);//enemyClan
+        battleLog.enemyClanIcon = SafeCastString(values, "enemyClanIcon", null);//enemyClanIcon
+        battleLog.enemySquadPower = SafeCastInt(values, "enemySquadPower", null);//enemySquadPower
+        battleLog.logType = (UserBattleLog.Type)SafeCastInt(values, "logType", null);//logType
+        battleLog.win = SafeCastBool(values, "win", null);//win
+        battleLog.ratingDelta = SafeCastInt(values, "ratingDelta", null);//ratingDelta
+        battleLog.timestamp = DateTimeOffset.FromUnixTimeMilliseconds(SafeCastLong(values, "timestamp", null)).LocalDateTime;//timestamp
 
-        obj.enemySquad = new List<DataHolder<int, DefaultUnit>>();
+        battleLog.enemySquad = new List<DataHolder<int, DefaultUnit>>();
         Object[] squad = SafeCastObject<Object[]>(values, "enemySquad", new Object[0]);//enemySquad
         foreach (var item in squad)
         {
             var unit = (Dictionary<string, Object>)item;
-            obj.enemySquad.Add(new DataHolder<int, DefaultUnit>(SafeCastInt(unit, "power", null),
+            battleLog.enemySquad.Add(new DataHolder<int, DefaultUnit>(SafeCastInt(unit, "power", null),
                 Query.instance.GetDefaultUnit(SafeCastInt(unit, "unitId", null))));
         }
-        return obj;
+        return battleLog;
     }
 }
