@@ -17,27 +17,27 @@ public class UserBattleRewardConverter : AbstractJsonConverter
 
     public override Object ReadJson(Type type, Dictionary<string, Object> values)
     {
-        var obj = new UserBattleReward();
-        obj.money = SafeCastInt(values, "money", null);//money
-        obj.parts = SafeCastInt(values, "parts", null);//parts
-        obj.exp = SafeCastInt(values, "exp", null);//exp
-        obj.itemConfigId = SafeCastInt(values, "itemConfigId", null);//itemConfigId
-        obj.count = SafeCastInt(values, "count", null);//count
-        obj.itemId = SafeCastInt(values, "itemId", null);//itemId
-        obj.repair = SafeCastInt(values, "repair", null);//repair
-        obj.clanTax = SafeCastInt(values, "clanTax", null);//clanTax
-        obj.vipMoney = SafeCastInt(values, "vipMoney", null);//vipMoney
-        obj.vipParts = SafeCastInt(values, "vipParts", null);//vipParts
-        obj.vipExp = SafeCastInt(values, "vipExp", null);//vipExp
-        obj.vipItem = SafeCastInt(values, "vipItem", null);//vipItem
-        obj.rating = SafeCastInt(values, "rating", null);//rating
+        var battleReward = new UserBattleReward();
+        battleReward.money = SafeCastInt(values, "money", null);//money
+        battleReward.parts = SafeCastInt(values, "parts", null);//parts
+        battleReward.exp = SafeCastInt(values, "exp", null);//exp
+        battleReward.itemConfigId = SafeCastInt(values, "itemConfigId", null);//itemConfigId
+        battleReward.count = SafeCastInt(values, "count", null);//count
+        battleReward.itemId = SafeCastInt(values, "itemId", null);//itemId
+        battleReward.repair = SafeCastInt(values, "repair", null);//repair
+        battleReward.clanTax = SafeCastInt(values, "clanTax", null);//clanTax
+        battleReward.vipMoney = SafeCastInt(values, "vipMoney", null);//vipMoney
+        battleReward.vipParts = SafeCastInt(values, "vipParts", null);//vipParts
+        battleReward.vipExp = SafeCastInt(values, "vipExp", null);//vipExp
+        battleReward.vipItem = SafeCastInt(values, "vipItem", null);//vipItem
+        battleReward.rating = SafeCastInt(values, "rating", null);//rating
         Object[] rewards = SafeCastObject<Object[]>(values, "rewards", new Object[0]);//rewards
         foreach (var item in rewards)
         {
             var bonus = (Dictionary<string, Object>)item;
-            obj.rewards.Add(new Bonus(SafeCastInt(bonus, "i", null), SafeCastInt(bonus, "t", null), SafeCastInt(bonus, "n", null),
+            battleReward.rewards.Add(new Bonus(SafeCastInt(bonus, "i", null), SafeCastInt(bonus, "t", null), SafeCastInt(bonus, "n", null),
                 SafeCastBool(bonus, "s", null), SafeCastInt(bonus, "o", null)));
         }
-        return obj;
+        return battleReward;
     }
 }
