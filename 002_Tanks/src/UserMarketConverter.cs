@@ -16,14 +16,14 @@ public class UserMarketConverter : AbstractJsonConverter
 
     public override Object ReadJson(Type type, Dictionary<string, Object> values)
     {
-        var obj = new UserMarket();
-        obj.slot = SafeCastInt(values, "slot", null);//slot
-        obj.money = SafeCastInt(values, "money", null);//money
-        obj.gold = SafeCastInt(values, "gold", null);//gold
-        obj.itemId = SafeCastInt(values, "itemId", null);//itemId
-        obj.count = SafeCastInt(values, "count", null);//count
-        obj.type = (MarketType)SafeCastInt(values, "type", null);//type
-        obj.sold = SafeCastBool(values, "sold", null);//sold
-        return obj;
+        var slot = new UserMarket();
+        slot.slot = SafeCastInt(values, "slot", null);//slot
+        slot.money = SafeCastInt(values, "money", null);//money
+        slot.gold = SafeCastInt(values, "gold", null);//gold
+        slot.itemId = SafeCastInt(values, "itemId", null);//itemId
+        slot.count = SafeCastInt(values, "count", null);//count
+        slot.type = (MarketType)SafeCastInt(values, "type", null);//type
+        slot.sold = SafeCastBool(values, "sold", null);//sold
+        return slot;
     }
 }
