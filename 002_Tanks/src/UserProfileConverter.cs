@@ -16,17 +16,17 @@ public class UserProfileConverter : AbstractJsonConverter
 
     public override Object ReadJson(Type type, Dictionary<string, Object> values)
     {
-        var obj = new UserProfile();
-        obj.id = SafeCastInt(values, "id", null);//id
-        obj.name = SafeCastString(values, "name", null);//name
-        obj.level = SafeCastInt(values, "level", null);//level
-        obj.clan_position = SafeCastInt(values, "clan_position", null);//clan_position
-        obj.rating = SafeCastInt(values, "rating", null);//rating
+        var profile = new UserProfile();
+        profile.id = SafeCastInt(values, "id", null);//id
+        profile.name = SafeCastString(values, "name", null);//name
+        profile.level = SafeCastInt(values, "level", null);//level
+        profile.clan_position = SafeCastInt(values, "clan_position", null);//clan_position
+        profile.rating = SafeCastInt(values, "rating", null);//rating
         var clan = SafeCastObject<Dictionary<string, Object>>(values, "clan", null);
-        obj.clan = clan != null ? (Clan)new ClanConverter().ReadJson(typeof(Clan), clan) : null;//clan
-        obj.stats = SafeCastIntArray(values, "stats");//stats
-        obj.bestTanks = SafeCastIntArray(values, "bestTanks");//bestTanks
-        obj.vip = SafeCastInt(values, "vip", 1);//vip
-        return obj;
+        profile.clan = clan != null ? (Clan)new ClanConverter().ReadJson(typeof(Clan), clan) : null;//clan
+        profile.stats = SafeCastIntArray(values, "stats");//stats
+        profile.bestTanks = SafeCastIntArray(values, "bestTanks");//bestTanks
+        profile.vip = SafeCastInt(values, "vip", 1);//vip
+        return profile;
     }
 }
