@@ -16,12 +16,12 @@ public class UserResearchConverter : AbstractJsonConverter
 
     public override Object ReadJson(Type type, Dictionary<string, Object> values)
     {
-        var obj = new UserResearch();
-        obj.id = SafeCastInt(values, "id", null);//id
-        obj.userId = SafeCastInt(values, "userId", null);//userId
-        obj.unitId = SafeCastInt(values, "unitId", null);//unitId
-        obj.upgradeId = SafeCastInt(values, "upgradeId", null);//upgradeId
-        obj.time = SafeCastDouble(values, "time", null);//time
-        return obj;
+        var research = new UserResearch();
+        research.id = SafeCastInt(values, "id", null);//id
+        research.userId = SafeCastInt(values, "userId", null);//userId
+        research.unitId = SafeCastInt(values, "unitId", null);//unitId
+        research.upgradeId = SafeCastInt(values, "upgradeId", null);//upgradeId
+        research.time = SafeCastDouble(values, "time", null);//time
+        return research;
     }
 }
