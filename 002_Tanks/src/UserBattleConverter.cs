@@ -26,15 +26,15 @@ public class UserBattleConverter : AbstractJsonConverter
 
         battle.squadUnits = new List<UserUnit>();
         if (su != null)
-            foreach (var utem in su)
-                battle.squadUnits.Add((UserUnit)new UserUnitConverter().ReadJson(null, (Dictionary<string, object>)utem));
+            foreach (var unit in su)
+                battle.squadUnits.Add((UserUnit)new UserUnitConverter().ReadJson(null, (Dictionary<string, object>)unit));
 
         var sc = (Object[])values["sc"];
 
         battle.squadCrews = new List<UserCrew>();
         if( sc != null )
-        foreach (var utem in sc)
-            battle.squadCrews.Add((UserCrew)new UserCrewConverter().ReadJson(null, (Dictionary<string, object>)utem));
+        foreach (var crew in sc)
+            battle.squadCrews.Add((UserCrew)new UserCrewConverter().ReadJson(null, (Dictionary<string, object>)crew));
 
         return battle;
     }
