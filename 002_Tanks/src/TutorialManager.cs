@@ -135,9 +135,9 @@ public class TutorialManager {
 			return;
 		}
 
-		var tmp = Query.instance.CurrentUser.tutorialState;
-		tmp[GetTutorialIdByName(tutorial)] = status;
-		UserService.Instance.SaveTutorial(DictionaryToString(tmp), null, (_) => {
+		var tutorialState = Query.instance.CurrentUser.tutorialState;
+		tutorialState[GetTutorialIdByName(tutorial)] = status;
+		UserService.Instance.SaveTutorial(DictionaryToString(tutorialState), null, (_) => {
 				if (migragteAndRemove) {
 					migragteAndRemove = false;
 					RemoveAllTutorialsFromPrefs();
@@ -149,9 +149,9 @@ public class TutorialManager {
 		if (string.IsNullOrEmpty(tutorial))
 			return false;
 
-		var tmp = Query.instance.CurrentUser.tutorialState;
+		var tutorialState = Query.instance.CurrentUser.tutorialState;
 		TutorialStatus result;
-		var exists = tmp.TryGetValue(GetTutorialIdByName(tutorial), out result);
+		var exists = tutorialState.TryGetValue(GetTutorialIdByName(tutorial), out result);
 		if (result != TutorialStatus.DONE || !exists)
 			return false;
 		return true;
