@@ -99,9 +99,9 @@ namespace Tanks {
 				return string.Empty;
 
 			string json = "{";
-			int tmp = 0;
+			int written = 0;
 			foreach ( var item in stats ) {
-				json += (tmp++ <= 0? string.Empty : ",")
+				json += (written++ <= 0? string.Empty : ",")
 					+ "\"" + (int)item.Key + "\":" + item.Value.ToString(CultureInfo.InvariantCulture);
 			}
 			json += "}";
