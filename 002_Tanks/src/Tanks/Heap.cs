@@ -198,19 +198,19 @@ namespace Tanks
             }
             set
             {
-                string a = string.Empty;
+                string ids = string.Empty;
                 if (value != null)
                 {
                     foreach (int unitId in value)
                     {
-                        if (a != string.Empty)
-                            a = a + ",";
-                        a = a + unitId;
+                        if (ids != string.Empty)
+                            ids = ids + ",";
+                        ids = ids + unitId;
 
                     }
                 }
 
-                PlayerPrefs.SetString("selected_units", a);
+                PlayerPrefs.SetString("selected_units", ids);
 
                 _selectedUnits = value;
 
@@ -573,16 +573,16 @@ namespace Tanks
 
         public static int RealPlayersInResultCount()
         {
-            int r = 0;
+            int realPlayers = 0;
             foreach (var result in NetworkMenu.BattleResults)
             {
                 if (!result.user.IsBot)
                 {
-                    r++;
+                    realPlayers++;
                 }
             }
 
-            return r;
+            return realPlayers;
         }
 
         public static double GetTime()
@@ -592,16 +592,16 @@ namespace Tanks
 
         public static int GetSummPowerMostPowerfulTanks(int count = 5)
         {
-            int r = 0;
+            int sumPower = 0;
 
             HangarUnit[] hangarUnits = Query.instance.GetHangar();
-            List<HangarUnit> fiveBestTanks = hangarUnits.OrderByDescending(o => o.power).ToList();
-            for (int i = 0; i < Mathf.Min(fiveBestTanks.Count, count); i++)
+            List<HangarUnit> bestTanks = hangarUnits.OrderByDescending(o => o.power).ToList();
+            for (int i = 0; i < Mathf.Min(bestTanks.Count, count); i++)
             {
-                r += fiveBestTanks[i].power;
+                sumPower += bestTanks[i].power;
             }
 
-            return r;
+            return sumPower;
         }
 
         private static int _sumBasePower = 0;
@@ -669,19 +669,19 @@ namespace Tanks
 
         public static void SaveTankSelectionToDevice(int[] tankIds, BattleType battleType)
         {
-            string a = string.Empty;
+            string ids = string.Empty;
             if (tankIds != null)
             {
                 foreach (int unitId in tankIds)
                 {
-                    if (a != string.Empty)
-                        a = a + ",";
-                    a = a + unitId;
+                    if (ids != string.Empty)
+                        ids = ids + ",";
+                    ids = ids + unitId;
 
                 }
             }
 
-            PlayerPrefs.SetString(GAME_NAME + "_mode_" + battleType.ToString() + "_selected_units", a);
+            PlayerPrefs.SetString(GAME_NAME + "_mode_" + battleType.ToString() + "_selected_units", ids);
         }
         public static int[] GetTankSelectionFromDevice(BattleType battleType)
         {
@@ -716,19 +716,19 @@ namespace Tanks
 
         public static void SavePowerupSelectionToDevice(int[] powerUpIds)
         {
-            string a = string.Empty;
+            string ids = string.Empty;
             if (powerUpIds != null)
             {
                 foreach (int unitId in powerUpIds)
                 {
-                    if (a != string.Empty)
-                        a = a + ",";
-                    a = a + unitId;
+                    if (ids != string.Empty)
+                        ids = ids + ",";
+                    ids = ids + unitId;
 
                 }
             }
 
-            PlayerPrefs.SetString(GAME_NAME + "_selected_powerups", a);
+            PlayerPrefs.SetString(GAME_NAME + "_selected_powerups", ids);
         }
 
         public static int[] GetPowerupSelectionFromDevice()
