@@ -183,20 +183,20 @@ namespace Tanks
         /// wounds and a null or empty list add nothing.
         /// </summary>
         public int GetHealCost() {
-            int p = 0;
+            int cost = 0;
             double now = Query.GetTimeNow();
             if (wounds != null) {
-                foreach (BattleWound w in wounds) {
+                foreach (BattleWound wound in wounds) {
                     // End times are stored in server time, so each is converted to local time
                     // before comparing with now, and the difference is scaled down by 1000 before
                     // pricing.
-                    double t = (Query.ServerTimeToLocal(w.timeEnd) - now) / 1000f;
-                    if (t > 0) {
-                        p += Convert.ToInt32(Math.Ceiling(Query.instance.HealWoundPrice[(int)w.type] * t));
+                    double timeLeft = (Query.ServerTimeToLocal(wound.timeEnd) - now) / 1000f;
+                    if (timeLeft > 0) {
+                        cost += Convert.ToInt32(Math.Ceiling(Query.instance.HealWoundPrice[(int)wound.type] * timeLeft));
                     }
                 }
             }            
-            return p;
+            return cost;
         }
 
         /// <summary>
@@ -205,13 +205,13 @@ namespace Tanks
         /// gives 0.
         /// </summary>
         public double GetHealTime() {
-            double t = 0;
+            double longest = 0;
             double now = Query.GetTimeNow();
             if (wounds != null && wounds.Count > 0) {
-                foreach(BattleWound w in wounds)
-                    t = Math.Max(Query.ServerTimeToLocal(w.timeEnd) - now, t);
+                foreach(BattleWound wound in wounds)
+                    longest = Math.Max(Query.ServerTimeToLocal(wound.timeEnd) - now, longest);
             }
-            return t;
+            return longest;
         }
 		
 		/// <summary>
@@ -223,12 +223,12 @@ namespace Tanks
 		
         /// <summary>
         /// The price is a base entry at index 0 plus a band entry chosen by level in steps of ten.
-        /// Level 37 gives v = 4, so the cost is prices[0] + prices[4]. fullTransfer picks the gold
+        /// Level 37 gives band = 4, so the cost is prices[0] + prices[4]. fullTransfer picks the gold
         /// table; otherwise the money table is used.
         /// </summary>
         public int GetTransferPrice(bool fullTransfer) {
-            int v = (int)this.level / 10 + 1;
-            return !fullTransfer ? Query.instance.CrewTransferExpMoneyPrices[0] + Query.instance.CrewTransferExpMoneyPrices[v] : Query.instance.CrewTransferExpGoldPrices[0] + Query.instance.CrewTransferExpGoldPrices[v];
+            int band = (int)this.level / 10 + 1;
+            return !fullTransfer ? Query.instance.CrewTransferExpMoneyPrices[0] + Query.instance.CrewTransferExpMoneyPrices[band] : Query.instance.CrewTransferExpGoldPrices[0] + Query.instance.CrewTransferExpGoldPrices[band];
         }
         /// <summary>
         /// Возвращает по номеру навыка id навыка
