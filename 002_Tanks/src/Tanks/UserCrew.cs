@@ -227,7 +227,7 @@ namespace Tanks
         /// table; otherwise the money table is used.
         /// </summary>
         public int GetTransferPrice(bool fullTransfer) {
-            int band = (int)this.level / 10 + 1;
+            int band = this.level / 10 + 1;
             return !fullTransfer ? Query.instance.CrewTransferExpMoneyPrices[0] + Query.instance.CrewTransferExpMoneyPrices[band] : Query.instance.CrewTransferExpGoldPrices[0] + Query.instance.CrewTransferExpGoldPrices[band];
         }
         /// <summary>
