@@ -25,20 +25,20 @@ public class TodoTooltip : UIMenu
 	public void SetData(bool isTaken, List<Bonus> bonuses)
 	{
 		titleLabel.text = Localization.Get((!isTaken) ? "todoPopup.takeReward" : "todoPopup.rewardTaken");
-		GameObject gameObject = null;
+		GameObject itemObject = null;
 		foreach (Bonus bonus in bonuses)
 		{
-			gameObject = NGUITools.AddChild(itemGrid.gameObject, itemPrefab.gameObject);
-			gameObject.GetComponent<ItemRenderer>().SetData(bonus.type, bonus.item, bonus.num);
-			gameObject.GetComponent<ItemRenderer>().SetEnabled(false);
-			NGUIToolsExt.BringForwardInParent(itemGrid.transform.parent.gameObject, gameObject);
+			itemObject = NGUITools.AddChild(itemGrid.gameObject, itemPrefab.gameObject);
+			itemObject.GetComponent<ItemRenderer>().SetData(bonus.type, bonus.item, bonus.num);
+			itemObject.GetComponent<ItemRenderer>().SetEnabled(false);
+			NGUIToolsExt.BringForwardInParent(itemGrid.transform.parent.gameObject, itemObject);
 		}
-		if (gameObject != null)
+		if (itemObject != null)
 		{
 			Vector4 clipRange = GetComponent<UIPanel>().clipRange;
-			clipRange.z = (float)bonuses.Count * gameObject.GetComponent<UIWidget>().width + 32f;
+			clipRange.z = (float)bonuses.Count * itemObject.GetComponent<UIWidget>().width + 32f;
 			GetComponent<UIPanel>().clipRange = clipRange;
-			line.height = bonuses.Count * gameObject.GetComponent<UIWidget>().width + 26;
+			line.height = bonuses.Count * itemObject.GetComponent<UIWidget>().width + 26;
 		}
 		StartCoroutine(Process(3f));
 	}
