@@ -516,16 +516,16 @@ namespace Tanks
             {
                 return Vector3.zero;
             }
-            List<Vector3> path2 = path;
+            List<Vector3> waypoints = path;
 
-            if (path2.Count == 1)
+            if (waypoints.Count == 1)
             {
-                path2.Insert(0, currentPosition);
+                waypoints.Insert(0, currentPosition);
             }
 
-            if (currentWaypointIndex >= path2.Count)
+            if (currentWaypointIndex >= waypoints.Count)
             {
-                currentWaypointIndex = path2.Count - 1;
+                currentWaypointIndex = waypoints.Count - 1;
             }
 
             if (currentWaypointIndex <= 1)
@@ -536,9 +536,9 @@ namespace Tanks
 
             while (true)
             {
-                if (currentWaypointIndex < path2.Count - 1)
+                if (currentWaypointIndex < waypoints.Count - 1)
                 {
-                    float dist = XZSqrMagnitude(path2[currentWaypointIndex], currentPosition);
+                    float dist = XZSqrMagnitude(waypoints[currentWaypointIndex], currentPosition);
                     if (dist < ap.pickNextWaypointDist * ap.pickNextWaypointDist)
                     {
                         currentWaypointIndex++;
@@ -547,21 +547,21 @@ namespace Tanks
                 }
                 else break;
             }
-            Vector3 tp = CalculateTargetPoint(currentPosition, path2[currentWaypointIndex - 1], path2[currentWaypointIndex]);
+            Vector3 targetPoint = CalculateTargetPoint(currentPosition, waypoints[currentWaypointIndex - 1], waypoints[currentWaypointIndex]);
             const float minMoveScale = 0.05f;
-            Vector3 vdir = tp - currentPosition;
+            Vector3 vdir = targetPoint - currentPosition;
 
-            float distanceToEnd = (tp - currentPosition).magnitude;
+            float distanceToEnd = (targetPoint - currentPosition).magnitude;
 
             var speedFactor = Mathf.Clamp01(distanceToEnd / slowdownDistance);
 
 
             ap.targetDirection = vdir + steeringVector * 0.5f;
 
-            ap.targetPoint = tp;
+            ap.targetPoint = targetPoint;
 
 
-            if (currentWaypointIndex == path2.Count - 1 && distanceToEnd <= 0.4f)
+            if (currentWaypointIndex == waypoints.Count - 1 && distanceToEnd <= 0.4f)
             {
                 path.Clear();
                 return Vector3.zero;
@@ -783,12 +783,12 @@ namespace Tanks
             //part 2
             if (isBot)
             {
-                GameObject bloking = null;
+                GameObject blocking = null;
                 Vector3 dest = Vector3.zero;
 
                 dest = GetNearestWalkablePoint(movePosition);
 
-                if (bloking != null)
+                if (blocking != null)
                 {
                     CanMove = false;
                 }
@@ -1182,8 +1182,8 @@ namespace Tanks
 
         void OnCollisionEnter(Collision collision)
         {
-            bool t = collision.gameObject.CompareTag("NoDestroy");
-            if (t)
+            bool hitsNoDestroy = collision.gameObject.CompareTag("NoDestroy");
+            if (hitsNoDestroy)
             {
                 if (bumpcount > 2)
                 {
