@@ -220,13 +220,13 @@ namespace Tanks
             switch (type)
             {
                 case BuildingType.HeadQuarters:
-                    double timeToSet2 = Query.instance.GetLimitFuel() * GetBuilding().productionInSeconds * percent * 1000;
-                    SetTime(timeToSet2, serverTime);
+                    double hqFuelTime = Query.instance.GetLimitFuel() * GetBuilding().productionInSeconds * percent * 1000;
+                    SetTime(hqFuelTime, serverTime);
                     Changed();
                     break;
                 case BuildingType.EventTower:
-                    double timeToSet1 = Query.instance.LimitEventFuel * GetBuilding().productionInSeconds * percent * 1000;
-                    SetTime(timeToSet1, serverTime);
+                    double eventFuelTime = Query.instance.LimitEventFuel * GetBuilding().productionInSeconds * percent * 1000;
+                    SetTime(eventFuelTime, serverTime);
                     Changed();
                     break;
             }
@@ -237,13 +237,13 @@ namespace Tanks
             switch (type)
             {
                 case BuildingType.HeadQuarters:
-                    double timeToSet2 = Math.Ceiling(Query.instance.GetLimitFuel() * GetBuilding().productionInSeconds * percent * 1000);
-                    collectTime -= timeToSet2;
+                    double hqFuelTime = Math.Ceiling(Query.instance.GetLimitFuel() * GetBuilding().productionInSeconds * percent * 1000);
+                    collectTime -= hqFuelTime;
                     Changed();
                     break;
                 case BuildingType.EventTower:
-                    double timeToSet1 = Math.Ceiling(Query.instance.LimitEventFuel * GetBuilding().productionInSeconds * percent * 1000);
-                    collectTime -= timeToSet1;
+                    double eventFuelTime = Math.Ceiling(Query.instance.LimitEventFuel * GetBuilding().productionInSeconds * percent * 1000);
+                    collectTime -= eventFuelTime;
                     Changed();
                     break;
             }
@@ -266,8 +266,8 @@ namespace Tanks
         
         public bool IsUnderConstruction()
         {
-            double x1 = Query.GetTimeNow() - Query.ServerTimeToLocal(this.time);
-            if (x1<0)
+            double timeToGo = Query.GetTimeNow() - Query.ServerTimeToLocal(this.time);
+            if (timeToGo<0)
             {
                 return true;
             }
