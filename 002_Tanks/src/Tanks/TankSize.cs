@@ -80,15 +80,15 @@ namespace Tanks {
         }
         public static bool IsValid (string code, bool hasNumberSign = true)
         {
-            bool res = false;
+            bool valid = false;
             if (!string.IsNullOrEmpty(code))
             {
                 if (hasNumberSign)
-                    res = (code [0] == '#');
+                    valid = (code [0] == '#');
                 else
-                    res = true;
+                    valid = true;
 
-                if (res)
+                if (valid)
                 {
                     for (int i=hasNumberSign ? 1 : 0; i<code.Length; i++)
                     {
@@ -99,7 +99,7 @@ namespace Tanks {
                     }
                 }
             }
-            return res;
+            return valid;
         }
     }
 }
