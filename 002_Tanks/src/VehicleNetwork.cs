@@ -462,21 +462,21 @@ public class VehicleNetwork : Photon.MonoBehaviour
 
     RemoteDamageBuffer GetRemoteDamageBuffer(int userID)
     {
-        RemoteDamageBuffer rdm = null;
+        RemoteDamageBuffer buffer = null;
         for (int i = 0; i < remoteDamageBuffer.Count; i++)
         {
             if (remoteDamageBuffer[i].userID == userID)
             {
-                rdm = remoteDamageBuffer[i];
+                buffer = remoteDamageBuffer[i];
                 break;
             }
         }
-        if (rdm == null)
+        if (buffer == null)
         {
-            rdm = new RemoteDamageBuffer(userID);
-            remoteDamageBuffer.Add(rdm);
+            buffer = new RemoteDamageBuffer(userID);
+            remoteDamageBuffer.Add(buffer);
         }
-        return rdm;
+        return buffer;
     }
 
     public void ClearAttackAndDamageBuffersOfAgainConnectedUser(int userID)
@@ -608,45 +608,45 @@ public class VehicleNetwork : Photon.MonoBehaviour
             {
                 Debug.Log("OnPhotonInstantiate from player:" + info.sender.name);
                 NetworkTankParams netParams = BuildManager.ObjectToTankParams(photonView.instantiationData);
-                Tanks.UserBattleResult res = null;
+                Tanks.UserBattleResult playerResult = null;
                 foreach (Tanks.UserBattleResult result in NetworkMenu.BattleResults)
                 {
                     if (result.user.ID == netParams.userID)
                     {
-                        res = result;
+                        playerResult = result;
                         break;
                     }
                 }
-                if (res == null)
+                if (playerResult == null)
                 {
-                    res = new Tanks.UserBattleResult("Enemy", true);
-                    NetworkMenu.BattleResults.Add(res);
+                    playerResult = new Tanks.UserBattleResult("Enemy", true);
+                    NetworkMenu.BattleResults.Add(playerResult);
                 }
-                if (res != null)
+                if (playerResult != null)
                 {
                     Debug.Log(netParams.userName + " " + netParams.userID);
-                    res.user.Name = netParams.userName;
-                    res.user.ID = netParams.userID;
-                    res.user.Side = netParams.side;
-                    if (res.user.ID < 0)
+                    playerResult.user.Name = netParams.userName;
+                    playerResult.user.ID = netParams.userID;
+                    playerResult.user.Side = netParams.side;
+                    if (playerResult.user.ID < 0)
                     {
-                        res.user.IsBot = true;
+                        playerResult.user.IsBot = true;
                     }
                     Tanks.UnitBattleResult unit = new Tanks.UnitBattleResult(netParams.unitname, netParams.hangarID, netParams.HP, netParams.maxHP,
                         netParams.shell_num, netParams.extra_shell_num, 0, 0, 0, 0, 0, 0, 0, 0d, netParams.type,
                         netParams.defaultUnitID, netParams.jsonStats, netParams.power);
-                    Tanks.UnitBattleResult t = res.units.Find(u => u.hangarId == unit.hangarId);
-                    if (t == null)
+                    Tanks.UnitBattleResult existingUnit = playerResult.units.Find(u => u.hangarId == unit.hangarId);
+                    if (existingUnit == null)
                     {
-                        res.units.Add(unit);
+                        playerResult.units.Add(unit);
                     }
                     else
                     {
-                        res.units[res.units.IndexOf(t)] = unit;
+                        playerResult.units[playerResult.units.IndexOf(existingUnit)] = unit;
                     }
                     ut.currentResultUnit = unit;
                 }
-                if (res.user.IsBot)
+                if (playerResult.user.IsBot)
                 {
                     GetComponent<Tanks.TankVehicle>().multiplayerBot = true;
                 }
@@ -761,9 +761,9 @@ public class VehicleNetwork : Photon.MonoBehaviour
 
     public void SendResultUnitSimple()
     {
-        Tanks.UnitBattleResult res = ut.currentResultUnit;
-        if (res == null) return;
-        bool condition = ut.HPAttribute.HP != res.HP || ut.upgradeStat[0].ShellsCount != res.shell_num || ut.upgradeStat[1].ShellsCount != res.extra_shell_num || ut.inflictedDamage != res.inflictedDamage || ut.missCount != res.missCount;
+        Tanks.UnitBattleResult resultUnit = ut.currentResultUnit;
+        if (resultUnit == null) return;
+        bool condition = ut.HPAttribute.HP != resultUnit.HP || ut.upgradeStat[0].ShellsCount != resultUnit.shell_num || ut.upgradeStat[1].ShellsCount != resultUnit.extra_shell_num || ut.inflictedDamage != resultUnit.inflictedDamage || ut.missCount != resultUnit.missCount;
         if (condition)
         {
             //duplicate toString gen
