@@ -512,10 +512,10 @@ public class TutorialLauncher : MonoBehaviour
 
 	public bool CanStartExploreDivision_23_1()
 	{
-		var ttt = Query.instance.CurrentUser;
+		var user = Query.instance.CurrentUser;
 		
 		return !TutorialManager.IsTutorialFinished("tutorial_explore_division_23_1")
-				&& ttt.level >= UserMinLevel;
+				&& user.level >= UserMinLevel;
 	}
 
 	public bool CanStartExploreAcademy_24_1()
@@ -531,11 +531,11 @@ public class TutorialLauncher : MonoBehaviour
 		List<Bonus> reqs = CrewService.Instance.GetSkillRequirement(OFFICER_SKILL.LUCK, level).requirements;
 		var hasReq = EvolveService.Instance.HasRequirements(Query.instance.CurrentUser, reqs, false);
 		var canUpgrade = CrewService.Instance.CanUpgradeSkill(OFFICER_SKILL.LUCK, level, userCrew.level);
-		var hasCrewSchoool = BuildingHelper.HasBuildingByType(BuildingType.OfficerSchool);
+		var hasCrewSchool = BuildingHelper.HasBuildingByType(BuildingType.OfficerSchool);
 
 		return TutorialManager.IsTutorialFinished("tutorial_explore_academy_24_1") 
 			   || !canUpgrade
-			   || !hasCrewSchoool ? false : hasReq;
+			   || !hasCrewSchool ? false : hasReq;
 	}
 
 	public bool CanStartUpgradeHq_25_1()
