@@ -119,11 +119,11 @@ public class UserService : AbstractService
     {
         // The dictionary holds object values so the int array can be sent under "a"; with no
         // onComplete here, only onGet reports success.
-        var p2 = new System.Collections.Generic.Dictionary<string, object>();
-        p2.Add("a", settings);
+        var p = new System.Collections.Generic.Dictionary<string, object>();
+        p.Add("a", settings);
         NetworkHelper.SendReceiveData<RequestResult>(
             "SetPushSettings",
-            JsonHelper.ToJson(p2),
+            JsonHelper.ToJson(p),
             (receivedData, serverTime) =>
             {
                 if (receivedData != null)
