@@ -119,15 +119,15 @@ namespace Tanks
                     res[1] = Math.Min(res[0], Math.Max(0, Query.instance.LimitMoney - Query.instance.CurrentUser.GetMoney()));
                     break;
                 case BuildingType.HeadQuarters:
-                    int tempColl = ResoursesCount();
-                    res[1] = Math.Min(tempColl, Query.instance.GetLimitFuel());
+                    int hqFuel = ResoursesCount();
+                    res[1] = Math.Min(hqFuel, Query.instance.GetLimitFuel());
                     res[0] = res[1];
 
                     
                     break;
                 case BuildingType.EventTower:
-                    int tempColl1 = ResoursesCount();
-                    res[1] = Math.Min(tempColl1, Query.instance.LimitEventFuel);
+                    int eventFuel = ResoursesCount();
+                    res[1] = Math.Min(eventFuel, Query.instance.LimitEventFuel);
                     res[0] = res[1];
                     break;
             }
