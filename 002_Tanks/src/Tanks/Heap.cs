@@ -464,33 +464,33 @@ namespace Tanks
 
                 side = _PlayerSide.SideA;
                 CreateResultUsers(2);
-                UserBattleResult resultUser1 = NetworkMenu.BattleResults[1];
+                UserBattleResult opponentResult = NetworkMenu.BattleResults[1];
                 if (currentBattleType != BattleType.SingleTutorial)
                     FillCurrentUserResult(side);
 
                 switch (currentBattleType)
                 {
                     case BattleType.RadarMissions:
-                        FillResultUser(resultUser1, null,			Localization.Get("battleResultMenu.playerCPU"),		        -1, _PlayerSide.SideB, currentResultUser.user.Level,	          "", currentResultUser.user.ClanLvl, 0);
+                        FillResultUser(opponentResult, null,			Localization.Get("battleResultMenu.playerCPU"),		        -1, _PlayerSide.SideB, currentResultUser.user.Level,	          "", currentResultUser.user.ClanLvl, 0);
                         break;
                     case BattleType.EventMission:
-                        FillResultUser(resultUser1, null,            Localization.Get("battleResultMenu.playerCPU"), -1, _PlayerSide.SideB, currentResultUser.user.Level, "", currentResultUser.user.ClanLvl, 0);
+                        FillResultUser(opponentResult, null,            Localization.Get("battleResultMenu.playerCPU"), -1, _PlayerSide.SideB, currentResultUser.user.Level, "", currentResultUser.user.ClanLvl, 0);
                         break;
                     
                     case BattleType.AsynchronousPvP:
                         string userClanName = opponentUserBattle.userProfile.clan != null ? opponentUserBattle.userProfile.clan.name : string.Empty;
                         int userClanLvl = opponentUserBattle.userProfile.clan == null ? 0 : 1;
-                        FillResultUser(resultUser1, null, opponentUserBattle.userProfile.name, -1, _PlayerSide.SideB, opponentUserBattle.userProfile.level, userClanName, userClanLvl, 0);
+                        FillResultUser(opponentResult, null, opponentUserBattle.userProfile.name, -1, _PlayerSide.SideB, opponentUserBattle.userProfile.level, userClanName, userClanLvl, 0);
                         break;
                     case BattleType.SingleCampaign:
-                        FillResultUser(resultUser1,  null, Localization.Get("battleResultMenu.playerCPU"), -1, _PlayerSide.SideB, Query.instance.CurrentUser.level, string.Empty, 0, 0);
+                        FillResultUser(opponentResult,  null, Localization.Get("battleResultMenu.playerCPU"), -1, _PlayerSide.SideB, Query.instance.CurrentUser.level, string.Empty, 0, 0);
                         break;
 
                     case BattleType.SingleTutorial:
                         FillCurrentUserResult(side);
-                        FillResultUser(resultUser1, null, Localization.Get("battleResultMenu.playerCPU"), -1, _PlayerSide.SideB, Query.instance.CurrentUser.level, string.Empty, 0, 0);
+                        FillResultUser(opponentResult, null, Localization.Get("battleResultMenu.playerCPU"), -1, _PlayerSide.SideB, Query.instance.CurrentUser.level, string.Empty, 0, 0);
                         
-                        Debug.Log(resultUser1.user.Name);
+                        Debug.Log(opponentResult.user.Name);
                         break;
 
                     case BattleType.Duel:
