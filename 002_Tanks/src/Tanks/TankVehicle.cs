@@ -252,14 +252,14 @@ namespace Tanks
 
                 if (dust != null && cName.Length > 11 && cName.Substring(0, 11) == "tDustWheels")
                 {
-                    ParticleSystem dust1 = Instantiate(dust) as ParticleSystem;
-                    var dust1Transform = dust1.transform;
-                    dust1Transform.parent = c.transform;
-                    dust1Transform.localPosition = Vector3.zero;
-                    Quaternion rot = dust1Transform.localRotation;
+                    ParticleSystem wheelDust = Instantiate(dust) as ParticleSystem;
+                    var wheelDustTransform = wheelDust.transform;
+                    wheelDustTransform.parent = c.transform;
+                    wheelDustTransform.localPosition = Vector3.zero;
+                    Quaternion rot = wheelDustTransform.localRotation;
                     rot.Set(0f, 0f, 0f, 0f);
-                    dust1Transform.gameObject.SetActive(false);
-                    dusts.Add(dust1);
+                    wheelDustTransform.gameObject.SetActive(false);
+                    dusts.Add(wheelDust);
                 }
                 if (SledObject != null && cName.Length > 6 && cName.Substring(0, 5) == "tSled")
                 {
@@ -437,7 +437,7 @@ namespace Tanks
 
             Vector3 stepVector = thisT.position + dir.normalized * 2;
 
-            Vector3 stepVector2 = thisT.position + dir.normalized * 2 * 0.5f;
+            Vector3 halfStepVector = thisT.position + dir.normalized * 2 * 0.5f;
 
             float forceMulti = 0.5f;
 
@@ -448,7 +448,7 @@ namespace Tanks
                 if (tank.tower.IsDead())
                     continue;
 
-                if (Vector3.Distance(tank.vehicle.predDir, stepVector) < AVOID_DIST || Vector3.Distance(tank.vehicle.predDir, stepVector2) < AVOID_DIST || Vector3.Distance(tank.vehicle.predDir, predDir) < AVOID_DIST)
+                if (Vector3.Distance(tank.vehicle.predDir, stepVector) < AVOID_DIST || Vector3.Distance(tank.vehicle.predDir, halfStepVector) < AVOID_DIST || Vector3.Distance(tank.vehicle.predDir, predDir) < AVOID_DIST)
                 {
                     collTanks.Add(tank.vehicle.thisT.position);
                 }
@@ -462,7 +462,7 @@ namespace Tanks
                 if (tank.tower.IsDead())
                     continue;
 
-                if (Vector3.Distance(tank.vehicle.thisT.position, stepVector) < AVOID_DIST || Vector3.Distance(tank.vehicle.thisT.position, stepVector2) < AVOID_DIST)
+                if (Vector3.Distance(tank.vehicle.thisT.position, stepVector) < AVOID_DIST || Vector3.Distance(tank.vehicle.thisT.position, halfStepVector) < AVOID_DIST)
                 {
                     collTanks.Add(tank.vehicle.thisT.position);
                 }
@@ -476,7 +476,7 @@ namespace Tanks
                 if (tank.tower.IsDead())
                     continue;
 
-                if (Vector3.Distance(tank.vehicle.thisT.position, stepVector) < AVOID_DIST || Vector3.Distance(tank.vehicle.thisT.position, stepVector2) < AVOID_DIST)
+                if (Vector3.Distance(tank.vehicle.thisT.position, stepVector) < AVOID_DIST || Vector3.Distance(tank.vehicle.thisT.position, halfStepVector) < AVOID_DIST)
                 {
                     collTanks.Add(tank.vehicle.thisT.position);
                 }
