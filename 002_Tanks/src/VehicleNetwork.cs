@@ -87,9 +87,9 @@ public class VehicleNetwork : Photon.MonoBehaviour
         if (target == null) return;
         if (PhotonNetwork.room == null) return;
         if (!Tanks.Heap.isMultiAndNeedSend()) return;
-        int tempVID = target.gameObject.GetComponent<PhotonView>().viewID;
-        int rpcNum = attackBuffer.AddRPCItem(tempVID, endPoint, (byte)shellInd, special);
-        photonView.RPC("_SendAttack", PhotonTargets.Others, tempVID, endPoint ,(byte)shellInd, rpcNum, special);
+        int targetViewId = target.gameObject.GetComponent<PhotonView>().viewID;
+        int rpcNum = attackBuffer.AddRPCItem(targetViewId, endPoint, (byte)shellInd, special);
+        photonView.RPC("_SendAttack", PhotonTargets.Others, targetViewId, endPoint ,(byte)shellInd, rpcNum, special);
     }
     /// <summary>
     /// Posielanie cieƒæa boja
