@@ -129,9 +129,9 @@ public class VipPopup : UIMenu
 	private void UpdateTabs()
 	{
 		int tab = 1;
-		foreach (var temp in tabs)
+		foreach (var tabButton in tabs)
 		{
-			temp.SetHighlight(tab > currentLevel);
+			tabButton.SetHighlight(tab > currentLevel);
 			tab++;
 		}
 	}
