@@ -115,10 +115,10 @@ public class TankBuilder : ScriptableObject {
         unitTower.shootPoint[0] = tower;
 
         if (shootSmokePrefab == null)
-            shootSmokePrefab = (GameObject)Resources.Load<GameObject>(SHOOT_SMOKE_PREFAB);
+            shootSmokePrefab = Resources.Load<GameObject>(SHOOT_SMOKE_PREFAB);
 
         if (smokeGasPrefab == null)
-            smokeGasPrefab = (GameObject)Resources.Load<GameObject>(SMOKE_GAS_PREFAB);
+            smokeGasPrefab = Resources.Load<GameObject>(SMOKE_GAS_PREFAB);
 
 
         GameObject shootSmoke = (GameObject)Instantiate(shootSmokePrefab),
@@ -137,7 +137,7 @@ public class TankBuilder : ScriptableObject {
         if (String.IsNullOrEmpty(tankInfo.shootObjectName)) {
             return;
         }
-        GameObject prefab = (GameObject)Resources.Load<GameObject>(SHOOT_OBJECTS_PATH + tankInfo.shootObjectName);
+        GameObject prefab = Resources.Load<GameObject>(SHOOT_OBJECTS_PATH + tankInfo.shootObjectName);
         unitTower.baseStat.shootObject = prefab.transform;
 
 
