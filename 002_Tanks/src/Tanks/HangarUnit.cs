@@ -250,7 +250,7 @@ namespace Tanks
 				int researchIndex = 1;
 				foreach (DataHolder<UpgradeType, float> item in config.upgrades) {
 					if (item.Value1 == type && IsSetUpgrade(researchIndex)) {
-						value += (float) item.Value2;
+						value += item.Value2;
 					}
 					researchIndex++;
 				}
