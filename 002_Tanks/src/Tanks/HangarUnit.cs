@@ -391,23 +391,23 @@ namespace Tanks
 			float researchReloadDurationBonus = GetParamUpgrade(UpgradeType.reloadDuration);
 			float passiveCrewBonus = this.crew != null ? (float) this.crew.GetPassiveStatValue(Skills.ParamType.reloadDuration) + this.unit.reloadDuration * (float) this.crew.GetPassiveStatValue(Skills.ParamType.reloadDurationPr) / 100 : 0f;
 
-			int reRepCL = 0;
+			int clanRechargePercent = 0;
 			if(Query.instance.clan != null)
 			{
 				switch(this.unit.type)
 				{
 				case TankType.Car:
 				case TankType.Light:
-					reRepCL = Query.instance.CurrentUser.GetCurrentSkillBonus(Clan.Skills.RechargeCarsLight);
+					clanRechargePercent = Query.instance.CurrentUser.GetCurrentSkillBonus(Clan.Skills.RechargeCarsLight);
 					break;
 				default:
-					reRepCL = Query.instance.CurrentUser.GetCurrentSkillBonus(Clan.Skills.RechargeOthers);
+					clanRechargePercent = Query.instance.CurrentUser.GetCurrentSkillBonus(Clan.Skills.RechargeOthers);
 					break;
 				}
 			}
-			float spaceCL = this.unit.reloadDuration * ((float)reRepCL/100f);
+			float clanRechargeCut = this.unit.reloadDuration * ((float)clanRechargePercent/100f);
 			
-			float biasedReloadDuration = (this.unit.reloadDuration - researchReloadDurationBonus - passiveCrewBonus - bonus - spaceCL);
+			float biasedReloadDuration = (this.unit.reloadDuration - researchReloadDurationBonus - passiveCrewBonus - bonus - clanRechargeCut);
 			float cycleDuration = this.unit.clipsize * this.unit.cooldown + biasedReloadDuration;
 			return 60f * this.unit.clipsize / cycleDuration;
 		}
@@ -451,13 +451,13 @@ namespace Tanks
 		{
 			float visibilityRadiusWithoutCrew = this.unit.GetVisibilityRadius() + GetParamUpgrade(UpgradeType.visibilityRadius) * 30f;
 			double passiveCrewBonus = this.crew != null ? this.crew.GetPassiveStatValue(Skills.ParamType.visibilityRadius) + this.unit.GetVisibilityRadius() * this.crew.GetPassiveStatValue(Skills.ParamType.visibilityRadiusPr) / 100 : 0d;
-			int visRadCL = 0;
+			int clanVisibilityPercent = 0;
 			if(Query.instance.clan != null)
 			{
-				visRadCL = Query.instance.CurrentUser.GetCurrentSkillBonus(Clan.Skills.SensorSystems);
+				clanVisibilityPercent = Query.instance.CurrentUser.GetCurrentSkillBonus(Clan.Skills.SensorSystems);
 			}
-			float visibilityCL = this.unit.GetVisibilityRadius() * ((float)visRadCL/100f);
-			return visibilityRadiusWithoutCrew + (float) passiveCrewBonus + visibilityCL;
+			float clanVisibilityBonus = this.unit.GetVisibilityRadius() * ((float)clanVisibilityPercent/100f);
+			return visibilityRadiusWithoutCrew + (float) passiveCrewBonus + clanVisibilityBonus;
 		}
 
 		public float GetFrontArmor()
@@ -489,40 +489,40 @@ namespace Tanks
 		{
 			float hpWithoutCrew = this.unit.GetMaxHP() + GetParamUpgrade(UpgradeType.maxHP);
 			double passiveCrewBonus = this.crew != null ? this.crew.GetPassiveStatValue(Skills.ParamType.maxHP) + this.unit.GetMaxHP() * this.crew.GetPassiveStatValue(Skills.ParamType.maxHPPr) / 100 : 0d;
-			int maxHPCL = 0;
+			int clanMaxHPPercent = 0;
 			if(Query.instance.clan != null)
 			{
 				switch(this.unit.type)
 				{
 				case TankType.Car:
-					maxHPCL = Query.instance.CurrentUser.GetCurrentSkillBonus(Clan.Skills.CurrentMaterialsCars);
+					clanMaxHPPercent = Query.instance.CurrentUser.GetCurrentSkillBonus(Clan.Skills.CurrentMaterialsCars);
 					break;
 				case TankType.Light:
 				case TankType.Medium:
 				case TankType.AntiTank:
-					maxHPCL = Query.instance.CurrentUser.GetCurrentSkillBonus(Clan.Skills.CurrentMaterialsMiddle);
+					clanMaxHPPercent = Query.instance.CurrentUser.GetCurrentSkillBonus(Clan.Skills.CurrentMaterialsMiddle);
 					break;
 				case TankType.Heavy:
 				case TankType.Artillery:
-					maxHPCL = Query.instance.CurrentUser.GetCurrentSkillBonus(Clan.Skills.CurrentMaterialsHeavy);
+					clanMaxHPPercent = Query.instance.CurrentUser.GetCurrentSkillBonus(Clan.Skills.CurrentMaterialsHeavy);
 					break;
 				}
 			}
 			
-			int hpCL = (int)((float)this.unit.GetMaxHP() * ((float)maxHPCL/100f));
+			int clanHPBonus = (int)((float)this.unit.GetMaxHP() * ((float)clanMaxHPPercent/100f));
 			
-			return hpWithoutCrew + (int) passiveCrewBonus + hpCL;
+			return hpWithoutCrew + (int) passiveCrewBonus + clanHPBonus;
 		}
 
 		public float GetSpeed()
 		{
-			int speedTrackCL = 0;
+			int clanSpeedPercent = 0;
 			if(Query.instance.clan != null)
 			{
-				speedTrackCL = Query.instance.CurrentUser.GetCurrentSkillBonus(Clan.Skills.CurrentSuspension);
+				clanSpeedPercent = Query.instance.CurrentUser.GetCurrentSkillBonus(Clan.Skills.CurrentSuspension);
 			}
-			float speedCL = this.unit.GetSpeed() * ((float)speedTrackCL/100f);
-			return this.unit.GetSpeed() + GetParamUpgrade(UpgradeType.speed) * 30f + speedCL;
+			float clanSpeedBonus = this.unit.GetSpeed() * ((float)clanSpeedPercent/100f);
+			return this.unit.GetSpeed() + GetParamUpgrade(UpgradeType.speed) * 30f + clanSpeedBonus;
 		}
 
 		public float GetMinAccuracy()
