@@ -687,7 +687,7 @@ namespace Tanks
         {
             Debug.Log("Getting tanks from device for mode: " + battleType);
 
-            int[] savedUnits = new int[5];
+            int[] savedUnits = new int[SelectionUnits.MAX_SLOTS_COUNT];
             string str = PlayerPrefs.GetString(GAME_NAME + "_mode_" + battleType.ToString() + "_selected_units");
 
             if (!string.IsNullOrEmpty(str))
