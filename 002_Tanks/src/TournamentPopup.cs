@@ -219,7 +219,7 @@ public class TournamentPopup : UIMenu
 
     public void UpdateSquad()
     {
-        int totalCount = 5;
+        int totalCount = SelectionUnits.MAX_SLOTS_COUNT;
         int totalPower = 0;
 
         GameObject go;
