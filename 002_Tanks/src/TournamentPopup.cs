@@ -84,12 +84,12 @@ public class TournamentPopup : UIMenu
     public void AdjustTanks()
     {
 		List<int> ids = new List<int> ();
-		tournament.participant.squad.ForEach ((HangarUnit uu) => {
-			ids.Add(uu.id);
+		tournament.participant.squad.ForEach ((HangarUnit unit) => {
+			ids.Add(unit.id);
 		});
-		TournamentContext mb = new TournamentContext ();
-		mb.selectedTanks = ids.ToArray ();
-		MainScreen.instance.ShowSelectionUnits(mb, OnSetUnitsSuccess, () =>
+		TournamentContext context = new TournamentContext ();
+		context.selectedTanks = ids.ToArray ();
+		MainScreen.instance.ShowSelectionUnits(context, OnSetUnitsSuccess, () =>
 		{
 			MainScreen.instance.ShowCampaignMapFromUI();
 			MainScreen.instance.ShowTournamentMenu();
@@ -224,8 +224,8 @@ public class TournamentPopup : UIMenu
 
         GameObject go;
         var squad = tournament.participant.squad;
-		squad.RemoveAll ((HangarUnit hu) => {
-			return hu.unit.tier > 3; }
+		squad.RemoveAll ((HangarUnit hangarUnit) => {
+			return hangarUnit.unit.tier > 3; }
 		);
 
         UIUtility.ClearUIGridOrTable(tankGrid.transform);
@@ -234,9 +234,9 @@ public class TournamentPopup : UIMenu
             go = NGUITools.AddChild(tankGrid.gameObject, tankPrefab);
             if (squad.Count > i)
             {
-				var hu = squad[i];
+				var hangarUnit = squad[i];
                 go.GetComponent<TournamentTankRenderer>().SetData(squad[i].unit);
-                totalPower += hu.power;
+                totalPower += hangarUnit.power;
             }
             else
                 go.GetComponent<TournamentTankRenderer>().SetData(null);
