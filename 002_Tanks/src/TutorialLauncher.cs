@@ -200,14 +200,14 @@ public class TutorialLauncher : MonoBehaviour
 
 	private bool hasVehicle(int vehicleid, int upgradeCount = -1)
 	{
-		HangarUnit[] hu = Query.instance.GetHangar();
-		if (hu != null)
+		HangarUnit[] hangar = Query.instance.GetHangar();
+		if (hangar != null)
 		{
-			foreach (HangarUnit mu in hu)
+			foreach (HangarUnit hangarUnit in hangar)
 			{
-				if (mu.unit.id == vehicleid)
+				if (hangarUnit.unit.id == vehicleid)
 				{
-					if (upgradeCount < 0 || upgradeCount == mu.GetUpgradesSet())
+					if (upgradeCount < 0 || upgradeCount == hangarUnit.GetUpgradesSet())
 						return true;
 				}
 			}
