@@ -572,13 +572,13 @@ public class VehicleNetwork : Photon.MonoBehaviour
                 }
 
                 Tanks.ShellShop shell = Query.instance.GetShellShop(shellID);
-               Tanks.HangarUnit hu = new Tanks.HangarUnit();
-                hu.shell_type = shell;
-                hu.shell_num = shellNum;
+               Tanks.HangarUnit hangarUnit = new Tanks.HangarUnit();
+                hangarUnit.shell_type = shell;
+                hangarUnit.shell_num = shellNum;
                 ut.upgradeStat[0].ShellsCount = shellNum;
-                ut.hangarUnit = hu;
+                ut.hangarUnit = hangarUnit;
                 ut.baseStat.range = airPlaneRange;
-                BuildManager.ApplyShellStats(ut, hu.shell_type, 0);
+                BuildManager.ApplyShellStats(ut, hangarUnit.shell_type, 0);
                 ut.Init();
                 ut.tv.Init();
                 if (Tanks.Heap.reconnectedPlay)
