@@ -133,18 +133,18 @@ namespace Tanks
                         // The response is an int array. Index 0 is the money charged, index 1 is
                         // passed to the HangarUnit constructor, and index 2 becomes the id of the
                         // copied crew record.
-                        int[] arr = JsonHelper.JsonTo<int[]>(result.Data);
-                        UserCrew crewE = new UserCrew(unitS.crew, user.id, arr[2]);
+                        int[] hireData = JsonHelper.JsonTo<int[]>(result.Data);
+                        UserCrew crewCopy = new UserCrew(unitS.crew, user.id, hireData[2]);
                         // The hired copy expires at the server time plus UnitHireTimeH hours and
                         // carries a copy of the source crew owned by this user.
-                        HangarUnit hangarUnitS = new HangarUnit(unitS, longTime + Settings.Get<JSONObject>(Def.UnitHireTimeH).n * 3600000.0, crewE, arr[1]);     
+                        HangarUnit hiredUnit = new HangarUnit(unitS, longTime + Settings.Get<JSONObject>(Def.UnitHireTimeH).n * 3600000.0, crewCopy, hireData[1]);     
                         if (Query.instance.HiredUnits == null)                            
                             Query.instance.HiredUnits = new List<HangarUnit>();                        
-                        Query.instance.HiredUnits.Add(hangarUnitS);
+                        Query.instance.HiredUnits.Add(hiredUnit);
 
                         // Money is spent by the amount the server reports, not by the local
                         // estimate checked before sending.
-                        user.SpendMoney(arr[0]);
+                        user.SpendMoney(hireData[0]);
                         user.hiredTanks += 1;
                         // The hire that brings the count to 5 raises the HireUnit flag; HireAgain
                         // clears the flag and resets the count.
@@ -154,7 +154,7 @@ namespace Tanks
                         Query.instance.HangarChanged();
                         // The source unit adds up the money paid for it and records this user as
                         // its latest hirer.
-                        unitS.sharingData += arr[0];
+                        unitS.sharingData += hireData[0];
                         unitS.sharingUser = user.id;
                         ProcessAction(onGet, result);
                     }
