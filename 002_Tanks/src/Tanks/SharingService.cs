@@ -183,41 +183,41 @@ namespace Tanks
                         JSONObject usersFromJson = new JSONObject(result.Data.Replace("'", "\""), false);
                         List<HangarUnit> Units = new List<HangarUnit>();
 
-                        List<UserUnit> listUU = Query.instance.GetUU(usersFromJson);
-                        List<UserCrew> listUF = Query.instance.GetUF(usersFromJson);
+                        List<UserUnit> userUnits = Query.instance.GetUU(usersFromJson);
+                        List<UserCrew> userCrews = Query.instance.GetUF(usersFromJson);
 
                         /* ClanMembers */
-                        List<ClanMember> listCM = new List<ClanMember>();
-                        JSONObject cms = usersFromJson.GetField("mcm");
+                        List<ClanMember> clanMembers = new List<ClanMember>();
+                        JSONObject membersJson = usersFromJson.GetField("mcm");
 
                         int i = 0;
-                        JSONObject c;
+                        JSONObject memberJson;
 
                         // When mcm is not an array, the member list stays empty and each unit
                         // keeps the clanMember that UnitConvert gave it.
-                        if (cms.type == JSONObject.Type.ARRAY) {
-                            for (; i < cms.list.Count; i++) {
-                                c = cms.list[i];
-                                listCM.Add(JsonHelper.JsonTo<ClanMember>(c.ToString()));
+                        if (membersJson.type == JSONObject.Type.ARRAY) {
+                            for (; i < membersJson.list.Count; i++) {
+                                memberJson = membersJson.list[i];
+                                clanMembers.Add(JsonHelper.JsonTo<ClanMember>(memberJson.ToString()));
                             }
                         }
 
                         // The old list is replaced, not merged, so units absent from this response
                         // disappear.
                         Query.instance.ClanUnits = new List<HangarUnit>();
-                        foreach (UserUnit UU in listUU)
+                        foreach (UserUnit userUnit in userUnits)
                         {
-                            HangarUnit unit = Query.instance.UnitConvert(UU);
+                            HangarUnit unit = Query.instance.UnitConvert(userUnit);
                             // Every match is assigned without breaking out of the loop, so if ids
                             // repeat, the last match wins; with no match the field keeps its
                             // converted value.
-                            foreach (UserCrew UC in listUF)
+                            foreach (UserCrew crew in userCrews)
                             {
-                                if (UC.id == UU.crew) unit.crew = UC;
+                                if (crew.id == userUnit.crew) unit.crew = crew;
                             }
-                            foreach (ClanMember CM in listCM)
+                            foreach (ClanMember member in clanMembers)
                             {
-                                if (CM.id == UU.user) unit.clanMember = CM;
+                                if (member.id == userUnit.user) unit.clanMember = member;
                             }
                             Query.instance.ClanUnits.Add(unit);
                         }
