@@ -106,8 +106,8 @@ public class TopMenu : MonoBehaviour
 	public void UpdateAccount()
 	{
 		User user = Query.instance.CurrentUser;
-		float LimitProductionPoints = Query.instance.LimitDetails;
-		float LimitMoney = Query.instance.LimitMoney;
+		float limitDetails = Query.instance.LimitDetails;
+		float limitMoney = Query.instance.LimitMoney;
 
 		if (user == null)
 		{
@@ -122,8 +122,8 @@ public class TopMenu : MonoBehaviour
 		labelBattleTag.text = string.Format("#{0}", TriHex.GetCode(Query.instance.CurrentUser.id));
 		labelLevel.text = "" + user.level;
 		string format = Localization.Get ("topMenu.labelMaxParam");
-		labelProductionPointsMax.text = string.Format(format, LimitProductionPoints);
-		labelMoneyMax.text = string.Format(format, LimitMoney);
+		labelProductionPointsMax.text = string.Format(format, limitDetails);
+		labelMoneyMax.text = string.Format(format, limitMoney);
 	}
 
 	private void OnUndoStackChange()
