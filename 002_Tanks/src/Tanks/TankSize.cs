@@ -62,10 +62,10 @@ namespace Tanks {
         const int basis = 30;
         public static string GetCode(int number)
         {
-            string Code = "";
-            while (number >= basis) { Code += Symbols[number % basis]; number = number / basis;  }
-            Code += Symbols[number];
-            var charArray = Code.ToCharArray();
+            string code = "";
+            while (number >= basis) { code += Symbols[number % basis]; number = number / basis;  }
+            code += Symbols[number];
+            var charArray = code.ToCharArray();
             System.Array.Reverse(charArray);
             return new string(charArray);
         }
