@@ -90,21 +90,21 @@ namespace Tanks
 		static void GeneratePushForResources()
 		{
 			UnityEngine.Debug.Log("Test resources push Event");
-			System.Collections.Generic.List<UserBuilding> uBuildings = new System.Collections.Generic.List<UserBuilding>();
+			System.Collections.Generic.List<UserBuilding> productionBuildings = new System.Collections.Generic.List<UserBuilding>();
 			int[] data =  new int[9];
 			int secondsLeft = 15000;
-			int curZone = 0;
+			int maxZone = 0;
 
 			foreach(UserBuilding ub in Query.instance.GetUserBuildingsByZone(0))
 			{
 				if(ub.type == BuildingType.Factory || ub.type == BuildingType.Market)
 				{
-					uBuildings.Add(ub);
-					if(ub.zone > curZone) curZone = ub.zone;
+					productionBuildings.Add(ub);
+					if(ub.zone > maxZone) maxZone = ub.zone;
 				}
 			}
 			
-			for(int i = 1; i <= curZone; i++)
+			for(int i = 1; i <= maxZone; i++)
 			{
 				int[] resources = Query.instance.ZoneData(i);
 				for(int j=0; j < 6; j++)
@@ -113,7 +113,7 @@ namespace Tanks
 				}
 			}
 
-			foreach(UserBuilding ub in uBuildings)
+			foreach(UserBuilding ub in productionBuildings)
 			{
 				if(ub.GetProductionRatePerHour() == 0) continue;
 				if(ub.type == BuildingType.Market)
