@@ -161,21 +161,21 @@ public static class EventExecutor
             BuildManager.defaultHangarUnits = Query.instance.GetAllDefaultUnitsToHangar(false);
         }
         List<string> names = new List<string>();
-        foreach (HangarUnit hu in BuildManager.defaultHangarUnits)
+        foreach (HangarUnit hangarUnit in BuildManager.defaultHangarUnits)
         {
-            if (parameters.ContainsKey("type") && hu.unit.type != Get<TankType>(parameters, "type"))
+            if (parameters.ContainsKey("type") && hangarUnit.unit.type != Get<TankType>(parameters, "type"))
             {
                 continue;
             }
-            if (parameters.ContainsKey("tier") && hu.unit.tier != Get<int>(parameters, "tier"))
+            if (parameters.ContainsKey("tier") && hangarUnit.unit.tier != Get<int>(parameters, "tier"))
             {
                 continue;
             }
-            if (parameters.ContainsKey("faction") && hu.unit.unit_side != Get<UnitSide>(parameters, "faction"))
+            if (parameters.ContainsKey("faction") && hangarUnit.unit.unit_side != Get<UnitSide>(parameters, "faction"))
             {
                 continue;
             }
-            names.Add(hu.unit.name);
+            names.Add(hangarUnit.unit.name);
         }
         return names.Count == 0 ? null : names[Random.Range(0, names.Count)];
     }
