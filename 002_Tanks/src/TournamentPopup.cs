@@ -71,7 +71,7 @@ public class TournamentPopup : UIMenu
 		timeRefresh += Time.deltaTime;
 		if (timeRefresh > refreshInterval)
 		{
-			timeRefresh -= 1f;
+			timeRefresh -= refreshInterval;
 			RefreshTime();
 		}
     }
