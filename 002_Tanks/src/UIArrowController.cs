@@ -63,7 +63,7 @@ public class UIArrowController : MonoBehaviour
 
 	private void TwitchArrow()
 	{
-		float z = Mathf.PingPong(Time.unscaledTime * 5f, TWITCH_LENGTH);
+		float z = Mathf.PingPong(Time.unscaledTime * TWITCH_SPEED, TWITCH_LENGTH);
 		arrowContainer.localPosition = new Vector3(0f, z, 0f);
 	}
 
