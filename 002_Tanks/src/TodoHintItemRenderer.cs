@@ -26,28 +26,28 @@ public class TodoHintItemRenderer : MonoBehaviour
 		itemIcon.spriteName = Bonus.GetBonusImage(bonus.type);
 		switch (bonus.lvl)
 		{
-		case 0:
+		case NONE:
 			itemBg.alpha = 0.2f;
 			arrowBg.gameObject.SetActive(false);
 			break;
-		case 1:
+		case LOWER:
 			itemBg.alpha = 1f;
 			arrowBg.gameObject.SetActive(true);
 			arrowIcon.flip = UIBasicSprite.Flip.Vertically;
 			arrowIcon.color = new Color32(byte.MaxValue, 43, 31, byte.MaxValue);
 			break;
-		case 2:
+		case NORMAL:
 			itemBg.alpha = 1f;
 			arrowBg.gameObject.SetActive(false);
 			arrowIcon.flip = UIBasicSprite.Flip.Nothing;
 			break;
-		case 3:
+		case HIGHER:
 			itemBg.alpha = 1f;
 			arrowBg.gameObject.SetActive(true);
 			arrowIcon.flip = UIBasicSprite.Flip.Nothing;
 			arrowIcon.color = new Color32(176, 250, 249, byte.MaxValue);
 			break;
-		case 4:
+		case HIGH:
 			itemBg.alpha = 1f;
 			arrowBg.gameObject.SetActive(true);
 			arrowIcon.flip = UIBasicSprite.Flip.Nothing;
