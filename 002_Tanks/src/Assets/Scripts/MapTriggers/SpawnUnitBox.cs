@@ -224,10 +224,10 @@ namespace Assets.Scripts.MapTriggers
         }
 
         //  Выбор юнита по силе
-        static string GetTankByPower(TankType type, int power, out int duid, float mult = 1.0f)
+        static string GetTankByPower(TankType type, int power, out int defaultUnitId, float mult = 1.0f)
         {
-            int minResult = 99999;
-            duid = 0;
+            int minPowerGap = 99999;
+            defaultUnitId = 0;
             power = (int) Math.Round(power*mult);
 
             string name = string.Empty;
@@ -237,12 +237,12 @@ namespace Assets.Scripts.MapTriggers
                 var tank in
                     from tank in tanks
                     where tank.type == type
-                    where Math.Abs(tank.power - power) < minResult
+                    where Math.Abs(tank.power - power) < minPowerGap
                     select tank)
             {
-                minResult = Math.Abs(tank.power - power);
+                minPowerGap = Math.Abs(tank.power - power);
                 name = tank.name;
-                duid = tank.id;
+                defaultUnitId = tank.id;
             }
 
             if (string.IsNullOrEmpty(name))
