@@ -46,11 +46,11 @@ public class VipPopup : UIMenu
 
 	public static VipPopup Show()
 	{
-		GameObject obj = Create<UIRoot, VipPopup>("GUI/popups/vip/VipPopup", Vector4.zero);
-		VipPopup comp = obj.GetComponent<VipPopup>();
+		GameObject popupObject = Create<UIRoot, VipPopup>("GUI/popups/vip/VipPopup", Vector4.zero);
+		VipPopup popup = popupObject.GetComponent<VipPopup>();
 
-		comp.Init(() => comp.SetData());
-		return comp;
+		popup.Init(() => popup.SetData());
+		return popup;
 	}
 
 	public void SetData()
@@ -70,9 +70,9 @@ public class VipPopup : UIMenu
 		day1Button.isEnabled = currentLevel == selectedLevel;
 		day7Button.isEnabled = currentLevel == selectedLevel;
 		day30Button.isEnabled = currentLevel == selectedLevel;
-		day1PriceLabel.text = selectedConfig[2].ToString();
-		day7PriceLabel.text = selectedConfig[3].ToString();
-		day30PriceLabel.text = selectedConfig[4].ToString();
+		day1PriceLabel.text = selectedConfig[(int)VIPdata.GoldFor1Day].ToString();
+		day7PriceLabel.text = selectedConfig[(int)VIPdata.GoldFor7Day].ToString();
+		day30PriceLabel.text = selectedConfig[(int)VIPdata.GoldFor30Day].ToString();
 		permanentBonusesLabel.text = string.Format(Localization.Get("vipPopup.permanentBonuses"), Heap.romanTierSymbols[selectedLevel]);
 		subscriptionBonusesLabel.text = string.Format(Localization.Get("vipPopup.subscriptionBonuses"), Heap.romanTierSymbols[selectedLevel]);
 
@@ -85,19 +85,19 @@ public class VipPopup : UIMenu
 		UIUtility.ClearUIGridOrTable(permanentBonusesGrid.transform);
 		UIUtility.ClearUIGridOrTable(subscriptionBonusesGrid.transform);
 
-		GameObject obj;
+		GameObject bonusObject;
 		foreach (var bonus in permanentBonusList)
 		{
-			obj = NGUITools.AddChild(permanentBonusesGrid.gameObject, bonusPrefab);
-			VipBonusRenderer comp = obj.GetComponent<VipBonusRenderer>();
-			comp.SetData(Localization.Get("vipBonus" + bonus.Value1), selectedConfig[(int)bonus.Value2].ToString());
+			bonusObject = NGUITools.AddChild(permanentBonusesGrid.gameObject, bonusPrefab);
+			VipBonusRenderer bonusRenderer = bonusObject.GetComponent<VipBonusRenderer>();
+			bonusRenderer.SetData(Localization.Get("vipBonus" + bonus.Value1), selectedConfig[(int)bonus.Value2].ToString());
 		}
 
 		foreach (var bonus in subscriptionBonusList)
 		{
-			obj = NGUITools.AddChild(subscriptionBonusesGrid.gameObject, bonusPrefab);
-			VipBonusRenderer comp = obj.GetComponent<VipBonusRenderer>();
-			comp.SetData(Localization.Get("vipBonus" + bonus.Value1), "+" + selectedConfig[(int)bonus.Value2] + "%");
+			bonusObject = NGUITools.AddChild(subscriptionBonusesGrid.gameObject, bonusPrefab);
+			VipBonusRenderer bonusRenderer = bonusObject.GetComponent<VipBonusRenderer>();
+			bonusRenderer.SetData(Localization.Get("vipBonus" + bonus.Value1), "+" + selectedConfig[(int)bonus.Value2] + "%");
 		}
 
 		permanentBonusesGrid.Reposition();
@@ -111,15 +111,15 @@ public class VipPopup : UIMenu
 		int max;
 		if (nextConfig != null)
 		{
-			max = nextConfig[1];
+			max = nextConfig[(int)VIPdata.GoldStart];
 			purchasedGoldLabel.text = currentGold + "/" + max;
 			nextVipLevelLabel.text = string.Format(Localization.Get("vipPopup.tier"), Heap.romanTierSymbols[currentLevel + 1]);
 			vipProgressBar.value = (float)currentGold / max;
 		}
 		else
 		{
-			max = currentConfig[1];
-			purchasedGoldLabel.text = currentGold + "/" + currentConfig[1];
+			max = currentConfig[(int)VIPdata.GoldStart];
+			purchasedGoldLabel.text = currentGold + "/" + currentConfig[(int)VIPdata.GoldStart];
 			nextVipLevelLabel.text = Localization.Get("vipPopup.maxLevel");
 		}
 		vipProgressBar.value = (float)currentGold / max;
@@ -129,9 +129,9 @@ public class VipPopup : UIMenu
 	private void UpdateTabs()
 	{
 		int tab = 1;
-		foreach (var temp in tabs)
+		foreach (var tabButton in tabs)
 		{
-			temp.SetHighlight(tab > currentLevel);
+			tabButton.SetHighlight(tab > currentLevel);
 			tab++;
 		}
 	}

@@ -133,18 +133,18 @@ namespace Tanks
                         // The response is an int array. Index 0 is the money charged, index 1 is
                         // passed to the HangarUnit constructor, and index 2 becomes the id of the
                         // copied crew record.
-                        int[] arr = JsonHelper.JsonTo<int[]>(result.Data);
-                        UserCrew crewE = new UserCrew(unitS.crew, user.id, arr[2]);
+                        int[] hireData = JsonHelper.JsonTo<int[]>(result.Data);
+                        UserCrew crewCopy = new UserCrew(unitS.crew, user.id, hireData[2]);
                         // The hired copy expires at the server time plus UnitHireTimeH hours and
                         // carries a copy of the source crew owned by this user.
-                        HangarUnit hangarUnitS = new HangarUnit(unitS, longTime + Settings.Get<JSONObject>(Def.UnitHireTimeH).n * 3600000.0, crewE, arr[1]);     
+                        HangarUnit hiredUnit = new HangarUnit(unitS, longTime + Settings.Get<JSONObject>(Def.UnitHireTimeH).n * 3600000.0, crewCopy, hireData[1]);     
                         if (Query.instance.HiredUnits == null)                            
                             Query.instance.HiredUnits = new List<HangarUnit>();                        
-                        Query.instance.HiredUnits.Add(hangarUnitS);
+                        Query.instance.HiredUnits.Add(hiredUnit);
 
                         // Money is spent by the amount the server reports, not by the local
                         // estimate checked before sending.
-                        user.SpendMoney(arr[0]);
+                        user.SpendMoney(hireData[0]);
                         user.hiredTanks += 1;
                         // The hire that brings the count to 5 raises the HireUnit flag; HireAgain
                         // clears the flag and resets the count.
@@ -154,7 +154,7 @@ namespace Tanks
                         Query.instance.HangarChanged();
                         // The source unit adds up the money paid for it and records this user as
                         // its latest hirer.
-                        unitS.sharingData += arr[0];
+                        unitS.sharingData += hireData[0];
                         unitS.sharingUser = user.id;
                         ProcessAction(onGet, result);
                     }
@@ -183,41 +183,41 @@ namespace Tanks
                         JSONObject usersFromJson = new JSONObject(result.Data.Replace("'", "\""), false);
                         List<HangarUnit> Units = new List<HangarUnit>();
 
-                        List<UserUnit> listUU = Query.instance.GetUU(usersFromJson);
-                        List<UserCrew> listUF = Query.instance.GetUF(usersFromJson);
+                        List<UserUnit> userUnits = Query.instance.GetUU(usersFromJson);
+                        List<UserCrew> userCrews = Query.instance.GetUF(usersFromJson);
 
                         /* ClanMembers */
-                        List<ClanMember> listCM = new List<ClanMember>();
-                        JSONObject cms = usersFromJson.GetField("mcm");
+                        List<ClanMember> clanMembers = new List<ClanMember>();
+                        JSONObject membersJson = usersFromJson.GetField("mcm");
 
                         int i = 0;
-                        JSONObject c;
+                        JSONObject memberJson;
 
                         // When mcm is not an array, the member list stays empty and each unit
                         // keeps the clanMember that UnitConvert gave it.
-                        if (cms.type == JSONObject.Type.ARRAY) {
-                            for (; i < cms.list.Count; i++) {
-                                c = cms.list[i];
-                                listCM.Add(JsonHelper.JsonTo<ClanMember>(c.ToString()));
+                        if (membersJson.type == JSONObject.Type.ARRAY) {
+                            for (; i < membersJson.list.Count; i++) {
+                                memberJson = membersJson.list[i];
+                                clanMembers.Add(JsonHelper.JsonTo<ClanMember>(memberJson.ToString()));
                             }
                         }
 
                         // The old list is replaced, not merged, so units absent from this response
                         // disappear.
                         Query.instance.ClanUnits = new List<HangarUnit>();
-                        foreach (UserUnit UU in listUU)
+                        foreach (UserUnit userUnit in userUnits)
                         {
-                            HangarUnit unit = Query.instance.UnitConvert(UU);
+                            HangarUnit unit = Query.instance.UnitConvert(userUnit);
                             // Every match is assigned without breaking out of the loop, so if ids
                             // repeat, the last match wins; with no match the field keeps its
                             // converted value.
-                            foreach (UserCrew UC in listUF)
+                            foreach (UserCrew crew in userCrews)
                             {
-                                if (UC.id == UU.crew) unit.crew = UC;
+                                if (crew.id == userUnit.crew) unit.crew = crew;
                             }
-                            foreach (ClanMember CM in listCM)
+                            foreach (ClanMember member in clanMembers)
                             {
-                                if (CM.id == UU.user) unit.clanMember = CM;
+                                if (member.id == userUnit.user) unit.clanMember = member;
                             }
                             Query.instance.ClanUnits.Add(unit);
                         }

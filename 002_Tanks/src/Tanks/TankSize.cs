@@ -62,10 +62,10 @@ namespace Tanks {
         const int basis = 30;
         public static string GetCode(int number)
         {
-            string Code = "";
-            while (number >= basis) { Code += Symbols[number % basis]; number = number / basis;  }
-            Code += Symbols[number];
-            var charArray = Code.ToCharArray();
+            string code = "";
+            while (number >= basis) { code += Symbols[number % basis]; number = number / basis;  }
+            code += Symbols[number];
+            var charArray = code.ToCharArray();
             System.Array.Reverse(charArray);
             return new string(charArray);
         }
@@ -80,15 +80,15 @@ namespace Tanks {
         }
         public static bool IsValid (string code, bool hasNumberSign = true)
         {
-            bool res = false;
+            bool valid = false;
             if (!string.IsNullOrEmpty(code))
             {
                 if (hasNumberSign)
-                    res = (code [0] == '#');
+                    valid = (code [0] == '#');
                 else
-                    res = true;
+                    valid = true;
 
-                if (res)
+                if (valid)
                 {
                     for (int i=hasNumberSign ? 1 : 0; i<code.Length; i++)
                     {
@@ -99,7 +99,7 @@ namespace Tanks {
                     }
                 }
             }
-            return res;
+            return valid;
         }
     }
 }

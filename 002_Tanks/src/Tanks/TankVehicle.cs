@@ -252,14 +252,14 @@ namespace Tanks
 
                 if (dust != null && cName.Length > 11 && cName.Substring(0, 11) == "tDustWheels")
                 {
-                    ParticleSystem dust1 = Instantiate(dust) as ParticleSystem;
-                    var dust1Transform = dust1.transform;
-                    dust1Transform.parent = c.transform;
-                    dust1Transform.localPosition = Vector3.zero;
-                    Quaternion rot = dust1Transform.localRotation;
+                    ParticleSystem wheelDust = Instantiate(dust) as ParticleSystem;
+                    var wheelDustTransform = wheelDust.transform;
+                    wheelDustTransform.parent = c.transform;
+                    wheelDustTransform.localPosition = Vector3.zero;
+                    Quaternion rot = wheelDustTransform.localRotation;
                     rot.Set(0f, 0f, 0f, 0f);
-                    dust1Transform.gameObject.SetActive(false);
-                    dusts.Add(dust1);
+                    wheelDustTransform.gameObject.SetActive(false);
+                    dusts.Add(wheelDust);
                 }
                 if (SledObject != null && cName.Length > 6 && cName.Substring(0, 5) == "tSled")
                 {
@@ -437,7 +437,7 @@ namespace Tanks
 
             Vector3 stepVector = thisT.position + dir.normalized * 2;
 
-            Vector3 stepVector2 = thisT.position + dir.normalized * 2 * 0.5f;
+            Vector3 halfStepVector = thisT.position + dir.normalized * 2 * 0.5f;
 
             float forceMulti = 0.5f;
 
@@ -448,7 +448,7 @@ namespace Tanks
                 if (tank.tower.IsDead())
                     continue;
 
-                if (Vector3.Distance(tank.vehicle.predDir, stepVector) < AVOID_DIST || Vector3.Distance(tank.vehicle.predDir, stepVector2) < AVOID_DIST || Vector3.Distance(tank.vehicle.predDir, predDir) < AVOID_DIST)
+                if (Vector3.Distance(tank.vehicle.predDir, stepVector) < AVOID_DIST || Vector3.Distance(tank.vehicle.predDir, halfStepVector) < AVOID_DIST || Vector3.Distance(tank.vehicle.predDir, predDir) < AVOID_DIST)
                 {
                     collTanks.Add(tank.vehicle.thisT.position);
                 }
@@ -462,7 +462,7 @@ namespace Tanks
                 if (tank.tower.IsDead())
                     continue;
 
-                if (Vector3.Distance(tank.vehicle.thisT.position, stepVector) < AVOID_DIST || Vector3.Distance(tank.vehicle.thisT.position, stepVector2) < AVOID_DIST)
+                if (Vector3.Distance(tank.vehicle.thisT.position, stepVector) < AVOID_DIST || Vector3.Distance(tank.vehicle.thisT.position, halfStepVector) < AVOID_DIST)
                 {
                     collTanks.Add(tank.vehicle.thisT.position);
                 }
@@ -476,7 +476,7 @@ namespace Tanks
                 if (tank.tower.IsDead())
                     continue;
 
-                if (Vector3.Distance(tank.vehicle.thisT.position, stepVector) < AVOID_DIST || Vector3.Distance(tank.vehicle.thisT.position, stepVector2) < AVOID_DIST)
+                if (Vector3.Distance(tank.vehicle.thisT.position, stepVector) < AVOID_DIST || Vector3.Distance(tank.vehicle.thisT.position, halfStepVector) < AVOID_DIST)
                 {
                     collTanks.Add(tank.vehicle.thisT.position);
                 }
@@ -516,16 +516,16 @@ namespace Tanks
             {
                 return Vector3.zero;
             }
-            List<Vector3> path2 = path;
+            List<Vector3> waypoints = path;
 
-            if (path2.Count == 1)
+            if (waypoints.Count == 1)
             {
-                path2.Insert(0, currentPosition);
+                waypoints.Insert(0, currentPosition);
             }
 
-            if (currentWaypointIndex >= path2.Count)
+            if (currentWaypointIndex >= waypoints.Count)
             {
-                currentWaypointIndex = path2.Count - 1;
+                currentWaypointIndex = waypoints.Count - 1;
             }
 
             if (currentWaypointIndex <= 1)
@@ -536,9 +536,9 @@ namespace Tanks
 
             while (true)
             {
-                if (currentWaypointIndex < path2.Count - 1)
+                if (currentWaypointIndex < waypoints.Count - 1)
                 {
-                    float dist = XZSqrMagnitude(path2[currentWaypointIndex], currentPosition);
+                    float dist = XZSqrMagnitude(waypoints[currentWaypointIndex], currentPosition);
                     if (dist < ap.pickNextWaypointDist * ap.pickNextWaypointDist)
                     {
                         currentWaypointIndex++;
@@ -547,21 +547,21 @@ namespace Tanks
                 }
                 else break;
             }
-            Vector3 tp = CalculateTargetPoint(currentPosition, path2[currentWaypointIndex - 1], path2[currentWaypointIndex]);
+            Vector3 targetPoint = CalculateTargetPoint(currentPosition, waypoints[currentWaypointIndex - 1], waypoints[currentWaypointIndex]);
             const float minMoveScale = 0.05f;
-            Vector3 vdir = tp - currentPosition;
+            Vector3 vdir = targetPoint - currentPosition;
 
-            float distanceToEnd = (tp - currentPosition).magnitude;
+            float distanceToEnd = (targetPoint - currentPosition).magnitude;
 
             var speedFactor = Mathf.Clamp01(distanceToEnd / slowdownDistance);
 
 
             ap.targetDirection = vdir + steeringVector * 0.5f;
 
-            ap.targetPoint = tp;
+            ap.targetPoint = targetPoint;
 
 
-            if (currentWaypointIndex == path2.Count - 1 && distanceToEnd <= 0.4f)
+            if (currentWaypointIndex == waypoints.Count - 1 && distanceToEnd <= 0.4f)
             {
                 path.Clear();
                 return Vector3.zero;
@@ -783,12 +783,12 @@ namespace Tanks
             //part 2
             if (isBot)
             {
-                GameObject bloking = null;
+                GameObject blocking = null;
                 Vector3 dest = Vector3.zero;
 
                 dest = GetNearestWalkablePoint(movePosition);
 
-                if (bloking != null)
+                if (blocking != null)
                 {
                     CanMove = false;
                 }
@@ -1182,8 +1182,8 @@ namespace Tanks
 
         void OnCollisionEnter(Collision collision)
         {
-            bool t = collision.gameObject.CompareTag("NoDestroy");
-            if (t)
+            bool hitsNoDestroy = collision.gameObject.CompareTag("NoDestroy");
+            if (hitsNoDestroy)
             {
                 if (bumpcount > 2)
                 {

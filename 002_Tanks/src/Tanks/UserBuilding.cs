@@ -119,15 +119,15 @@ namespace Tanks
                     res[1] = Math.Min(res[0], Math.Max(0, Query.instance.LimitMoney - Query.instance.CurrentUser.GetMoney()));
                     break;
                 case BuildingType.HeadQuarters:
-                    int tempColl = ResoursesCount();
-                    res[1] = Math.Min(tempColl, Query.instance.GetLimitFuel());
+                    int hqFuel = ResoursesCount();
+                    res[1] = Math.Min(hqFuel, Query.instance.GetLimitFuel());
                     res[0] = res[1];
 
                     
                     break;
                 case BuildingType.EventTower:
-                    int tempColl1 = ResoursesCount();
-                    res[1] = Math.Min(tempColl1, Query.instance.LimitEventFuel);
+                    int eventFuel = ResoursesCount();
+                    res[1] = Math.Min(eventFuel, Query.instance.LimitEventFuel);
                     res[0] = res[1];
                     break;
             }
@@ -220,13 +220,13 @@ namespace Tanks
             switch (type)
             {
                 case BuildingType.HeadQuarters:
-                    double timeToSet2 = Query.instance.GetLimitFuel() * GetBuilding().productionInSeconds * percent * 1000;
-                    SetTime(timeToSet2, serverTime);
+                    double hqFuelTime = Query.instance.GetLimitFuel() * GetBuilding().productionInSeconds * percent * 1000;
+                    SetTime(hqFuelTime, serverTime);
                     Changed();
                     break;
                 case BuildingType.EventTower:
-                    double timeToSet1 = Query.instance.LimitEventFuel * GetBuilding().productionInSeconds * percent * 1000;
-                    SetTime(timeToSet1, serverTime);
+                    double eventFuelTime = Query.instance.LimitEventFuel * GetBuilding().productionInSeconds * percent * 1000;
+                    SetTime(eventFuelTime, serverTime);
                     Changed();
                     break;
             }
@@ -237,13 +237,13 @@ namespace Tanks
             switch (type)
             {
                 case BuildingType.HeadQuarters:
-                    double timeToSet2 = Math.Ceiling(Query.instance.GetLimitFuel() * GetBuilding().productionInSeconds * percent * 1000);
-                    collectTime -= timeToSet2;
+                    double hqFuelTime = Math.Ceiling(Query.instance.GetLimitFuel() * GetBuilding().productionInSeconds * percent * 1000);
+                    collectTime -= hqFuelTime;
                     Changed();
                     break;
                 case BuildingType.EventTower:
-                    double timeToSet1 = Math.Ceiling(Query.instance.LimitEventFuel * GetBuilding().productionInSeconds * percent * 1000);
-                    collectTime -= timeToSet1;
+                    double eventFuelTime = Math.Ceiling(Query.instance.LimitEventFuel * GetBuilding().productionInSeconds * percent * 1000);
+                    collectTime -= eventFuelTime;
                     Changed();
                     break;
             }
@@ -266,8 +266,8 @@ namespace Tanks
         
         public bool IsUnderConstruction()
         {
-            double x1 = Query.GetTimeNow() - Query.ServerTimeToLocal(this.time);
-            if (x1<0)
+            double timeToGo = Query.GetTimeNow() - Query.ServerTimeToLocal(this.time);
+            if (timeToGo<0)
             {
                 return true;
             }
