@@ -15,7 +15,7 @@ public class CrewConverter : AbstractJsonConverter
         var crew = new Crew();
         crew.id = SafeCastInt(values, "i", null);//id
         crew.name = SafeCastString(values, "n", null);//name
-        crew.side = (UnitSide) SafeCastInt(values, "i", null);//side
+        crew.side = (UnitSide) SafeCastInt(values, "s", null);//side
         crew.money = SafeCastInt(values, "m", null);//money
         crew.gold = SafeCastInt(values, "g", null);//gold
         

@@ -84,6 +84,15 @@ namespace Tanks.Tests
             Assert.Equal(new object[] { false, 12, "ERR_NO_MAIL", null }, new object[] { error.Status, error.Id, error.ErrorKey, error.Data });
         }
 
+        // A crew template as the static data's "cs" rows carry it (CrewConverter): the side is its own field, as a
+        // hangar unit's crew is written, not the id.
+        [Fact]
+        public void CrewTemplateReadsItsSide()
+        {
+            Crew crew = JsonHelper.JsonTo<Crew>("{\"i\":1,\"n\":\"crew_01\",\"s\":3,\"s1\":1}");
+            Assert.Equal(new object[] { 1, UnitSide.Allies, 1 }, new object[] { crew.id, crew.side, crew.skillId1 });
+        }
+
         // The daily reset (Query.Update, the arena's daily reward): a new day once the server's day, the local
         // clock less Query.TimeDiff, is past the day of the last reset. Hours from the start of a day.
         [Theory]
