@@ -532,7 +532,7 @@ public class CampaignMapMenu : UIMenu
         List<Campaign> missions = Query.instance.SingleCampaign(campaignId);
 
         List<Campaign> easyMissions = missions.FindAll(c => c.episode != 0 && c.difficulty == ServerDifficulty.Easy);
-        if (missions.Count == 0 || easyMissions.Count == 0)
+        if (missions.Count == 0 || easyMissions.Count == 0 || CampaignUtils.IsZoneCampaignFinished(campaignId))
         {
             FastPopup.Show(Localization.Get("campaignMenu.labelWarningCampaignNotAvailable"), string.Empty, default(Color?), null, null, 0.5f);
             return;
