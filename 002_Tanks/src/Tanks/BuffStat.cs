@@ -55,7 +55,7 @@ namespace Tanks {
 				stats.Add(Skills.ParamType.rangePr, rangeBuff * 100);
 			}
 			if (minDamageBuff != 0 || maxDamageBuff != 0) {
-				stats.Add(Skills.ParamType.damagePr, minDamageBuff * 100);
+				stats.Add(Skills.ParamType.damagePr, (maxDamageBuff != 0 ? maxDamageBuff : minDamageBuff) * 100);
 			}
 			if (camouflage != 0) {
 				stats.Add(Skills.ParamType.HidingRangePr, camouflage * 100);
