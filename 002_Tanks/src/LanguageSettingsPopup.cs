@@ -38,11 +38,11 @@ public class LanguageSettingsPopup : UIMenu
     {
         Debug.Log("Language selected:" + language);
         SetLanguage(language);
-        renderer.UpdateData(true);
         if (activeLanguage != null)
         {
             activeLanguage.UpdateData(false);
         }
+        renderer.UpdateData(true);
         activeLanguage = renderer;
         ChatManager.Instance.ClearChatHistory();
         ChatManager.Instance.JoinChannel(ChatManager.GetGlobalChannel());
