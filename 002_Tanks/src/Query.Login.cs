@@ -762,7 +762,11 @@ public partial class Query : MonoBehaviour
                 {
                     onComplete();
                 }
-            }, null);
+            }, error =>
+            {
+                if (onError != null)
+                    onError(new RequestResult { ErrorKey = error, Status = false });
+            });
     }
 
     public bool CanBuyCrew()
