@@ -1029,7 +1029,8 @@ public class NetworkInterface : Photon.PunBehaviour
 	[PunRPC]
 	private void _GetBattleTime()
 	{
-		SendBattleTime(RTMModel.startBattleTimeM);
+		if (RTMModel.startBattleTimeM != 0)
+			SendBattleTime(RTMModel.startBattleTimeM);
 	}
 
 	[PunRPC]
