@@ -16,7 +16,7 @@ namespace Tanks
 		private static string[] levelNames = {"", "l", "ll", "lll", "lV"};
 		private static string[] tierNames = {"", "l", "ll", "lll", "lV", "V"};
 		
-		private static Color[] tierColors = {new Color32(000,000,000,255), new Color32(111,114,69,255), new Color32(145,172,181,255), new Color32(221,178,75,255), new Color32(0,0,0,255)};
+		private static Color[] tierColors = {new Color32(000,000,000,255), new Color32(111,114,69,255), new Color32(145,172,181,255), new Color32(221,178,75,255), new Color32(0,0,0,255), new Color32(0,0,0,255)};
 		
 		public static String GetTierName(int clas)
 		{
